@@ -1,0 +1,106 @@
+using System.Collections.Generic;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using System.IO;
+
+namespace SaveSystem
+{
+    /// <summary>
+    /// Stores each entry as one "key;json" line in a single text file.
+    /// </summary>
+    public class LocalFileWriter : IPersistanceWriter
+    {
+        private string _filePathAndName;
+
+        public LocalFileWriter(string path)
+        {
+            _filePathAndName = path;
+        }
+        
+        public void WriteToPersistance(HashSet<ReflectionEntry> dataToSave)
+        {
+            string debug = "<color=green>Saved Data to file \"" + _filePathAndName + "\":</color>";
+
+            // StreamWriter with a path overwrites the file. A partial save therefore leaves only
+            // the entries passed in this call.
+            using (var sw = new StreamWriter(_filePathAndName))
+            {
+                foreach (var entry in dataToSave)
+                {
+                    string tag = entry.DictionaryKey;
+                    string json = JsonConvert.SerializeObject(entry.GetFieldValue());
+                    sw.WriteLine(tag + ";" + json);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Nothing to flush, because each write closes the file when it finishes.
+        /// </summary>
+        public void Flush()
+        {
+
+        }
+
+        public void ReadFromPersistance(ref HashSet<ReflectionEntry> dataToUpdate) 
+        {
+            string debug = "<color=yellow>Loaded Data</color>";
+
+            Dictionary<string, object> dict = new Dictionary<string, object>();
+
+            using (var sr = new StreamReader(_filePathAndName))
+            {
+                while (!sr.EndOfStream)
+                {
+                    string line = sr.ReadLine();
+                    // Splits at the first ';' only, since the JSON may contain semicolons. Every
+                    // line needs a ';'.
+                    string[] entry = line.Split(new char[] { ';' }, 2);
+                    // For a duplicate key the first line wins and later ones are ignored.
+                    if (dict.ContainsKey(entry[0]))
+                    {
+                        continue;
+                    }
+                    dict.Add(entry[0], JsonConvert.DeserializeObject(entry[1]));
+                }
+            }
+
+            List<ReflectionEntry> entriesToRemove = new List<ReflectionEntry>();
+
+            foreach (ReflectionEntry entry in dataToUpdate)
+            {
+                string key = entry.DictionaryKey;
+
+                // An entry with no stored line keeps its current value and is removed from the
+                // caller's set.
+                if (!dict.ContainsKey(key))
+                {
+                    entriesToRemove.Add(entry);
+                    continue;
+                }
+
+                object value = dict[key];
+
+                //I don't know why but jArray and jObject come back from the JSONConvert - need to deserialize again
+                if (value == null || (value.GetType() != typeof(JArray) && value.GetType() != typeof(JObject)))
+                {
+                    // Plain JSON values come back as long, double, string or bool. SetFieldValue
+                    // converts them to the field type.
+                    entry.SetFieldValue(value);
+                }
+                else
+                {
+                    // Re-parses using the field's current runtime type, so the field must be
+                    // non-null at this point.
+                    entry.SetFieldValue(JsonConvert.DeserializeObject(value.ToString(), entry.GetFieldValue().GetType()));
+                }
+
+            }
+
+            foreach (ReflectionEntry entry in entriesToRemove)
+            {
+                dataToUpdate.Remove(entry);
+            }
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace StaffSystem
+{
+    public enum EStaffBusyLevel
+    {
+        None = 50,
+        Protecting,
+        Task = 53,
+    }
+}

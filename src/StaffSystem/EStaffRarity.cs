@@ -1,0 +1,10 @@
+namespace StaffSystem
+{
+    public enum EStaffRarity 
+    {
+        Common,     // 0
+        Rare,       // 1
+        Epic,       // 2
+        Legendary,  // 3
+    }
+}

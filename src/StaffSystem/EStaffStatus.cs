@@ -1,0 +1,10 @@
+namespace StaffSystem
+{
+    public enum EStaffStatus
+    {
+        Inactive = 0,
+        Busy = 1,
+        Resting = 2,
+        Leveling = 3,
+    }
+}

@@ -1,0 +1,14 @@
+namespace StaffSystem
+{
+    public enum StaffFeedbackState
+    {
+        None = -1,
+        Selected,
+        Energy,
+        EnergyConfirm,
+        Level,
+        Busy,
+        Invalid,
+        Resting
+    }
+}
