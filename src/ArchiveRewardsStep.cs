@@ -3,7 +3,6 @@ using System.Collections;
 using ArchiveSystem;
 using DG.Tweening;
 using LeaderboardSystem;
-using ParticleVFX.VFX;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -5,7 +5,6 @@ using UnityEngine.UI;
 using SceneManagement;
 using RateUsSystem;
 using NarrativesSystem;
-using CaseManagement;
 
 /// <summary>
 /// Close-case node whose fail-lock timer blocks clicks until it ends; the timer survives reloads

@@ -1,4 +1,3 @@
-using CaseManagement;
 using SaveSystem;
 using SceneManagement;
 using UnityEngine;

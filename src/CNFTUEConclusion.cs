@@ -1,5 +1,4 @@
 using AnalyticsSystem;
-using CaseManagement;
 using HeadquartersSystem;
 using NarrativesSystem;
 using SceneManagement;

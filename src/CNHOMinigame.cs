@@ -1,7 +1,6 @@
 using AnalyticsSystem;
 using UnityEngine;
 using System.Collections.Generic;
-using CaseManagement;
 using SaveSystem;
 
 /// <summary>

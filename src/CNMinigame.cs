@@ -3,7 +3,6 @@ using UnityEngine.Events;
 using System.Collections.Generic;
 using StaffSystem;
 using NarrativesSystem;
-using CaseManagement;
 
 /// <summary>
 /// Base minigame node; opens the briefing window with requirements rebuilt on every click.

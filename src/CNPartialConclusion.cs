@@ -1,4 +1,3 @@
-using CaseManagement;
 using SceneManagement;
 using UnityEngine;
 

@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.Events;
 using DG.Tweening;
-using CaseManagement;
 using SaveSystem;
 using NarrativesSystem;
 

@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 
-using CrimeAssignment;
 using System.Collections.Generic;
 using AnalyticsSystem;
 

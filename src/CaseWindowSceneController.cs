@@ -1,4 +1,3 @@
-using CaseManagement;
 using System.Collections;
 using UnityEngine;
 

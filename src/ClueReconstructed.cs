@@ -5,7 +5,6 @@ using AssetBundles;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
-using Utilities;
 using Image = UnityEngine.UI.Image;
 
 public class ClueReconstructed : MonoBehaviour, IDropHandler

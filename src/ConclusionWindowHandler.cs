@@ -1,4 +1,3 @@
-using ParticleVFX.VFX;
 using UnityEngine;
 using UnityEngine.UI;
 using NarrativesSystem;

@@ -4,8 +4,6 @@ using UnityEngine.EventSystems;
 using GameSparks.Core;
 using GameSparks.Api.Requests;
 using GameSparks.Api.Responses;
-using GameSparks.Api.Messages;
-using GameSparks.RT;
 
 public class DebugButtonActivation : MonoBehaviour {
 

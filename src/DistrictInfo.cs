@@ -1,7 +1,4 @@
-using AssignmentConfig;
-using GameConfig;
 using NarrativesSystem;
-using RCGMaker.Core;
 using StaffSystem;
 using System;
 using System.Collections.Generic;

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using ApplangaSDK.Unity;
 using DailyRewardsSystem;
-using PlayerProfileSystem;
 using SceneManagement;
 using UnityEngine;
 

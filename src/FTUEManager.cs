@@ -1,5 +1,3 @@
-using RedBlueGames.Tools.TextTyper;
-using DragSystem;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
@@ -8,7 +6,6 @@ using AnalyticsSystem;
 using SceneManagement;
 using SaveSystem;
 using GameSparks.Api.Responses;
-using AssetPackageSystem;
 
 /// <summary>
 /// Holds the saved FTUE step and per-trigger seen counts, and decides which triggers may fire.

@@ -1,13 +1,11 @@
 using SceneManagement;
 using AnalyticsSystem;
-using RootMotion.FinalIK;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
 using NarrativesSystem;
-using AssetPackageSystem;
 using ApplangaSDK.Unity;
 
 /// <summary>

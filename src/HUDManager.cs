@@ -3,8 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using DarkTonic.MasterAudio;
-using MinigameSystem;
-using TMPro;
 
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,5 +1,4 @@
 using UnityEngine;
-using ParticleVFX.VFX;
 using ArchiveSystem;
 using LeaderboardSystem;
 

@@ -1,4 +1,3 @@
-using Systems.AmazonUtility;
 using ApplangaSDK.Unity;
 using UnityEngine;
 

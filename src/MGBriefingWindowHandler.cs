@@ -1,4 +1,3 @@
-using ParticleVFX.VFX;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;

@@ -10,7 +10,6 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using UnityEngine.UI.Extensions;
 using SceneManagement;
-using Utilities;
 
 /// <summary>
 /// Restoration-board minigame with two phases. First the player matches fragments to regions of the

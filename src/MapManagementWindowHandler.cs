@@ -6,7 +6,6 @@ using System;
 using System.Collections;
 using System.Linq;
 using ApplangaSDK.Unity;
-using BalanceConfigurationClasses;
 using SaveSystem;
 
 /// <summary>

@@ -4,7 +4,6 @@ using System.Linq;
 using AssetBundles;
 using RandomCaseGeneration;
 using SceneManagement;
-using UnityEngine.Serialization;
 using Analytics = AnalyticsSystem;
 using UnityEngine;
 using System.Collections;

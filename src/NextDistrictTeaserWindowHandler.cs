@@ -1,4 +1,3 @@
-using Environment.Districts;
 using SceneManagement;
 using UnityEngine;
 using UnityEngine.UI;

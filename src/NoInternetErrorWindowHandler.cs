@@ -1,6 +1,5 @@
 using System;
 using ApplangaSDK.Unity;
-using Systems.AmazonUtility;
 using UnityEngine;
 
 /// <summary>

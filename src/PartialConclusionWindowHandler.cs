@@ -1,4 +1,3 @@
-using ParticleVFX.VFX;
 using System;
 using UnityEngine;
 using UnityEngine.UI;

@@ -4,7 +4,6 @@ using TimeManagement;
 using HeadquartersSystem;
 using UnityEngine;
 using UnityEngine.UI;
-using UnityEngine.Serialization;
 using SceneManagement;
 using PushNotifications;
 

@@ -2,7 +2,6 @@ using TimeManagement;
 using HeadquartersSystem;
 using UnityEngine;
 using UnityEngine.UI;
-using UnityEngine.Serialization;
 
 /// <summary>
 /// Headquarters version: no mesh or label UI, and the station screen opens as an additive pop-up

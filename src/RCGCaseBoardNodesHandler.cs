@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using RandomCaseGeneration;
 using UnityEngine;
 using UnityEngine.UI;
-using MGScan;
 
 /// <summary>
 /// Board handler for generated cases. It fills the scene's node list from the stored minigame

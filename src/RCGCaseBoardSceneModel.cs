@@ -1,6 +1,5 @@
 using AssetBundles;
 using CasesSystem;
-using MinigameScene;
 using RandomCaseGeneration;
 using SceneManagement;
 using UnityEngine;

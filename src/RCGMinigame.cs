@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using AssetBundles;
 using CasesSystem;
-using Localization.DataStructures;
 using RandomCaseGeneration;
 using SaveSystem;
 using StaffSystem;

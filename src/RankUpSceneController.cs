@@ -1,6 +1,5 @@
 using System.Collections;
 using SceneManagement;
-using Systems.AmazonUtility;
 using UnityEngine;
 using UnityEngine.UI;
 

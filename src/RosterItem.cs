@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using StaffSystem;
 using TimeManagement;
-using PlayerManager;
 using CasesSystem;
 using ApplangaSDK.Unity;
 

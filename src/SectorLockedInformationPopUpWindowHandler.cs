@@ -1,6 +1,5 @@
 using ApplangaSDK.Unity;
 using DG.Tweening;
-using FGUI;
 using SceneManagement;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,15 +1,12 @@
 using UnityEngine;
 using ApplangaSDK.Unity;
-using DynamicPopupSystem;
 using System.Collections;
 using SceneManagement;
 using SaveSystem;
 using CasesSystem;
 using NarrativesSystem;
-using LightingSystem;
 using TimeManagement;
 using RandomCaseGeneration;
-using FTUE;
 
 public class SplashSceneLoader : MonoBehaviour
 {

@@ -1,5 +1,4 @@
 using ApplangaSDK.Unity;
-using DataModel;
 using SceneManagement;
 using UnityEngine;
 using UnityEngine.UI;
@@ -7,7 +6,6 @@ using SectorProtectionSystem;
 using NarrativesSystem;
 using CasesSystem;
 using TimeManagement;
-using CasesSystem.GameCase;
 using StaffSystem;
 
 /// <summary>

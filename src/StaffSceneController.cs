@@ -1,7 +1,6 @@
 using UnityEngine;
 using SceneManagement;
 using UnityEngine.UI;
-using DataModel;
 using StaffSystem;
 
 public class StaffSceneController : WindowSceneController

@@ -1,6 +1,5 @@
 using UnityEngine;
 using ApplangaSDK.Unity;
-using DataModel;
 using UnityEngine.UI;
 using TimeManagement;
 using StaffSystem;

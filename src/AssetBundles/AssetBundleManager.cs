@@ -7,7 +7,6 @@ using System.IO;
 using System;
 using Fabric.Crashlytics;
 using System.Linq;
-using GameSparks.Api;
 using GameSparks.Api.Responses;
 using ApplangaSDK.Unity;
 using InputSystem;

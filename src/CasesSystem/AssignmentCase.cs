@@ -1,11 +1,9 @@
 using CasesSystem;
 using System.Collections.Generic;
 using UnityEngine;
-using JetBrains.Annotations;
 using TimeManagement;
 using static StaffSystem.StaffMemberDatabase;
 using System;
-using OneSky.Enums;
 
 namespace CasesSystem
 {

@@ -1,5 +1,4 @@
 using AssetBundles;
-using AsyncOperations;
 using System.Collections;
 using UnityEngine;
 

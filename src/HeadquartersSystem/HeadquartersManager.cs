@@ -1,10 +1,8 @@
-using GSMiniJSON;
 using SaveSystem;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
 using ApplangaSDK.Unity;
-using Util.Json;
 
 namespace HeadquartersSystem
 {

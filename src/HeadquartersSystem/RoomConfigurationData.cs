@@ -1,4 +1,3 @@
-using GSMiniJSON;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

@@ -2,7 +2,6 @@ using ApplangaSDK.Unity;
 using DG.Tweening;
 using System.Collections;
 using System.Text.RegularExpressions;
-using RandomCaseGeneration.IDRCGData;
 using UnityEngine;
 using UnityEngine.UI;
 

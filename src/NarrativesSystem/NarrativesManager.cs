@@ -3,7 +3,6 @@ using System.Linq;
 using System.Collections.Generic;
 using System.Collections;
 using DG.Tweening;
-using ELI2;
 using Fabric.Crashlytics;
 using UnityEngine;
 using UnityEngine.Events;
@@ -11,7 +10,6 @@ using UnityEngine.Networking;
 using UnityEngine.SceneManagement;
 using SceneManagement;
 using Newtonsoft.Json;
-using UnityEngine.Assertions;
 
 namespace NarrativesSystem
 {

@@ -1,5 +1,4 @@
 using DG.Tweening;
-using ELI2;
 using UnityEngine;
 
 namespace NarrativesSystem

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using ApplangaSDK.Unity;
-using StringExpansion;
 
 namespace PushNotifications
 {

@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using MGInteractivePuzzle;
-using MGScan;
 using NarrativesSystem;
 using RandomCaseGeneration;
 using UnityEngine;

@@ -2,15 +2,14 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using AssetBundles;
-using MGHiddenObject;
-using MGMatch;
-using MGReveal;
-using MGScan;
+using static MGHiddenObject;
+using static MGMatch;
+using static MGReveal;
+using static MGScan;
 using RandomCaseGeneration;
 using UnityEngine;
-using RCGMinigame;
 using Variation = RandomCaseGeneration.RCGDatabase.Variation;
-using MGInteractivePuzzle;
+using static MGInteractivePuzzle;
 
 namespace RandomCaseGeneration
 {

@@ -1,5 +1,4 @@
 using System;
-using GameSparks.Api.Messages;
 using SaveSystem;
 using SceneManagement;
 using TimeManagement;

@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;
-using UnityEngine.Jobs;
-using UnityEngine.Assertions;
 
 namespace SaveSystem
 {

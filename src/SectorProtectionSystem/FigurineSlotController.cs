@@ -7,7 +7,7 @@ using ParticleVFX;
 using PushNotifications;
 using SceneManagement;
 using StaffSystem;
-using StaffSystem.StaffMemberDatabase;
+using static StaffSystem.StaffMemberDatabase;
 using TimeManagement;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;

@@ -1,8 +1,7 @@
 using ApplangaSDK.Unity;
 using ParticleVFX;
 using StaffSystem;
-using StaffSystem.StaffMemberDatabase;
-using ParticleVFX.VFX;
+using static StaffSystem.StaffMemberDatabase;
 using SceneManagement;
 using System;
 using System.Collections;
