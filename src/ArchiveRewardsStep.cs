@@ -3,6 +3,8 @@ using System.Collections;
 using ArchiveSystem;
 using DG.Tweening;
 using LeaderboardSystem;
+using SceneManagement;
+using static ParticleVFX.VFX;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,11 +1,12 @@
 using SceneManagement;
 
 /// <summary>
-/// Implemented by briefing windows so the model can start the case.
+/// Implemented by windows with staff slots, so a slot can open the staff tray and hand back a card.
 /// </summary>
 public interface IBriefingWindowHandler
 {
-	void LoadCase();
+	void ShowTray();
+	void SelectStaffMember(StaffSystem.StaffCardController card);
 }
 
 public class BriefingWindowSceneModel : BaseWindowSceneModel

@@ -148,7 +148,7 @@ public class CaseTallyHandler : MonoBehaviour, ITallyWindowHandler {
 		Singleton<PlayerProfile>.Instance.ModifyCurrency(ECurrencyTypes.eSoftCurrency, _cashStep.EndValue, false, EGoldSources.eNone, ECashSources.ePartnerReward, ECashProductPurchasable.eNone, EGoldProductPurchasable.eNone);
 
 		Singleton<CaseBoardProgressionManager>.Instance.CompleteCase(Singleton<CaseBoardNodesHandler>.Instance.caseCode);
-		Singleton<HeadquartersSystem.HeadquartersManager>.Instance.OnNewCrimeSolved();
+		Singleton<HeadquartersSystem.HeadquartersManager>.Instance.OnNewCrimeSolved(false);
 
 		// Release the staffs used on the case
 		List<string> timedTaskKeys = new List<string>();

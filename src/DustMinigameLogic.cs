@@ -100,8 +100,8 @@ public class DustMinigameLogic
         _particleSystem  = trailPS;
         _onClueRevealed  = onClueRevealed;
 
-        _minBrushSize = Singleton<GlobalConfigManager>.Instance.Minigame.RevealMinAOE;
-        _maxBrushSize = Singleton<GlobalConfigManager>.Instance.Minigame.RevealMaxAOE;
+        _minBrushSize = (float)Singleton<GlobalConfigManager>.Instance.Minigame.RevealMinAOE;
+        _maxBrushSize = (float)Singleton<GlobalConfigManager>.Instance.Minigame.RevealMaxAOE;
         _maxBrushSpeed = Singleton<GlobalConfigManager>.Instance.Minigame.RevealMaxBrushSpeed;
 
         _brushTexture     = brushTexture;

@@ -210,7 +210,7 @@ public class FTUETrigger : MonoBehaviour, ITriggerInfo
             if (stopMinigameTime)
                 Singleton<MGController>.Instance.RequestResumeGame();
 
-            if (funnelStepOnFinish != EFTUEFunnelStep.None)
+            if (funnelStepOnFinish != EFTUEFunnelStep.eNone)
                 AnalyticsManager.Instance.FTUEFunnelEvent(funnelStepOnFinish);
         }
     }

@@ -339,7 +339,7 @@ public class HUDManager : Singleton<HUDManager>
         var model = new BaseWindowSceneModel();
         model.sceneIndex = SceneManagement.SceneIndexEnum.PauseScreen;
         _pauseModel = model;
-        SceneManagement.SceneTransitionManager.Instance.AddScene(model.sceneIndex, model, _isAdditive: true);
+        SceneManagement.SceneTransitionManager.Instance.AddScene(model.sceneIndex, model, onTopOfCurrent: true);
     }
 
     public void ForcePauseScreenClose()

@@ -13,6 +13,7 @@ using ParticleVFX;
 using ArchiveSystem;
 using ApplangaSDK.Unity;
 using static MinigameSceneModel;
+using static ParticleVFX.VFX;
 
 
 /// <summary>
@@ -70,7 +71,7 @@ public class MGBriefingWindowHandler : Singleton<MGBriefingWindowHandler>, ICase
     private int m_BaseCaseEnergy = 75;
     private int m_StaffAmountRequirement = 2;
 
-    private MinigameSceneModel.VALLARIAMinigameConfig m_MinigameConfig = null;
+    private MinigameSceneModel.RCGMinigameConfig m_MinigameConfig = null;
 
     [Header("VFX")]
     [SerializeField]
@@ -121,7 +122,7 @@ public class MGBriefingWindowHandler : Singleton<MGBriefingWindowHandler>, ICase
         m_WindowTitleID = (string)args[3];
         m_WindowDescriptionID = (string)args[4];
         if (args.Length >= 6)
-            m_MinigameConfig = (MinigameSceneModel.VALLARIAMinigameConfig)args[5];
+            m_MinigameConfig = (MinigameSceneModel.RCGMinigameConfig)args[5];
 
         m_StaffAmountRequirement = m_Node.Requirements.StaffAmountRequirement;
         m_BaseCaseEnergy = m_Node.Requirements.EnergyRequirement;
@@ -268,7 +269,7 @@ public class MGBriefingWindowHandler : Singleton<MGBriefingWindowHandler>, ICase
         {
             if (m_Node.TriggerFromDistrictMap)
             {
-                model = new MinigameSceneModel(VALLARIACaseDetailName.GetFormattedName("{0:X}", m_Node.FullNodeID),
+                model = new MinigameSceneModel(RCGCaseDetailName.GetFormattedName("{0:X}", m_Node.FullNodeID),
                     SceneTransitionManager.Instance.CurrentSceneController.GetSceneModel(), 0f, 1f,
                     m_Node.FullNodeID, m_EndNarrativeID, null, false, 0, m_MinigameConfig, minigameFunnelStep, EFTUEFunnelStep.eNone, null, true);
                 model.IsArchive = false;

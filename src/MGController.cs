@@ -42,18 +42,18 @@ public class MGController : Singleton<MGController> {
         {
             sceneIndex = SceneManagement.SceneIndexEnum.TaskTallyScreen,
             TallyModel = tallyModel,
-            TallyType = isArchived ? TallyManager.TallyType.Archive : TallyManager.TallyType.Standard
+            TallyType = isArchived ? TallyManager.TallyType.Archive : TallyManager.TallyType.Task
         };
 
 
-        Singleton<SceneManagement.SceneTransitionManager>.Instance.AddScene(tallyModel2.sceneIndex, tallyModel2, startOnFadeOut: true, queue: false, spinner: false);
+        Singleton<SceneManagement.SceneTransitionManager>.Instance.AddScene(tallyModel2.sceneIndex, tallyModel2, shouldAnimateIn: true, shouldTransitionInstantly: false, onTopOfCurrent: false);
 
         _canPlay = true;
 
         foreach (MinigameBlock block in _minigameBlocks)
         {
             block.Initialize();
-            block.DisableMinigame(instant: false);
+            block.DisableMinigame(animation: false);
         }
 
         // Starts at the current index, which is 0 unless it was changed before; the list must not
@@ -194,7 +194,7 @@ public class MGController : Singleton<MGController> {
         {
             foreach (MinigameBlock block in _minigameBlocks)
             {
-                block.DisableMinigame(instant: false);
+                block.DisableMinigame(animation: false);
             }
         }
         Singleton<HUDManager>.Instance.OnGameFinished();

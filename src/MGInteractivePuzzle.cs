@@ -663,6 +663,60 @@ public class MGInteractivePuzzle : InputSystem.ZoomInputListener
     }
     #endregion
 
+    #region Hints
+
+    private const float _hintRotationTime = 0.5f;
+
+    /// <summary>
+    /// Turns the object to the point's hint rotation: HintVerticalRotation on the vertical axis and
+    /// HintHorizontalRotation on the horizontal one. lookAtPos is the point's world position once
+    /// turned. Unless instant, the turn is tweened and input waits for it.
+    /// </summary>
+    public void RotateTowardsObject(PuzzleInteractivePoint point, out Vector3 lookAtPos, bool instant)
+    {
+        if (_rotateSequence != null)
+        {
+            _rotateSequence.Kill();
+        }
+
+        Quaternion fromVertical = _verticalAxis.localRotation;
+        Quaternion fromHorizontal = _horizontalAxis.localRotation;
+
+        _currentRotationX = point.HintVerticalRotation;
+        _currentRotationY = point.HintHorizontalRotation;
+        _verticalAxis.localRotation = Quaternion.Euler(_currentRotationX, 0f, 0f);
+        _horizontalAxis.localRotation = Quaternion.Euler(0f, _currentRotationY, 0f);
+        lookAtPos = point.transform.position;
+
+        if (!instant)
+        {
+            _verticalAxis.localRotation = fromVertical;
+            _horizontalAxis.localRotation = fromHorizontal;
+            _rotateSequence = DOTween.Sequence();
+            _rotateSequence.Join(_verticalAxis.DOLocalRotate(new Vector3(_currentRotationX, 0f, 0f), _hintRotationTime));
+            _rotateSequence.Join(_horizontalAxis.DOLocalRotate(new Vector3(0f, _currentRotationY, 0f), _hintRotationTime));
+        }
+    }
+
+    /// <summary>
+    /// Turns the object towards a random point that can be played now. False, with a zero position,
+    /// when there is none.
+    /// </summary>
+    public bool GetHintPos(out Vector3 pos)
+    {
+        var validPoints = GetValidPoints();
+        if (isGameFinished || validPoints.Count == 0)
+        {
+            pos = Vector3.zero;
+            return false;
+        }
+
+        RotateTowardsObject(validPoints[Random.Range(0, validPoints.Count)], out pos, false);
+        return true;
+    }
+
+    #endregion
+
     #region Zoom
 
     protected override void onZoom(float diff, Vector2 touchapos, Vector2 touchbpos)

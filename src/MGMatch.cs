@@ -293,7 +293,7 @@ public class MGMatch : Singleton<MGMatch>
   {
     _inReconstructPhase = false;
     GetComponentInChildren<ClueReconstructed>().enabled = false;
-    _cluesContainer.DOAnchorPosX(-_containerFinalPosition, Singleton<GlobalConfigManager>.Instance.Minigame.MatchTransitionTime);
+    _cluesContainer.DOAnchorPosX(-_containerFinalPosition, (float)Singleton<GlobalConfigManager>.Instance.Minigame.MatchTransitionTime);
     _finishedReconstruction = true;
     _databaseScroll.GetComponent<ScrollRect>().enabled = _finishedReconstruction;
     

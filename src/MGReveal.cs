@@ -283,15 +283,15 @@ public class MGReveal : InputListener
         var originalTextureAssetBundle = AssetBundleManager.LoadAssetAsync(
                 revealConfig.OriginalImagePath,
                 typeof(Texture2D),
-                hasDependency: true);
+                loadInmediately: true);
         var revealTextureAssetBundle = AssetBundleManager.LoadAssetAsync(
             revealConfig.RevealImagePath,
             typeof(Texture2D),
-            hasDependency: true);
+            loadInmediately: true);
         var colorTextureAssetBundle = AssetBundleManager.LoadAssetAsync(
             revealConfig.ColorImagePath,
             typeof(Texture2D),
-            hasDependency: true);
+            loadInmediately: true);
         var ops = new[] { originalTextureAssetBundle, revealTextureAssetBundle, colorTextureAssetBundle };
         
         while (ops.Any(x => !x.IsDone()))

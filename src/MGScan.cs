@@ -49,7 +49,7 @@ public class MGScan : InputSystem.InputListener
             };
             // Same de-duplication as the registration, so one bundle is never loaded twice.
             foreach (string bundle in bundles.Distinct())
-                _assetBundleOperations.Add(AssetBundles.AssetBundleManager.LoadAllAssets<UnityEngine.Object>(bundle));
+                _assetBundleOperations.Add(AssetBundles.AssetBundleManager.LoadAllAssets<UnityEngine.Object>(bundle, false));
 
             yield return base.LoadAssets();
         }
@@ -152,7 +152,7 @@ public class MGScan : InputSystem.InputListener
                 ftueHelpers[i].SetActive(false);            
         }
 
-        ScanDetectionThreshHoldRadius = Singleton<GlobalConfigManager>.Instance.Minigame.ScanLensThresholdDetectionRadius;
+        ScanDetectionThreshHoldRadius = (float)Singleton<GlobalConfigManager>.Instance.Minigame.ScanLensThresholdDetectionRadius;
         // The anchor is parented to LensCenter without keeping world position, so the offset is
         // applied in the lens's local space.
         AnchorRT = new GameObject("LenseAnchor", typeof(RectTransform)).GetComponent<RectTransform>();
@@ -300,7 +300,7 @@ public class MGScan : InputSystem.InputListener
         {
             if (button.buttonType == activeToolButtonType)
             {
-                button.DisableButton(!mustEnable);
+                button.DisableButton(!mustEnable, false);
                 break;
             }
         }
@@ -382,7 +382,7 @@ public class MGScan : InputSystem.InputListener
         element.SetClueFeedback(pools);
         // Every scan is reported as a right action with isClue true, false leads included; the
         // false-lead penalty is shown only by the feedback prefab.
-        Singleton<HUDManager>.Instance.OnRightAction(RectTransformUtility.WorldToScreenPoint(GameCamera, pools.GetProperScorePivot().position), isClue: true);
+        Singleton<HUDManager>.Instance.OnRightAction(RectTransformUtility.WorldToScreenPoint(GameCamera, pools.GetProperScorePivot().position));
 
         CheckForFTUEProgress();
 

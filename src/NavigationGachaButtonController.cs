@@ -78,6 +78,6 @@ public class NavigationGachaButtonController : MonoBehaviour
         // Abrir la escena
         BaseWindowSceneModel model = new BaseWindowSceneModel();
         model.sceneIndex = SceneManagement.SceneIndexEnum.GachaScreen;
-        SceneTransitionManager.Instance.AddScene(SceneIndexEnum.GachaScreen, model, _isAdditive: true);
+        SceneTransitionManager.Instance.AddScene(SceneIndexEnum.GachaScreen, model, onTopOfCurrent: true);
     }
 }

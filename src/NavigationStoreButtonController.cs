@@ -28,6 +28,6 @@ public class NavigationStoreButtonController : MonoBehaviour
         // A null defaultTab leaves the store scene to choose its starting tab.
         model.defaultTab = null;
         model.sceneIndex = SceneManagement.SceneIndexEnum.StoreScreen;
-        SceneTransitionManager.Instance.AddScene(SceneIndexEnum.StoreScreen, model, _isAdditive: true);
+        SceneTransitionManager.Instance.AddScene(SceneIndexEnum.StoreScreen, model, onTopOfCurrent: true);
     }
 }

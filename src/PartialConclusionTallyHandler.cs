@@ -46,7 +46,7 @@ public class PartialConclusionTallyHandler : MonoBehaviour, ITallyWindowHandler
         
         // Shows the case as going from TotalMinigames - 1 to TotalMinigames solved, out of
         // TotalMinigames.
-        _caseInfoStep.SetUpCaseInfoValues(Singleton<CaseBoardNodesHandler>.Instance.caseNameKey, Singleton<CaseBoardNodesHandler>.Instance.TotalMinigames - 1, Singleton<CaseBoardNodesHandler>.Instance.TotalMinigames,Singleton<CaseBoardNodesHandler>.Instance.TotalMinigames);
+        _caseInfoStep.SetUpCaseInfoValues(Singleton<CaseBoardNodesHandler>.Instance.caseNameKey, Singleton<CaseBoardNodesHandler>.Instance.TotalMinigames - 1, Singleton<CaseBoardNodesHandler>.Instance.TotalMinigames,Singleton<CaseBoardNodesHandler>.Instance.TotalMinigames, new string[0]);
         
         DistrictData currentDistrict = Singleton<PlayerProfile>.Instance.GetCurrentDistrictData();
         

@@ -25,7 +25,7 @@ public class PartnerCaseControllerLogic : CaseControllerLogic
         var currentAssginedCases = new Dictionary<string, GameCase>(Singleton<AssignmentCaseManager>.Instance.CurrentAssignedCases);
         foreach (var item in currentAssginedCases)
         {
-            if (item.Value.CaseMapType == GameCase.MapCaseType.PartnerCase)
+            if (item.Value.CaseMapType == GameCase.CaseType.Partner)
             {
                 foreach (var subSector in currentSubsectors)
                 {

@@ -46,7 +46,7 @@ public class RCGCaseTallyHandler : MonoBehaviour, ITallyWindowHandler
             TallySteps[i] = _tallySteps[i].GetComponent<ITallyStep>();
         }
         
-        _caseInfoStep.SetUpCaseInfoValues(Singleton<CaseBoardNodesHandler>.Instance.caseNameKey, Singleton<CaseBoardNodesHandler>.Instance.TotalMinigames - 1, Singleton<CaseBoardNodesHandler>.Instance.TotalMinigames,Singleton<CaseBoardNodesHandler>.Instance.TotalMinigames);
+        _caseInfoStep.SetUpCaseInfoValues(Singleton<CaseBoardNodesHandler>.Instance.caseNameKey, Singleton<CaseBoardNodesHandler>.Instance.TotalMinigames - 1, Singleton<CaseBoardNodesHandler>.Instance.TotalMinigames,Singleton<CaseBoardNodesHandler>.Instance.TotalMinigames, new string[0]);
         
         // Index 0 is cash and index 1 is safety points; StepsCoroutine reads EndValues in that
         // order.

@@ -61,7 +61,7 @@ public class ScanHUDManager : Singleton<ScanHUDManager>
 		{
 			// Once all clues are found, the highlight shows only while the camera tool is
 			// selected.
-			bool highlightState = (toolSelected == MGScan.ScanTool.Camera) ? true : false;
+			bool highlightState = (toolSelected == MGScan.ScanTool.Photo) ? true : false;
 			_cameraBtnHighlight.SetActive(highlightState);
 		}
 	}

@@ -43,7 +43,7 @@ public class ScanMinigameLogic
         _coreMgScan = core;
         _focusedImageInitialPos = _coreMgScan.ScannedImage.transform.position;
 
-        _smoothAdjustTime = Singleton<GlobalConfigManager>.Instance.Minigame.ScanLensSmoothAdjustTime;
+        _smoothAdjustTime = (float)Singleton<GlobalConfigManager>.Instance.Minigame.ScanLensSmoothAdjustTime;
 
         if (Singleton<FTUEManager>.Instance.FtueStep == Constants.FTUE_ScanStep)
         {
@@ -182,7 +182,7 @@ public class ScanMinigameLogic
 
             _coreMgScan.ScannedImage.material.DOKill();
 
-            _coreMgScan.ScannedImage.material.DOFloat(1.0f - _currentScanProgress, "_BlendAmount", Singleton<GlobalConfigManager>.Instance.Minigame.ScanSpeedToComplete);
+            _coreMgScan.ScannedImage.material.DOFloat(1.0f - _currentScanProgress, "_BlendAmount", (float)Singleton<GlobalConfigManager>.Instance.Minigame.ScanSpeedToComplete);
 
             _canStartDelayBeforeScan = true;
 
@@ -238,9 +238,9 @@ public class ScanMinigameLogic
 
                     // Progress grows by frame time times the configured speed and is clamped to
                     // 0..1. At speed 0.5, a scan takes about 2 seconds of holding still.
-                    _currentScanProgress = Mathf.Clamp(_currentScanProgress + Time.deltaTime * Singleton<GlobalConfigManager>.Instance.Minigame.ScanSpeedToComplete, 0.0f, 1.0f);
+                    _currentScanProgress = Mathf.Clamp(_currentScanProgress + Time.deltaTime * (float)Singleton<GlobalConfigManager>.Instance.Minigame.ScanSpeedToComplete, 0.0f, 1.0f);
 
-                    if (element.State != MGScan.ScanElementState.Scanned)
+                    if (element.State != MGScan.ScanElementState.Found)
                     {
                         _coreMgScan.ScanBorder.fillAmount = _currentScanProgress;
 
@@ -271,9 +271,9 @@ public class ScanMinigameLogic
                     _coreMgScan.ActiveScanHelper(false);
                 }
 
-                // The state is set to Found after OnElementScanned runs. Elements already Scanned
+                // The state is set to Found after OnElementScanned runs. Elements already Found
                 // never trigger it again, so one element scores only once.
-                if (_currentScanProgress >= 1.0f && element.State != MGScan.ScanElementState.Scanned)
+                if (_currentScanProgress >= 1.0f && element.State != MGScan.ScanElementState.Found)
                 {
                     _coreMgScan.OnElementScanned(element);
                     element.State = MGScan.ScanElementState.Found;
@@ -300,7 +300,7 @@ public class ScanMinigameLogic
 
             _coreMgScan.ScannedImage.material.DOKill();
 
-            _coreMgScan.ScannedImage.material.DOFloat(1.0f - _currentScanProgress, "_BlendAmount", Singleton<GlobalConfigManager>.Instance.Minigame.ScanSpeedToComplete);
+            _coreMgScan.ScannedImage.material.DOFloat(1.0f - _currentScanProgress, "_BlendAmount", (float)Singleton<GlobalConfigManager>.Instance.Minigame.ScanSpeedToComplete);
 
             _coreMgScan.ScanBorder.fillAmount = _currentScanProgress;
 
@@ -314,10 +314,10 @@ public class ScanMinigameLogic
         {
             Vector3 lensPos = RectTransformUtility.WorldToScreenPoint(_coreMgScan.GameCamera, _coreMgScan.LensCenter.transform.position);
 
-            // The clue feedback waits until the element is marked Scanned and the lens has moved
+            // The clue feedback waits until the element is marked Found and the lens has moved
             // away from it. Note that a screen position is compared with an anchored position
             // here.
-            if(LatestScannedElement.State == MGScan.ScanElementState.Scanned && Vector2.Distance(lensPos, LatestScannedElement.TransformObject.anchoredPosition) > _detectionRadius)
+            if(LatestScannedElement.State == MGScan.ScanElementState.Found && Vector2.Distance(lensPos, LatestScannedElement.TransformObject.anchoredPosition) > _detectionRadius)
             {
                 LatestScannedElement.GetClueFeedback().Display();
                 LatestScannedElement = null;
@@ -333,7 +333,7 @@ public class ScanMinigameLogic
     {
         _inDelayBeforeScan = true;
 
-        yield return new WaitForSeconds(Singleton<GlobalConfigManager>.Instance.Minigame.ScanTimeToStart);
+        yield return new WaitForSeconds((float)Singleton<GlobalConfigManager>.Instance.Minigame.ScanTimeToStart);
 
         _inDelayBeforeScan = false;
     }

@@ -130,7 +130,7 @@ public class ScreenFadeController : Singleton<ScreenFadeController>
         return _loadingImage.activeSelf;
     }
 
-    public void ShowErrorPopup(string msg, System.Action onClose, string okButtonText = null, string closeButtonText = null)
+    public void ShowErrorPopup(string msg, System.Action onClose = null, string okButtonText = null, string closeButtonText = null)
     {
         _popupScreen.Show(msg, onClose);
 

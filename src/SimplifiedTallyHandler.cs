@@ -131,7 +131,7 @@ public class SimplifiedTallyHandler : MonoBehaviour, ITallyWindowHandler
 
     public void CloseTally()
     {
-        if (caseNode != null && caseNode.funnelStep != EFTUEFunnelStep.None)
+        if (caseNode != null && caseNode.funnelStep != EFTUEFunnelStep.eNone)
         {
             // Reports the funnel step that comes after the node's own step.
             Singleton<AnalyticsManager>.Instance.FTUEFunnelEvent(caseNode.funnelStep+1);

@@ -111,11 +111,11 @@ public class SkipAutopsySceneController : NarrativeSceneController
                 FTUEManager.Instance.StepFtue();
             }
 
-            if(mmgModel.MinigameEndFunnelStep != EFTUEFunnelStep.none)
+            if(mmgModel.MinigameEndFunnelStep != EFTUEFunnelStep.eNone)
             {
                 AnalyticsManager.Instance.FTUEFunnelEvent(mmgModel.MinigameEndFunnelStep);
             }
-            else if(mmgModel.MinigameFunnelStep != EFTUEFunnelStep.none)
+            else if(mmgModel.MinigameFunnelStep != EFTUEFunnelStep.eNone)
             {
                 // With no end funnel step, reports the step after the minigame's own funnel step.
                 AnalyticsManager.Instance.FTUEFunnelEvent(mmgModel.MinigameFunnelStep + 1 );

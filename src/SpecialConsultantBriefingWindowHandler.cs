@@ -74,7 +74,7 @@ public class SpecialConsultantBriefingWindowHandler : ConsultantBriefingWindowHa
             var narrativeConfig = NarrativesManager.Instance.GetNarrativeConfig(_coreData.PreCaseboardNarrativeId, this).Clone();
             narrativeConfig.OnComplete += OnFinishIntroNarrative;
 
-            NarrativesManager.Instance.StartNarrative(narrativeConfig, manageTime: true);
+            NarrativesManager.Instance.StartNarrative(narrativeConfig, -1f, true);
         }
     }
 

@@ -6,6 +6,7 @@ using SectorProtectionSystem;
 using NarrativesSystem;
 using CasesSystem;
 using TimeManagement;
+using static CasesSystem.GameCase;
 using StaffSystem;
 
 /// <summary>

@@ -119,7 +119,7 @@ public class SubSectorPresenter : MonoBehaviour
             _state = SubSectorState.Assigned;
         }
         // The sub-sector's look also depends on whether the parent sector is still Available.
-        meshPresenter.UpdateState(_state, _parentSectorPresenter.State == SectorPresenter.SectorState.Available);
+        meshPresenter.UpdateState(_state, _parentSectorPresenter.State == SectorPresenter.SectorState.Available, true);
     }
 
     public void AssignCase(IConsultantInfo consultant, bool preCreateCase = false)
@@ -144,7 +144,7 @@ public class SubSectorPresenter : MonoBehaviour
         {
             _state = SubSectorState.Assigned;
         }
-        meshPresenter.UpdateState(_state, _parentSectorPresenter.State == SectorPresenter.SectorState.Available);
+        meshPresenter.UpdateState(_state, _parentSectorPresenter.State == SectorPresenter.SectorState.Available, true);
     }
 
     private void UpdateInternalData(GameCase newCase, bool preCreateCase)

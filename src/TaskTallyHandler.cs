@@ -97,7 +97,7 @@ public class TaskTallyHandler : MonoBehaviour, ITallyWindowHandler
         // starts from the old values.
         _fakeStatusBar.Init(repLevel, districtLevel, (int)Singleton<PlayerProfile>.Instance.SoftC, Singleton<PlayerProfile>.Instance.HardC, BalanceFunctionDefinitions.NormalizedReputation(repLevel, Singleton<PlayerProfile>.Instance.Reputation), Mathf.InverseLerp(minSafetyRpForCurrentDistrict, maxSafetyRpForCurrentDistrict, Singleton<PlayerProfile>.Instance.GetCurrentDistrictData().SafetyPoints));
         // The boosted value is truncated toward zero, so 499.9 adds 499.
-        Singleton<PlayerProfile>.Instance.AddReputation((int)earnedRepWithBoosts);
+        Singleton<PlayerProfile>.Instance.AddReputation((int)earnedRepWithBoosts, false);
 
         // Stays 0 for archive tasks; it is only passed to the case info as the new completed
         // count.

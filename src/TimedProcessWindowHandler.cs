@@ -438,7 +438,7 @@ public class TimedProcessWindowHandler : Singleton<TimedProcessWindowHandler>, I
                 // Only CNAssignment nodes carry a tutorial funnel step. Other timegate cases skip
                 // the analytics event.
                 CNAssignment cnAssignment = _model.TimegateCase as CNAssignment;
-                if (cnAssignment != null && cnAssignment.funnelStep != EFTUEFunnelStep.eStepNone)
+                if (cnAssignment != null && cnAssignment.funnelStep != EFTUEFunnelStep.eNone)
                 {
                     Singleton<AnalyticsManager>.Instance.FTUEFunnelEvent(cnAssignment.funnelStep);
                 }
@@ -566,7 +566,7 @@ public class TimedProcessWindowHandler : Singleton<TimedProcessWindowHandler>, I
             model.onClose = null;
             model.onConfirm = ConfirmCallback;
             model.sceneIndex = SceneIndexEnum.HardCurrencyConfirmPopUp;
-            SceneTransitionManager.Instance.AddScene(model.sceneIndex, (SceneModel)model, unloadCurrent: false, animateTransition: false);
+            SceneTransitionManager.Instance.AddScene(model.sceneIndex, (SceneModel)model, shouldAnimateIn: false, onTopOfCurrent: true);
         }
     }
 
@@ -591,7 +591,7 @@ public class TimedProcessWindowHandler : Singleton<TimedProcessWindowHandler>, I
             assignmentCost = 0;
         }
 
-        Singleton<PlayerProfile>.Instance.ModifyCurrency(ECurrencyTypes.eHardCurrency, -assignmentCost, isRefund: false,
+        Singleton<PlayerProfile>.Instance.ModifyCurrency(ECurrencyTypes.eHardCurrency, -assignmentCost, skipBackend: false,
                                                    EGoldSources.eNone, ECashSources.eNone,
                                                    ECashProductPurchasable.eNone, EGoldProductPurchasable.eRushAssignmentCase);
 
@@ -789,7 +789,7 @@ public class TimedProcessWindowHandler : Singleton<TimedProcessWindowHandler>, I
                     tallySceneModel.TallyModel = model;
                     tallySceneModel.TallyType = TallyManager.TallyType.Assignment;
 
-                    SceneTransitionManager.Instance.AddScene(SceneIndexEnum.TaskTallyScreen, tallySceneModel, unloadCurrent: false, animateTransition: false);
+                    SceneTransitionManager.Instance.AddScene(SceneIndexEnum.TaskTallyScreen, tallySceneModel, shouldAnimateIn: false, onTopOfCurrent: true);
                     Singleton<SaveDataManager>.Instance.Flush();
                 }
                 else
@@ -805,7 +805,7 @@ public class TimedProcessWindowHandler : Singleton<TimedProcessWindowHandler>, I
                     tallySceneModel.sceneIndex = SceneIndexEnum.TaskTallyScreen;
                     tallySceneModel.TallyModel = model;
                     tallySceneModel.TallyType = TallyManager.TallyType.Assignment;
-                    SceneTransitionManager.Instance.AddScene(SceneIndexEnum.TaskTallyScreen, tallySceneModel, unloadCurrent: false, animateTransition: false);
+                    SceneTransitionManager.Instance.AddScene(SceneIndexEnum.TaskTallyScreen, tallySceneModel, shouldAnimateIn: false, onTopOfCurrent: true);
                     Singleton<SaveDataManager>.Instance.Flush();
 
                     HideWindow();

@@ -33,6 +33,19 @@ namespace AnalyticsSystem
 			AnalyticsManager.Instance.GlobalParameterModified = false;
 		}
 
+		public AnalyticsEvent(string eventType, IDictionary<string, string> attributes, IDictionary<string, double> metrics) : this(eventType)
+		{
+			foreach (var item in attributes)
+			{
+				AddAttribute(item.Key, item.Value);
+			}
+
+			foreach (var item in metrics)
+			{
+				AddMetric(item.Key, item.Value);
+			}
+		}
+
 		public override string ToString()
 		{
 			var debugText = string.Empty;

@@ -22,7 +22,7 @@ namespace CasesSystem
         public static IEnumerator LoadCasesData()
         {
             string bundleToLoad = "scc-case-data";
-            AssetBundleLoadAllAssetsOperation op = AssetBundleManager.LoadAllAssets<Object>(bundleToLoad);
+            AssetBundleLoadAllAssetsOperation op = AssetBundleManager.LoadAllAssets<Object>(bundleToLoad, true);
 
             while (!op.IsDone())
             {

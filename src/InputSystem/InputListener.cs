@@ -14,7 +14,7 @@ namespace InputSystem
 			enableInput();
 		}
 
-		void Start()
+		protected virtual void Start()
 		{
 			enableInput();
 		}

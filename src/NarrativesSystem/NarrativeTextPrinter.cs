@@ -2,6 +2,7 @@ using ApplangaSDK.Unity;
 using DG.Tweening;
 using System.Collections;
 using System.Text.RegularExpressions;
+using static RandomCaseGeneration.IDRCGData;
 using UnityEngine;
 using UnityEngine.UI;
 

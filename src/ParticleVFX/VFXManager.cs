@@ -137,7 +137,7 @@ namespace ParticleVFX
 		public void ExecuteWorldUIParticleSystem(VFX.VFXId type, Vector3 worldOrigin)
 		{
 			// If has no type return
-			if(type == VFX.VFXId.NONE) return;
+			if(type == VFX.VFXId.Unassigned) return;
 			// If you try to execute a not available VFX, this won't let it do it
 			if(!_uiTargetsDict.ContainsKey(type)) return;
 
@@ -207,7 +207,7 @@ namespace ParticleVFX
 		public void ExecuteUIParticleSystem(VFX.VFXId type, RectTransform origin, RectTransform destination, float directionModifier = 1)
 		{
 			// If has no type return
-			if(type == VFX.VFXId.NONE) return;
+			if(type == VFX.VFXId.Unassigned) return;
 
 			_updateCameraPosition = true;
 			enabled = true;
@@ -219,7 +219,7 @@ namespace ParticleVFX
 		public void ExecuteUIParticleSystem(VFX.VFXId type, Vector3 origin, Vector3 destination, float directionModifier = 1)
 		{
 			// If has no type return
-			if(type == VFX.VFXId.NONE) return;
+			if(type == VFX.VFXId.Unassigned) return;
 
 			// Positions are given as fixed world values, so the camera is not re-copied each
 			// frame.

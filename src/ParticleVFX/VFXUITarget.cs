@@ -4,7 +4,7 @@ namespace ParticleVFX
 {
 	public class VFXUITarget : MonoBehaviour 
 	{
-		public VFX.VFXId VfxType = VFX.VFXId.NONE;
+		public VFX.VFXId VfxType = VFX.VFXId.Unassigned;
 
 		/// <summary>
 		/// Registration depends on the manager existing when the target is enabled; targets enabled

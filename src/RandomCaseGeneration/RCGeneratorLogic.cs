@@ -8,7 +8,7 @@ using static MGReveal;
 using static MGScan;
 using RandomCaseGeneration;
 using UnityEngine;
-using Variation = RandomCaseGeneration.RCGDatabase.Variation;
+using Variation = RandomCaseGeneration.Variation;
 using static MGInteractivePuzzle;
 
 namespace RandomCaseGeneration
@@ -63,7 +63,7 @@ namespace RandomCaseGeneration
 
       foreach (var bundleName in bundlesToLoad)
       {
-        ops.Add(AssetBundleManager.LoadAllAssets<Object>(bundleName));
+        ops.Add(AssetBundleManager.LoadAllAssets<Object>(bundleName, true));
       }
 
       while (ops.Any(x => !x.IsDone()))

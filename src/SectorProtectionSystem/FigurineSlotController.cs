@@ -135,7 +135,7 @@ namespace SectorProtectionSystem
             AssignStaff(card.Staff);
             if (_staffCard != null)
             {
-                card.ShowFeedback(StaffFeedbackState.Selected);
+                StaffTrayWindowHandler.Instance.SetStaffAsSelected(card, true);
             }
             if (!_uiHelper.WasCardDroped && _staffCard != null)
             {

@@ -2,6 +2,7 @@ using ApplangaSDK.Unity;
 using ParticleVFX;
 using StaffSystem;
 using static StaffSystem.StaffMemberDatabase;
+using static ParticleVFX.VFX;
 using SceneManagement;
 using System;
 using System.Collections;

@@ -1,0 +1,7 @@
+/// <summary>
+/// A minigame component that MinigameBlock initializes when its block starts.
+/// </summary>
+public interface MGInitializable
+{
+    void Initialize();
+}

@@ -1,0 +1,53 @@
+// Stand-in for the Unity engine: Debug logging (one line each to standard output) and StackTraceUtility.
+using System;
+
+namespace UnityEngine
+{
+    public enum LogType
+    {
+        Error = 0,
+        Assert = 1,
+        Warning = 2,
+        Log = 3,
+        Exception = 4
+    }
+
+    public static class Debug
+    {
+        static void Write(LogType type, object message)
+        {
+            string text = message == null ? "Null" : message.ToString();
+            Console.Out.WriteLine("[" + type + "] " + text.Replace("\r\n", " | ").Replace("\n", " | "));
+        }
+
+        public static void Log(object message) { Write(LogType.Log, message); }
+        public static void Log(object message, Object context) { Write(LogType.Log, message); }
+        public static void LogFormat(string format, params object[] args) { Write(LogType.Log, string.Format(format, args)); }
+        public static void LogWarning(object message) { Write(LogType.Warning, message); }
+        public static void LogWarning(object message, Object context) { Write(LogType.Warning, message); }
+        public static void LogWarningFormat(string format, params object[] args) { Write(LogType.Warning, string.Format(format, args)); }
+        public static void LogError(object message) { Write(LogType.Error, message); }
+        public static void LogError(object message, Object context) { Write(LogType.Error, message); }
+        public static void LogErrorFormat(string format, params object[] args) { Write(LogType.Error, string.Format(format, args)); }
+
+        public static void LogException(Exception exception) { LogException(exception, null); }
+        public static void LogException(Exception exception, Object context)
+        {
+            string where = string.Empty;
+            if (exception.StackTrace != null)
+            {
+                string first = exception.StackTrace.Split('\n')[0].Trim();
+                where = " (" + first + ")";
+            }
+            Write(LogType.Exception, exception.GetType().Name + ": " + exception.Message + where);
+        }
+
+        public static void Assert(bool condition) { if (!condition) Write(LogType.Assert, "Assertion failed"); }
+        public static void Assert(bool condition, object message) { if (!condition) Write(LogType.Assert, message); }
+    }
+
+    public static class StackTraceUtility
+    {
+        public static string ExtractStackTrace() { return Environment.StackTrace; }
+    }
+}

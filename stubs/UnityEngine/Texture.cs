@@ -1,0 +1,190 @@
+// Stand-in for the Unity engine: textures; Texture2D and RenderTexture keep real pixel arrays, nothing is drawn.
+using System;
+
+namespace UnityEngine
+{
+    public enum TextureFormat { Alpha8 = 1, ARGB4444 = 2, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, RGB565 = 7, BGRA32 = 14 }
+    public enum RenderTextureFormat { ARGB32 = 0, Depth = 1, ARGBHalf = 2, Default = 7 }
+    public enum TextureWrapMode { Repeat = 0, Clamp = 1, Mirror = 2, MirrorOnce = 3 }
+    public enum FilterMode { Point = 0, Bilinear = 1, Trilinear = 2 }
+
+    public class Texture : Object
+    {
+        protected int _width;
+        protected int _height;
+
+        protected Texture() { }
+
+        public virtual int width { get { return _width; } }
+        public virtual int height { get { return _height; } }
+        public TextureWrapMode wrapMode { get; set; }
+        public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
+
+        /// <summary>Shared pixel store (row by row from the bottom-left, as Unity's GetPixels).</summary>
+        internal Color[] _pixels = new Color[0];
+
+        internal int Index(int x, int y)
+        {
+            if (_width <= 0 || _height <= 0) return -1;
+            if (wrapMode == TextureWrapMode.Repeat)
+            {
+                x = ((x % _width) + _width) % _width;
+                y = ((y % _height) + _height) % _height;
+            }
+            else
+            {
+                x = Mathf.Clamp(x, 0, _width - 1);
+                y = Mathf.Clamp(y, 0, _height - 1);
+            }
+            return y * _width + x;
+        }
+
+        internal void Resize(int w, int h, Color fill)
+        {
+            _width = Math.Max(0, w);
+            _height = Math.Max(0, h);
+            _pixels = new Color[_width * _height];
+            for (int i = 0; i < _pixels.Length; i++) _pixels[i] = fill;
+        }
+    }
+
+    public class Texture2D : Texture
+    {
+        /// <summary>Blank placeholder (4x4 white), as Resources.Load hands out for art it has no file for.</summary>
+        internal Texture2D() { Resize(4, 4, Color.white); format = TextureFormat.RGBA32; }
+
+        public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
+
+        public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain)
+        {
+            format = textureFormat;
+            Resize(width, height, new Color(0f, 0f, 0f, 0f));
+        }
+
+        public TextureFormat format { get; private set; }
+
+        public Color GetPixel(int x, int y)
+        {
+            int i = Index(x, y);
+            return i < 0 ? Color.clear : _pixels[i];
+        }
+
+        public Color GetPixelBilinear(float u, float v)
+        {
+            if (_width <= 0 || _height <= 0) return Color.clear;
+            float fx = u * _width - 0.5f, fy = v * _height - 0.5f;
+            int x0 = Mathf.FloorToInt(fx), y0 = Mathf.FloorToInt(fy);
+            float tx = fx - x0, ty = fy - y0;
+            Color bottom = Color.LerpUnclamped(GetPixel(x0, y0), GetPixel(x0 + 1, y0), tx);
+            Color top = Color.LerpUnclamped(GetPixel(x0, y0 + 1), GetPixel(x0 + 1, y0 + 1), tx);
+            return Color.LerpUnclamped(bottom, top, ty);
+        }
+
+        /// <summary>A copy of every pixel, rows from the bottom.</summary>
+        public Color[] GetPixels() { return (Color[])_pixels.Clone(); }
+
+        public Color[] GetPixels(int miplevel) { return GetPixels(); }
+
+        /// <summary>A copy of the block; coordinates outside the texture read the nearest edge pixel.</summary>
+        public Color[] GetPixels(int x, int y, int blockWidth, int blockHeight)
+        {
+            Color[] block = new Color[Math.Max(0, blockWidth) * Math.Max(0, blockHeight)];
+            for (int j = 0; j < blockHeight; j++)
+                for (int i = 0; i < blockWidth; i++)
+                {
+                    int index = ClampedIndex(x + i, y + j);
+                    block[j * blockWidth + i] = index < 0 ? Color.clear : _pixels[index];
+                }
+            return block;
+        }
+
+        public void SetPixel(int x, int y, Color color)
+        {
+            int i = Index(x, y);
+            if (i >= 0) _pixels[i] = color;
+        }
+
+        public void SetPixels(Color[] colors) { SetPixels(0, 0, _width, _height, colors); }
+
+        public void SetPixels(Color[] colors, int miplevel) { SetPixels(colors); }
+
+        /// <summary>Writes the block; pixels falling outside the texture are dropped.</summary>
+        public void SetPixels(int x, int y, int blockWidth, int blockHeight, Color[] colors)
+        {
+            if (colors == null || colors.Length < blockWidth * blockHeight)
+                throw new ArgumentException("Array size must be at least width*height");
+            for (int j = 0; j < blockHeight; j++)
+                for (int i = 0; i < blockWidth; i++)
+                {
+                    int px = x + i, py = y + j;
+                    if (px < 0 || py < 0 || px >= _width || py >= _height) continue;
+                    _pixels[py * _width + px] = colors[j * blockWidth + i];
+                }
+        }
+
+        public void SetPixels(int x, int y, int blockWidth, int blockHeight, Color[] colors, int miplevel)
+        {
+            SetPixels(x, y, blockWidth, blockHeight, colors);
+        }
+
+        /// <summary>Uploads to the GPU in Unity; nothing to do here.</summary>
+        public void Apply() { }
+        public void Apply(bool updateMipmaps) { }
+        public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
+
+        /// <summary>Copies the rectangle from RenderTexture.active (if any) to (destX, destY).</summary>
+        public void ReadPixels(Rect source, int destX, int destY)
+        {
+            RenderTexture active = RenderTexture.active;
+            if (active == null) return;
+            int sx = (int)source.x, sy = (int)source.y, w = (int)source.width, h = (int)source.height;
+            for (int j = 0; j < h; j++)
+                for (int i = 0; i < w; i++)
+                {
+                    int fx = sx + i, fy = sy + j, tx = destX + i, ty = destY + j;
+                    if (fx < 0 || fy < 0 || fx >= active.width || fy >= active.height) continue;
+                    if (tx < 0 || ty < 0 || tx >= _width || ty >= _height) continue;
+                    _pixels[ty * _width + tx] = active._pixels[fy * active.width + fx];
+                }
+        }
+
+        public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps) { ReadPixels(source, destX, destY); }
+
+        int ClampedIndex(int x, int y)
+        {
+            if (_width <= 0 || _height <= 0) return -1;
+            return Mathf.Clamp(y, 0, _height - 1) * _width + Mathf.Clamp(x, 0, _width - 1);
+        }
+    }
+
+    /// <summary>A render target: holds pixels that GL.Clear, Graphics.Blit and Texture2D.ReadPixels work on.</summary>
+    public class RenderTexture : Texture
+    {
+        public static RenderTexture active { get; set; }
+
+        static RenderTexture() { EngineLoop.AfterReset += () => active = null; }
+
+        internal RenderTexture() : this(4, 4, 0) { }
+
+        public RenderTexture(int width, int height, int depth) : this(width, height, depth, RenderTextureFormat.Default) { }
+
+        public RenderTexture(int width, int height, int depth, RenderTextureFormat format)
+        {
+            this.depth = depth;
+            this.format = format;
+            Resize(width, height, new Color(0f, 0f, 0f, 0f));
+        }
+
+        public int depth { get; set; }
+        public RenderTextureFormat format { get; set; }
+
+        public bool Create() { return true; }
+        public void Release() { }
+        public bool IsCreated() { return true; }
+    }
+
+    public class Cubemap : Texture
+    {
+        internal Cubemap() { Resize(4, 4, Color.white); }
+    }
+}
