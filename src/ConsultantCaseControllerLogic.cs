@@ -167,8 +167,7 @@ public class ConsultantCaseControllerLogic : CaseControllerLogic
     }
 
     /// <summary>
-    /// ThemesNames may list several themes separated by commas, one of which is picked; an index
-    /// of -1 (or out of range) picks a random variation of the theme.
+    /// An index of -1 (or out of range) picks a random variation of the named theme.
     /// </summary>
     private MinigameSceneModel.IDRCGMinigameConfig GetThemeMinigame(DistrictInfo.SectorRCGThemeConfiguration themeConfig)
     {
@@ -177,12 +176,10 @@ public class ConsultantCaseControllerLogic : CaseControllerLogic
             return null;
         }
 
-        string[] themeNames = themeConfig.ThemesNames.Split(',');
-        string themeName = themeNames[Random.Range(0, themeNames.Length)].Trim();
-        RCGThemeConfig theme = RCGeneratorLogic.AllThemes.FirstOrDefault(t => t.name == themeName);
+        RCGThemeConfig theme = RCGeneratorLogic.AllThemes.FirstOrDefault(t => t.name == themeConfig.ThemesNames);
         if (theme == null || theme.variations == null || theme.variations.Length == 0)
         {
-            Debug.LogWarning("[ConsultantCaseControllerLogic] No variations for theme " + themeName);
+            Debug.LogWarning("[ConsultantCaseControllerLogic] No variations for theme " + themeConfig.ThemesNames);
             return null;
         }
 

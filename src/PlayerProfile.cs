@@ -166,6 +166,7 @@ public class PlayerProfile : Singleton<PlayerProfile>
             // Offline energy recovery needs a trusted current time, so it waits for TimeManager to
             // initialise.
             TimeManager.OnInitialized += RecoverEnergyByTime;
+            if (TimeManager.Instance.IsInitialized()) RecoverEnergyByTime();
         
             // The level is always re-derived from the reputation total, so a change to the balance
             // curve regrades existing players.

@@ -27,6 +27,7 @@ public class SplashSceneLoader : MonoBehaviour
 	IEnumerator Start() 
 	{
 		Application.targetFrameRate = 60;
+		Singleton<AnalyticsSystem.AnalyticsManager>.Instance.Initialize();
 		Singleton<SaveDataManager>.Instance.Load();
 		Singleton<SceneTransitionManager>.Instance.ShowLoadingCallback();
 

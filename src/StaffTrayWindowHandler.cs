@@ -48,9 +48,13 @@ public class StaffTrayWindowHandler : Singleton<StaffTrayWindowHandler>
 
     protected override void onAwake()
     {
-        // The first child holds the visible tray, so the singleton can stay in the scene hidden.
-        _root = transform.GetChild(0).gameObject;
-        _root.SetActive(false);
+        // The first child holds the visible tray, so the singleton can stay in the scene hidden. A
+        // tray made on demand has no child and only keeps the state.
+        if (transform.childCount > 0)
+        {
+            _root = transform.GetChild(0).gameObject;
+        }
+        SetRootActive(false);
 
         if (_statusPopUp != null)
         {
@@ -71,7 +75,7 @@ public class StaffTrayWindowHandler : Singleton<StaffTrayWindowHandler>
         SelectedSlot = null;
         LastEnergyRefillStaffSelected = null;
 
-        _root.SetActive(true);
+        SetRootActive(true);
         IsOpen = true;
 
         Refresh();
@@ -84,7 +88,7 @@ public class StaffTrayWindowHandler : Singleton<StaffTrayWindowHandler>
         SelectedSlot = null;
         LastEnergyRefillStaffSelected = null;
         IsOpen = false;
-        _root.SetActive(false);
+        SetRootActive(false);
     }
 
     /// <summary>
@@ -331,6 +335,14 @@ public class StaffTrayWindowHandler : Singleton<StaffTrayWindowHandler>
         }
 
         toOpen.Activate();
+    }
+
+    private void SetRootActive(bool active)
+    {
+        if (_root != null)
+        {
+            _root.SetActive(active);
+        }
     }
 
     private void ApplyTab()

@@ -21,8 +21,11 @@ public class StoreWindowHandler : Singleton<StoreWindowHandler>, IWindowHandler
     protected override void onAwake()
     {
         // The first child holds the visible content, so the window can be hidden while this object
-        // keeps running.
-        _root = transform.GetChild(0).gameObject;
+        // keeps running. A window made on demand has no child and shows nothing.
+        if (transform.childCount > 0)
+        {
+            _root = transform.GetChild(0).gameObject;
+        }
     }
 
     public void ShowWindow(params object[] args)
@@ -33,6 +36,7 @@ public class StoreWindowHandler : Singleton<StoreWindowHandler>, IWindowHandler
         ClearItems();
 
         GameSparksManager gameSparks = Singleton<GameSparksManager>.Instance;
+        Transform itemsParent = _itemsScroll != null ? _itemsScroll.content : transform;
         foreach (ListVirtualGoodsResponse._VirtualGood good in gameSparks.StoreAllInGameItemsSorted)
         {
             // The starter pack is sold only while its time-limited offer runs.
@@ -41,19 +45,19 @@ public class StoreWindowHandler : Singleton<StoreWindowHandler>, IWindowHandler
                 continue;
             }
 
-            GameObject itemObj = Instantiate(_storeItemPrefab, _itemsScroll.content, false);
+            GameObject itemObj = Instantiate(_storeItemPrefab, itemsParent, false);
             StoreItem item = itemObj.GetComponent<StoreItem>();
             item.Init(good, gameSparks.StoreIAPItemsTable.ContainsKey(good.ShortCode), purchaser);
             _items.Add(item);
         }
 
-        _root.SetActive(true);
+        SetRootActive(true);
         OpenTab(tab);
     }
 
     public void HideWindow()
     {
-        _root.SetActive(false);
+        SetRootActive(false);
         ClearItems();
     }
 
@@ -76,13 +80,49 @@ public class StoreWindowHandler : Singleton<StoreWindowHandler>, IWindowHandler
     }
 
     /// <summary>
-    /// A tab names a tag of the goods; the list scrolls to the first good that carries it. No tab,
-    /// or a tag no good carries, leaves the list at its start.
+    /// The list scrolls to the first good of the tab. No tab, or a tab with no goods, leaves the list
+    /// at its start.
     /// </summary>
     private void OpenTab(string tab)
     {
-        int index = string.IsNullOrEmpty(tab) ? -1 : _items.FindIndex(i => i.ItemInfo.Tags != null && i.ItemInfo.Tags.Contains(tab));
+        if (_itemsScroll == null)
+        {
+            return;
+        }
+
+        int index = string.IsNullOrEmpty(tab) ? -1 : _items.FindIndex(i => IsInTab(i.ItemInfo, tab));
         _itemsScroll.horizontalNormalizedPosition = index > 0 && _items.Count > 1 ? (float)index / (_items.Count - 1) : 0f;
+    }
+
+    /// <summary>
+    /// "sc" and "hc" are the currency bundles of cash and gold (a bundle's CurrencyCosts names the
+    /// currency it gives); any other tab is a tag of the goods, as "staff" is for StoreItem.
+    /// </summary>
+    private static bool IsInTab(ListVirtualGoodsResponse._VirtualGood good, string tab)
+    {
+        switch (tab)
+        {
+            case "sc":
+                return IsCurrencyBundleOf(good, ECurrencyTypes.eSoftCurrency);
+            case "hc":
+                return IsCurrencyBundleOf(good, ECurrencyTypes.eHardCurrency);
+            default:
+                return good.Tags != null && good.Tags.Contains(tab);
+        }
+    }
+
+    private static bool IsCurrencyBundleOf(ListVirtualGoodsResponse._VirtualGood good, ECurrencyTypes type)
+    {
+        return good.Type == "CURRENCY" && good.CurrencyCosts != null
+            && good.CurrencyCosts.BaseData.ContainsKey(GameSparksManager.s_currencyIDs[type]);
+    }
+
+    private void SetRootActive(bool active)
+    {
+        if (_root != null)
+        {
+            _root.SetActive(active);
+        }
     }
 
     private void ClearItems()

@@ -77,6 +77,7 @@ namespace ArchiveSystem
             Singleton<ArchiveManager>.Instance.JustCompletedCases.Clear();
             Singleton<SaveDataManager>.Instance.PartialSave(Singleton<ArchiveManager>.Instance,
                             nameof(ArchiveManager.JustCompletedCases));
+            OnSceneLoaded?.Invoke();
         }
 
         public void OnArchiveButtonUnlockFinished()

@@ -79,6 +79,9 @@ namespace UnityEngine
             protected override JsonObjectContract CreateObjectContract(Type objectType)
             {
                 JsonObjectContract c = base.CreateObjectContract(objectType);
+                // Like the engine, a class with only parameterized constructors is made without calling one.
+                if (c.DefaultCreator == null && !objectType.IsAbstract && !objectType.IsInterface)
+                    c.DefaultCreator = () => System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(objectType);
                 if (typeof(ISerializationCallbackReceiver).IsAssignableFrom(objectType))
                 {
                     c.OnSerializingCallbacks.Add((o, ctx) => ((ISerializationCallbackReceiver)o).OnBeforeSerialize());

@@ -99,7 +99,7 @@ namespace GameSparks.Api.Requests
     {
         public ListVirtualGoodsRequest() : base(".ListVirtualGoodsRequest") { }
 
-        public ListVirtualGoodsRequest SetTags(List<string> tags) { return Set("tags", tags == null ? null : new List<object>(tags)); }
+        public ListVirtualGoodsRequest SetTags(List<string> tags) { return Set("tags", tags); }
     }
 
     /// <summary>A custom event: the key picks the server's handler, the attributes are its input.</summary>
@@ -110,6 +110,6 @@ namespace GameSparks.Api.Requests
         public LogEventRequest SetEventKey(string eventKey) { return Set("eventKey", eventKey); }
         public LogEventRequest SetEventAttribute(string key, string value) { return Set(key, value); }
         public LogEventRequest SetEventAttribute(string key, long value) { return Set(key, value); }
-        public LogEventRequest SetEventAttribute(string key, List<string> value) { return Set(key, value == null ? null : new List<object>(value)); }
+        public LogEventRequest SetEventAttribute(string key, List<string> value) { return Set(key, value); }
     }
 }
