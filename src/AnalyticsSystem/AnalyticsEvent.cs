@@ -20,7 +20,7 @@ namespace AnalyticsSystem
             AddGlobalAttribute("gat_country", GameSparksManager.Instance.Country);
 			AddGlobalAttribute("gat_build_version", UnityEngine.Application.version);
 			AddGlobalAttribute("gat_device_id", UnityEngine.SystemInfo.deviceUniqueIdentifier);
-			// Goes through the string overload, so district index 0 is reported as "eNone".
+			// Goes through the string overload, which gives the int overload's ID ("D0" is "DIST_100").
 			AddGlobalAttribute("gat_district_id", AnalyticsIDs.GetDistrictID(districtdata.DistrictID));
 			AddGlobalMetric("gme_reputation_rank", Singleton<PlayerProfile>.Instance.ReputationLevel);
 			// Tier and rank are stored from zero and reported from one, so a stored 0 is sent as

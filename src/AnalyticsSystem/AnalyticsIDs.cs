@@ -16,8 +16,8 @@ namespace AnalyticsSystem
 		{
 			eNone = -1,
 			/// <summary>
-			/// Index 0 resolves to eNone, not FACI_100, because GetNames lists members by value and
-			/// eNone (-1) comes first.
+			/// Index 0 resolves to FACI_100: GetNames sorts by unsigned value, so eNone (-1) comes
+			/// last.
 			/// </summary>
 			FACI_100 = 0, //PoliceDepartment
 			FACI_101 = 1,
@@ -153,8 +153,8 @@ namespace AnalyticsSystem
 		public static string GetPoliceStationID(string districtID)
 		{
 			var districtIndex = DistrictPresenter.GetDistrictIndex(districtID);
-			// GetNames lists eNone first, so index 0 gives "eNone" and index 1 gives "FACI_100";
-			// an index past the end throws.
+			// GetNames lists eNone last (sorted by unsigned value), so index 0 gives "FACI_100";
+			// an index past the FACI members gives "eNone", and one past the end throws.
 			return System.Enum.GetNames(typeof(EPoliceStationIDs))[districtIndex];
 		}
 
@@ -166,8 +166,7 @@ namespace AnalyticsSystem
 		public static string GetDistrictID(string districtID)
 		{
 			var districtIndex = DistrictPresenter.GetDistrictIndex(districtID);
-			// Same as above: index 0 gives "eNone" and index 1 gives "DIST_100", unlike the int
-			// overload.
+			// Same as above: index 0 gives "DIST_100", as the int overload does.
 			return System.Enum.GetNames(typeof(EDistrictIDs))[districtIndex];
 		}
 

@@ -56,8 +56,6 @@ namespace ParticleVFX
 				yield return null;
 			}
 
-			// If StopAll already returned this instance, it is pushed onto the inactive stack a
-			// second time.
 			ReturnVFX(instance);
 		}
 
@@ -69,7 +67,11 @@ namespace ParticleVFX
 			instance.transform.localScale = Vector3.one;
 			instance.transform.localRotation = Quaternion.identity;
 
-			_activeVFXs.Remove(instance);
+			// An instance StopAll already returned is not stacked a second time.
+			if(!_activeVFXs.Remove(instance))
+			{
+				return;
+			}
 
 			_innactiveVFXs.Push(instance);
 		}

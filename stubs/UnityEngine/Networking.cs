@@ -1,12 +1,15 @@
-// Stand-in for the Unity engine: UnityWebRequest for asset bundles (file:// folders open, other URLs fail as offline).
+// Stand-in for the Unity engine: UnityWebRequest for asset bundles (file:// folders open, SDK stand-ins' services answer, other URLs fail as offline).
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 
 namespace UnityEngine.Networking
 {
     /// <summary>
     /// GetAssetBundle on file://&lt;folder&gt; (a query string is ignored) opens that folder as an
-    /// AssetBundle; SendWebRequest completes on the next frame. Any other URL ends as a network error.
+    /// AssetBundle; SendWebRequest completes on the next frame. A URL under one of StandInServices is
+    /// answered by that service. Any other URL ends as a network error.
     /// </summary>
     public class UnityWebRequest : IDisposable
     {
@@ -21,10 +24,14 @@ namespace UnityEngine.Networking
         public bool isDone { get; private set; }
         public string error { get; private set; }
         public bool isNetworkError { get; private set; }
-        public bool isHttpError { get { return false; } }
+        public bool isHttpError { get { return responseCode >= 400; } }
         public long responseCode { get; private set; }
         public float downloadProgress { get { return isDone ? 1f : 0f; } }
         public DownloadHandler downloadHandler { get; set; }
+
+        /// <summary>Stand-in only: web services that SDK stand-ins answer in place of their servers,
+        /// by URL prefix; each gets the request and gives the HTTP response code.</summary>
+        public static readonly Dictionary<string, Func<UnityWebRequest, long>> StandInServices = new Dictionary<string, Func<UnityWebRequest, long>>();
 
         public static UnityWebRequest GetAssetBundle(string uri) { return GetAssetBundle(uri, 0u); }
         public static UnityWebRequest GetAssetBundle(string uri, uint crc)
@@ -66,7 +73,12 @@ namespace UnityEngine.Networking
                 }
                 else Fail("Cannot connect to destination host");
             }
-            else Fail("Cannot resolve destination host");
+            else
+            {
+                Func<UnityWebRequest, long> service = StandInServices.FirstOrDefault(s => u.StartsWith(s.Key, StringComparison.OrdinalIgnoreCase)).Value;
+                if (service != null) responseCode = service(this);
+                else Fail("Cannot resolve destination host");
+            }
             isDone = true;
         }
 

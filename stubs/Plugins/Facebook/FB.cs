@@ -7,6 +7,9 @@ namespace Facebook.Unity
 
     public static class FB
     {
+        /// <summary>EngineLoop.Reset starts a new run of the app, with the SDK not initialized.</summary>
+        static FB() { EngineLoop.AfterReset += () => IsInitialized = false; }
+
         public static bool IsInitialized { get; private set; }
 
         public static void Init(InitDelegate onInitComplete)

@@ -1,9 +1,10 @@
-// Stand-in for the OneSignal push SDK: init, tags, ids and posting are written to the log; no notification ever arrives.
+// Stand-in for the OneSignal push SDK: init, tags, ids, posting and the REST cancel are written to the log; no notification arrives unless a test opens one.
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
+using UnityEngine.Networking;
 
 public class OneSignal
 {
@@ -28,7 +29,34 @@ public class OneSignal
     const string LocalPlayerId = "local-onesignal-player";
     const string LocalPushToken = "local-push-token";
 
+    /// <summary>The REST API's notifications, which a DELETE cancels.</summary>
+    const string NotificationsApi = "https://onesignal.com/api/v1/notifications/";
+
     static OSInFocusDisplayOption s_inFocusDisplayType = OSInFocusDisplayOption.InAppAlert;
+    static readonly HashSet<string> s_postedIds = new HashSet<string>();
+    static NotificationOpened s_notificationOpened;
+
+    /// <summary>The REST API answers a DELETE of a notification posted in this run (200) and nothing else (404).</summary>
+    static OneSignal()
+    {
+        UnityWebRequest.StandInServices[NotificationsApi] = request =>
+        {
+            string id = request.url.Substring(NotificationsApi.Length).Split('?')[0];
+            bool known = request.method == "DELETE" && s_postedIds.Remove(id);
+            Debug.Log("[OneSignal stand-in] REST " + request.method + " notification " + id + (known ? ": cancelled" : ": not found"));
+            return known ? 200 : 404;
+        };
+    }
+
+    /// <summary>Test hook: the player opens a notification; it goes to the handler given at init.</summary>
+    public static void OpenNotificationForTest(OSNotificationOpenedResult result)
+    {
+        Debug.Log("[OneSignal stand-in] notification opened: " + result.notification.payload.body);
+        if (s_notificationOpened != null)
+        {
+            s_notificationOpened(result);
+        }
+    }
 
     public static OSInFocusDisplayOption inFocusDisplayType
     {
@@ -71,6 +99,7 @@ public class OneSignal
         OnPostNotificationFailure inOnPostNotificationFailure)
     {
         string id = Guid.NewGuid().ToString();
+        s_postedIds.Add(id);
         Debug.Log("[OneSignal stand-in] PostNotification " + Describe(data) + " -> id=" + id);
         if (inOnPostNotificationSuccess != null)
         {
@@ -119,7 +148,8 @@ public class OneSignal
 
         public void EndInit()
         {
-            // No notification arrives in the stand-in, so the handlers are kept but never called.
+            // No notification arrives in the stand-in; the opened handler serves OpenNotificationForTest.
+            s_notificationOpened = _notificationOpened;
             Debug.Log("[OneSignal stand-in] EndInit app=" + _appId + " receivedHandler=" + (_notificationReceived != null)
                 + " openedHandler=" + (_notificationOpened != null));
         }
