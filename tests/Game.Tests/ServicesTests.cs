@@ -202,6 +202,7 @@ public class ServicesTests : GameTest
 	{
 		Boot();
 		Assert.True(Social.localUser.authenticated);
+		// Eagle eye adds its share of 20 finds; fast-and-smart needs 60 s or less; each completes once.
 		AchievementsManager achievements = Singleton<AchievementsManager>.Instance;
 		string log = Log(() =>
 		{
@@ -229,11 +230,13 @@ public class ServicesTests : GameTest
 		RunUntil(() => Singleton<GameNotifications>.Instance.Frequencies != null);
 		PushNotificationsConfiguration.PushNotificationEntry done = Singleton<GameNotifications>.Instance[PushNotificationIdentifier.AssignmentTaskCompleted];
 		List<string> posted = new List<string>();
+		// 30 s is under the entry's minimum; at 0.5 a push, two within the range lock the frequency.
 		done.Push(30, r => posted.Add((string)r["id"]));
 		for (int i = 0; i < 3; i++)
 			done.Push(3600, r => posted.Add((string)r["id"]));
 		Assert.Equal(2, posted.Count);
 
+		// Cancelling one by its OneSignal id frees a place.
 		string cancelled = null;
 		PushNotificationHandler.CancelNotification(posted[0], id => cancelled = id);
 		RunUntil(() => cancelled != null);
@@ -241,6 +244,7 @@ public class ServicesTests : GameTest
 		done.Push(3600, r => posted.Add((string)r["id"]));
 		Assert.Equal(3, posted.Count);
 
+		// A reward push pays gold through the backend; an amount that is no number pays nothing.
 		OpenRewardPush("lots");
 		OpenRewardPush("25");
 		RunUntil(() => (long)Account()["currencies"]["gold"] == 75);
@@ -255,6 +259,7 @@ public class ServicesTests : GameTest
 		AssignmentCaseManager cases = Singleton<AssignmentCaseManager>.Instance;
 		RateUsSystem.RateUsSceneController screen = null;
 		SceneHolds("RateUs", () => screen = RateUsScreen());
+		// Not during the first partner case; once per source; not again within the delay.
 		cases.CurrentPartnerCaseIndex = 0;
 		rateUs.TryToShowRateUsPopup(RateUsSystem.ERateUsSources.ePartner);
 		cases.CurrentPartnerCaseIndex = 1;
@@ -266,6 +271,7 @@ public class ServicesTests : GameTest
 		EngineLoop.Frames(5);
 		Assert.Equal(1, _scenes.Count(s => s == "RateUs"));
 
+		// Rating opens the store page and closes the screen.
 		string log = Log(() =>
 		{
 			screen.OnRateUs();
@@ -328,6 +334,8 @@ public class ServicesTests : GameTest
 		EngineLoop.Frames(5);
 		effects.StopAllParticleSystems();
 		EngineLoop.Frames(90);
+
+		// Past the stopped flight's own timeout, two flights need two coins.
 
 		effects.ExecuteUIParticleSystem(ParticleVFX.VFX.VFXId.SoftCurrency, from, to);
 		effects.ExecuteUIParticleSystem(ParticleVFX.VFX.VFXId.SoftCurrency, to, from);
