@@ -252,14 +252,13 @@ public class PlayerProfile : Singleton<PlayerProfile>
         if (GameVersionComparer.Compare(_currentGameVersion, "0.12.0") <= 0)
         {
             // Replaces raw ages with bracket indices: 0 to 24 gives 0, 25 to 45 gives 1, and over
-            // 45 gives 2. Cases are tested in order, so the second one only sees values that did
-            // not match the first.
+            // 45 gives 2. An age never given (-1) stays unset.
             switch (_playerAge)
             {
                 case var n when (n >= 0 && n <= 24):
                     _playerAge = 0;
                     break;
-                case var n when (n <= 45):
+                case var n when (n > 24 && n <= 45):
                     _playerAge = 1;
                     break;
                 case var n when (n > 45):

@@ -111,8 +111,8 @@ namespace UnityEngine
 
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) { return new AnimatorStateInfo(this, _stateName, _stateHash); }
 
-        /// <summary>No transition is ever in progress, so the next state is the current one.</summary>
-        public AnimatorStateInfo GetNextAnimatorStateInfo(int layerIndex) { return GetCurrentAnimatorStateInfo(layerIndex); }
+        /// <summary>No transition is ever in progress, so there is no next state (as Unity answers then: an empty state).</summary>
+        public AnimatorStateInfo GetNextAnimatorStateInfo(int layerIndex) { return default(AnimatorStateInfo); }
 
         void Parameter(string name, AnimatorControllerParameterType type)
         {
