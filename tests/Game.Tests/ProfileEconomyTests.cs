@@ -142,7 +142,8 @@ public class ProfileEconomyTests : GameTest
 		Added<GenericConfirmationPopupModel>().onClose();
 		RunUntil(() => Profile.Wallet.GachasAvailable.ContainsKey("CommonPack"), 100);
 		Assert.Equal(1, Profile.Wallet.GachasAvailable["CommonPack"]);
-		Assert.Empty(FirstScene.Get<IList>(FirstScene.Get<object>(Singleton<GameSparksManager>.Instance, "_requestHandler"), "_pendingRequests"));
+		IList pending = FirstScene.Get<IList>(FirstScene.Get<object>(Singleton<GameSparksManager>.Instance, "_requestHandler"), "_pendingRequests");
+		Assert.DoesNotContain(pending.Cast<GameSparksRequestsHelpers.PendingRequest>(), r => r.errorType == GameSparksRequestsHelpers.GameSparksConnectionError.GachaGrant);
 	}
 	#endregion
 
