@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.IO;
+using System.Linq;
 
 namespace SaveSystem
 {
@@ -21,10 +22,21 @@ namespace SaveSystem
         {
             string debug = "<color=green>Saved Data to file \"" + _filePathAndName + "\":</color>";
 
-            // StreamWriter with a path overwrites the file. A partial save therefore leaves only
-            // the entries passed in this call.
+            // StreamWriter with a path overwrites the file, so the lines of the entries not passed
+            // in this call are read first and written back.
+            List<string> keptLines = new List<string>();
+            if (File.Exists(_filePathAndName))
+            {
+                HashSet<string> keys = new HashSet<string>(dataToSave.Select(e => e.DictionaryKey));
+                keptLines.AddRange(File.ReadAllLines(_filePathAndName).Where(l => !keys.Contains(l.Split(new char[] { ';' }, 2)[0])));
+            }
+
             using (var sw = new StreamWriter(_filePathAndName))
             {
+                foreach (string line in keptLines)
+                {
+                    sw.WriteLine(line);
+                }
                 foreach (var entry in dataToSave)
                 {
                     string tag = entry.DictionaryKey;
@@ -90,9 +102,8 @@ namespace SaveSystem
                 }
                 else
                 {
-                    // Re-parses using the field's current runtime type, so the field must be
-                    // non-null at this point.
-                    entry.SetFieldValue(JsonConvert.DeserializeObject(value.ToString(), entry.GetFieldValue().GetType()));
+                    // Re-parses using the field's current runtime type (its declared type while null).
+                    entry.SetFieldValue(JsonConvert.DeserializeObject(value.ToString(), entry.GetValueType()));
                 }
 
             }

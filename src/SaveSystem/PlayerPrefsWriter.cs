@@ -48,9 +48,8 @@ namespace SaveSystem
                 //I don't know why but jArray and jObject come back from the JSONConvert - need to deserialize again
                 if (value != null && (value.GetType() == typeof(JArray) || value.GetType() == typeof(JObject)))
                 {
-                    // Re-parses using the field's current runtime type, which requires a non-null
-                    // field.
-                    value = JsonConvert.DeserializeObject(value.ToString(), entry.GetFieldValue().GetType());
+                    // Re-parses using the field's current runtime type (its declared type while null).
+                    value = JsonConvert.DeserializeObject(value.ToString(), entry.GetValueType());
                 }
                 entry.SetFieldValue(value);
             }

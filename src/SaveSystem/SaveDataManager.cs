@@ -139,8 +139,7 @@ namespace SaveSystem
         {
             if (_partialSaves.Count>0)
             {
-                // Each owner or field is a separate writer call. With LocalFileWriter, every call
-                // rewrites the whole file.
+                // Each owner or field is a separate writer call.
                 foreach(var pair in _partialSaves)
                 {
                     if (pair.Value == null)
@@ -210,6 +209,15 @@ namespace SaveSystem
         public object GetFieldValue()
         {
             return field.GetValue(owner);
+        }
+
+        /// <summary>
+        /// The type of the field's current value, or the field's declared type while it is null.
+        /// </summary>
+        public System.Type GetValueType()
+        {
+            object value = GetFieldValue();
+            return value != null ? value.GetType() : field.FieldType;
         }
 
         public void SetFieldValue(object v)

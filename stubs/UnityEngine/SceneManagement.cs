@@ -130,6 +130,12 @@ namespace UnityEngine.SceneManagement
             if (sceneUnloaded != null) sceneUnloaded(new Scene(scene));
         }
 
+        /// <summary>Moves a root object (with its children) into scene, as a scene's own objects are.</summary>
+        public static void MoveGameObjectToScene(GameObject go, Scene scene)
+        {
+            if (go != null && scene.Data != null && go.transform.parent == null) go.MoveToScene(scene.Data);
+        }
+
         /// <summary>Moves the roots of source into destination and unloads source.</summary>
         public static void MergeScenes(Scene sourceScene, Scene destinationScene)
         {
