@@ -11,6 +11,15 @@ using Xunit;
 
 public class StartTests : GameTest
 {
+	/// <summary>Scene builders of WhenSceneLoads still waiting for their scene; a new test drops them.</summary>
+	static readonly List<UnityEngine.Events.UnityAction<Scene, LoadSceneMode>> s_sceneBuilders = new List<UnityEngine.Events.UnityAction<Scene, LoadSceneMode>>();
+
+	public StartTests()
+	{
+		s_sceneBuilders.ForEach(builder => SceneManager.sceneLoaded -= builder);
+		s_sceneBuilders.Clear();
+	}
+
 	[Fact]
 	public void J1_BootTakesTheFirstRunRouteOnceAndFindsTheSaveAgain()
 	{
@@ -243,6 +252,7 @@ public class StartTests : GameTest
 			root.SetActive(true);
 		};
 		SceneManager.sceneLoaded += handler;
+		s_sceneBuilders.Add(handler);
 	}
 
 	/// <summary>A window scene: WindowSceneController with a handler T whose popup is a PopupHandler.</summary>
