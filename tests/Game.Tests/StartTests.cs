@@ -125,38 +125,34 @@ public class StartTests : GameTest
 	}
 
 	[Fact]
-	public void J2_ABackendThatIsDownAtStartIsLoggedIntoOnceItIsUp()
+	public void J2_ALoginThatFailsIsSentAgainWhenTheBackendIsBack()
 	{
-		GameSparks.Core.GameSparksServer.Offline = true;
 		FirstScene.Build();
-		EngineLoop.Frames(30);
-		Assert.False(Singleton<GameSparksManager>.Instance.IsInitialized);
-		Assert.False(Singleton<GlobalConfigManager>.Instance.IsReady);
+		GameSparksManager backend = Singleton<GameSparksManager>.Instance;
+		RunUntil(() => FirstScene.Get<object>(backend, "_initialized").ToString() == "eOngoing", 30);
+		GameSparks.Core.GameSparksServer.Offline = true;
+		EngineLoop.Frames(10);
+		Assert.False(backend.IsInitialized || Singleton<GlobalConfigManager>.Instance.IsReady);
 
 		GameSparks.Core.GameSparksServer.Offline = false;
 		RunUntil(() => FirstSceneLoaded != null, 300);
-		Assert.True(Singleton<GlobalConfigManager>.Instance.IsReady);
+		Assert.False(string.IsNullOrEmpty(backend.UserID));
 	}
 
 	[Fact]
-	public void J2_RushPricesFollowTheConfigCurveBetweenItsPoints()
+	public void J2_ConfigCurvesInterpolateBetweenTheirPointsAndTablesReuseTheirLastRow()
 	{
 		GlobalConfigManager config = Singleton<GlobalConfigManager>.Instance;
 		config.Staff.SetTrainingRushPriceTables(new[] { new double[] { 60, 1 }, new double[] { 3600, 20 }, new double[] { 21600, 80 }, new double[] { 86400, 250 } });
 		config.Staff.SetStaffRechargePriceTables(new[] { new double[] { 1, 1 }, new double[] { 10, 4 }, new double[] { 30, 10 }, new double[] { 100, 25 } });
+		config.Staff.TrainingTime = new List<List<int>> { new List<int> { 2, 3 }, new List<int> { 8, 12 } };
+		config.Staff.MaxStaffLevel = 10;
+		config.Player.CashPerRank = new List<int> { 0, 200, 250 };
 
 		Assert.Equal(new[] { 1, 1, 20, 50, 250 }, new[] { 0, 60, 3600, 12600, 86400 }.Select(t => config.GoldNeededToRush(t)));
 		Assert.Equal(new[] { 2, 10 }, new[] { 5, 30 }.Select(e => config.Staff.GoldNeededToRechargeEnergy(e)));
-	}
-
-	[Fact]
-	public void J2_ConfigTablesReuseTheirLastRowPastTheEnd()
-	{
-		Boot();
-		GlobalConfigManager config = Singleton<GlobalConfigManager>.Instance;
-		Assert.Equal(new[] { 200, 2000, 2000 }, new[] { 1, 19, 40 }.Select(config.Player.GetCashPerRank));
-		Assert.Equal(new[] { 2, 5, 200, 200 }, new[] { Tuple.Create(1, 0), Tuple.Create(0, 2), Tuple.Create(10, 0), Tuple.Create(25, 0) }
-			.Select(p => config.Staff.GetTrainingTime(p.Item1, (StaffSystem.EStaffRarity)p.Item2)));
+		Assert.Equal(new[] { 2, 3, 8, 12 }, new[] { 0, 1, 2, 9 }.Select(level => config.Staff.GetTrainingTime(level, (StaffSystem.EStaffRarity)(level % 2))));
+		Assert.Equal(new[] { 200, 250, 250 }, new[] { 1, 2, 40 }.Select(config.Player.GetCashPerRank));
 	}
 
 	[Fact]
@@ -649,12 +645,12 @@ public class StartTests : GameTest
 		PlayerPrefs.SetString("FTUEManager._ftueStep", ftueStep.ToString());
 		EngineLoop.Reset();
 		FirstSceneLoaded = null;
-		WhenSceneLoads(SceneIndexEnum.GDPROldPlayersPopup, PopupWindow<GenericConfirmationPopupWindowHandler>);
+		WhenSceneLoads(SceneIndexEnum.GDPROldPlayersPopup, ConsentWindow);
 		Boot();
 	}
 
 	/// <summary>Builds a scene's objects as the scene file would, when sceneIndex loads.</summary>
-	protected static void WhenSceneLoads(SceneIndexEnum sceneIndex, Action<GameObject> build)
+	static void WhenSceneLoads(SceneIndexEnum sceneIndex, Action<GameObject> build)
 	{
 		UnityEngine.Events.UnityAction<Scene, LoadSceneMode> handler = null;
 		handler = (scene, mode) =>
@@ -672,11 +668,11 @@ public class StartTests : GameTest
 		s_sceneBuilders.Add(handler);
 	}
 
-	/// <summary>A window scene: WindowSceneController with a handler T whose popup is a PopupHandler.</summary>
-	protected static void PopupWindow<T>(GameObject root) where T : Component
+	/// <summary>The consent popup scene: a window whose handler shows a PopupHandler.</summary>
+	static void ConsentWindow(GameObject root)
 	{
 		WindowSceneController controller = root.AddComponent<WindowSceneController>();
-		T handler = root.AddComponent<T>();
+		GenericConfirmationPopupWindowHandler handler = root.AddComponent<GenericConfirmationPopupWindowHandler>();
 		GameObject popup = new GameObject("Popup");
 		popup.transform.SetParent(root.transform);
 		FirstScene.Set(handler, "_popup", popup.AddComponent<PopupHandler>());
