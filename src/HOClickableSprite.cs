@@ -95,8 +95,8 @@ public class HOClickableSprite : MonoBehaviour
     /// </summary>
     public void Initialize(Action<HOClickableSprite> onPressEvent = null)
     {
-        _clickCollider = GetComponentInChildren<TouchEventForwarder>();
-        _renderer = _clickCollider.GetComponentInChildren<SpriteRenderer>();
+        _clickCollider = GetComponentInChildren<TouchEventForwarder>(true);
+        _renderer = _clickCollider.GetComponentInChildren<SpriteRenderer>(true);
 
         if (_renderer != null)
         {
@@ -106,7 +106,7 @@ public class HOClickableSprite : MonoBehaviour
             _renderer.material.shader = Shader.Find("Custom Shaders/2D/ShaderFlash");
         }
 
-        var images = _clickCollider.GetComponentsInChildren<Image>();
+        var images = _clickCollider.GetComponentsInChildren<Image>(true);
 
         // Uses the last Image found under the collider; it throws if there is none.
         _image = images[images.Length-1];

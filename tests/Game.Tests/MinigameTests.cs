@@ -1,0 +1,307 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Reflection;
+using SceneManagement;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+
+public class MinigameTests : GameTest, IDisposable
+{
+	const SceneIndexEnum MinigameScene = SceneIndexEnum.NB_Scan_Gun;
+	MinigameSceneModel _model;
+	MinigameSceneController _controller;
+	MGController _mg;
+	HUDManager _hud;
+	TaskTallyHandler _tally;
+	Action<GameObject>[] _blocks;
+
+	[Fact]
+	public void J51_TwoBlocksPlayOnTimeWithAPauseAndEndInTheTally()
+	{
+		StartMinigame(block => { }, block => { });
+		MinigameBlock[] blocks = _mg.GetComponentsInChildren<MinigameBlock>(true);
+		Assert.True(blocks[0].gameObject.activeSelf && !blocks[1].gameObject.activeSelf && _hud.gameObject.activeSelf);
+
+		EngineLoop.Frames(100);
+		Assert.Equal(3, _hud.CurrentTime);
+		_controller.OnBackTransition();
+		_hud.PauseGame();
+		EngineLoop.Frames(60);
+		Assert.Equal(3, _hud.CurrentTime);
+		_mg.RequestResumeGame();
+		_hud.CallResumeGame();
+		Assert.False(_mg.isTimerStopped());
+
+		_mg.MinigameBlockCompleted();
+		_mg.MinigameBlockCompleted();
+		RunUntil(() => blocks[1].gameObject.activeSelf, 100);
+		Assert.Equal(1, _mg.CurrentIndex);
+		Assert.False(blocks[0].gameObject.activeSelf);
+		double reputation = Singleton<PlayerProfile>.Instance.Reputation;
+
+		_mg.MinigameBlockCompleted();
+		RunUntil(() => _mg.GetCurrentMinigameBlock() == null, 100);
+		int time = _hud.CurrentTime;
+		EngineLoop.Frames(60);
+		Assert.Equal(time, _hud.CurrentTime);
+		Assert.True(_mg.isMinigameFinished() && !_hud.gameObject.activeSelf && !blocks[1].gameObject.activeSelf);
+		Assert.Equal(_hud.GetTotalScore(), _tally.TotalScore);
+		Assert.True(_tally.TotalScore > 0 && Singleton<PlayerProfile>.Instance.Reputation > reputation);
+	}
+
+	[Fact]
+	public void J52_CombosWrongTapsAndDepletionScoreAndTheScoreStepAddsTheBonuses()
+	{
+		StartMinigame(block => { });
+		Right(3);
+		Assert.Equal(100 + 200 + 300, _hud.CurrentScore);
+		_hud.OnWrongAction(Tap);
+		Right(1);
+		Assert.Equal(700, _hud.CurrentScore);
+		EngineLoop.Frames(6 * 30);
+		Right(1);
+		Assert.Equal(800, _hud.CurrentScore);
+		_hud.AddBaseHints();
+		Assert.Equal(Singleton<GlobalConfigManager>.Instance.Task.FTUEHints[ETaskType.eNone], _hud.CurrentHints);
+		int total = _hud.GetTotalScore();
+		Assert.Equal(800 + _hud.GetTimeBonusScore() + _hud.CurrentHints * 100, total);
+
+		ScoreStep step = Wire(Child(_hud.gameObject, "ScoreStep").AddComponent<ScoreStep>());
+		step.gameObject.AddComponent<Animator>();
+		step.StartCoroutine(step.PlayStep());
+		Text label = FirstScene.Get<Text>(step, "_scoreLabel");
+		Assert.Equal("800", label.text);
+		for (int i = 0; i < 3; i++)
+		{
+			step.ContinueStep();
+			EngineLoop.Frames(60);
+		}
+		Assert.Equal(total.ToString(), label.text);
+		Assert.False(step.gameObject.activeSelf);
+	}
+
+	[Fact]
+	public void J53_EveryListedObjectIsFoundAStoryClueWaitsForItsWindowAndMissesOnlyBreakTheCombo()
+	{
+		StartMinigame(go => BuildHiddenObject(go, 7, 6));
+		MGHiddenObject ho = _mg.GetComponentInChildren<MGHiddenObject>();
+		var listed = FirstScene.Get<List<HOClickableSprite>>(ho, "_currentHiddenObjects");
+		HOClickableSprite[] all = ho.GetComponentsInChildren<HOClickableSprite>(true);
+		Assert.Equal(4, listed.Count);
+		Assert.True(listed[0].IsRelevantClue);
+		Assert.Equal(5, _hud.CurrentHints);
+
+		HOClickableSprite unlisted = Array.Find(all, o => !listed.Contains(o));
+		TapObject(unlisted);
+		ho.OnBackgroundPressed(new PointerEventData(null) { pressPosition = Tap });
+		Assert.Equal(0, _hud.CurrentScore);
+		ho.GetComponentInChildren<HOHintPresenter>().RequestHint();
+		Assert.Equal(4, _hud.CurrentHints);
+		EngineLoop.Frames(60);
+
+		int found = 0;
+		while (listed.Count > 0)
+		{
+			HOClickableSprite clue = listed[0];
+			TapObject(clue);
+			TapObject(clue);
+			EngineLoop.Frames(20);
+			found++;
+			if (clue.IsRelevantClue)
+			{
+				Assert.True(_mg.isTimerStopped());
+				HiddenObjectClueWindowHandler.Instance.HideClueDisplay();
+			}
+			Assert.False(clue.gameObject.activeSelf);
+		}
+		RunUntil(() => _mg.isMinigameFinished(), 100);
+		Assert.Equal(6, found);
+		Assert.Equal(100 * (1 + 2 + 3 + 4 + 5 + 6), _hud.CurrentScore);
+		Assert.Equal(_hud.GetTotalScore(), _tally.TotalScore);
+	}
+
+	static void TapObject(HOClickableSprite o)
+	{
+		o.GetComponentInChildren<TouchEventForwarder>(true).OnPointerClick(new PointerEventData(null) { position = Tap });
+	}
+
+	/// <summary>A hidden-object round on a canvas with its zoom camera, HUD list, hint button and clue window; the first object is the story clue of step 0.</summary>
+	static void BuildHiddenObject(GameObject go, int objects, int max)
+	{
+		Canvas canvas = go.AddComponent<Canvas>();
+		GameObject cameraObject = Child(go, "Camera");
+		canvas.worldCamera = cameraObject.AddComponent<Camera>();
+		canvas.worldCamera.orthographic = true;
+		FirstScene.Set(cameraObject.AddComponent<HiddenObjectCameraController>(), "_gameCanvas", go.GetComponent<RectTransform>());
+		MGHiddenObject ho = Wire(go.AddComponent<MGHiddenObject>());
+		FirstScene.Get<TouchEventForwarder>(ho, "_backgroundPresenter").gameObject.AddComponent<Image>();
+		HiddenObjectHUD hud = FirstScene.Get<HiddenObjectHUD>(ho, "_hiddenObjectPresenter");
+		for (int i = 0; i < 4; i++)
+			hud.HiddenObjectsViews.Add(Wire(Child(hud.gameObject, "Slot").AddComponent<HiddenObjectPresenter>()));
+		Wire(Child(hud.gameObject, "Hint").AddComponent<HOHintPresenter>());
+		FirstScene.Set(ho, "_maxHiddenObjects", max);
+		var list = new List<HOClickableSprite>();
+		for (int i = 0; i < objects; i++)
+		{
+			HOClickableSprite o = Child(FirstScene.Get<RectTransform>(ho, "_hiddenObjectParent").gameObject, "HO").AddComponent<HOClickableSprite>();
+			o.Name = "HO_" + i;
+			o.IsRelevantClue = i == 0;
+			GameObject hit = Child(o.gameObject, "Hit");
+			hit.AddComponent<TouchEventForwarder>();
+			hit.AddComponent<Image>().sprite = Sprite.Create(new Texture2D(2, 2), new Rect(0f, 0f, 2f, 2f), Vector2.zero);
+			list.Add(o);
+		}
+		FirstScene.Set(ho, "_sceneHiddenObjects", list);
+		GameObject window = Child(go, "ClueWindow");
+		Child(window, "Canvas").AddComponent<Canvas>();
+		Wire(window.AddComponent<HiddenObjectClueWindowHandler>());
+	}
+
+	static readonly Vector2 Tap = new Vector2(100f, 100f);
+
+	void Right(int times)
+	{
+		for (int i = 0; i < times; i++)
+		{
+			_hud.OnRightAction(Tap);
+			EngineLoop.Frame();
+		}
+	}
+
+	#region The minigame scene
+	/// <summary>
+	/// Boots, then loads the minigame scene as the briefing does; when it loads, its objects are built as its
+	/// scene file holds them: the controller, MGController with one block per builder, the HUD and the top bar.
+	/// The task tally scene that MGController adds gets its TallyManager with the task tally handler.
+	/// </summary>
+	void StartMinigame(params Action<GameObject>[] blocks)
+	{
+		Boot();
+		Singleton<PlayerProfile>.Instance.Modifiers.HintsGranted = 0;
+		_blocks = blocks;
+		SceneManager.sceneLoaded += OnSceneLoaded;
+		_model = new MinigameSceneModel("CASE_KEY", null, 0, 3, "NODE_A", null, new string[0], false, 0) { sceneIndex = MinigameScene };
+		Singleton<SceneTransitionManager>.Instance.LoadScene(MinigameScene, _model);
+		RunUntil(() => _tally != null && _tally.MGModel == _model, 300);
+	}
+
+	void OnSceneLoaded(Scene scene, LoadSceneMode mode)
+	{
+		Scene active = SceneManager.GetActiveScene();
+		SceneManager.SetActiveScene(scene);
+		if (scene.name == MinigameScene.ToString())
+			BuildMinigameScene();
+		else if (scene.name == SceneIndexEnum.TaskTallyScreen.ToString())
+			BuildTallyScene();
+		SceneManager.SetActiveScene(active);
+	}
+
+	void BuildMinigameScene()
+	{
+		GameObject root = new GameObject("MinigameScene");
+		root.SetActive(false);
+		_controller = root.AddComponent<MinigameSceneController>();
+		_mg = Child(root, "MGController").AddComponent<MGController>();
+		var list = new List<MinigameBlock>();
+		foreach (Action<GameObject> build in _blocks)
+		{
+			MinigameBlock block = Child(_mg.gameObject, "Block").AddComponent<MinigameBlock>();
+			block.MinigameObject = Child(block.gameObject, "Minigame");
+			build(block.MinigameObject);
+			list.Add(block);
+		}
+		FirstScene.Set(_mg, "_minigameBlocks", list);
+
+		_hud = Wire(Child(root, "HUD").AddComponent<HUDManager>());
+		_hud.gameObject.AddComponent<GraphicRaycaster>();
+		Child(_hud.gameObject, "Camera").AddComponent<Camera>();
+		Child(FirstScene.Get<RectTransform>(_hud, "_timer").gameObject, "Label").AddComponent<Text>();
+		var bars = new MultiplierSectionHandler[5];
+		for (int i = 0; i < bars.Length; i++)
+		{
+			GameObject bar = Child(_hud.gameObject, "Bar");
+			bar.AddComponent<Animator>();
+			bars[i] = Wire(bar.AddComponent<MultiplierSectionHandler>());
+		}
+		FirstScene.Set(_hud, "_multiplierBars", bars);
+		GameObject right = FirstScene.Get<GameObject>(_hud, "_rightActionPrefab");
+		right.AddComponent<RectTransform>();
+		right.AddComponent<DarkTonic.MasterAudio.EventSounds>();
+		Wire(right.AddComponent<ScoreFeedbackHandler>());
+		FirstScene.Get<GameObject>(_hud, "_wrongActionPrefab").AddComponent<RectTransform>();
+
+		GameObject vfx = Child(root, "VFX");
+		Child(vfx, "Camera").AddComponent<Camera>();
+		vfx.AddComponent<ParticleVFX.VFXManager>();
+		GameObject statusBar = Child(root, "StatusBar");
+		Child(statusBar, "Canvas").AddComponent<Canvas>();
+		FirstScene.Set(Wire(statusBar.AddComponent<StatusBarManager>()), "_rankTierIcons", new Sprite[8]);
+		root.SetActive(true);
+	}
+
+	void BuildTallyScene()
+	{
+		GameObject root = new GameObject("TallyScene");
+		root.SetActive(false);
+		TallySceneController controller = root.AddComponent<TallySceneController>();
+		TallyManager manager = Wire(Child(root, "TallyManager").AddComponent<TallyManager>());
+		controller.windowHandlerObject = manager.gameObject;
+		controller.windowMainCanvas = Child(manager.gameObject, "Canvas").AddComponent<Canvas>();
+		_tally = Wire(Child(manager.gameObject, "TaskTally").AddComponent<TaskTallyHandler>());
+		FirstScene.Set(_tally, "_caseInfo", null);
+		Type pointerType = typeof(TallyManager).GetNestedType("TallyPointer", BindingFlags.NonPublic);
+		object pointer = Activator.CreateInstance(pointerType, true);
+		FirstScene.Set(pointer, "type", TallyManager.TallyType.Task);
+		FirstScene.Set(pointer, "tallyHandler", _tally.gameObject);
+		IList pointers = (IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(pointerType));
+		pointers.Add(pointer);
+		FirstScene.Set(manager, "_talliesObjects", pointers);
+		root.SetActive(true);
+	}
+
+	void IDisposable.Dispose()
+	{
+		SceneManager.sceneLoaded -= OnSceneLoaded;
+		Dispose();
+	}
+	#endregion
+
+	#region Building helpers
+	static GameObject Child(GameObject parent, string name)
+	{
+		GameObject go = new GameObject(name, typeof(RectTransform));
+		go.transform.SetParent(parent.transform);
+		return go;
+	}
+
+	/// <summary>
+	/// Fills the empty serialized references of a component as its scene does: each GameObject, Transform or
+	/// concrete component field gets a child of its own (the game's own components wired in turn).
+	/// </summary>
+	static T Wire<T>(T component, int depth = 0) where T : Component
+	{
+		for (Type t = component.GetType(); t != typeof(MonoBehaviour); t = t.BaseType)
+			foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+			{
+				if (!(f.IsPublic || f.IsDefined(typeof(SerializeField))) || f.IsNotSerialized || f.GetValue(component) != null || f.FieldType.IsAbstract)
+					continue;
+				if (f.FieldType == typeof(GameObject))
+					f.SetValue(component, Child(component.gameObject, f.Name));
+				else if (typeof(Transform).IsAssignableFrom(f.FieldType))
+					f.SetValue(component, Child(component.gameObject, f.Name).AddComponent<RectTransform>());
+				else if (typeof(Component).IsAssignableFrom(f.FieldType))
+				{
+					Component c = Child(component.gameObject, f.Name).AddComponent(f.FieldType);
+					f.SetValue(component, c);
+					if (depth < 2 && f.FieldType.Assembly == typeof(HUDManager).Assembly)
+						Wire(c, depth + 1);
+				}
+			}
+		return component;
+	}
+	#endregion
+}
