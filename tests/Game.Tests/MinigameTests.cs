@@ -161,6 +161,165 @@ public class MinigameTests : GameTest, IDisposable
 		Wire(window.AddComponent<HiddenObjectClueWindowHandler>());
 	}
 
+	[Fact]
+	public void J54_TheLensScansEachClueThenTheCameraPhotographsThemFromTheScannedPicture()
+	{
+		Vector2[] clues = { new Vector2(300f, 500f), new Vector2(700f, 1300f) };
+		StartMinigame(go => BuildScan(go, clues));
+		MGScan scan = _mg.GetComponentInChildren<MGScan>();
+		RunUntil(() => FirstScene.Get<bool>(scan, "isInitialized"), 30);
+		ScanHUDButton photo = Array.Find(scan.GetComponentsInChildren<ScanHUDButton>(), b => b.buttonType == MGScan.ScanTool.Photo);
+		scan.GetComponentInChildren<ScanHintPresenter>(true).RequestHint();
+		Assert.Equal(4, _hud.CurrentHints);
+
+		Vector2 lens = new Vector2(540f, 960f);
+		Drag(lens + new Vector2(300f, 300f), lens + new Vector2(600f, 300f));
+		Assert.Equal(Vector2.zero, scan.LensPointer.anchoredPosition);
+		foreach (Vector2 clue in clues)
+		{
+			Drag(lens, clue + FingerAnchor);
+			lens = clue;
+			EngineLoop.Frames(5 * 30);
+		}
+		Assert.Equal(2, scan.FoundCluesAmount);
+		Assert.Equal(100 + 100, _hud.CurrentScore);
+
+		photo.OnButtonInmediateClick();
+		Press(new Vector2(900f, 200f));
+		Assert.Equal(200, _hud.CurrentScore);
+		foreach (Vector2 clue in clues)
+			Press(clue);
+		Assert.All(scan.ElementsToScan, e => Assert.Equal(MGScan.ScanElementState.Photographed, e.State));
+		RawImage picture = scan.PolaroidsParent.GetComponentsInChildren<PolaroidFeedback>()[1].GetComponentInChildren<RawImage>();
+		Texture2D source = scan.ScannedBackgroundSprite.texture;
+		// The 1080-wide canvas shows 216 of the picture's 312 columns, centred: x 700 is column 140 + 48; a
+		// 20 x 20 photo (100 canvas units at 312/1560) starts 10 before: column 178, row 97 - 10.
+		Assert.Equal(source.GetPixel(178, 87), ((Texture2D)picture.texture).GetPixel(0, 0));
+		RunUntil(() => _mg.isMinigameFinished(), 150);
+		Assert.Equal(200 + 100 + 200, _hud.CurrentScore);
+	}
+
+	static readonly Vector2 FingerAnchor = new Vector2(100f, -100f);
+
+	/// <summary>Presses at from, drags to to over a few frames, holds there a moment and releases.</summary>
+	static void Drag(Vector2 from, Vector2 to)
+	{
+		Input.SimulatePointer(from, true);
+		for (int i = 1; i <= 10; i++)
+			Input.SimulatePointer(Vector2.Lerp(from, to, i / 10f), true);
+		for (int i = 0; i < 10; i++)
+			Input.SimulatePointer(to, true);
+		Input.SimulatePointer(to, false);
+		EngineLoop.Frames(22);
+	}
+
+	static void Press(Vector2 at)
+	{
+		Input.SimulatePointer(at, true);
+		Input.SimulatePointer(at, false);
+		EngineLoop.Frames(30);
+	}
+
+	/// <summary>
+	/// A scan round on a screen-sized canvas whose camera maps one unit to one pixel: the scanned picture is a
+	/// 312 x 144 texture whose pixels name their place, the clues sit at the given screen points.
+	/// </summary>
+	static void BuildScan(GameObject go, Vector2[] clues)
+	{
+		MGScan scan = go.AddComponent<MGScan>();
+		scan.GameCanvas = ScreenCanvas(go, out scan.GameCamera);
+		scan.LensPointer = Child(scan.GameCanvas.gameObject, "Lens").GetComponent<RectTransform>();
+		scan.LensPointer.gameObject.AddComponent<AudioAnimationEvent>();
+		scan.LensCenter = Child(scan.LensPointer.gameObject, "Center").GetComponent<RectTransform>();
+		RectTransform clueParent = Child(scan.GameCanvas.gameObject, "Clues").GetComponent<RectTransform>();
+		clueParent.anchorMin = Vector2.zero;
+		clueParent.anchorMax = Vector2.one;
+		clueParent.sizeDelta = Vector2.zero;
+		FirstScene.Set(scan, "_cluesParent", clueParent);
+		scan.ScannedBackgroundSprite = Sprite.Create(Picture(312, 144), new Rect(0f, 0f, 312f, 144f), Vector2.zero);
+		scan.ElementsToScan = new List<ScanElement>();
+		foreach (Vector2 clue in clues)
+			scan.ElementsToScan.Add(new ScanElement { CluePosition = clue });
+		Wire(scan);
+		scan.PolaroidPrefab.GetComponentInChildren<RawImage>(true).rectTransform.sizeDelta = new Vector2(100f, 100f);
+		FirstScene.Get<ClueFeedback>(scan, "_scanCluePrefab").gameObject.AddComponent<CanvasGroup>();
+		var buttons = new List<ScanHUDButton>();
+		foreach (MGScan.ScanTool tool in new[] { MGScan.ScanTool.Scanner, MGScan.ScanTool.Photo })
+		{
+			GameObject button = Child(go, tool.ToString());
+			button.AddComponent<Button>();
+			button.AddComponent<Animator>();
+			buttons.Add(button.AddComponent<ScanHUDButton>());
+			buttons[buttons.Count - 1].buttonType = tool;
+		}
+		FirstScene.Set(scan, "_buttons", buttons);
+		ScanHUDManager hud = Wire(Child(go, "ScanHUD").AddComponent<ScanHUDManager>());
+		Wire(Child(hud.gameObject, "Hint").AddComponent<ScanHintPresenter>());
+	}
+
+	[Fact]
+	public void J55_APhotoIsTakenOnlyWhenTheLensFramesEveryMarker()
+	{
+		StartMinigame(BuildPhotography);
+		MGPhotography photography = _mg.GetComponentInChildren<MGPhotography>();
+		EngineLoop.Frame();
+
+		Drag(new Vector2(100f, 100f), new Vector2(500f, 500f));
+		Assert.False(photography.FocusLens.gameObject.activeSelf);
+		Assert.Null(FirstScene.Get<Texture>(photography, "resultTexture"));
+		Drag(new Vector2(500f, 500f), new Vector2(500f, 900f));
+		Texture2D photo = FirstScene.Get<Texture2D>(photography, "resultTexture");
+		Assert.Equal(500, photo.width);
+		Assert.Equal(photography.FocusedImage.sprite.texture.GetPixel(250, 650), photo.GetPixel(0, 0));
+		RunUntil(() => _mg.isMinigameFinished(), 100);
+	}
+
+	/// <summary>A lens photo over a 800 x 1200 focused picture whose pixels name their place; markers at screen (400, 800) and (600, 1000).</summary>
+	static void BuildPhotography(GameObject go)
+	{
+		MGPhotography photography = go.AddComponent<MGPhotography>();
+		Camera camera;
+		Canvas canvas = ScreenCanvas(go, out camera);
+		canvas.gameObject.AddComponent<CanvasScaler>().referenceResolution = new Vector2(1080f, 1920f);
+		FirstScene.Set(photography, "myCamera", camera);
+		FirstScene.Set(photography, "myCanvas", canvas);
+		photography.FocusLens = Child(canvas.gameObject, "Lens").GetComponent<RectTransform>();
+		FirstScene.Set(photography, "internalRing", Child(photography.FocusLens.gameObject, "Ring").GetComponent<RectTransform>());
+		Wire(photography);
+		photography.FocusedImage.sprite = Sprite.Create(Picture(800, 1200), new Rect(0f, 0f, 800f, 1200f), Vector2.zero);
+		FirstScene.Set(photography, "FocusedSprite", photography.FocusedImage.sprite);
+		FirstScene.Set(photography, "UnFocusedSprite", photography.FocusedImage.sprite);
+		photography.photoMarkers = new[] { Marker(canvas, 400f, 800f), Marker(canvas, 600f, 1000f) };
+	}
+
+	static RectTransform Marker(Canvas canvas, float x, float y)
+	{
+		RectTransform marker = Child(canvas.gameObject, "Marker").GetComponent<RectTransform>();
+		marker.position = new Vector3(x - 540f, y - 960f, 0f);
+		return marker;
+	}
+
+	/// <summary>A screen-sized canvas (1080 x 1920) and its camera, which maps one world unit to one pixel around the screen centre.</summary>
+	static Canvas ScreenCanvas(GameObject go, out Camera camera)
+	{
+		Canvas canvas = Child(go, "Canvas").AddComponent<Canvas>();
+		((RectTransform)canvas.transform).sizeDelta = new Vector2(1080f, 1920f);
+		camera = canvas.worldCamera = Child(go, "Camera").AddComponent<Camera>();
+		camera.orthographic = true;
+		camera.orthographicSize = 960f;
+		return canvas;
+	}
+
+	/// <summary>A texture whose pixel (x, y) has red x / width and green y / height.</summary>
+	static Texture2D Picture(int width, int height)
+	{
+		Texture2D picture = new Texture2D(width, height);
+		for (int y = 0; y < height; y++)
+			for (int x = 0; x < width; x++)
+				picture.SetPixel(x, y, new Color(x / (float)width, y / (float)height, 0f, 1f));
+		return picture;
+	}
+
 	static readonly Vector2 Tap = new Vector2(100f, 100f);
 
 	void Right(int times)
@@ -287,7 +446,7 @@ public class MinigameTests : GameTest, IDisposable
 		for (Type t = component.GetType(); t != typeof(MonoBehaviour); t = t.BaseType)
 			foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 			{
-				if (!(f.IsPublic || f.IsDefined(typeof(SerializeField))) || f.IsNotSerialized || f.GetValue(component) != null || f.FieldType.IsAbstract)
+				if (!(f.IsPublic || f.IsDefined(typeof(SerializeField))) || f.IsDefined(typeof(NonSerializedAttribute)) || f.GetValue(component) != null || f.FieldType.IsAbstract)
 					continue;
 				if (f.FieldType == typeof(GameObject))
 					f.SetValue(component, Child(component.gameObject, f.Name));
