@@ -388,7 +388,7 @@ public class DustMinigameLogic
             targetInfo.startColorPixels   = colorPixels;
             targetInfo.totalPixels        = totalPixels;
             targetInfo.currentcompletition = 0;
-            targetInfo.isFalseLead         = false;
+            targetInfo.isFalseLead         = _falseLeadColors.Contains(targetInfo.color);
             
             if (targetInfo.isFalseLead)
             {

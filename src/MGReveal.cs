@@ -320,9 +320,9 @@ public class MGReveal : InputListener
             var screenCluePosition = new Vector2(cluePositionNormalized.x * _canvasResolution.x, cluePositionNormalized.y * _canvasResolution.y);
 
             element.CluePosition = screenCluePosition;
-            // The resulting states are stored and compared exactly as written;
+            // A revealed target is Found, the state the camera photographs;
             // UpdateElementsToPhotoState applies the same mapping.
-            element.State = target.Value.found ? MGScan.ScanElementState.NotFound : MGScan.ScanElementState.Photographed;
+            element.State = target.Value.found ? MGScan.ScanElementState.Found : MGScan.ScanElementState.NotFound;
             element.Type = target.Value.isFalseLead ? MGScan.ScanElementType.FalseLead : MGScan.ScanElementType.Clue;
             element.Init(_photoLocationsParent);
             
@@ -351,7 +351,7 @@ public class MGReveal : InputListener
             // counted.
             if(_elementsToPhoto[index].State != MGScan.ScanElementState.Photographed)
             {
-                _elementsToPhoto[index].State = target.Value.found ? MGScan.ScanElementState.NotFound : MGScan.ScanElementState.Photographed;
+                _elementsToPhoto[index].State = target.Value.found ? MGScan.ScanElementState.Found : MGScan.ScanElementState.NotFound;
             }
         }
     }

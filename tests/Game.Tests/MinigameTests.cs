@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using SceneManagement;
 using UnityEngine;
@@ -318,6 +319,87 @@ public class MinigameTests : GameTest, IDisposable
 			for (int x = 0; x < width; x++)
 				picture.SetPixel(x, y, new Color(x / (float)width, y / (float)height, 0f, 1f));
 		return picture;
+	}
+
+	[Fact]
+	public void J56_RubbingUncoversTheCluesOnTheMaskAndTheCameraPhotographsTheRevealedOnes()
+	{
+		StartMinigame(BuildReveal);
+		MGReveal reveal = _mg.GetComponentInChildren<MGReveal>();
+		RunUntil(() => FirstScene.Get<bool>(reveal, "_isGameActive"), 30);
+		RevealHUDButton photo = Array.Find(reveal.GetComponentsInChildren<RevealHUDButton>(), b => b.buttonType == MGReveal.RevealTool.Photo);
+		Assert.Equal(2, reveal.MaxGoodCluesAmount);
+		Assert.Equal(1, reveal.MaxFalseLeadsAmount);
+		reveal.GetComponentInChildren<RevealHintPresenter>(true).RequestHint();
+		Assert.Equal(4, _hud.CurrentHints);
+
+		Rub(8, 8);
+		photo.OnButtonInmediateClick();
+		Rub(28, 24);
+		Assert.Equal(100, _hud.CurrentScore);
+		Assert.Equal(1, reveal.RevealedFalseLeadsAmount);
+		Rub(44, 8);
+		Assert.True(reveal.HasFoundAllClues());
+		Texture2D mask = FirstScene.Get<Texture2D>(FirstScene.Get<DustMinigameLogic>(reveal, "_dustLogic"), "_maskTexture");
+		Assert.Equal(Color.black, mask.GetPixel(44, 8));
+		Assert.Equal(Color.white, mask.GetPixel(60, 30));
+
+		photo.OnButtonInmediateClick();
+		foreach (ScanElement clue in FirstScene.Get<List<ScanElement>>(reveal, "_elementsToPhoto").FindAll(e => e.Type == MGScan.ScanElementType.Clue))
+			Press(RectTransformUtility.WorldToScreenPoint(FirstScene.Get<Canvas>(reveal, "_gameCanvas").worldCamera, clue.TransformObject.position));
+		RunUntil(() => _mg.isMinigameFinished(), 150);
+		Assert.Equal(100 + 100 + 200 + 300, _hud.CurrentScore);
+	}
+
+	/// <summary>Rubs the dust at a point of the 64 x 32 mask: a short drag ending there.</summary>
+	static void Rub(int x, int y)
+	{
+		Drag(new Vector2(x * 1080f / 64f, (y - 2) * 1920f / 32f), new Vector2(x * 1080f / 64f, y * 1920f / 32f));
+	}
+
+	/// <summary>
+	/// A reveal round over a 128 x 64 picture. Its 64 x 32 colour mask (the dust mask's size) holds a red and a
+	/// green clue (8 x 8 around (8, 8) and (44, 8)) and a blue false lead around (28, 24). The 1560 x 720 canvas
+	/// fills the screen through its camera, so a screen point maps to the same fraction of the mask.
+	/// </summary>
+	static void BuildReveal(GameObject go)
+	{
+		MGReveal reveal = go.AddComponent<MGReveal>();
+		Camera camera;
+		Canvas canvas = ScreenCanvas(go, out camera);
+		((RectTransform)canvas.transform).sizeDelta = new Vector2(1560f, 720f);
+		camera.orthographicSize = 360f;
+		camera.aspect = 1560f / 720f;
+		FirstScene.Set(reveal, "_gameCanvas", canvas);
+		Wire(reveal);
+		FirstScene.Get<Image>(reveal, "_coreImage").rectTransform.sizeDelta = new Vector2(1560f, 720f);
+		FirstScene.Get<CanvasGroup>(reveal, "_dustLens").transform.SetParent(canvas.transform);
+		FirstScene.Get<PolaroidFeedback>(reveal, "_polaroidPrefab").GetComponentInChildren<RawImage>(true).rectTransform.sizeDelta = new Vector2(100f, 100f);
+		FirstScene.Set(reveal, "_originalTexture", new Texture2D(128, 64));
+		FirstScene.Set(reveal, "_revealedImage", Picture(128, 64));
+		Texture2D colors = Picture(64, 32);
+		colors.SetPixels(new Color[64 * 32].Select(c => Color.white).ToArray());
+		colors.SetPixels(4, 4, 8, 8, Enumerable.Repeat(Color.red, 64).ToArray());
+		colors.SetPixels(40, 4, 8, 8, Enumerable.Repeat(Color.green, 64).ToArray());
+		colors.SetPixels(24, 20, 8, 8, Enumerable.Repeat(Color.blue, 64).ToArray());
+		FirstScene.Set(reveal, "_colorMaskTexture", colors);
+		FirstScene.Set(reveal, "_badCluesColor", new List<Color> { Color.blue });
+		Texture2D brush = new Texture2D(4, 4);
+		brush.SetPixels(Enumerable.Repeat(Color.black, 16).ToArray());
+		FirstScene.Set(reveal, "_brushTexture", brush);
+		var buttons = new List<RevealHUDButton>();
+		foreach (MGReveal.RevealTool tool in new[] { MGReveal.RevealTool.Dust, MGReveal.RevealTool.Photo })
+		{
+			GameObject button = Child(go, tool.ToString());
+			button.AddComponent<Animator>();
+			buttons.Add(button.AddComponent<RevealHUDButton>());
+			buttons[buttons.Count - 1].buttonType = tool;
+		}
+		FirstScene.Set(reveal, "_buttons", buttons);
+		RevealHUDManager hud = Wire(Child(go, "RevealHUD").AddComponent<RevealHUDManager>());
+		Wire(Child(hud.gameObject, "Hint").AddComponent<RevealHintPresenter>());
+		RevealHelperLogic helper = Wire(Child(go, "Helper").AddComponent<RevealHelperLogic>());
+		FirstScene.Set(helper, "_revealBrushHelpers", new[] { Child(helper.gameObject, "Brush").GetComponent<RectTransform>() });
 	}
 
 	static readonly Vector2 Tap = new Vector2(100f, 100f);
