@@ -402,6 +402,181 @@ public class MinigameTests : GameTest, IDisposable
 		FirstScene.Set(helper, "_revealBrushHelpers", new[] { Child(helper.gameObject, "Brush").GetComponent<RectTransform>() });
 	}
 
+	[Fact]
+	public void J57_FragmentsDroppedOnTheirAreasRebuildTheClueAndTheRightRecordEndsTheMatch()
+	{
+		StartMinigame(BuildMatch);
+		MGMatch match = _mg.GetComponentInChildren<MGMatch>();
+		ClueReconstructed central = match.GetComponentInChildren<ClueReconstructed>();
+		ClueFragment[] fragments = match.GetComponentsInChildren<ClueFragment>();
+		ClueEntry[] records = match.GetComponentsInChildren<ClueEntry>();
+		RunUntil(() => FirstScene.Get<HintPresenter>(match, "_hintPresenter") != null, 30);
+		FirstScene.Get<HintPresenter>(match, "_hintPresenter").RequestHint();
+		Assert.Equal(4, _hud.CurrentHints);
+
+		records[1].OnPointerClick(new PointerEventData(null));
+		PointerEventData drop = DragFragment(fragments[2]);
+		central.OnDrop(drop);
+		drop.pointerDrag.GetComponent<ClueDragHelper>().OnEndDrag(drop);
+		DropOnArea(match, central, fragments[0], 1);
+		Assert.Same(fragments[2].transform, fragments[2].FragmentImage.transform.parent);
+		Assert.Equal(2, FirstScene.Get<int>(_hud, "_mistakesMade"));
+		foreach (ClueFragment fragment in new[] { fragments[0], fragments[1] })
+		{
+			DropOnArea(match, central, fragment, fragment.AreaIndex);
+			Assert.True(fragment.HasBeenFound());
+		}
+		EngineLoop.Frame();
+		Assert.Equal(100 + 200, _hud.CurrentScore);
+		Assert.Equal("100%", FirstScene.Get<Text>(central, "_progressText").text);
+		Assert.True(match.CanSelectEntryClue());
+
+		records[1].OnPointerClick(new PointerEventData(null));
+		records[0].OnPointerClick(new PointerEventData(null));
+		RunUntil(() => _mg.isMinigameFinished(), 100);
+		Assert.Equal(300 + 100, _hud.CurrentScore);
+	}
+
+	/// <summary>Starts dragging a fragment sideways out of its list; the event is the one its drop carries.</summary>
+	static PointerEventData DragFragment(ClueFragment fragment)
+	{
+		ClueDragHelper helper = fragment.GetComponentInChildren<ClueDragHelper>();
+		var drag = new PointerEventData(null) { position = Tap, delta = Vector2.right, pointerDrag = helper.gameObject };
+		helper.OnBeginDrag(drag);
+		helper.OnDrag(drag);
+		return drag;
+	}
+
+	/// <summary>A drop that hits area index: what ClueReconstructed.OnDrop does once the physics finds that area.</summary>
+	static void DropOnArea(MGMatch match, ClueReconstructed central, ClueFragment fragment, int area)
+	{
+		PointerEventData drop = DragFragment(fragment);
+		central.SelectedIndex = area;
+		match.SelectFragment(fragment, drop);
+		match.SelectSection(central, drop);
+		drop.pointerDrag.GetComponent<ClueDragHelper>().OnEndDrag(drop);
+	}
+
+	/// <summary>
+	/// A match board for a player past its tutorial: three fragments in a scrolled list (areas 0 and 1 and an
+	/// intruder), the clue with two areas, and two database records of which the first is the right one.
+	/// </summary>
+	static void BuildMatch(GameObject go)
+	{
+		Singleton<FTUEManager>.Instance.FtueStep = Constants.FTUE_BulletMatch + 1;
+		MGMatch match = go.AddComponent<MGMatch>();
+		Child(go, "Camera").AddComponent<Camera>();
+		GameObject canvas = Child(go, "Canvas");
+		canvas.AddComponent<Canvas>();
+		Wire(match);
+		Transform fragments = Scroll(FirstScene.Get<ScrollPageLabelUpdater>(match, "_fragmentsScroll"));
+		foreach (int area in new[] { 0, 1, -1 })
+		{
+			ClueFragment fragment = Child(fragments.gameObject, "Fragment").AddComponent<ClueFragment>();
+			fragment.AreaIndex = area;
+			Wire(fragment);
+			fragment.FragmentImage.gameObject.AddComponent<ClueDragHelper>();
+			fragment.ClueFeedbackCorrect.gameObject.SetActive(false);
+		}
+		ClueReconstructed central = Wire(Child(canvas, "Clue").AddComponent<ClueReconstructed>());
+		FirstScene.Set(central, "_fragmentAreas", new[] { Child(central.gameObject, "Area0").AddComponent<PolygonCollider2D>(), Child(central.gameObject, "Area1").AddComponent<PolygonCollider2D>() });
+		Transform records = Scroll(FirstScene.Get<ScrollPageLabelUpdater>(match, "_databaseScroll"));
+		for (int i = 0; i < 2; i++)
+			FirstScene.Set(Wire(Child(records.gameObject, "Record").AddComponent<ClueEntry>()), "_rightClue", i == 0);
+		Wire(Child(canvas, "Hint").AddComponent<MatchHintPresenter>());
+		foreach (Component c in new Component[] { FirstScene.Get<ScrollPageLabelUpdater>(match, "_fragmentsScroll"), FirstScene.Get<ScrollPageLabelUpdater>(match, "_databaseScroll"), FirstScene.Get<RectTransform>(match, "_cluesContainer") })
+			c.transform.SetParent(canvas.transform);
+	}
+
+	/// <summary>Gives a paged list its scroll view and content; returns the content.</summary>
+	static Transform Scroll(ScrollPageLabelUpdater pages)
+	{
+		ScrollRect scroll = pages.gameObject.AddComponent<ScrollRect>();
+		scroll.content = Child(pages.gameObject, "Content").GetComponent<RectTransform>();
+		scroll.content.gameObject.AddComponent<VerticalLayoutGroup>();
+		return scroll.content;
+	}
+
+	[Fact]
+	public void J58_PointsPlayInOrderTheGatekeeperOpensTheNextStateAndTheLastPointEndsTheInspection()
+	{
+		StartMinigame(BuildInspect);
+		MGInteractivePuzzle puzzle = _mg.GetComponentInChildren<MGInteractivePuzzle>();
+		PuzzleInteractivePoint[] points = puzzle.GetComponentsInChildren<PuzzleInteractivePoint>(true);
+		InspectHUDElement[] states = Singleton<InspectHUDManager>.Instance.GetComponentsInChildren<InspectHUDElement>();
+		EngineLoop.Frames(2);
+		Assert.Equal("?", states[1]._stateText.text);
+		puzzle.GetComponentInChildren<InspectHintPresenter>(true).RequestHint();
+		Assert.Equal(4, _hud.CurrentHints);
+		EngineLoop.Frames(30);
+
+		TapPoint(puzzle, points[1]);
+		TapPoint(puzzle, points[2]);
+		Assert.Equal(0, _hud.CurrentScore);
+		TapPoint(puzzle, points[0]);
+		TapPoint(puzzle, points[1]);
+		Assert.Equal(MGInteractivePuzzle.InspectState.State.Discovered, puzzle.inspectStates[1].StepState);
+		Assert.Equal("2/2", FirstScene.Get<Text>(states[0], "_currentClues").text);
+		states[0].ChangeToState(0);
+		Assert.False(points[2].gameObject.activeSelf);
+		states[1].ChangeToState(1);
+		EngineLoop.Frame();
+		TapPoint(puzzle, points[2]);
+		RunUntil(() => _mg.isMinigameFinished(), 100);
+		Assert.Equal(100 + 200 + 300, _hud.CurrentScore);
+	}
+
+	/// <summary>What onRelease does once its ray hits the point's collider (the stand-in's physics hits nothing).</summary>
+	static void TapPoint(MGInteractivePuzzle puzzle, PuzzleInteractivePoint point)
+	{
+		if (point.IsShineActive)
+			typeof(MGInteractivePuzzle).GetMethod("PressOnElement", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(puzzle, new object[] { point });
+		typeof(MGInteractivePuzzle).GetMethod("ManageInteractivePoints", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(puzzle, null);
+		EngineLoop.Frame();
+	}
+
+	/// <summary>
+	/// An object to inspect with two states. State 0 has points 0 and 1 (1 needs 0, and opens state 1 once 0 was
+	/// played); state 1 has point 2. The points face the camera.
+	/// </summary>
+	static void BuildInspect(GameObject go)
+	{
+		MGInteractivePuzzle puzzle = Wire(go.AddComponent<MGInteractivePuzzle>());
+		FirstScene.Set(puzzle, "FTUE3DInspectZoomTutorial", null);
+		Child(go, "Animator").AddComponent<Animator>();
+		var points = new PuzzleInteractivePoint[3];
+		for (int i = 0; i < points.Length; i++)
+		{
+			points[i] = Child(FirstScene.Get<Transform>(puzzle, "_verticalAxis").gameObject, "Point").AddComponent<PuzzleInteractivePoint>();
+			points[i].transform.rotation = Quaternion.Euler(0f, 180f, 0f);
+			points[i].stepName = "Point" + i;
+			Child(points[i].gameObject, "Collider").AddComponent<Collider>();
+			Child(points[i].gameObject, "Shine").AddComponent<ParticleSystem>();
+			FirstScene.Set(points[i], "_timeToFinishAnimation", 0.5f);
+		}
+		points[1].StateToChange = PuzzleInteractivePoint.PuzzleState.State1;
+		var first = new PuzzleStepConfig(points[0]) { keeperPointList = new List<PuzzleInteractivePoint>(), colliders = new List<Collider>() };
+		var second = new PuzzleStepConfig(points[1]) { keeperPointList = new List<PuzzleInteractivePoint> { points[0] }, colliders = new List<Collider>() };
+		second.requirementsList.Add(points[0]);
+		var third = new PuzzleStepConfig(points[2]) { keeperPointList = new List<PuzzleInteractivePoint>(), colliders = new List<Collider>() };
+		puzzle.inspectStates = new[]
+		{
+			new MGInteractivePuzzle.InspectState { titleKey = "Outside", StepPoints = new List<PuzzleStepConfig> { first, second }, meshRenderers = new List<Renderer>() },
+			new MGInteractivePuzzle.InspectState { titleKey = "Inside", StepPoints = new List<PuzzleStepConfig> { third }, meshRenderers = new List<Renderer>() }
+		};
+		InspectHUDManager hud = Child(go, "InspectHUD").AddComponent<InspectHUDManager>();
+		Child(hud.gameObject, "Camera").AddComponent<Camera>();
+		var elements = new List<InspectHUDElement>();
+		for (int i = 0; i < 2; i++)
+		{
+			InspectHUDElement element = Wire(Child(hud.gameObject, "State").AddComponent<InspectHUDElement>());
+			Child(element.gameObject, "Toggle").AddComponent<Toggle>();
+			elements.Add(element);
+		}
+		FirstScene.Set(hud, "_stateUis", elements);
+		Wire(Child(hud.gameObject, "Hint").AddComponent<InspectHintPresenter>());
+	}
+
 	static readonly Vector2 Tap = new Vector2(100f, 100f);
 
 	void Right(int times)
