@@ -19,6 +19,7 @@ public class MinigameTests : GameTest, IDisposable
 	HUDManager _hud;
 	TaskTallyHandler _tally;
 	Action<GameObject>[] _blocks;
+	bool _replay;
 
 	[Fact]
 	public void J51_TwoBlocksPlayOnTimeWithAPauseAndEndInTheTally()
@@ -55,6 +56,18 @@ public class MinigameTests : GameTest, IDisposable
 	}
 
 	[Fact]
+	public void J51_AFailedBlockEndsTheGameWithoutTheTally()
+	{
+		StartMinigame(block => { }, block => { });
+		_mg.MinigameBlockFailed();
+		EngineLoop.Frames(60);
+		Assert.True(_mg.isMinigameFinished() && !_hud.gameObject.activeSelf);
+		Assert.Equal(0, _hud.CurrentTime);
+		Assert.Equal(0, _mg.CurrentIndex);
+		Assert.False(FirstScene.Get<Canvas>(Singleton<TallyManager>.Instance, "_canvas").gameObject.activeSelf);
+	}
+
+	[Fact]
 	public void J52_CombosWrongTapsAndDepletionScoreAndTheScoreStepAddsTheBonuses()
 	{
 		StartMinigame(block => { });
@@ -83,6 +96,17 @@ public class MinigameTests : GameTest, IDisposable
 		}
 		Assert.Equal(total.ToString(), label.text);
 		Assert.False(step.gameObject.activeSelf);
+	}
+
+	[Fact]
+	public void J52_AReplayWithoutAStepHalvesEveryActionAndBothBonuses()
+	{
+		_replay = true;
+		StartMinigame(block => { });
+		Right(2);
+		Assert.Equal(50 + 100, _hud.CurrentScore);
+		_hud.AddBaseHints();
+		Assert.Equal(150 + Mathf.RoundToInt(_hud.GetTimeBonusScore() * 0.5f) + Mathf.RoundToInt(_hud.GetHintsBonusScore() * 0.5f), _hud.GetTotalScore());
 	}
 
 	[Fact]
@@ -123,6 +147,31 @@ public class MinigameTests : GameTest, IDisposable
 		Assert.Equal(6, found);
 		Assert.Equal(100 * (1 + 2 + 3 + 4 + 5 + 6), _hud.CurrentScore);
 		Assert.Equal(_hud.GetTotalScore(), _tally.TotalScore);
+	}
+
+	[Fact]
+	public void J53_TapsWhileTheCameraIsDraggedAreIgnored()
+	{
+		StartMinigame(go => BuildHiddenObject(go, 6, 6));
+		MGHiddenObject ho = _mg.GetComponentInChildren<MGHiddenObject>();
+		HOClickableSprite clue = FirstScene.Get<List<HOClickableSprite>>(ho, "_currentHiddenObjects")[1];
+		ho.ForceZoom(1f);
+		Assert.Equal(400f, ho._cameraController.GetComponent<Camera>().orthographicSize);
+
+		Input.SimulatePointer(Tap, true);
+		Input.SimulatePointer(Tap * 2f, true);
+		EngineLoop.Frames(2);
+		Assert.True(ho._cameraController.IsCameraBusy);
+		TapObject(clue);
+		EngineLoop.Frames(20);
+		Assert.True(clue.gameObject.activeSelf);
+		Assert.Equal(Vector3.zero, ho._cameraController.transform.position);
+
+		Input.SimulatePointer(Tap * 2f, false);
+		EngineLoop.Frame();
+		TapObject(clue);
+		EngineLoop.Frames(20);
+		Assert.False(clue.gameObject.activeSelf);
 	}
 
 	static void TapObject(HOClickableSprite o)
@@ -198,6 +247,20 @@ public class MinigameTests : GameTest, IDisposable
 		Assert.Equal(source.GetPixel(178, 87), ((Texture2D)picture.texture).GetPixel(0, 0));
 		RunUntil(() => _mg.isMinigameFinished(), 150);
 		Assert.Equal(200 + 100 + 200, _hud.CurrentScore);
+	}
+
+	[Fact]
+	public void J54_ATapOnTheLensCentreOverAClueScansItAtOnce()
+	{
+		Vector2 clue = new Vector2(300f, 500f);
+		StartMinigame(go => BuildScan(go, new[] { clue, new Vector2(700f, 1300f) }));
+		MGScan scan = _mg.GetComponentInChildren<MGScan>();
+		RunUntil(() => FirstScene.Get<bool>(scan, "isInitialized"), 30);
+		Drag(new Vector2(540f, 960f), clue + FingerAnchor);
+		Assert.Equal(0, scan.FoundCluesAmount);
+		Press(clue);
+		Assert.Equal(1, scan.FoundCluesAmount);
+		Assert.Equal(MGScan.ScanElementState.Found, scan.ElementsToScan[0].State);
 	}
 
 	static readonly Vector2 FingerAnchor = new Vector2(100f, -100f);
@@ -600,7 +663,7 @@ public class MinigameTests : GameTest, IDisposable
 		Singleton<PlayerProfile>.Instance.Modifiers.HintsGranted = 0;
 		_blocks = blocks;
 		SceneManager.sceneLoaded += OnSceneLoaded;
-		_model = new MinigameSceneModel("CASE_KEY", null, 0, 3, "NODE_A", null, new string[0], false, 0) { sceneIndex = MinigameScene };
+		_model = new MinigameSceneModel("CASE_KEY", null, 0, 3, "NODE_A", null, new string[0], _replay, _replay ? -1 : 0) { sceneIndex = MinigameScene };
 		Singleton<SceneTransitionManager>.Instance.LoadScene(MinigameScene, _model);
 		RunUntil(() => _tally != null && _tally.MGModel == _model, 300);
 	}
