@@ -436,12 +436,11 @@ public class MinigameTests : GameTest, IDisposable
 		FirstScene.Set(reveal, "_gameCanvas", canvas);
 		Wire(reveal);
 		FirstScene.Get<Image>(reveal, "_coreImage").rectTransform.sizeDelta = new Vector2(1560f, 720f);
-		FirstScene.Get<CanvasGroup>(reveal, "_dustLens").transform.SetParent(canvas.transform);
 		FirstScene.Get<PolaroidFeedback>(reveal, "_polaroidPrefab").GetComponentInChildren<RawImage>(true).rectTransform.sizeDelta = new Vector2(100f, 100f);
 		FirstScene.Set(reveal, "_originalTexture", new Texture2D(128, 64));
 		FirstScene.Set(reveal, "_revealedImage", Picture(128, 64));
-		Texture2D colors = Picture(64, 32);
-		colors.SetPixels(new Color[64 * 32].Select(c => Color.white).ToArray());
+		Texture2D colors = new Texture2D(64, 32);
+		colors.SetPixels(Enumerable.Repeat(Color.white, 64 * 32).ToArray());
 		colors.SetPixels(4, 4, 8, 8, Enumerable.Repeat(Color.red, 64).ToArray());
 		colors.SetPixels(40, 4, 8, 8, Enumerable.Repeat(Color.green, 64).ToArray());
 		colors.SetPixels(24, 20, 8, 8, Enumerable.Repeat(Color.blue, 64).ToArray());
@@ -771,7 +770,7 @@ public class MinigameTests : GameTest, IDisposable
 				if (f.FieldType == typeof(GameObject))
 					f.SetValue(component, Child(component.gameObject, f.Name));
 				else if (typeof(Transform).IsAssignableFrom(f.FieldType))
-					f.SetValue(component, Child(component.gameObject, f.Name).AddComponent<RectTransform>());
+					f.SetValue(component, Child(component.gameObject, f.Name).transform);
 				else if (typeof(Component).IsAssignableFrom(f.FieldType))
 				{
 					Component c = Child(component.gameObject, f.Name).AddComponent(f.FieldType);
