@@ -76,7 +76,7 @@ public class NavigationGachaButtonController : MonoBehaviour
         _animator.SetBool("Move", PlayerProfile.Instance.Wallet.NewGachaAvailable);
 
         // Abrir la escena
-        BaseWindowSceneModel model = new BaseWindowSceneModel();
+        GachaWindowSceneModel model = new GachaWindowSceneModel();
         model.sceneIndex = SceneManagement.SceneIndexEnum.GachaScreen;
         SceneTransitionManager.Instance.AddScene(SceneIndexEnum.GachaScreen, model, onTopOfCurrent: true);
     }

@@ -1,0 +1,163 @@
+using System;
+using System.Collections;
+using System.Linq;
+using System.Reflection;
+using SceneManagement;
+using StaffSystem;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+public class GachaStaffTests : GameTest
+{
+	static PlayerProfile Profile => Singleton<PlayerProfile>.Instance;
+
+	[Fact]
+	public void J26_PointsEarnAPackThatTheHQButtonOpensIntoCardsAndCash()
+	{
+		Boot();
+		UiKit();
+		for (int i = 0; i < 2 * Profile.Wallet.TargetGachaPoints; i++)
+			Profile.AddGachaPoints(100);
+		RunUntil(() => Profile.Wallet.GachasAvailableAmount() == 2);
+
+		var button = Screen<NavigationGachaButtonController>(null, typeof(Button), typeof(Animator));
+		EngineLoop.Frame();
+		Assert.Equal("2", FirstScene.Get<Text>(button, "_counterText").text);
+		button.GetComponent<Button>().onClick.Invoke();
+		var window = Screen<GachaWindowHandler>(w => FirstScene.Set(w, "_gachaPrefabs", new System.Collections.Generic.List<GachaScreenItem> { Prefab<GachaScreenItem>(i => i.GachaID = "CommonPack") }));
+		var scene = Screen<GachaScreenSceneController>(c => c.windowHandlerObject = window.gameObject);
+		Play(scene);
+		Assert.Equal(1, FirstScene.Get<RectTransform>(window, "_gachaPacksContainer").childCount);
+
+		float cash = Profile.SoftC;
+		window.OpenCurrentGacha();
+		RunUntil(() => Profile.Wallet.GachasAvailableAmount() == 1 && FirstScene.Get<Button>(window, "_goBackButton").gameObject.activeSelf);
+		window.ScreenGoBack();
+		window.OpenCurrentGacha();
+		RunUntil(() => Profile.Wallet.GachasAvailableAmount() == 0 && FirstScene.Get<Button>(window, "_closeButton").gameObject.activeSelf);
+
+		Assert.Equal(2, Profile.Wallet.CommonGachaOpened);
+		Assert.Equal(0, Profile.StaffRoster["STAFF_101"].Duplicates);
+		Assert.Equal(2, Profile.StaffRoster["STAFF_102"].Duplicates);
+		Assert.True(Profile.StaffRoster.ContainsKey("STAFF_103"));
+		Assert.Equal(cash + 100, Profile.SoftC);
+	}
+
+	#region Scene building
+	static GameObject s_prefabs;
+
+	/// <summary>The card builder and the pack reward prefabs a scene gives the game.</summary>
+	static void UiKit()
+	{
+		Screen<GachaFactory>(f =>
+		{
+			f.SoftCurrencyPrefab = Prefab<MultiplierUIPresenter>().gameObject;
+			f.HardCurrencyPrefab = Prefab<MultiplierUIPresenter>().gameObject;
+			f.PlaceholderPrefab = Prefab<MultiplierUIPresenter>().gameObject;
+		});
+		Screen<StaffCardBuilder>(b =>
+		{
+			b.GachaCardPrefab = Prefab<GachaStaffCardController>(null, typeof(MultiplierUIPresenter)).gameObject;
+			FirstScene.Set(b, "_cardMediumPrefab", Prefab<MediumStaffController>().gameObject);
+			FirstScene.Set(b, "_collectionCardPrefab", Prefab<CollectionStaffCardController>().gameObject);
+			FirstScene.Set(b, "_trayCardMinimalPrefab", Prefab<TrayMinimalStaffController>(null, typeof(TrayCardDrag)).gameObject);
+			FirstScene.Set(b, "_rarityColors", new[] { Color.white, Color.white, Color.white, Color.white });
+			IList icons = FirstScene.Get<IList>(b, "_icons");
+			Type hash = icons.GetType().GetGenericArguments()[0];
+			foreach (EStaffType type in Enum.GetValues(typeof(EStaffType)))
+			{
+				object entry = Activator.CreateInstance(hash, true);
+				hash.GetField("type").SetValue(entry, type);
+				icons.Add(entry);
+			}
+			b.OnAfterDeserialize();
+		});
+	}
+
+	/// <summary>
+	/// T on an inactive object whose first child is the window root; setup, then every serialized
+	/// UI reference still empty gets an object of its own under the root (tutorial triggers stay off),
+	/// then the object wakes, as a loaded scene does.
+	/// </summary>
+	static T Screen<T>(Action<T> setup = null, params Type[] with) where T : Component
+	{
+		return Build(null, setup, with);
+	}
+
+	static T Build<T>(Transform parent, Action<T> setup, Type[] with) where T : Component
+	{
+		GameObject go = new GameObject(typeof(T).Name, typeof(RectTransform));
+		go.SetActive(false);
+		go.transform.SetParent(parent);
+		GameObject root = new GameObject("Root", typeof(RectTransform));
+		root.transform.SetParent(go.transform);
+		foreach (Type type in with)
+			go.AddComponent(type);
+		T component = go.AddComponent<T>();
+		setup?.Invoke(component);
+		foreach (Component c in go.GetComponents<Component>())
+			Wire(c, root.transform, 2);
+		go.SetActive(true);
+		return component;
+	}
+
+	/// <summary>A prefab: wired like a screen, kept under an inactive holder so only its clones run.</summary>
+	static T Prefab<T>(Action<T> setup = null, params Type[] with) where T : Component
+	{
+		if (s_prefabs == null)
+		{
+			s_prefabs = new GameObject("Prefabs");
+			s_prefabs.SetActive(false);
+		}
+		return Build(s_prefabs.transform, setup, with);
+	}
+
+	static void Wire(Component component, Transform under, int depth)
+	{
+		for (Type t = component.GetType(); t != null && t.Assembly != typeof(GameObject).Assembly; t = t.BaseType)
+			foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+			{
+				Type type = f.FieldType.IsArray ? f.FieldType.GetElementType() : f.FieldType;
+				bool serialized = !f.IsNotSerialized && (f.IsPublic || f.IsDefined(typeof(SerializeField)));
+				if (!serialized || type.IsAbstract || type != typeof(GameObject) && !typeof(Component).IsAssignableFrom(type))
+					continue;
+				object value = f.GetValue(component);
+				if (f.FieldType.IsArray ? value != null && ((Array)value).Length > 0 : value as UnityEngine.Object != null)
+					continue;
+				Array items = Array.CreateInstance(type, f.FieldType.IsArray ? 2 : 1);
+				for (int i = 0; i < items.Length; i++)
+				{
+					GameObject row = new GameObject(f.Name + "Row", typeof(RectTransform));
+					row.transform.SetParent(under);
+					GameObject obj = new GameObject(f.Name, typeof(RectTransform));
+					obj.transform.SetParent(row.transform);
+					obj.SetActive(type != typeof(FTUETrigger));
+					Component c = type == typeof(GameObject) ? null : typeof(Transform).IsAssignableFrom(type) ? obj.AddComponent<RectTransform>() : obj.AddComponent(type);
+					if (c != null && depth > 0)
+						Wire(c, obj.transform, depth - 1);
+					items.SetValue(c == null ? (object)obj : c, i);
+				}
+				f.SetValue(component, f.FieldType.IsArray ? items : items.GetValue(0));
+			}
+	}
+
+	/// <summary>Runs a scene's controller on the model last added, as the scene manager does once the scene loaded.</summary>
+	static SceneModel Play(SceneController controller)
+	{
+		IList scenes = FirstScene.Get<IList>(SceneTransitionManager.Instance, "_additiveScenes");
+		object open = scenes[scenes.Count - 1];
+		SceneModel model = (SceneModel)open.GetType().GetField("Model").GetValue(open);
+		open.GetType().GetField("Controller").SetValue(open, controller);
+		controller.StartCoroutine(Sequence(controller, model));
+		EngineLoop.Frames(3);
+		return model;
+	}
+
+	static IEnumerator Sequence(SceneController controller, SceneModel model)
+	{
+		yield return controller.InitSequence(model);
+		yield return controller.OnPostLoading();
+	}
+	#endregion
+}
