@@ -931,6 +931,7 @@ public class GameSparksManager : Singleton<GameSparksManager>
                 if(ID == s_commonGacha)
                 {
                     Singleton<PlayerProfile>.Instance.Wallet.CommonGachaOpened++;
+                    Singleton<SaveDataManager>.Instance.PartialSave(Singleton<PlayerProfile>.Instance, "Wallet");
                 }
                 // Update the inventory amounts!
                 GSData data = response.ScriptData.GetGSData("goods");

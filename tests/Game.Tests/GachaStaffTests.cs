@@ -17,10 +17,7 @@ public class GachaStaffTests : GameTest
 	{
 		Boot();
 		UiKit();
-		for (int i = 0; i < 2 * Profile.Wallet.TargetGachaPoints; i++)
-			Profile.AddGachaPoints(100);
-		RunUntil(() => Profile.Wallet.GachasAvailableAmount() == 2);
-
+		GrantPacks(2);
 		var button = Screen<NavigationGachaButtonController>(null, typeof(Button), typeof(Animator));
 		EngineLoop.Frame();
 		Assert.Equal("2", FirstScene.Get<Text>(button, "_counterText").text);
@@ -42,6 +39,89 @@ public class GachaStaffTests : GameTest
 		Assert.Equal(2, Profile.StaffRoster["STAFF_102"].Duplicates);
 		Assert.True(Profile.StaffRoster.ContainsKey("STAFF_103"));
 		Assert.Equal(cash + 100, Profile.SoftC);
+	}
+
+	[Fact]
+	public void J26_ARefusedDrawOffersARetryThatOpensThePack()
+	{
+		Boot();
+		UiKit();
+		GrantPacks(1);
+		GachaWindowHandler window = GachaWindow();
+
+		GameSparks.Core.GameSparksServer.Offline = true;
+		window.OpenCurrentGacha();
+		EngineLoop.Frames(5);
+		Assert.Equal(1, Profile.Wallet.GachasAvailableAmount());
+		GameSparks.Core.GameSparksServer.Offline = false;
+		PopupHandler popup = FirstScene.Get<PopupHandler>(Window<GenericConfirmationPopupWindowHandler>(), "_popup");
+		Assert.Equal(Constants.KEY_E_GachaOpening, FirstScene.Get<Text>(popup, "_messageText").text);
+		FirstScene.Get<Button>(popup, "_closeButton").onClick.Invoke();
+
+		RunUntil(() => Profile.Wallet.GachasAvailableAmount() == 0 && FirstScene.Get<Button>(window, "_closeButton").gameObject.activeSelf);
+		Assert.True(Profile.StaffRoster.ContainsKey("STAFF_101"));
+	}
+
+	[Fact]
+	public void J26_ThePacksOpenedAreKeptSoTheNextStartDrawsTheNextTutorialPack()
+	{
+		Boot();
+		GrantPacks(1);
+		Profile.OpenGacha(GameSparksManager.s_commonGacha);
+		RunUntil(() => Profile.Wallet.CommonGachaOpened == 1);
+		EngineLoop.Frame();
+		EngineLoop.Reset();
+		FirstSceneLoaded = null;
+		Boot();
+
+		Assert.Equal(1, Profile.Wallet.CommonGachaOpened);
+	}
+
+	[Fact]
+	public void J26_PackInfoShowsTheOddsOfEachPackAndNothingForOtherGoods()
+	{
+		Boot();
+		GachaItemDesc common = Screen<GachaItemDesc>(), premium = Screen<GachaItemDesc>(), cash = Screen<GachaItemDesc>();
+		common.Init(true, "CommonPack");
+		premium.Init(true, "PremiumPack");
+		cash.Init(false, "cash_case");
+		EngineLoop.Frames(5);
+
+		Assert.Equal("Store.GachaInfo.NewStaff", FirstScene.Get<Text>(common, "_newStaffEntry").text);
+		Assert.Equal("Store.GachaInfo.GoldStaff", FirstScene.Get<Text>(premium, "_newStaffEntry").text);
+		Assert.True(Row(common, "_softCurrencyEntry") && !Row(common, "_hardCurrencyEntry"));
+		Assert.True(!Row(premium, "_softCurrencyEntry") && Row(premium, "_hardCurrencyEntry"));
+		Assert.False(FirstScene.Get<Button>(cash, "_infoButton").gameObject.activeSelf);
+	}
+
+	static bool Row(Component screen, string text)
+	{
+		return FirstScene.Get<Text>(screen, text).transform.parent.gameObject.activeSelf;
+	}
+
+	/// <summary>Packs earned as the game grants them: one per TargetGachaPoints minigames.</summary>
+	static void GrantPacks(int packs)
+	{
+		for (int i = 0; i < packs * Profile.Wallet.TargetGachaPoints; i++)
+			Profile.AddGachaPoints(100);
+		RunUntil(() => Profile.Wallet.GachasAvailableAmount() == packs);
+	}
+
+	/// <summary>The gacha screen, opened from the HQ button.</summary>
+	static GachaWindowHandler GachaWindow()
+	{
+		Screen<NavigationGachaButtonController>(null, typeof(Button), typeof(Animator)).OpenGachaScreen();
+		var window = Screen<GachaWindowHandler>(w => FirstScene.Set(w, "_gachaPrefabs", new System.Collections.Generic.List<GachaScreenItem> { Prefab<GachaScreenItem>(i => i.GachaID = "CommonPack") }));
+		Play(Screen<GachaScreenSceneController>(c => c.windowHandlerObject = window.gameObject));
+		return window;
+	}
+
+	/// <summary>A popup window scene: its handler, shown by the window scene controller with the model last added.</summary>
+	static T Window<T>(Action<T> setup = null) where T : Component
+	{
+		T handler = Screen(setup);
+		Play(Screen<WindowSceneController>(c => c.windowHandlerObject = handler.gameObject));
+		return handler;
 	}
 
 	#region Scene building
