@@ -119,7 +119,7 @@ public class GetStaffWindowHandler : Singleton<GetStaffWindowHandler>, IWindowHa
         var genericItem = new GenericGachaItem
         {
             ID = _model.staffID,
-            Qty = _model.staffAmount - ((_model.firstCard == true) ? 1 : 0)
+            Qty = _model.staffAmount
         };
 
         genericItem.Generate(_currentGacha, _model.firstCard);

@@ -94,6 +94,48 @@ public class GachaStaffTests : GameTest
 		Assert.False(FirstScene.Get<Button>(cash, "_infoButton").gameObject.activeSelf);
 	}
 
+	[Fact]
+	public void J27_ANewAndARepeatedCardShowOnTheGetStaffScreenAndOpenFromTheCollection()
+	{
+		Boot();
+		UiKit();
+		Profile.AddStaffToRoster("STAFF_103", 1, true);
+		Assert.Equal(1, GetStaffCardsShown());
+		Profile.AddStaffToRoster("STAFF_103", 2, true);
+		Assert.Equal(1, GetStaffCardsShown());
+		Assert.Equal(2, Profile.StaffRoster["STAFF_103"].Duplicates);
+
+		foreach (StaffMemberDatabase.StaffCard card in Singleton<StaffManager>.Instance.MainDataBase._cardDB)
+			card.FigurinePrefab = Prefab<FigurineController>(null, typeof(MeshRenderer)).gameObject;
+		foreach (FigurineController figurine in s_prefabs.GetComponentsInChildren<FigurineController>(true))
+			figurine.GetComponent<MeshRenderer>().materials = new Material[2];
+		var collection = Screen<StaffCollectionSceneController>(c =>
+		{
+			FirstScene.Set(c, "_shelfPrefab", Prefab<ShelfContainerController>().gameObject);
+			FirstScene.Set(c, "_shelfItemPrefab", Prefab<ShelfItemContainerController>().gameObject);
+		});
+		Play(collection, new SceneModel());
+		var cards = collection.GetComponentsInChildren<CollectionStaffCardController>(true);
+		Assert.Equal(new[] { "STAFF_100", "STAFF_103" }, cards.Select(c => c.Staff.UID));
+		cards[1].GetComponent<DragEventForwarder>().onClick();
+
+		StaffDetailWindow detail = Window<StaffDetailWindow>();
+		Assert.Equal("2/2", FirstScene.Get<Text>(detail, "_duplicatesText").text);
+		Assert.True(FirstScene.Get<Button>(detail, "_upgradeStaffButton").gameObject.activeSelf);
+	}
+
+	/// <summary>Opens the get-staff screen last asked for, opens its box and counts the cards it shows.</summary>
+	static int GetStaffCardsShown()
+	{
+		var window = Screen<GetStaffWindowHandler>(w => FirstScene.Set(w, "_gachaPrefab", Prefab<GachaScreenItem>(i => i.GachaID = "CommonPack")));
+		Play(Screen<GetStaffScreenSceneController>(c => c.windowHandlerObject = window.gameObject));
+		window.OpenCurrentGacha();
+		RunUntil(() => FirstScene.Get<Button>(window, "_closeButton").gameObject.activeSelf);
+		window.HideWindow();
+		SceneTransitionManager.Instance.CloseCurrentAdditiveScene();
+		return FirstScene.Get<RectTransform>(window, "_gachaCardsContainer").Cast<Transform>().Count(t => t.gameObject.activeSelf);
+	}
+
 	static bool Row(Component screen, string text)
 	{
 		return FirstScene.Get<Text>(screen, text).transform.parent.gameObject.activeSelf;
@@ -205,7 +247,7 @@ public class GachaStaffTests : GameTest
 				object value = f.GetValue(component);
 				if (f.FieldType.IsArray ? value != null && ((Array)value).Length > 0 : value as UnityEngine.Object != null)
 					continue;
-				Array items = Array.CreateInstance(type, f.FieldType.IsArray ? 2 : 1);
+				Array items = Array.CreateInstance(type, f.FieldType.IsArray ? 3 : 1);
 				for (int i = 0; i < items.Length; i++)
 				{
 					GameObject row = new GameObject(f.Name + "Row", typeof(RectTransform));
@@ -223,13 +265,16 @@ public class GachaStaffTests : GameTest
 	}
 
 	/// <summary>Runs a scene's controller on the model last added, as the scene manager does once the scene loaded.</summary>
-	static SceneModel Play(SceneController controller)
+	static SceneModel Play(SceneController controller, SceneModel model = null)
 	{
-		IList scenes = FirstScene.Get<IList>(SceneTransitionManager.Instance, "_additiveScenes");
-		object open = scenes[scenes.Count - 1];
-		SceneModel model = (SceneModel)open.GetType().GetField("Model").GetValue(open);
-		open.GetType().GetField("Controller").SetValue(open, controller);
-		controller.StartCoroutine(Sequence(controller, model));
+		if (model == null)
+		{
+			IList scenes = FirstScene.Get<IList>(SceneTransitionManager.Instance, "_additiveScenes");
+			object open = scenes[scenes.Count - 1];
+			model = (SceneModel)open.GetType().GetField("Model").GetValue(open);
+			open.GetType().GetField("Controller").SetValue(open, controller);
+		}
+		SceneTransitionManager.Instance.StartCoroutine(Sequence(controller, model));
 		EngineLoop.Frames(3);
 		return model;
 	}
