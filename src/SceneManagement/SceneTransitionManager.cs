@@ -116,7 +116,8 @@ namespace SceneManagement
         }
 
         /// <summary>
-        /// Closes the added scene on top. Does nothing when no scene was added.
+        /// Closes the added scene on top that has loaded: a scene asked for meanwhile (a popup's
+        /// callback opening the next window) is not current yet. Does nothing when no scene was added.
         /// </summary>
         public void CloseCurrentAdditiveScene()
         {
@@ -126,7 +127,7 @@ namespace SceneManagement
                 return;
             }
 
-            Close(_additiveScenes[_additiveScenes.Count - 1]);
+            Close(_additiveScenes.FindLast(s => s.IsLoaded) ?? _additiveScenes[_additiveScenes.Count - 1]);
         }
 
         /// <summary>

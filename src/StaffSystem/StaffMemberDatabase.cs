@@ -101,14 +101,14 @@ namespace StaffSystem
                 }
             }
             /// <summary>
-            /// Remaining cooldown is FatigueCooldown minus (LastTimeUsed - now); the resulting
+            /// Remaining cooldown is FatigueCooldown minus (now - LastTimeUsed); the resulting
             /// seconds are priced by the rush cost table.
             /// </summary>
             public int GoldToRecoverFatigue
             {
                 get
                 {
-					return Singleton<GlobalConfigManager>.Instance.GoldNeededToRush((System.TimeSpan.FromSeconds(RosterPointer.FatigueCooldown) - (RosterPointer.LastTimeUsed - Singleton<TimeManagement.TimeManager>.Instance.GetCurrentTime())).TotalSeconds);
+					return Singleton<GlobalConfigManager>.Instance.GoldNeededToRush((System.TimeSpan.FromSeconds(RosterPointer.FatigueCooldown) - (Singleton<TimeManagement.TimeManager>.Instance.GetCurrentTime() - RosterPointer.LastTimeUsed)).TotalSeconds);
                 }
             }
 

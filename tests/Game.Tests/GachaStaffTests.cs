@@ -124,6 +124,125 @@ public class GachaStaffTests : GameTest
 		Assert.True(FirstScene.Get<Button>(detail, "_upgradeStaffButton").gameObject.activeSelf);
 	}
 
+	[Fact]
+	public void J28_TrainingSpendsCardsAndCashAndARushWithGoldEndsIt()
+	{
+		Boot();
+		UiKit();
+		Profile.AddStaffToRoster("STAFF_100", 3);
+		float cash = Profile.SoftC;
+		int gold = Profile.HardC;
+		StaffDetailWindow detail = Detail("STAFF_100");
+		RosterItem staff = Profile.StaffRoster["STAFF_100"];
+
+		detail.UpgradeStaff();
+		Press(Window<LevelUpConfirmPopUpWindowHandler>(), "_confirmButton");
+		Assert.Equal(EStaffStatus.Leveling, staff.State);
+		Assert.Equal(1, staff.Duplicates);
+		Assert.Equal(cash - 100, Profile.SoftC);
+		Assert.Equal(2, Math.Round((staff.UpgradeTask.FinishTime - staff.UpgradeTask.StartTime).TotalMinutes));
+
+		int rush = Singleton<GlobalConfigManager>.Instance.GoldNeededToRush(staff.UpgradeTask.TimeLeft.TotalSeconds);
+		detail.RushUpgrade();
+		Press(Window<HardCurrencyConfirmationPopupWindowHandler>(), "_confirmButton");
+		Assert.Equal(2, staff.Level);
+		Assert.Equal(EStaffStatus.Inactive, staff.State);
+		Assert.Equal(gold - rush, Profile.HardC);
+		var leveled = Window<LeveledUpPopUpWindowHandler>();
+		Assert.Equal("2", FirstScene.Get<Text>(FirstScene.Get<PopupHandler>(leveled, "_popup"), "_levelAfterText").text);
+		Assert.Equal(5, Profile.GetCurrentDistrictData().SafetyPoints);
+	}
+
+	[Fact]
+	public void J28_TrainingEndsOnTheOpenScreenOnlyOnceItsTimeIsUp()
+	{
+		Boot();
+		UiKit();
+		Profile.AddStaffToRoster("STAFF_101", 3);
+		StaffDetailWindow detail = Detail("STAFF_101");
+		Profile.StaffLevelUp("STAFF_101");
+		RosterItem staff = Profile.StaffRoster["STAFF_101"];
+		Profile.FinishLevelUp(staff);
+		EngineLoop.Frames(40);
+		Assert.Equal(1, staff.Level);
+
+		staff.UpgradeTask.FinishTime = TimeManagement.TimeManager.Instance.GetCurrentTime();
+		EngineLoop.Frames(40);
+		Assert.Equal(2, staff.Level);
+		Assert.IsType<LeveledUpPopUpModel>(Added());
+		Assert.Equal("0/3", FirstScene.Get<Text>(detail, "_duplicatesText").text);
+	}
+
+	[Fact]
+	public void J28_TrainingWithoutTheCardsOrCashOrForABusyStaffIsRefused()
+	{
+		Boot();
+		UiKit();
+		StaffDetailWindow detail = Detail("STAFF_100");
+		Assert.True(FirstScene.Get<Button>(detail, "_cantUpgradeStaffButton").gameObject.activeSelf);
+		detail.ShowCantUpgradeStaffMessage();
+		detail.UpgradeStaff();
+		Press(Window<LevelUpConfirmPopUpWindowHandler>(), "_confirmButton");
+		Assert.Equal(EStaffStatus.Inactive, Profile.StaffRoster["STAFF_100"].State);
+
+		Profile.AddStaffToRoster("STAFF_100", 2);
+		Profile.ModifyCurrency(ECurrencyTypes.eSoftCurrency, -Profile.SoftC + 50);
+		Profile.StaffLevelUp("STAFF_100");
+		Assert.Equal(EStaffStatus.Inactive, Profile.StaffRoster["STAFF_100"].State);
+
+		Profile.SetStaffState("STAFF_100", EStaffStatus.Busy, EStaffBusyLevel.Task);
+		detail.UpgradeStaff();
+		var alert = Assert.IsType<GenericConfirmationPopupModel>(Added());
+		Assert.Null(alert.onConfirm);
+	}
+
+	[Fact]
+	public void J28_ARestingStaffRecoversForGoldThatShrinksWithTheRestLeftOrByItself()
+	{
+		Boot();
+		UiKit();
+		Profile.SetStaffState("STAFF_100", EStaffStatus.Resting);
+		RosterItem staff = Profile.StaffRoster["STAFF_100"];
+		StaffDetailWindow detail = Detail("STAFF_100");
+		GlobalConfigManager config = Singleton<GlobalConfigManager>.Instance;
+		staff.LastTimeUsed -= TimeSpan.FromSeconds(540);
+		int gold = Profile.HardC, cost = config.GoldNeededToRush(staff.FatigueCooldown - 540);
+
+		detail.RechargeStaff();
+		Assert.Equal(cost, Assert.IsType<HardCurrencyConfirmationPopupModel>(Added()).HardCurrencyAmount);
+		Press(Window<HardCurrencyConfirmationPopupWindowHandler>(), "_confirmButton");
+		Assert.Equal(EStaffStatus.Inactive, staff.State);
+		Assert.Equal(gold - cost, Profile.HardC);
+
+		Profile.SetStaffState("STAFF_100", EStaffStatus.Resting);
+		Assert.False(staff.CheckFatigue());
+		staff.LastTimeUsed -= TimeSpan.FromSeconds(staff.FatigueCooldown + 1);
+		Assert.True(staff.CheckFatigue());
+		Assert.Equal(EStaffStatus.Inactive, staff.State);
+	}
+
+	/// <summary>The staff detail screen showing a card of the roster.</summary>
+	static StaffDetailWindow Detail(string staffID)
+	{
+		StaffDetailWindow detail = Screen<StaffDetailWindow>();
+		detail.ShowWindow(Profile.GetStaff(staffID));
+		return detail;
+	}
+
+	/// <summary>Presses a button of the popup a window handler shows.</summary>
+	static void Press(Component handler, string button)
+	{
+		FirstScene.Get<Button>(FirstScene.Get<PopupHandler>(handler, "_popup"), button).onClick.Invoke();
+	}
+
+	/// <summary>The model of the scene last asked for.</summary>
+	static SceneModel Added()
+	{
+		IList scenes = FirstScene.Get<IList>(SceneTransitionManager.Instance, "_additiveScenes");
+		object open = scenes[scenes.Count - 1];
+		return (SceneModel)open.GetType().GetField("Model").GetValue(open);
+	}
+
 	/// <summary>Opens the get-staff screen last asked for, opens its box and counts the cards it shows.</summary>
 	static int GetStaffCardsShown()
 	{
@@ -172,6 +291,7 @@ public class GachaStaffTests : GameTest
 	/// <summary>The card builder and the pack reward prefabs a scene gives the game.</summary>
 	static void UiKit()
 	{
+		Screen<StatusBarManager>(b => FirstScene.Set(b, "_rankTierIcons", new Sprite[6]));
 		Screen<GachaFactory>(f =>
 		{
 			f.SoftCurrencyPrefab = Prefab<MultiplierUIPresenter>().gameObject;
@@ -267,13 +387,7 @@ public class GachaStaffTests : GameTest
 	/// <summary>Runs a scene's controller on the model last added, as the scene manager does once the scene loaded.</summary>
 	static SceneModel Play(SceneController controller, SceneModel model = null)
 	{
-		if (model == null)
-		{
-			IList scenes = FirstScene.Get<IList>(SceneTransitionManager.Instance, "_additiveScenes");
-			object open = scenes[scenes.Count - 1];
-			model = (SceneModel)open.GetType().GetField("Model").GetValue(open);
-			open.GetType().GetField("Controller").SetValue(open, controller);
-		}
+		model = model ?? Added();
 		SceneTransitionManager.Instance.StartCoroutine(Sequence(controller, model));
 		EngineLoop.Frames(3);
 		return model;
