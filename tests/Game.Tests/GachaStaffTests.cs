@@ -221,6 +221,110 @@ public class GachaStaffTests : GameTest
 		Assert.Equal(EStaffStatus.Inactive, staff.State);
 	}
 
+	[Fact]
+	public void J30_ATimegateStartsWithTwoStaffAndIsRushedAndClaimed()
+	{
+		Boot();
+		UiKit();
+		Profile.AddStaffToRoster("STAFF_101");
+		CNAssignment node;
+		TimedProcessWindowHandler window = TimedProcess(out node);
+		int energy = Profile.CurrentEnergy, gold = Profile.HardC;
+		foreach (TrayMinimalStaffController card in TrayCards())
+			window.SelectStaffMember(card);
+		Assert.True(window.AreAllSlotsSelected());
+
+		window.StartTask();
+		RunUntil(() => node.IsRunning);
+		Assert.Equal(energy - node.Requirements.EnergyRequirement, Profile.CurrentEnergy);
+		Assert.All(Profile.StaffRoster.Values, s => Assert.Equal(EStaffBusyLevel.Task, s.BusyLevel));
+		Assert.True(FirstScene.Get<GameObject>(window, "_waitingArea").activeSelf);
+
+		int rush = Singleton<GlobalConfigManager>.Instance.GoldNeededToRush(node.GetTimedTask().TimeLeft.TotalSeconds);
+		window.Rush();
+		Press(Window<HardCurrencyConfirmationPopupWindowHandler>(), "_confirmButton");
+		Assert.Equal(gold - rush, Profile.HardC);
+		Assert.True(FirstScene.Get<GameObject>(window, "_claimArea").activeSelf);
+
+		window.Claim();
+		Assert.True(Singleton<CaseBoardProgressionManager>.Instance.IsNodeCompleted(node.GetFullID()));
+		Assert.All(Profile.StaffRoster.Values, s => Assert.Equal(EStaffStatus.Resting, s.State));
+		Assert.IsType<TallyManagerModel>(Added());
+	}
+
+	/// <summary>A timegate node of a case board, clicked: its timed-process window, with the staff tray.</summary>
+	static TimedProcessWindowHandler TimedProcess(out CNAssignment node)
+	{
+		Screen<CaseBoardNodesHandler>(h => h.caseCode = "CC001_", typeof(CaseBoardBranchesDrawer));
+		GameObject timer = new GameObject("Timer", typeof(Text));
+		node = Screen<CNAssignment>(n =>
+		{
+			n.nodeID = "A1";
+			n.AssignmentPrefab = Prefab<AssignmentTimegateHelper>().gameObject;
+			n.Requirements.StaffAmountRequirement = 2;
+			FirstScene.Set(n, "_timerObject", timer);
+			FirstScene.Get<TimeManagement.TimedTask>(n, "_assignmentTime").Minutes = 5;
+		});
+		Tray();
+		EngineLoop.Frame();
+		node.OnClick();
+		return Window<TimedProcessWindowHandler>(w =>
+		{
+			Transform root = w.transform.GetChild(0);
+			root.gameObject.AddComponent<Canvas>();
+			FirstScene.Set(w, "_uIStaffSlots", new[] { Slot(root), Slot(root), Slot(root) });
+			FirstScene.Set(w, "_assignedStaffSlots", new[] { StaffImages(root), StaffImages(root) });
+		});
+	}
+
+	static StaffSlotHandler Slot(Transform under)
+	{
+		GameObject slot = new GameObject("Slot", typeof(RectTransform));
+		slot.transform.SetParent(under);
+		new GameObject("Remove", typeof(Button)).transform.SetParent(slot.transform);
+		StaffSlotHandler handler = slot.AddComponent<StaffSlotHandler>();
+		Wire(handler, slot.transform, 0);
+		return handler;
+	}
+
+	/// <summary>A row of three places for a staff picture, as the waiting and claim areas hold.</summary>
+	static Transform StaffImages(Transform under)
+	{
+		Transform row = new GameObject("Assigned", typeof(RectTransform)).transform;
+		row.SetParent(under);
+		for (int i = 0; i < 3; i++)
+		{
+			Transform place = new GameObject("Place", typeof(RectTransform)).transform;
+			place.SetParent(row);
+			new GameObject("StaffImage", typeof(Image)).transform.SetParent(place);
+		}
+		return row;
+	}
+
+	/// <summary>The staff tray with a tab per staff type and one for all.</summary>
+	static StaffTrayWindowHandler Tray()
+	{
+		return Screen<StaffTrayWindowHandler>(t =>
+		{
+			Transform root = t.transform.GetChild(0);
+			FirstScene.Set(t, "_tabs", new[] { EStaffType.None, EStaffType.HomicideDetective, EStaffType.PatrolCop }.Select(type =>
+			{
+				GameObject tab = new GameObject("Tab" + type, typeof(RectTransform), typeof(Animator));
+				tab.transform.SetParent(root);
+				new GameObject("StaffTypeIcon", typeof(Image)).transform.SetParent(tab.transform);
+				TrayTabController controller = tab.AddComponent<TrayTabController>();
+				controller.StaffType = type;
+				FirstScene.Set(controller, "_trayController", t);
+				return controller;
+			}).ToArray());
+		});
+	}
+
+	static TrayMinimalStaffController[] TrayCards()
+	{
+		return FirstScene.Get<System.Collections.Generic.List<TrayMinimalStaffController>>(StaffTrayWindowHandler.Instance, "_cards").ToArray();
+	}
+
 	/// <summary>The staff detail screen showing a card of the roster.</summary>
 	static StaffDetailWindow Detail(string staffID)
 	{
@@ -291,7 +395,12 @@ public class GachaStaffTests : GameTest
 	/// <summary>The card builder and the pack reward prefabs a scene gives the game.</summary>
 	static void UiKit()
 	{
-		Screen<StatusBarManager>(b => FirstScene.Set(b, "_rankTierIcons", new Sprite[6]));
+		Screen<StatusBarManager>(b => FirstScene.Set(b, "_rankTierIcons", new Sprite[6]), typeof(Canvas));
+		Screen<ParticleVFX.VFXManager>(v =>
+		{
+			new GameObject("VFXCamera", typeof(Camera)).transform.SetParent(v.transform);
+			FirstScene.Get<IList>(v, "_possibleVFXs").Add(new ParticleVFX.VFXManager.VFXAsset { VfxPrefab = Prefab<ParticleVFX.VFX>(null, typeof(ParticleSystem)), InitialPoolSize = 1, Type = ParticleVFX.VFX.VFXId.GlobalEnergyTarget });
+		});
 		Screen<GachaFactory>(f =>
 		{
 			f.SoftCurrencyPrefab = Prefab<MultiplierUIPresenter>().gameObject;
@@ -361,7 +470,7 @@ public class GachaStaffTests : GameTest
 			foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 			{
 				Type type = f.FieldType.IsArray ? f.FieldType.GetElementType() : f.FieldType;
-				bool serialized = !f.IsNotSerialized && (f.IsPublic || f.IsDefined(typeof(SerializeField)));
+				bool serialized = !f.IsNotSerialized && !f.IsDefined(typeof(HideInInspector)) && (f.IsPublic || f.IsDefined(typeof(SerializeField)));
 				if (!serialized || type.IsAbstract || type != typeof(GameObject) && !typeof(Component).IsAssignableFrom(type))
 					continue;
 				object value = f.GetValue(component);
