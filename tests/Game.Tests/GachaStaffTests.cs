@@ -252,6 +252,75 @@ public class GachaStaffTests : GameTest
 		Assert.IsType<TallyManagerModel>(Added());
 	}
 
+	[Fact]
+	public void J29_ACardTappedOrDroppedInTheTrayReachesTheSlotOfTheWindowThatOpenedIt()
+	{
+		Boot();
+		UiKit();
+		Profile.AddStaffToRoster("STAFF_101");
+		Profile.AddStaffToRoster("STAFF_102", 3);
+		Profile.StaffLevelUp("STAFF_102");
+		CNAssignment node;
+		TimedProcessWindowHandler window = TimedProcess(out node);
+		StaffTrayWindowHandler tray = StaffTrayWindowHandler.Instance;
+		StaffSlotHandler[] slots = FirstScene.Get<StaffSlotHandler[]>(window, "_uIStaffSlots");
+		TrayMinimalStaffController detective = TrayCards()[0], patrol = TrayCards()[1], training = TrayCards()[2];
+		Assert.True(tray.IsOpen);
+
+		Tap(detective);
+		Assert.Same(detective, slots[0].CurrentCard);
+		Assert.True(detective.Selected);
+		Tap(detective);
+		Assert.True(slots[0].IsEmpty);
+		Tap(detective);
+
+		Tap(training);
+		Assert.True(slots[1].IsEmpty);
+		Assert.Contains("Leveling", FirstScene.Get<Text>(FirstScene.Get<StaffStatusPopUpController>(tray, "_statusPopUp"), "_mainText").text);
+
+		FirstScene.Get<TrayTabController[]>(tray, "_tabs")[2].OnPointerClick(null);
+		Assert.False(detective.gameObject.activeSelf);
+		Assert.True(patrol.gameObject.activeSelf);
+		slots[1].OnDrop(new UnityEngine.EventSystems.PointerEventData(null) { pointerDrag = patrol.gameObject });
+		Assert.Same(patrol, slots[1].CurrentCard);
+		Assert.True(window.AreAllSlotsSelected());
+		Assert.False(tray.IsOpen);
+	}
+
+	static void Tap(TrayMinimalStaffController card)
+	{
+		var pointer = new UnityEngine.EventSystems.PointerEventData(null);
+		card.GetComponent<TrayCardDrag>().OnPointerDown(pointer);
+		card.GetComponent<TrayCardDrag>().OnPointerUp(pointer);
+	}
+
+	[Fact]
+	public void J30_WithoutTheEnergyNothingStartsAndWithoutTheGoldNoRush()
+	{
+		Boot();
+		UiKit();
+		CNAssignment node;
+		TimedProcessWindowHandler window = TimedProcess(out node);
+		window.SelectStaffMember(TrayCards()[0]);
+		Profile.ModifyEnergy(1 - Profile.CurrentEnergy, true);
+		window.StartTask();
+		EngineLoop.Frames(60);
+		Assert.False(node.IsRunning);
+		Assert.Equal(1, Profile.CurrentEnergy);
+		Assert.Equal(EStaffStatus.Inactive, Profile.StaffRoster["STAFF_100"].State);
+		Assert.IsType<HardCurrencyConfirmationPopupModel>(Added());
+
+		Profile.ModifyEnergy(10, true);
+		window.StartTask();
+		RunUntil(() => node.IsRunning);
+		Profile.ModifyCurrency(ECurrencyTypes.eHardCurrency, -Profile.HardC);
+		window.Rush();
+		Press(Window<HardCurrencyConfirmationPopupWindowHandler>(), "_confirmButton");
+		Assert.IsType<PopUpWindowSceneModel>(Added());
+		Assert.True(node.GetTimedTask().IsRunning());
+		Assert.True(FirstScene.Get<GameObject>(window, "_waitingArea").activeSelf);
+	}
+
 	/// <summary>A timegate node of a case board, clicked: its timed-process window, with the staff tray.</summary>
 	static TimedProcessWindowHandler TimedProcess(out CNAssignment node)
 	{
