@@ -111,8 +111,15 @@ namespace UnityEngine
 
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) { return new AnimatorStateInfo(this, _stateName, _stateHash); }
 
-        /// <summary>No transition is ever in progress, so the next state is the current one.</summary>
-        public AnimatorStateInfo GetNextAnimatorStateInfo(int layerIndex) { return GetCurrentAnimatorStateInfo(layerIndex); }
+        /// <summary>
+        /// A transition is under way only right after a trigger or bool was set (see IsName), and its
+        /// next state is then the one adopted; otherwise there is no next state, as in Unity.
+        /// </summary>
+        public AnimatorStateInfo GetNextAnimatorStateInfo(int layerIndex)
+        {
+            bool pending = _pendingFrame != int.MinValue && Time.frameCount - _pendingFrame <= PendingFrames;
+            return pending ? GetCurrentAnimatorStateInfo(layerIndex) : default(AnimatorStateInfo);
+        }
 
         void Parameter(string name, AnimatorControllerParameterType type)
         {

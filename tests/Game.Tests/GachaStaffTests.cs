@@ -321,6 +321,73 @@ public class GachaStaffTests : GameTest
 		Assert.True(FirstScene.Get<GameObject>(window, "_waitingArea").activeSelf);
 	}
 
+	[Fact]
+	public void J31_ACompletedMissionIsClaimedForItsPrizesAndReplaced()
+	{
+		Boot();
+		UiKit();
+		Map();
+		PoliceStationData station = Singleton<PoliceStationManager>.Instance.GetStationData("D0");
+		Assert.Equal(3, station.CurrentMissions.Count);
+		PoliceStationData.MissionDataCopy first = station.CurrentMissions[0];
+		Singleton<PoliceStationManager>.Instance.AddMissionProgressToCurrentDistrict(first.Type, first.TargetAmount, first.TaskType);
+		float cash = Profile.SoftC;
+
+		MissionsWindowHandler window = Screen<MissionsWindowHandler>(w =>
+		{
+			Transform container = w.transform.GetChild(0);
+			FirstScene.Set(w, "_missionsContainer", container.gameObject.AddComponent<RectTransform>());
+			for (int i = 0; i < 3; i++)
+			{
+				GameObject entry = new GameObject("Mission", typeof(RectTransform), typeof(Animator));
+				entry.transform.SetParent(container);
+				MissionEntry mission = entry.AddComponent<MissionEntry>();
+				Wire(mission, entry.transform, 1);
+				Type prize = typeof(MissionEntry).GetNestedType("MissionPrize", BindingFlags.NonPublic);
+				Array prizes = Array.CreateInstance(prize, 3);
+				for (int p = 0; p < prizes.Length; p++)
+				{
+					prizes.SetValue(Activator.CreateInstance(prize, true), p);
+					foreach (FieldInfo f in prize.GetFields())
+						f.SetValue(prizes.GetValue(p), new GameObject(f.Name, typeof(RectTransform), f.FieldType).GetComponent(f.FieldType));
+				}
+				FirstScene.Set(mission, "_prizes", prizes);
+			}
+		});
+		window.ShowWindow();
+		EngineLoop.Frames(5);
+		MissionEntry[] entries = window.GetComponentsInChildren<MissionEntry>(true);
+		Button claim = FirstScene.Get<Button>(entries[0], "_claimButton");
+		Assert.True(claim.interactable);
+		Assert.False(FirstScene.Get<Button>(entries[1], "_claimButton").interactable);
+		claim.onClick.Invoke();
+		claim.onClick.Invoke();
+		EngineLoop.Frames(30);
+
+		Assert.Equal(cash + first.Prizes[0].Amount, Profile.SoftC);
+		Assert.NotSame(first, station.CurrentMissions[0]);
+		Assert.Equal(3, station.CurrentMissions.Count);
+		Assert.Same(station.CurrentMissions[0], FirstScene.Get<PoliceStationData.MissionDataCopy>(entries[0], "_missionData"));
+	}
+
+	/// <summary>The district map: its districts handler with one district and its police station.</summary>
+	static DistrictsHandler Map()
+	{
+		DistrictsHandler map = Screen<DistrictsHandler>(h =>
+		{
+			GameObject district = new GameObject("D0", typeof(RectTransform), typeof(DistrictMeshController));
+			district.transform.SetParent(h.transform);
+			Wire(district.AddComponent<DistrictPresenter>(), district.transform, 0);
+			GameObject station = new GameObject("Station", typeof(RectTransform));
+			station.transform.SetParent(district.transform);
+			Wire(station.AddComponent<PoliceStationHandler>(), station.transform, 0);
+			foreach (string button in new[] { "_timer", "_upgradeButton", "_missionsCompletedNotif" })
+				new GameObject("Label", typeof(Text)).transform.SetParent(FirstScene.Get<RectTransform>(station.GetComponent<PoliceStationHandler>(), button));
+		});
+		EngineLoop.Frames(10);
+		return map;
+	}
+
 	/// <summary>A timegate node of a case board, clicked: its timed-process window, with the staff tray.</summary>
 	static TimedProcessWindowHandler TimedProcess(out CNAssignment node)
 	{
