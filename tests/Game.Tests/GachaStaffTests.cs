@@ -370,6 +370,25 @@ public class GachaStaffTests : GameTest
 		Assert.Same(station.CurrentMissions[0], FirstScene.Get<PoliceStationData.MissionDataCopy>(entries[0], "_missionData"));
 	}
 
+	[Fact]
+	public void J31_MissionsComeInTutorialOrderThenAtRandomWithoutRepeats()
+	{
+		Boot();
+		UiKit();
+		Map();
+		PoliceStationManager manager = Singleton<PoliceStationManager>.Instance;
+		PoliceStationData station = manager.GetStationData("D0");
+		Assert.Equal(new[] { "eHidden", "eOpenGacha", "eAssignments" }, station.CurrentMissions.Select(m => m.TypeID));
+		for (int i = 0; i < 20; i++)
+		{
+			PoliceStationData.MissionDataCopy mission = station.CurrentMissions[i % 3];
+			manager.AddMissionProgressToCurrentDistrict(mission.Type, mission.TargetAmount + 5, mission.TaskType);
+			Assert.Equal(mission.TargetAmount, mission.CurrentAmount);
+			manager.ClaimMissionInCurrentDistrict(mission);
+			Assert.Equal(3, station.CurrentMissions.Select(m => m.TypeID).Distinct().Count());
+		}
+	}
+
 	/// <summary>The district map: its districts handler with one district and its police station.</summary>
 	static DistrictsHandler Map()
 	{
