@@ -389,6 +389,39 @@ public class GachaStaffTests : GameTest
 		}
 	}
 
+	[Fact]
+	public void J32_TheStarterPackIsOfferedOnceWithACountdownAndItsUnpaidPurchaseGrantsNothing()
+	{
+		Boot();
+		TimeOfferManager offers = Singleton<TimeOfferManager>.Instance;
+		var activator = Screen<StarterPackButtonActivator>(a => a.button = new GameObject("StarterPackButton"));
+		Assert.False(activator.button.activeSelf);
+		Assert.False(offers.CanShowStarterPackInEvent(TimeOfferManager.StaterPackShowEvents.EndTutorial));
+		Assert.True(offers.CanShowStarterPackInEvent(TimeOfferManager.StaterPackShowEvents.AfterSecondPartner));
+
+		offers.ShowStarterPack(TimeOfferManager.StaterPackShowEvents.AfterSecondPartner);
+		Assert.IsType<StarterPackSceneModel>(Added());
+		Assert.False(offers.CanShowStarterPackInEvent(TimeOfferManager.StaterPackShowEvents.AfterSecondPartner));
+		Assert.True(activator.button.activeSelf);
+		var countdown = Screen<StarterPackTimeUpdater>();
+		Assert.Equal("23h 59m", countdown.timeText.text);
+
+		Screen<LoadStarterPackSceneOnClick>(b =>
+		{
+			FirstScene.Set(b, "_sceneToLoad", SceneIndexEnum.StarterPack);
+			FirstScene.Set(b, "_loadMode", UnityEngine.SceneManagement.LoadSceneMode.Additive);
+		}).LoadScene();
+		var screen = Screen<StarterPackSceneController>();
+		Play(screen);
+		RunUntil(() => screen.priceText.text != string.Empty);
+		Assert.Equal("2000", screen.CashAmount.text);
+		screen.buyPack();
+		RunUntil(() => FirstScene.ErrorPopup.gameObject.activeSelf);
+		Assert.False(offers.StarterPackBought);
+		Assert.False(Profile.Wallet.GachasAvailable.ContainsKey(GameSparksManager.s_starterGacha) && Profile.Wallet.GachasAvailable[GameSparksManager.s_starterGacha] > 0);
+		Assert.True(activator.button.activeSelf);
+	}
+
 	/// <summary>The district map: its districts handler with one district and its police station.</summary>
 	static DistrictsHandler Map()
 	{
