@@ -422,6 +422,26 @@ public class GachaStaffTests : GameTest
 		Assert.True(activator.button.activeSelf);
 	}
 
+	[Fact]
+	public void J32_TheOfferGoesOnAfterARestartAndEndsWhenItsTimeRunsOut()
+	{
+		Boot();
+		Singleton<TimeOfferManager>.Instance.ShowStarterPack(TimeOfferManager.StaterPackShowEvents.PoliStationLevel3);
+		EngineLoop.Frames(5);
+		EngineLoop.Reset();
+		FirstSceneLoaded = null;
+		Boot();
+		TimeOfferManager offers = Singleton<TimeOfferManager>.Instance;
+		var activator = Screen<StarterPackButtonActivator>(a => a.button = new GameObject("StarterPackButton"));
+		Assert.True(activator.button.activeSelf);
+		Assert.False(offers.CanShowStarterPackInEvent(TimeOfferManager.StaterPackShowEvents.PoliStationLevel3));
+
+		offers.GetStarterPackTask().FinishTime = TimeManagement.TimeManager.Instance.GetCurrentTime();
+		RunUntil(() => offers.GetStarterPackTask() == null);
+		Assert.False(activator.button.activeSelf);
+		Assert.Null(TimeManagement.TimeManager.Instance.GetTaskWithId("StarterPackTimer"));
+	}
+
 	/// <summary>The district map: its districts handler with one district and its police station.</summary>
 	static DistrictsHandler Map()
 	{
