@@ -442,6 +442,45 @@ public class GachaStaffTests : GameTest
 		Assert.Null(TimeManagement.TimeManager.Instance.GetTaskWithId("StarterPackTimer"));
 	}
 
+	[Fact]
+	public void J33_PopupsShowTheirTextsAndRunTheCallbackOfTheButtonPressed()
+	{
+		Boot();
+		UiKit();
+		GrantPacks(1);
+		Profile.CheckPendingGachas(false);
+		var generic = Window<GenericConfirmationPopupWindowHandler>();
+		PopupHandler popup = FirstScene.Get<PopupHandler>(generic, "_popup");
+		Assert.Equal("Common.GachaPopupPendingMessage", FirstScene.Get<Text>(popup, "_messageText").text);
+		Assert.Equal("Common.Close", FirstScene.Get<Text>(popup, "_closeButtonText").text);
+		Press(generic, "_closeButton");
+		Assert.IsNotType<GachaWindowSceneModel>(Added());
+		Profile.CheckPendingGachas(true);
+		generic = Window<GenericConfirmationPopupWindowHandler>();
+		Assert.False(FirstScene.Get<Button>(FirstScene.Get<PopupHandler>(generic, "_popup"), "_confirmButton").gameObject.activeSelf);
+		Press(generic, "_closeButton");
+		Assert.IsType<GachaWindowSceneModel>(Added());
+
+		Profile.ModifyEnergy(-5, true);
+		int gold = Profile.HardC;
+		Profile.BuyRefillPopup();
+		var gems = Window<HardCurrencyConfirmationPopupWindowHandler>();
+		Assert.Equal("10", FirstScene.Get<Text>(FirstScene.Get<PopupHandler>(gems, "_popup"), "_hardCurrency").text);
+		Press(gems, "_confirmButton");
+		Assert.Equal(Profile.MaxEnergy, Profile.CurrentEnergy);
+		Assert.Equal(gold - 10, Profile.HardC);
+
+		Profile.AddStaffToRoster("STAFF_100", 2);
+		Detail("STAFF_100").UpgradeStaff();
+		var levelUp = Window<LevelUpConfirmPopUpWindowHandler>();
+		PopupHandler levelUpPopup = FirstScene.Get<PopupHandler>(levelUp, "_popup");
+		Assert.Equal("100", FirstScene.Get<Text>(levelUpPopup, "_lvlUpCostText").text);
+		Assert.Equal("2m 00s", FirstScene.Get<Text>(levelUpPopup, "_timerText").text);
+		Press(levelUp, "_closeButton");
+		Assert.Equal(EStaffStatus.Inactive, Profile.StaffRoster["STAFF_100"].State);
+		Assert.False(levelUpPopup.gameObject.activeSelf);
+	}
+
 	/// <summary>The district map: its districts handler with one district and its police station.</summary>
 	static DistrictsHandler Map()
 	{
