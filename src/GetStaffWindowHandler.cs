@@ -169,7 +169,7 @@ public class GetStaffWindowHandler : Singleton<GetStaffWindowHandler>, IWindowHa
 
         yield return new WaitForSeconds(1f);
         _alreadyOpeningGacha = false;
-        // Close appears only once the wallet has no packs left to open.
-        _closeButton.gameObject.SetActive(Singleton<PlayerProfile>.Instance.Wallet.GachasAvailableAmount() <= 0);
+        // Close appears once the card has been shown; this screen has no other way out.
+        _closeButton.gameObject.SetActive(true);
     }
 }

@@ -281,7 +281,16 @@ public class GachaStaffTests : GameTest
 		FirstScene.Get<TrayTabController[]>(tray, "_tabs")[2].OnPointerClick(null);
 		Assert.False(detective.gameObject.activeSelf);
 		Assert.True(patrol.gameObject.activeSelf);
-		slots[1].OnDrop(new UnityEngine.EventSystems.PointerEventData(null) { pointerDrag = patrol.gameObject });
+		var drag = new UnityEngine.EventSystems.PointerEventData(null) { delta = new Vector2(5, 0), pointerDrag = patrol.gameObject };
+		Transform list = patrol.transform.parent;
+		int place = patrol.transform.GetSiblingIndex();
+		patrol.GetComponent<TrayCardDrag>().OnBeginDrag(drag);
+		Assert.NotSame(list, patrol.transform.parent);
+		slots[1].OnDrop(drag);
+		patrol.GetComponent<TrayCardDrag>().OnEndDrag(drag);
+		EngineLoop.Frame();
+		Assert.Same(list, patrol.transform.parent);
+		Assert.Equal(place, patrol.transform.GetSiblingIndex());
 		Assert.Same(patrol, slots[1].CurrentCard);
 		Assert.True(window.AreAllSlotsSelected());
 		Assert.False(tray.IsOpen);
@@ -554,6 +563,11 @@ public class GachaStaffTests : GameTest
 		return Screen<StaffTrayWindowHandler>(t =>
 		{
 			Transform root = t.transform.GetChild(0);
+			GameObject scroll = new GameObject("Scroll", typeof(RectTransform), typeof(Canvas), typeof(ScrollRect));
+			scroll.transform.SetParent(root);
+			GameObject content = new GameObject("Content", typeof(RectTransform));
+			content.transform.SetParent(scroll.transform);
+			FirstScene.Set(t, "_cardsContainer", content.transform);
 			FirstScene.Set(t, "_tabs", new[] { EStaffType.None, EStaffType.HomicideDetective, EStaffType.PatrolCop }.Select(type =>
 			{
 				GameObject tab = new GameObject("Tab" + type, typeof(RectTransform), typeof(Animator));
@@ -592,6 +606,16 @@ public class GachaStaffTests : GameTest
 		IList scenes = FirstScene.Get<IList>(SceneTransitionManager.Instance, "_additiveScenes");
 		object open = scenes[scenes.Count - 1];
 		return (SceneModel)open.GetType().GetField("Model").GetValue(open);
+	}
+
+	[Fact]
+	public void J27_TheGetStaffScreenCanBeClosedWhilePacksWaitToBeOpened()
+	{
+		Boot();
+		UiKit();
+		GrantPacks(1);
+		Profile.AddStaffToRoster("STAFF_104", 1, true);
+		Assert.Equal(1, GetStaffCardsShown());
 	}
 
 	/// <summary>Opens the get-staff screen last asked for, opens its box and counts the cards it shows.</summary>
