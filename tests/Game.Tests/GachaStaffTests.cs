@@ -181,6 +181,7 @@ public class GachaStaffTests : GameTest
 		StaffDetailWindow detail = Detail("STAFF_100");
 		Assert.True(FirstScene.Get<Button>(detail, "_cantUpgradeStaffButton").gameObject.activeSelf);
 		detail.ShowCantUpgradeStaffMessage();
+		Assert.Equal("Error.Store.InsufficientCards", Assert.IsType<PopUpWindowSceneModel>(Added()).Description);
 		detail.UpgradeStaff();
 		Press(Window<LevelUpConfirmPopUpWindowHandler>(), "_confirmButton");
 		Assert.Equal(EStaffStatus.Inactive, Profile.StaffRoster["STAFF_100"].State);
@@ -308,9 +309,11 @@ public class GachaStaffTests : GameTest
 	{
 		Boot();
 		UiKit();
+		Profile.AddStaffToRoster("STAFF_101");
 		CNAssignment node;
 		TimedProcessWindowHandler window = TimedProcess(out node);
-		window.SelectStaffMember(TrayCards()[0]);
+		foreach (TrayMinimalStaffController card in TrayCards())
+			window.SelectStaffMember(card);
 		Profile.ModifyEnergy(1 - Profile.CurrentEnergy, true);
 		window.StartTask();
 		EngineLoop.Frames(60);
@@ -741,7 +744,7 @@ public class GachaStaffTests : GameTest
 			foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 			{
 				Type type = f.FieldType.IsArray ? f.FieldType.GetElementType() : f.FieldType;
-				bool serialized = !f.IsNotSerialized && !f.IsDefined(typeof(HideInInspector)) && (f.IsPublic || f.IsDefined(typeof(SerializeField)));
+				bool serialized = !f.IsDefined(typeof(NonSerializedAttribute)) && !f.IsDefined(typeof(HideInInspector)) && (f.IsPublic || f.IsDefined(typeof(SerializeField)));
 				if (!serialized || type.IsAbstract || type != typeof(GameObject) && !typeof(Component).IsAssignableFrom(type))
 					continue;
 				object value = f.GetValue(component);
