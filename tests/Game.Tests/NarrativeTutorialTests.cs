@@ -126,4 +126,80 @@ public class NarrativeTutorialTests : GameTest
 		EngineLoop.Frame();
 		Assert.True(completed);
 	}
+
+	static FTUETrigger Trigger(string id, string pre, int min, int max, GameObject ftueObject)
+	{
+		GameObject go = new GameObject("Trigger " + id);
+		go.SetActive(false);
+		FTUETrigger trigger = go.AddComponent<FTUETrigger>();
+		trigger.TriggerID = id;
+		trigger.PreTriggerID = pre;
+		trigger.minFtueStep = min;
+		trigger.maxFtueStep = max;
+		trigger.stepFtueOnShow = true;
+		FirstScene.Set(trigger, "_ftueObject", ftueObject);
+		FirstScene.Set(trigger, "_finishTriggerOnObjectTap", true);
+		go.SetActive(true);
+		return trigger;
+	}
+
+	[Fact]
+	public void J63_TriggerShowsItsObjectStepsTheTutorialOnTapAndUnblocksButtons()
+	{
+		Boot();
+		FTUEManager ftue = Singleton<FTUEManager>.Instance;
+		Assert.Equal(0, ftue.FtueStep);
+		GameObject blocked = new GameObject("Blocked");
+		FTUEBlocker blocker = new GameObject("Blocker").AddComponent<FTUEBlocker>();
+		blocker.stepsToUnblock = new[] { 1 };
+		blocker.hideObject = blocked;
+		blocker.updateWithFtueStep = true;
+		blocker.enabled = false;
+		blocker.enabled = true;
+		EngineLoop.Frame();
+		Assert.False(blocked.activeSelf);
+
+		GameObject hand = new GameObject("Hand", typeof(UnityEngine.UI.Button));
+		hand.SetActive(false);
+		Trigger("Tap", "", 0, 1, hand);
+		Trigger("AfterTap", "Tap", 0, 5, new GameObject("Hand2"));
+		EngineLoop.Frame();
+		Assert.True(hand.activeSelf);
+		Assert.False(ftue.SeenFTUEObjectCounter.ContainsKey("AfterTap"));
+
+		hand.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+		Assert.False(hand.activeSelf);
+		Assert.Equal(1, ftue.FtueStep);
+		Assert.Equal(1, ftue.SeenFTUEObjectCounter["Tap"]);
+		Assert.True(blocked.activeSelf);
+		Assert.True(blocker.CanClick());
+		Assert.True(ftue.CanTrigger(Trigger("AfterTap", "Tap", 5, 0, null)));
+		Assert.False(ftue.CanTrigger(Trigger("Tap", "", 5, 0, null)));
+
+		// The main story narrative steps the tutorial and, once read, opens the first district.
+		NarrativeScreens();
+		Singleton<PlayerProfile>.Instance.SetPlayerInfo("Alex", 0, 30);
+		ftue.ShowMainStoryNarrative(true);
+		Assert.Equal(2, ftue.FtueStep);
+		Assert.False(blocker.CanClick());
+		ReadStep("Welcome to the precinct, Alex. The River District is yours now.");
+		_narrative.SkipAllNarrative();
+		RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "D0_RiverDistrict", 300);
+
+		// Step and seen triggers are saved; a reset on load at step 2 clears "Tap" and rewinds to 1.
+		ftue.FtueStep = 7;
+		ftue.SeenFTUEObjectCounter = new Dictionary<string, int>();
+		Singleton<SaveSystem.SaveDataManager>.Instance.PartialLoad(ftue);
+		Assert.Equal(2, ftue.FtueStep);
+		Assert.Equal(1, ftue.SeenFTUEObjectCounter["Tap"]);
+		GameObject reset = new GameObject("Reset");
+		reset.SetActive(false);
+		FTUEResetTriggers resetTriggers = reset.AddComponent<FTUEResetTriggers>();
+		resetTriggers.ResetFtueStep = 2;
+		resetTriggers.ResetTriggerID = new[] { "Tap" };
+		resetTriggers.ResetStepTo = 1;
+		reset.SetActive(true);
+		Assert.Equal(1, ftue.FtueStep);
+		Assert.False(ftue.SeenFTUEObjectCounter.ContainsKey("Tap"));
+	}
 }
