@@ -10,6 +10,48 @@ public class NarrativeTutorialTests : GameTest
 {
 	NarrativeSceneController _narrative;
 
+	static readonly System.Type[] Wireable = { typeof(GameObject), typeof(UnityEngine.UI.Text), typeof(UnityEngine.UI.Image), typeof(UnityEngine.UI.Button), typeof(UnityEngine.UI.Slider), typeof(Animator), typeof(RectTransform), typeof(Transform), typeof(Canvas) };
+
+	/// <summary>
+	/// Adds T to a new inactive object, gives each unset UI field of it (Text, Image, Button, Slider,
+	/// Animator, RectTransform, GameObject; three for an array) a child of its own, as its prefab
+	/// would, then wakes it.
+	/// </summary>
+	static T Build<T>(string name, Transform parent = null, System.Action<T> setup = null, bool prefab = false, params string[] skip) where T : Component
+	{
+		GameObject go = prefab ? GameObject.CreatePrefab(name, typeof(RectTransform)) : new GameObject(name, typeof(RectTransform));
+		go.SetActive(prefab);
+		go.transform.SetParent(parent);
+		T component = go.AddComponent<T>();
+		if (setup != null)
+			setup(component);
+		for (System.Type t = typeof(T); t != typeof(MonoBehaviour); t = t.BaseType)
+			foreach (System.Reflection.FieldInfo f in t.GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly))
+			{
+				System.Type type = f.FieldType.IsArray ? f.FieldType.GetElementType() : f.FieldType;
+				if (!Wireable.Contains(type) || skip.Contains(f.Name) || (f.GetValue(component) is System.Array a ? a.Length > 0 : f.GetValue(component) != null) || !(f.IsPublic || f.IsDefined(typeof(SerializeField), true)))
+					continue;
+				System.Func<int, object> child = i =>
+				{
+					GameObject c = type == typeof(GameObject) || type == typeof(Transform) ? new GameObject(f.Name + i) : new GameObject(f.Name + i, type == typeof(RectTransform) ? typeof(UnityEngine.UI.Image) : type);
+					c.transform.SetParent(go.transform);
+					return type == typeof(GameObject) ? (object)c : type == typeof(Transform) ? c.transform : c.GetComponent(type);
+				};
+				if (f.FieldType.IsArray)
+				{
+					System.Array items = System.Array.CreateInstance(type, 3);
+					for (int i = 0; i < 3; i++)
+						items.SetValue(child(i), i);
+					f.SetValue(component, items);
+				}
+				else
+					f.SetValue(component, child(0));
+			}
+		if (!prefab)
+			go.SetActive(true);
+		return component;
+	}
+
 	/// <summary>Puts a narrative screen into every Narrative* scene when it loads, as the scene file would.</summary>
 	void NarrativeScreens()
 	{
@@ -201,5 +243,111 @@ public class NarrativeTutorialTests : GameTest
 		reset.SetActive(true);
 		Assert.Equal(1, ftue.FtueStep);
 		Assert.False(ftue.SeenFTUEObjectCounter.ContainsKey("Tap"));
+	}
+
+	/// <summary>Runs build inside each scene whose name starts with prefix, once it has loaded, as the scene file would.</summary>
+	static void OnLoad(string prefix, System.Action build)
+	{
+		UnityEngine.SceneManagement.SceneManager.sceneLoaded += (scene, mode) =>
+		{
+			if (!scene.name.StartsWith(prefix))
+				return;
+			UnityEngine.SceneManagement.Scene active = UnityEngine.SceneManagement.SceneManager.GetActiveScene();
+			UnityEngine.SceneManagement.SceneManager.SetActiveScene(scene);
+			build();
+			UnityEngine.SceneManagement.SceneManager.SetActiveScene(active);
+		};
+	}
+
+	MGBriefingWindowHandler Briefing()
+	{
+		Build<StatusBarManager>("StatusBar", null, bar =>
+		{
+			bar.gameObject.AddComponent<Canvas>();
+			FirstScene.Set(bar, "_rankTierIcons", new Sprite[5]);
+		});
+		GameObject vfx = new GameObject("VFX");
+		vfx.SetActive(false);
+		new GameObject("VFXCamera", typeof(Camera)).transform.SetParent(vfx.transform);
+		vfx.AddComponent<ParticleVFX.VFXManager>();
+		vfx.SetActive(true);
+		StaffCardBuilder builder = Build<StaffCardBuilder>("CardBuilder");
+		FirstScene.Set(builder, "_cardMediumPrefab", Build<StaffSystem.MediumStaffController>("Medium", null, null, true).gameObject);
+		FirstScene.Set(builder, "_trayCardMinimalPrefab", Build<StaffSystem.TrayMinimalStaffController>("TrayCard", null, null, true).gameObject);
+		FirstScene.Set(builder, "_rarityColors", new Color[5]);
+		FirstScene.Set(builder, "_iconDictionary", System.Enum.GetValues(typeof(StaffSystem.EStaffType)).Cast<StaffSystem.EStaffType>().ToDictionary(t => t, t => (Sprite)null));
+
+		return Build<MGBriefingWindowHandler>("Briefing", null, window =>
+		{
+			GameObject root = new GameObject("Root", typeof(Canvas));
+			root.transform.SetParent(window.transform);
+			StaffSlotHandler[] slots = new StaffSlotHandler[3];
+			for (int i = 0; i < 3; i++)
+				slots[i] = Build<StaffSlotHandler>("Slot" + i, root.transform, slot => new GameObject("Remove", typeof(UnityEngine.UI.Button)).transform.SetParent(slot.transform));
+			FirstScene.Set(window, "m_UIStaffSlots", slots);
+			GameObject rep = new GameObject("Rep");
+			rep.transform.SetParent(root.transform);
+			FirstScene.Set(window, "UIRepMultiplier", new GameObject("RepText", typeof(UnityEngine.UI.Text)).GetComponent<UnityEngine.UI.Text>());
+			FirstScene.Get<UnityEngine.UI.Text>(window, "UIRepMultiplier").transform.SetParent(rep.transform);
+		}, false, "_leaderboardHandlerPrefab");
+	}
+
+	[Fact]
+	public void J61_BriefingSumsStaffBonusesSpendsEnergyAndLaunchesTheMinigame()
+	{
+		NarrativeScreens();
+		Boot();
+		PlayerProfile profile = Singleton<PlayerProfile>.Instance;
+		profile.AddStaffToRoster("STAFF_108");
+		profile.AddStaffToRoster("STAFF_110");
+		OnLoad("RCG_Caseboard", () => new GameObject("Board").AddComponent<SceneController>());
+		Singleton<SceneTransitionManager>.Instance.LoadScene(SceneIndexEnum.RCG_Caseboard, new SceneModel { sceneIndex = SceneIndexEnum.RCG_Caseboard });
+		RunUntil(() => Singleton<SceneTransitionManager>.Instance.CurrentSceneController != null, 100);
+		MGBriefingWindowHandler briefing = Briefing();
+		CNMinigame node = new GameObject("Node").AddComponent<CNMinigame>();
+		node.FullNodeID = "RCG_N1";
+		node.MGScene = SceneIndexEnum.RCG_Scan;
+		node.Requirements = new StaffAndClueRequirement { EnergyRequirement = 10, StaffAmountRequirement = 2, SlotsRequirements = new List<StaffRequirement>() };
+
+		briefing.ShowWindow(node, 0, "RCG_Minigame_In", "", "Scan.Title", "Help me, <player>.");
+		StaffSlotHandler[] slots = FirstScene.Get<StaffSlotHandler[]>(briefing, "m_UIStaffSlots");
+		Assert.Equal(new[] { true, true, false }, slots.Select(s => s.gameObject.activeSelf));
+		Assert.Equal("10", FirstScene.Get<UnityEngine.UI.Text>(briefing, "UICaseEnergy").text);
+		StaffTrayWindowHandler tray = Singleton<StaffTrayWindowHandler>.Instance;
+		Assert.True(tray.IsOpen);
+		List<StaffSystem.TrayMinimalStaffController> cards = FirstScene.Get<List<StaffSystem.TrayMinimalStaffController>>(tray, "_cards");
+		System.Func<string, StaffSystem.StaffCardController> card = id => cards.First(c => c.Staff.UID == id);
+
+		briefing.SelectStaffMember(card("STAFF_100"));
+		briefing.SelectStaffMember(card("STAFF_100"));
+		Assert.True(slots[0].IsEmpty);
+		briefing.SelectStaffMember(card("STAFF_108"));
+		briefing.SelectStaffMember(card("STAFF_110"));
+		Assert.False(tray.IsOpen);
+		// Epic and legendary staff: 1 + 2 hints, score multipliers 1 + 1.
+		Assert.Equal("+3", FirstScene.Get<UnityEngine.UI.Text>(briefing, "UICaseHints").text);
+		Assert.Equal("x2", FirstScene.Get<UnityEngine.UI.Text>(briefing, "UIScoreMultiplier").text);
+
+		// Too little energy: the start button does nothing.
+		profile.ModifyEnergy(25 - profile.CurrentEnergy);
+		profile.ModifyEnergy(-20);
+		briefing.LoadMinigame();
+		EngineLoop.Frames(60);
+		Assert.Equal(5, profile.CurrentEnergy);
+		Assert.False(Singleton<NarrativesManager>.Instance.IsShowingNarrative());
+
+		profile.ModifyEnergy(20);
+		OnLoad("RCG_Scan", () => new GameObject("Minigame").AddComponent<SceneController>());
+		briefing.LoadMinigame();
+		Assert.Equal(15, profile.CurrentEnergy);
+		ReadStep("Look closely, Detective. The evidence is here somewhere.");
+		_narrative.OnButtonClick();
+		RunUntil(() => Singleton<SceneTransitionManager>.Instance.CurrentSceneController?.GetSceneModel() is MinigameSceneModel, 200);
+		MinigameSceneModel model = (MinigameSceneModel)Singleton<SceneTransitionManager>.Instance.CurrentSceneController.GetSceneModel();
+		Assert.Equal("RCG_N1", model.OwnerNodeID);
+		Assert.Equal(new[] { "STAFF_108", "STAFF_110" }, model.AssignedStaff);
+		Assert.Equal(StaffSystem.EStaffStatus.Resting, profile.StaffRoster["STAFF_110"].State);
+		Assert.Equal(3, profile.Modifiers.HintsGranted);
+		Assert.Equal(2, profile.Modifiers.ScoreMultiplier);
 	}
 }
