@@ -35,7 +35,7 @@ public class MinigameBlock : MonoBehaviour {
 
 
     public void Initialize() {
-        MGInitializable initializable = GetComponentInChildren<MGInitializable>();
+        MGInitializable initializable = GetComponentInChildren<MGInitializable>(true);
         if(initializable != null)
             initializable.Initialize();
     }

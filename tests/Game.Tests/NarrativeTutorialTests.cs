@@ -350,4 +350,73 @@ public class NarrativeTutorialTests : GameTest
 		Assert.Equal(3, profile.Modifiers.HintsGranted);
 		Assert.Equal(2, profile.Modifiers.ScoreMultiplier);
 	}
+
+	/// <summary>
+	/// Loads scene as a minigame: when it loads it holds a HUD, the MinigameSceneController and an
+	/// MGController over one block per filler, as the scene file would.
+	/// </summary>
+	MGController Minigame(SceneIndexEnum scene, MinigameSceneModel model, params System.Action<GameObject>[] blocks)
+	{
+		MGController controller = null;
+		OnLoad(scene.ToString(), () =>
+		{
+			Build<HUDManager>("HUD", null, hud =>
+			{
+				FirstScene.Set(hud, "_timer", new GameObject("Timer", typeof(UnityEngine.UI.Text)).transform);
+				FirstScene.Set(hud, "_multiplierBars", new MultiplierSectionHandler[0]);
+			});
+			GameObject root = new GameObject("Minigame");
+			root.SetActive(false);
+			root.AddComponent<MinigameSceneController>();
+			GameObject mg = new GameObject("MGController");
+			mg.transform.SetParent(root.transform);
+			List<MinigameBlock> list = new List<MinigameBlock>();
+			foreach (System.Action<GameObject> fill in blocks)
+			{
+				MinigameBlock block = new GameObject("Block" + list.Count).AddComponent<MinigameBlock>();
+				block.transform.SetParent(mg.transform);
+				fill(block.gameObject);
+				list.Add(block);
+			}
+			controller = mg.AddComponent<MGController>();
+			FirstScene.Set(controller, "_minigameBlocks", list);
+			root.SetActive(true);
+		});
+		model.sceneIndex = scene;
+		Singleton<SceneTransitionManager>.Instance.LoadScene(scene, model);
+		RunUntil(() => controller != null && Singleton<SceneTransitionManager>.Instance.IsAvailableForTransition() && !Singleton<SceneTransitionManager>.Instance.IsLoading, 100);
+		return controller;
+	}
+
+	static MinigameSceneModel MinigameModel(bool replay, int step)
+	{
+		return new MinigameSceneModel("Case", new SceneModel(), 0, 3, "N1", "", new string[0], replay, step);
+	}
+
+	static void EstablishingShot(GameObject block)
+	{
+		GameObject shot = new GameObject("Shot");
+		shot.transform.SetParent(block.transform);
+		shot.SetActive(false);
+		GameObject animation = new GameObject("Animation", typeof(Animator));
+		animation.transform.SetParent(shot.transform);
+		FirstScene.Set(shot.AddComponent<MGEstablishingShot>(), "_establishingShot", animation.GetComponent<Animator>());
+		shot.SetActive(true);
+	}
+
+	[Fact]
+	public void J60_EstablishingShotPausesPlaysItsAnimationThenStartsTheNextBlock()
+	{
+		Boot();
+		MGController controller = Minigame(SceneIndexEnum.RCG_Scan, MinigameModel(false, 0), EstablishingShot, block => { });
+		Animator animator = controller.GetComponentInChildren<Animator>();
+		Assert.Equal(0, controller.CurrentIndex);
+		Assert.True(controller.isTimerStopped());
+		Assert.Equal(new[] { "default" }, animator.parameters.Select(p => p.name));
+
+		// The state machine behaviour calls back when the shot's state has played to its end.
+		ScriptableObject.CreateInstance<EstablishingShotAnimation>().OnStateUpdate(animator, animator.GetCurrentAnimatorStateInfo(0), 0);
+		RunUntil(() => controller.CurrentIndex == 1, 120);
+		Assert.False(controller.isTimerStopped());
+	}
 }
