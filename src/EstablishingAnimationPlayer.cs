@@ -41,11 +41,11 @@ public class EstablishingAnimationPlayer : MonoBehaviour
             }
             else if (performGlitch)
             {
-                // The glitch plays frames 41 and 42, then back to 40, since 40 + 3 reaching 43
-                // sets the direction to -1.
+                // The glitch plays frames 41 and 42, then back to 40, since 40 + 2 reaching the
+                // last frame, 42, sets the direction to -1.
                 glitchIndex += glitchDirection;
 
-                if (initialAppearFrames + glitchIndex == noOfFrames)
+                if (initialAppearFrames + glitchIndex == noOfFrames - 1)
                 {
                     glitchDirection = -1;
                 }

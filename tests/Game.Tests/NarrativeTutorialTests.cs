@@ -418,5 +418,39 @@ public class NarrativeTutorialTests : GameTest
 		ScriptableObject.CreateInstance<EstablishingShotAnimation>().OnStateUpdate(animator, animator.GetCurrentAnimatorStateInfo(0), 0);
 		RunUntil(() => controller.CurrentIndex == 1, 120);
 		Assert.False(controller.isTimerStopped());
+
+		// A replay plays a return intro (shot1 or shot2) and sets a return outro (shot4 or shot5); a skip jumps to the end.
+		controller = Minigame(SceneIndexEnum.RCG_Match_Office, MinigameModel(true, 0), EstablishingShot, block => { });
+		animator = controller.GetComponentInChildren<Animator>();
+		string[] names = animator.parameters.Select(p => p.name).ToArray();
+		Assert.Contains(names[0], new[] { "shot1", "shot2" });
+		Assert.Contains(names[1], new[] { "shot4", "shot5" });
+		Assert.True(animator.GetBool(names[1]));
+		controller.GetComponentInChildren<MGEstablishingShot>().SkipEstablishingShotIntro();
+		Assert.Contains("skip", animator.parameters.Select(p => p.name));
+
+		// Past the case's first step the shot is not shown again: its block completes at once.
+		controller = Minigame(SceneIndexEnum.PR_HiddenObject, MinigameModel(false, 1), EstablishingShot, block => { });
+		Assert.Empty(controller.GetComponentInChildren<Animator>(true).parameters);
+		RunUntil(() => controller.CurrentIndex == 1, 60);
+	}
+
+	[Fact]
+	public void EstablishingStripGlitchStaysOnTheStripsLastFrames()
+	{
+		// The sprite strip steps one frame of 43 at 32 fps, then holds frame 40 with rare glitches to 41 and 42.
+		UnityEngine.Random.Seed = 1;
+		MeshRenderer strip = new GameObject("Strip", typeof(MeshRenderer)).GetComponent<MeshRenderer>();
+		strip.gameObject.AddComponent<EstablishingAnimationPlayer>();
+		EngineLoop.Frames(16);
+		Assert.Equal(new Vector2(0, 16 / 43f), strip.material.GetTextureOffset("_MainTex"));
+		Assert.Equal(new Vector2(1, 1 / 43f), strip.material.GetTextureScale("_MainTex"));
+		List<int> frames = new List<int>();
+		for (int i = 0; i < 300; i++)
+		{
+			EngineLoop.Frame();
+			frames.Add(Mathf.RoundToInt(strip.material.GetTextureOffset("_MainTex").y * 43));
+		}
+		Assert.Equal(new[] { 40, 41, 42 }, frames.Skip(40).Distinct().OrderBy(f => f));
 	}
 }
