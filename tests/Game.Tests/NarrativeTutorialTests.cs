@@ -10,7 +10,7 @@ public class NarrativeTutorialTests : GameTest
 {
 	NarrativeSceneController _narrative;
 
-	static readonly System.Type[] Wireable = { typeof(GameObject), typeof(UnityEngine.UI.Text), typeof(UnityEngine.UI.Image), typeof(UnityEngine.UI.Button), typeof(UnityEngine.UI.Slider), typeof(Animator), typeof(RectTransform), typeof(Transform), typeof(Canvas) };
+	static readonly System.Type[] Wireable = { typeof(GameObject), typeof(UnityEngine.UI.Text), typeof(UnityEngine.UI.Image), typeof(UnityEngine.UI.Button), typeof(UnityEngine.UI.Slider), typeof(Animator), typeof(RectTransform), typeof(Transform), typeof(Canvas), typeof(UnityEngine.UI.RawImage), typeof(CanvasGroup), typeof(ParticleSystem) };
 
 	/// <summary>
 	/// Adds T to a new inactive object, gives each unset UI field of it (Text, Image, Button, Slider,
@@ -362,8 +362,12 @@ public class NarrativeTutorialTests : GameTest
 		{
 			Build<HUDManager>("HUD", null, hud =>
 			{
+				hud.gameObject.AddComponent<UnityEngine.UI.GraphicRaycaster>();
+				new GameObject("HUDCamera", typeof(Camera)).transform.SetParent(hud.transform);
+				FirstScene.Set(hud, "_rightActionPrefab", Build<ScoreFeedbackHandler>("Right", null, right => right.gameObject.AddComponent<DarkTonic.MasterAudio.EventSounds>(), true).gameObject);
+				FirstScene.Set(hud, "_wrongActionPrefab", GameObject.CreatePrefab("Wrong", typeof(RectTransform)));
 				FirstScene.Set(hud, "_timer", new GameObject("Timer", typeof(UnityEngine.UI.Text)).transform);
-				FirstScene.Set(hud, "_multiplierBars", new MultiplierSectionHandler[0]);
+				FirstScene.Set(hud, "_multiplierBars", Enumerable.Range(0, 5).Select(i => Build<MultiplierSectionHandler>("Bar" + i, hud.transform, bar => bar.gameObject.AddComponent<Animator>())).ToArray());
 			});
 			GameObject root = new GameObject("Minigame");
 			root.SetActive(false);
@@ -452,5 +456,142 @@ public class NarrativeTutorialTests : GameTest
 			frames.Add(Mathf.RoundToInt(strip.material.GetTextureOffset("_MainTex").y * 43));
 		}
 		Assert.Equal(new[] { 40, 41, 42 }, frames.Skip(40).Distinct().OrderBy(f => f));
+	}
+
+	static Texture2D Texture(int size, Color color)
+	{
+		Texture2D texture = new Texture2D(size, size);
+		texture.SetPixels(Enumerable.Repeat(color, size * size).ToArray());
+		texture.Apply();
+		return texture;
+	}
+
+	/// <summary>A unit quad facing the camera, its UVs matching its corners.</summary>
+	static MeshFilter Quad(string name, Transform parent, float lift = 0f)
+	{
+		MeshFilter filter = new GameObject(name, typeof(MeshFilter), typeof(MeshRenderer)).GetComponent<MeshFilter>();
+		filter.transform.SetParent(parent);
+		filter.mesh.vertices = new[] { new Vector3(0, 0, lift), new Vector3(1, 0, 0), new Vector3(0, 1, 0), new Vector3(1, 1, lift) };
+		filter.mesh.uv = new[] { new Vector2(0, 0), new Vector2(1, 0), new Vector2(0, 1), new Vector2(1, 1) };
+		filter.mesh.triangles = new[] { 0, 2, 1, 2, 3, 1 };
+		filter.GetComponent<MeshRenderer>().material.SetTexture("_mainTexture", Texture(32, Color.white));
+		return filter;
+	}
+
+	static T Part<T>(GameObject body, MeshFilter mesh) where T : AutopsyPaintBase
+	{
+		T part = body.AddComponent<T>();
+		part.meshRenderer = mesh.GetComponent<MeshRenderer>();
+		part.brushTexture = Texture(2, Color.white);
+		return part;
+	}
+
+	/// <summary>The autopsy of a minigame block: the tool bar, the wound helpers and a controller over cut, clean and photo parts.</summary>
+	static void Autopsy(GameObject block)
+	{
+		AutopsyToolsLogic tools = new GameObject("Tools", typeof(UnityEngine.UI.GraphicRaycaster)).AddComponent<AutopsyToolsLogic>();
+		foreach (AutopsyTools tool in new[] { AutopsyTools.Scarpel, AutopsyTools.Cleaner, AutopsyTools.Camera })
+			Build<AutopsyToolButton>(tool.ToString(), tools.transform, button =>
+			{
+				button.ToolType = tool;
+				new GameObject("Anim", typeof(Animator)).transform.SetParent(button.transform);
+				new GameObject("Button", typeof(UnityEngine.UI.Button)).transform.SetParent(button.transform);
+			});
+		Build<AutopsyHintPresenter>("Hint", tools.transform);
+		Build<WoundsHelperLogic>("Helpers", null, helpers => ((RectTransform)helpers.transform).sizeDelta = new Vector2(405, 720));
+
+		GameObject body = new GameObject("Body");
+		body.SetActive(false);
+		body.transform.SetParent(block.transform);
+		AutopsyController autopsy = body.AddComponent<AutopsyController>();
+		autopsy.mainCamera = new GameObject("Camera", typeof(Camera)).GetComponent<Camera>();
+		autopsy.mainCamera.orthographic = true;
+		autopsy.mainCamera.orthographicSize = 0.5f;
+		autopsy.mainCamera.transform.position = new Vector3(0.5f, 0.5f, -10f);
+		autopsy.animator = body.AddComponent<Animator>();
+		autopsy.startAnimation = "Intro";
+
+		MeshFilter skin = Quad("Skin", body.transform);
+		AutopsyCutRetract cut = Part<AutopsyCutRetract>(body, skin);
+		cut.myMeshFilter = skin;
+		cut.cutMeshFilter = Quad("Cut", body.transform, 0.1f);
+		AutopsyReveal clean = Part<AutopsyReveal>(body, Quad("Chest", body.transform));
+		clean.myMeshFilter = clean.meshRenderer.GetComponent<MeshFilter>();
+		clean.targetAreaSizeWidth = 4;
+		clean.targetTexture = Texture(16, Color.white);
+		clean.targetTexture.SetPixels(2, 2, 2, 2, Enumerable.Repeat(Color.red, 4).ToArray());
+		clean.targetTexture.SetPixels(12, 12, 2, 2, Enumerable.Repeat(Color.blue, 4).ToArray());
+		AutopsyPhoto photo = body.AddComponent<AutopsyPhoto>();
+		photo.photoObjects = new GameObject[0];
+		photo._polaroidFeedback = Build<PolaroidFeedback>("Polaroid", null, null, true);
+		photo._polaroidCanvas = new GameObject("PolaroidCanvas", typeof(Canvas), typeof(RectTransform)).GetComponent<Canvas>();
+		photo._polaroidParent = (RectTransform)photo._polaroidCanvas.transform;
+		autopsy.autopsiesConfig = new[] { cut, clean, (AutopsyActionBase)photo }.Select(p => new AutopsyController.AutopsyPartConfig { autopsyConfig = p, endAnimation = "End" }).ToArray();
+		body.SetActive(true);
+	}
+
+	static RaycastHit Hit(Vector3 point, Vector2 uv)
+	{
+		return new RaycastHit { point = point, textureCoord = uv };
+	}
+
+	/// <summary>A press on the body: the pointer goes down and up, and the part gets the hit the physics would report.</summary>
+	static void Press(AutopsyController autopsy, Vector2 screen, MeshFilter filter = null, RaycastHit hit = default(RaycastHit))
+	{
+		Input.SimulatePointer(screen, true);
+		EngineLoop.Frame();
+		if (filter != null)
+			autopsy.CurrentAutopsyPartConfig.checkHit(screen, filter, hit);
+		Input.SimulatePointer(screen, false);
+		EngineLoop.Frame();
+	}
+
+	static void Pick(AutopsyTools tool)
+	{
+		Object.FindObjectsOfType<AutopsyToolButton>().First(b => b.ToolType == tool).RequestTool();
+	}
+
+	[Fact]
+	public void J59_AutopsyCutsCleansAndPhotographsTheWoundsThenCompletesTheBlock()
+	{
+		Boot();
+		MGController controller = Minigame(SceneIndexEnum.Autopsy, MinigameModel(false, 0), Autopsy, block => { });
+		AutopsyController autopsy = controller.GetComponentInChildren<AutopsyController>();
+		RunUntil(() => autopsy.CurrentAutopsyPartConfig != null, 30);
+		Assert.Equal(AutopsyTools.Scarpel, autopsy.CorrectTool);
+		HUDManager hud = Singleton<HUDManager>.Instance;
+
+		// A cut with the cleaner is a mistake; the scalpel on both wound vertices opens the cut.
+		Pick(AutopsyTools.Cleaner);
+		Press(autopsy, new Vector2(500, 900));
+		Assert.Equal(1, FirstScene.Get<int>(hud, "_mistakesMade"));
+		Pick(AutopsyTools.Scarpel);
+		AutopsyCutRetract cut = (AutopsyCutRetract)autopsy.CurrentAutopsyPartConfig;
+		Press(autopsy, new Vector2(500, 900), cut.myMeshFilter, Hit(Vector3.zero, Vector2.zero));
+		Press(autopsy, new Vector2(500, 900), cut.myMeshFilter, Hit(new Vector3(1, 1, 0), Vector2.one));
+		RunUntil(() => autopsy.CorrectTool == AutopsyTools.Cleaner, 120);
+		Assert.Equal(new Vector3(1, 1, 0.1f), cut.myMeshFilter.mesh.vertices[3]);
+
+		// Cleaning the red and the blue spot of the target texture ends the clean part.
+		Pick(AutopsyTools.Cleaner);
+		MeshFilter chest = ((AutopsyReveal)autopsy.CurrentAutopsyPartConfig).myMeshFilter;
+		Press(autopsy, new Vector2(100, 100), chest, Hit(Vector3.zero, new Vector2(2.5f, 2.5f) / 16));
+		EngineLoop.Frames(20);
+		Press(autopsy, new Vector2(100, 100), chest, Hit(Vector3.zero, new Vector2(12.5f, 12.5f) / 16));
+		RunUntil(() => autopsy.CorrectTool == AutopsyTools.Camera, 120);
+		Assert.Equal(2, autopsy.PartPhotoPositions.Count);
+		Assert.Equal(Color.black, autopsy.PartMaskTexture.GetPixel(12, 12));
+		Assert.Equal(Color.white, autopsy.PartMaskTexture.GetPixel(7, 7));
+		int score = hud.CurrentScore;
+		Assert.True(score > 0);
+
+		// Each spot is photographed once, where it shows on screen; a shot beside them is a mistake.
+		Pick(AutopsyTools.Camera);
+		Press(autopsy, new Vector2(5, 5));
+		Assert.Equal(2, FirstScene.Get<int>(hud, "_mistakesMade"));
+		foreach (Vector3 spot in autopsy.PartPhotoPositions.ToList())
+			Press(autopsy, autopsy.mainCamera.WorldToScreenPoint(spot));
+		Assert.True(hud.CurrentScore > score);
+		RunUntil(() => controller.CurrentIndex == 1, 200);
 	}
 }
