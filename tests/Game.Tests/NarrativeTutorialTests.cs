@@ -52,39 +52,47 @@ public class NarrativeTutorialTests : GameTest
 		return component;
 	}
 
-	/// <summary>Puts a narrative screen into every Narrative* scene when it loads, as the scene file would.</summary>
+	/// <summary>Puts a narrative screen into every Narrative* scene, and the autopsy prompt into SkipAutopsy, when it loads, as the scene file would.</summary>
 	void NarrativeScreens()
 	{
-		UnityEngine.SceneManagement.SceneManager.sceneLoaded += (scene, mode) =>
+		OnLoad("Narrative", () => NarrativeScreen<NarrativeSceneController>(null));
+		OnLoad("SkipAutopsy", () => NarrativeScreen<SkipAutopsySceneController>(prompt =>
 		{
-			if (!scene.name.StartsWith("Narrative"))
-				return;
-			UnityEngine.SceneManagement.Scene active = UnityEngine.SceneManagement.SceneManager.GetActiveScene();
-			UnityEngine.SceneManagement.SceneManager.SetActiveScene(scene);
-			GameObject root = new GameObject("Narrative", typeof(CanvasGroup));
-			root.SetActive(false);
-			_narrative = root.AddComponent<NarrativeSceneController>();
-			NarrativePortrait[] portraits = new NarrativePortrait[2];
-			for (int i = 0; i < 2; i++)
-			{
-				GameObject portrait = new GameObject("Portrait" + i, typeof(UnityEngine.UI.Image));
-				portrait.transform.SetParent(root.transform);
-				portraits[i] = portrait.AddComponent<NarrativePortrait>();
-			}
-			FirstScene.Set(_narrative, "_charPortraits", portraits);
-			GameObject plate = new GameObject("Plate");
-			plate.transform.SetParent(root.transform);
-			foreach (string label in new[] { "_nameLabel", "_jobLabel", "_textBox" })
-			{
-				GameObject text = new GameObject(label, typeof(UnityEngine.UI.Text));
-				text.transform.SetParent(plate.transform);
-				FirstScene.Set(_narrative, label, text.GetComponent<UnityEngine.UI.Text>());
-			}
-			FirstScene.Set(_narrative, "_dialogHelpers", new List<GameObject>());
-			FirstScene.Set(_narrative, "_mainButton", new GameObject("Button", typeof(UnityEngine.UI.Button)).GetComponent<UnityEngine.UI.Button>());
-			root.SetActive(true);
-			UnityEngine.SceneManagement.SceneManager.SetActiveScene(active);
-		};
+			foreach (string field in new[] { "_optionsButtonsRoot", "_playAutopsyObject", "_testAutopsyObject", "_skipAutopsyObject" })
+				FirstScene.Set(prompt, field, new GameObject(field));
+			FirstScene.Set(prompt, "_narrativeButton", new GameObject("Next", typeof(UnityEngine.UI.Button)).GetComponent<UnityEngine.UI.Button>());
+			FirstScene.Set(prompt, "_rememberSettingsNarrative", "RCG_Minigame_In");
+			FirstScene.Set(prompt, "_normalOutNarrative", "RCG_Minigame_Out");
+		}));
+	}
+
+	void NarrativeScreen<T>(System.Action<T> setup) where T : NarrativeSceneController
+	{
+		GameObject root = new GameObject("Narrative", typeof(CanvasGroup));
+		root.SetActive(false);
+		T screen = root.AddComponent<T>();
+		NarrativePortrait[] portraits = new NarrativePortrait[2];
+		for (int i = 0; i < 2; i++)
+		{
+			GameObject portrait = new GameObject("Portrait" + i, typeof(UnityEngine.UI.Image));
+			portrait.transform.SetParent(root.transform);
+			portraits[i] = portrait.AddComponent<NarrativePortrait>();
+		}
+		FirstScene.Set(screen, "_charPortraits", portraits);
+		GameObject plate = new GameObject("Plate");
+		plate.transform.SetParent(root.transform);
+		foreach (string label in new[] { "_nameLabel", "_jobLabel", "_textBox" })
+		{
+			GameObject text = new GameObject(label, typeof(UnityEngine.UI.Text));
+			text.transform.SetParent(plate.transform);
+			FirstScene.Set(screen, label, text.GetComponent<UnityEngine.UI.Text>());
+		}
+		FirstScene.Set(screen, "_dialogHelpers", new List<GameObject>());
+		FirstScene.Set(screen, "_mainButton", new GameObject("Button", typeof(UnityEngine.UI.Button)).GetComponent<UnityEngine.UI.Button>());
+		if (setup != null)
+			setup(screen);
+		root.SetActive(true);
+		_narrative = screen;
 	}
 
 	string NarrativeText { get { return FirstScene.Get<UnityEngine.UI.Text>(_narrative, "_textBox").text; } }
@@ -593,5 +601,56 @@ public class NarrativeTutorialTests : GameTest
 			Press(autopsy, autopsy.mainCamera.WorldToScreenPoint(spot));
 		Assert.True(hud.CurrentScore > score);
 		RunUntil(() => controller.CurrentIndex == 1, 200);
+	}
+
+	static void AutopsyPrompt(GameObject block)
+	{
+		GameObject prompt = new GameObject("Prompt");
+		prompt.SetActive(false);
+		prompt.transform.SetParent(block.transform);
+		FirstScene.Set(prompt.AddComponent<LaunchNarrativeBlock>(), "_narrativeToLaunch", "Autopsy_Skip_Prompt");
+		prompt.SetActive(true);
+	}
+
+	[Fact]
+	public void AutopsyPromptLetsTheAutopsyPlayOrSkipsItToTheBoard()
+	{
+		NarrativeScreens();
+		Boot();
+		SettingsManager settings = Singleton<SettingsManager>.Instance;
+		OnLoad("RCG_Caseboard", () => new GameObject("Board").AddComponent<SceneController>());
+
+		// Play: the confirmation chains to the prompt's end, and the block completes.
+		MGController controller = Minigame(SceneIndexEnum.Autopsy, MinigameModel(false, 0), AutopsyPrompt, block => { });
+		ReadStep("The next part is an autopsy, Detective. It can be hard to watch.");
+		_narrative.OnButtonClick();
+		ReadStep("Do you want to do it yourself, or leave it to the coroner?");
+		Assert.True(FirstScene.Get<GameObject>(_narrative, "_optionsButtonsRoot").activeSelf);
+		SkipAutopsySceneController prompt = (SkipAutopsySceneController)_narrative;
+		_narrative = null;
+		prompt.PlayAutopsies();
+		ReadStep("Look closely, Detective. The evidence is here somewhere.");
+		_narrative.OnButtonClick();
+		RunUntil(() => controller.CurrentIndex == 1, 120);
+		Assert.Equal(1, settings.AcceptanceTimes);
+		Assert.True(settings.AskedOptOut);
+
+		// Skip: the tutorial steps, the node completes and the board opens.
+		MinigameSceneModel model = MinigameModel(false, 0);
+		model.OwnerNodeID = "RCG_N7";
+		model.OwnerCaseBoardModel = new SceneModel { sceneIndex = SceneIndexEnum.RCG_Caseboard };
+		Minigame(SceneIndexEnum.Autopsy, model, AutopsyPrompt, block => { });
+		ReadStep("The next part is an autopsy, Detective. It can be hard to watch.");
+		prompt = (SkipAutopsySceneController)_narrative;
+		_narrative = null;
+		prompt.SkipAutopsies();
+		// Asked once already: the normal confirmation, not the remember-settings one.
+		ReadStep("That's what we needed. Let's move on.");
+		_narrative.OnButtonClick();
+		RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "RCG_Caseboard", 200);
+		Assert.True(Singleton<CaseBoardProgressionManager>.Instance.IsNodeCompleted("RCG_N7"));
+		Assert.Equal(1, Singleton<FTUEManager>.Instance.FtueStep);
+		Assert.True(settings.SkipAutopsies);
+		Assert.Equal(0, settings.AcceptanceTimes);
 	}
 }
