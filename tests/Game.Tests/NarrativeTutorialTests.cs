@@ -300,6 +300,69 @@ public class NarrativeTutorialTests : GameTest
 		}, false, "_leaderboardHandlerPrefab");
 	}
 
+	static RCGMinigame TaskNode(string id, MinigameSceneModel.RCGMinigameConfig config)
+	{
+		GameObject go = new GameObject(id, typeof(UnityEngine.UI.Image));
+		go.SetActive(false);
+		RCGMinigame node = go.AddComponent<RCGMinigame>();
+		node.nodeID = id;
+		GameObject timer = new GameObject("Timer");
+		timer.transform.SetParent(go.transform);
+		new GameObject("Label", typeof(UnityEngine.UI.Text)).transform.SetParent(timer.transform);
+		FirstScene.Set(node, "_timerObject", timer);
+		go.SetActive(true);
+		node.Initialize("C1", config, null);
+		return node;
+	}
+
+	static MinigameSceneModel.RCGMinigameConfig ThemeConfig(string theme, int index)
+	{
+		MinigameSceneModel.IDRCGMinigameConfig id = new MinigameSceneModel.IDRCGMinigameConfig { MinigameType = RCGeneratorLogic.AllThemes.First(t => t.name == theme).gameType, ThemeFileName = theme, IndexInRawTheme = index };
+		return new MinigameSceneModel.RCGMinigameConfig { InNarrative = "RCG_Minigame_In", OutNarrative = "RCG_Minigame_Out", MinigameType = id.MinigameType, RawTheme = RCGeneratorLogic.AllThemes.First(t => t.name == theme), GenericVariation = id.getVariation() };
+	}
+
+	[Fact]
+	public void J65_TaskNodeOpensTheBriefingWithItsThemeOrRunsAndClaimsItsTimegate()
+	{
+		Boot();
+		OnLoad("RCG_Caseboard", () => new GameObject("Board").AddComponent<SceneController>());
+		Singleton<SceneTransitionManager>.Instance.LoadScene(SceneIndexEnum.RCG_Caseboard, new SceneModel { sceneIndex = SceneIndexEnum.RCG_Caseboard });
+		RunUntil(() => Singleton<SceneTransitionManager>.Instance.CurrentSceneController != null, 100);
+		MGBriefingWindowHandler briefing = Briefing();
+		OnLoad("MGBriefingWindow", () => new GameObject("Window").AddComponent<CaseWindowSceneController>().windowHandlerObject = briefing.gameObject);
+
+		MinigameSceneModel.RCGMinigameConfig theme = ThemeConfig("RCGTheme_Scan", 1);
+		MGScan.RCGScanConfig scan = RCGeneratorLogic.GetRCGScanConfig(theme.GenericVariation, theme);
+		RCGMinigame scanNode = TaskNode("N1", scan);
+		Assert.Equal("C1N1", scanNode.FullNodeID);
+		Assert.Equal(SceneIndexEnum.RCG_Scan, scanNode.MGScene);
+		scanNode.OnClick();
+		RunUntil(() => FirstScene.Get<MinigameSceneModel.RCGMinigameConfig>(briefing, "m_MinigameConfig") == scan, 100);
+		Assert.Equal("RCG.Theme.Scan.Title", FirstScene.Get<UnityEngine.UI.Text>(briefing, "WindowTitle").text);
+		Assert.Equal(theme.GenericVariation.description, FirstScene.Get<UnityEngine.UI.Text>(briefing, "WindowDescription").text);
+		Assert.Equal(Singleton<GlobalConfigManager>.Instance.Minigame.DefaultMinigameEnergyCost.ToString(), FirstScene.Get<UnityEngine.UI.Text>(briefing, "UICaseEnergy").text);
+
+		// A timegate runs as a timed staff task on the node, then is claimed.
+		theme = ThemeConfig("RCGTheme_TimeGate", 1);
+		RCGMinigame labNode = TaskNode("N2", RCGeneratorLogic.GetRCGTimeGateConfig(theme.GenericVariation, theme));
+		Assert.Equal(5, labNode.GetRushCost());
+		labNode.GetTimedTask().AssignedStaffs.Add("STAFF_100");
+		labNode.StartTask();
+		Assert.Same(labNode.GetTimedTask(), Singleton<TimeManagement.TimeManager>.Instance.GetTaskWithId("C1N2"));
+		Assert.Equal("10m 00s", labNode.GetComponentInChildren<UnityEngine.UI.Text>().text);
+		// The board rebuilt: a node for the same task takes over its running countdown.
+		Object.Destroy(labNode.gameObject);
+		labNode = TaskNode("N2", RCGeneratorLogic.GetRCGTimeGateConfig(theme.GenericVariation, theme));
+		Assert.True(labNode.IsRunning);
+		Assert.Equal(new[] { "STAFF_100" }, labNode.GetTimedTask().AssignedStaffs);
+		labNode.GetTimedTask().FinishTask();
+		RunUntil(() => !labNode.IsRunning, 30);
+		labNode.Claim();
+		Assert.Null(Singleton<TimeManagement.TimeManager>.Instance.GetTaskWithId("C1N2"));
+		Assert.Equal(StaffSystem.EStaffStatus.Resting, Singleton<PlayerProfile>.Instance.StaffRoster["STAFF_100"].State);
+		Assert.Equal(1, Singleton<PlayerProfile>.Instance.StaffRoster["STAFF_100"].SolvedCases[CasesSystem.GameCase.StaffCaseType.Task]);
+	}
+
 	[Fact]
 	public void J61_BriefingSumsStaffBonusesSpendsEnergyAndLaunchesTheMinigame()
 	{
