@@ -716,4 +716,96 @@ public class NarrativeTutorialTests : GameTest
 		Assert.True(settings.SkipAutopsies);
 		Assert.Equal(0, settings.AcceptanceTimes);
 	}
+
+	static MeshFilter MeshObject(string name, Transform parent, Vector3[] vertices, Color[] colors, params int[][] submeshes)
+	{
+		GameObject go = new GameObject(name, typeof(MeshFilter), typeof(MeshRenderer), typeof(MeshCollider));
+		go.transform.SetParent(parent);
+		MeshFilter filter = go.GetComponent<MeshFilter>();
+		filter.mesh.vertices = vertices;
+		filter.mesh.colors = colors;
+		filter.mesh.uv = vertices.Select(v => new Vector2(v.x, v.y + 0.5f)).ToArray();
+		for (int i = 0; i < submeshes.Length; i++)
+			filter.mesh.SetTriangles(submeshes[i], i);
+		go.GetComponent<MeshRenderer>().material.mainTexture = Texture(16, Color.white);
+		return filter;
+	}
+
+	static void HitMesh(InteractiveMeshBase mesh, MeshFilter filter, float x, float y)
+	{
+		mesh.checkHit(filter, new RaycastHit { point = new Vector3(x, y, 0), textureCoord = new Vector2(x, y + 0.5f) });
+		EngineLoop.Frame();
+	}
+
+	[Fact]
+	public void J66_CutOpensAlongTheWoundToTheOtherEndAndTheTumorIsRepelledThenPulledFree()
+	{
+		Boot();
+		IMCut cut = null;
+		MGController controller = Minigame(SceneIndexEnum.RCG_Scan, MinigameModel(false, 0), block =>
+		{
+			// Start (yellow) and end (red) of the wound on the x axis, right wall (green) below it, left wall (blue) above.
+			Color yellow = new Color(1, 1, 0);
+			MeshFilter skin = MeshObject("Wound", block.transform,
+				new[] { new Vector3(0, 0, 0), new Vector3(1, 0, 0), new Vector3(0.25f, -0.05f, 0), new Vector3(0.5f, -0.05f, 0), new Vector3(0.75f, -0.05f, 0), new Vector3(0.25f, 0.05f, 0), new Vector3(0.5f, 0.05f, 0), new Vector3(0.75f, 0.05f, 0) },
+				new[] { yellow, Color.red, Color.green, Color.green, Color.green, Color.blue, Color.blue, Color.blue },
+				new[] { 0, 5, 2, 2, 5, 3, 3, 6, 4, 4, 7, 1 });
+			skin.gameObject.SetActive(false);
+			cut = skin.gameObject.AddComponent<IMCut>();
+			FirstScene.Set(cut, "myMeshFilter", skin);
+			FirstScene.Set(cut, "_meshRenderer", skin.GetComponent<MeshRenderer>());
+			FirstScene.Set(cut, "cutWoundTexture", Texture(16, Color.red));
+			FirstScene.Set(cut, "cutBrushTexture", Texture(2, Color.white));
+			skin.gameObject.SetActive(true);
+		}, block => { });
+		MeshFilter wound = cut.GetComponent<MeshFilter>();
+		EngineLoop.Frame();
+
+		// A first press away from both ends does not start the cut.
+		HitMesh(cut, wound, 0.5f, 0);
+		Assert.Equal(-0.05f, wound.mesh.vertices[4].y);
+		// From the end backwards: the walls behind the blade open, then the cut reaches the start.
+		for (float x = 1f; x >= 0.49f; x -= 0.05f)
+			HitMesh(cut, wound, x, 0);
+		EngineLoop.Frames(30);
+		Assert.True(wound.mesh.vertices[4].y < -0.2f);
+		Assert.True(wound.mesh.vertices[7].y > 0.2f);
+		Assert.Equal(-0.05f, wound.mesh.vertices[2].y);
+		Texture2D painted = (Texture2D)wound.GetComponent<MeshRenderer>().material.mainTexture;
+		Assert.Equal(Color.red, painted.GetPixel(12, 8));
+		for (float x = 0.45f; x > -0.01f; x -= 0.05f)
+			HitMesh(cut, wound, Mathf.Max(x, 0f), 0);
+		RunUntil(() => controller.CurrentIndex == 1, 90);
+
+		// Extract: the body (green corners) and the skin under the tumor, and the tumor on top.
+		Vector3[] square = { new Vector3(0.4f, 0.4f, 0), new Vector3(0.6f, 0.4f, 0), new Vector3(0.4f, 0.6f, 0), new Vector3(0.6f, 0.6f, 0) };
+		MeshFilter body = MeshObject("Body", null, new[] { Vector3.zero, Vector3.right, Vector3.up, new Vector3(1, 1, 0) }.Concat(square).ToArray(),
+			Enumerable.Repeat(Color.green, 4).Concat(Enumerable.Repeat(Color.white, 4)).ToArray(), new[] { 0, 2, 1, 1, 2, 3 }, new[] { 4, 6, 5, 5, 6, 7 });
+		MeshFilter tumor = MeshObject("Tumor", null, square, Enumerable.Repeat(Color.white, 4).ToArray(), new[] { 0, 2, 1, 1, 2, 3 });
+		body.gameObject.SetActive(false);
+		IMExtract extract = body.gameObject.AddComponent<IMExtract>();
+		FirstScene.Set(extract, "myMeshFilter", body);
+		FirstScene.Set(extract, "_mainCamera", new GameObject("Camera", typeof(Camera)).GetComponent<Camera>());
+		extract.tumorMeshFilter = tumor;
+		extract.baseCollider = body.GetComponent<MeshCollider>();
+		extract.tumorCollider = tumor.GetComponent<MeshCollider>();
+		body.gameObject.SetActive(true);
+		EngineLoop.Frame();
+
+		// Pulling the tumor before its borders are cut does nothing; a press at its centre cuts all four.
+		HitMesh(extract, tumor, 0.9f, 0.5f);
+		HitMesh(extract, tumor, 0.9f, 0.5f);
+		Assert.Equal(Vector3.zero, tumor.transform.position);
+		HitMesh(extract, body, 0.5f, 0.5f);
+		RunUntil(() => extract.tumorCollider.enabled, 60);
+		Assert.False(extract.baseCollider.enabled);
+		// The tumor's rim draws in and the skin under it opens away from it; the far body corners stay.
+		Assert.True(tumor.mesh.vertices[0].x > 0.41f);
+		Assert.True(body.mesh.vertices[4].x < 0.33f);
+		Assert.Equal(Vector3.zero, body.mesh.vertices[0]);
+		for (float x = 0.5f; x <= 0.8f; x += 0.05f)
+			HitMesh(extract, tumor, x, 0.5f);
+		EngineLoop.Frames(30);
+		Assert.True(tumor.transform.position.x > 0.25f);
+	}
 }
