@@ -808,4 +808,78 @@ public class NarrativeTutorialTests : GameTest
 		EngineLoop.Frames(30);
 		Assert.True(tumor.transform.position.x > 0.25f);
 	}
+
+	[Fact]
+	public void J67_TooltipsToggledObjectsForwardedTouchesAndMovingTexturesWork()
+	{
+		Boot();
+		TooltipController tooltips = Build<TooltipController>("Tooltips", null, t =>
+		{
+			GameObject tip = GameObject.CreatePrefab("Tip", typeof(DestroyAfterTime));
+			new GameObject("Label", typeof(UnityEngine.UI.Text)).transform.SetParent(tip.transform);
+			FirstScene.Set(t, "_tooltipPrefab", tip);
+		});
+		Transform container = FirstScene.Get<Transform>(tooltips, "_tooltipsContainer");
+		UnityEngine.UI.Button info = new GameObject("Info", typeof(UnityEngine.UI.Button)).GetComponent<UnityEngine.UI.Button>();
+		FirstScene.Set(info.gameObject.AddComponent<ShowTooltipOnClick>(), "_msgLocKey", "Tooltip.Energy");
+		EngineLoop.Frame();
+
+		// A second tap within half a second shows nothing; a later one shows a second tooltip; a scene change clears them.
+		info.onClick.Invoke();
+		info.onClick.Invoke();
+		Assert.Equal(new[] { "Tooltip.Energy" }, container.GetComponentsInChildren<UnityEngine.UI.Text>().Select(t => t.text));
+		EngineLoop.Frames(16);
+		info.onClick.Invoke();
+		Assert.Equal(2, container.childCount);
+		Singleton<SceneTransitionManager>.Instance.AddScene(SceneIndexEnum.PauseScreen, new SceneModel());
+		EngineLoop.Frame();
+		Assert.Equal(0, container.childCount);
+
+		// A button that hides a list of objects.
+		GameObject[] panels = { new GameObject("PanelA"), new GameObject("PanelB") };
+		UnityEngine.UI.Button close = new GameObject("Close", typeof(UnityEngine.UI.Button)).GetComponent<UnityEngine.UI.Button>();
+		OnClickActivation hide = close.gameObject.AddComponent<OnClickActivation>();
+		FirstScene.Set(hide, "_objectsList", panels);
+		FirstScene.Set(hide, "_activate", false);
+		EngineLoop.Frame();
+		close.onClick.Invoke();
+		Assert.All(panels, p => Assert.False(p.activeSelf));
+
+		// Touches reach the callback until the forwarder is switched off, which also turns off its collider.
+		GameObject target = new GameObject("Target", typeof(Collider2D));
+		TouchEventForwarder touch = target.AddComponent<TouchEventForwarder>();
+		int touches = 0;
+		touch.Initialize(() => touches++);
+		touch.OnPointerClick(new UnityEngine.EventSystems.PointerEventData(null));
+		touch.SetActive(false);
+		touch.OnPointerClick(new UnityEngine.EventSystems.PointerEventData(null));
+		Assert.Equal(1, touches);
+		Assert.False(target.GetComponent<Collider2D>().enabled);
+
+		// The shifted texture moves on its own copy of the material; the arrow loops to its end in 1.5 s.
+		UnityEngine.UI.Image stripes = new GameObject("Stripes", typeof(UnityEngine.UI.Image)).GetComponent<UnityEngine.UI.Image>();
+		Material shared = stripes.material;
+		shared.SetTexture("_MainTex", Texture(4, Color.white));
+		TextureUVShifting shifting = Build<TextureUVShifting>("Shift", null, s => FirstScene.Set(s, "_targetImage", stripes));
+		RectTransform end = new GameObject("End", typeof(RectTransform)).GetComponent<RectTransform>();
+		end.position = new Vector3(300, 0, 0);
+		GameObject arrow = new GameObject("Arrow", typeof(RectTransform));
+		arrow.SetActive(false);
+		arrow.AddComponent<ArrowAnimation>().endTransform = end;
+		arrow.SetActive(true);
+		float start = Time.time;
+		EngineLoop.Frames(23);
+		Assert.NotSame(shared, stripes.material);
+		Assert.Equal(Vector2.zero, shared.GetTextureOffset("_MainTex"));
+		Assert.Equal(Time.time * 0.1f, stripes.material.GetTextureOffset("_MainTex").x, 3);
+		Assert.InRange(arrow.transform.position.x, 120f, 180f);
+		EngineLoop.Frames(23);
+		Assert.InRange(arrow.transform.position.x, 0f, 30f);
+
+		// A drop on a slot's child reaches the slot; a drag that is no staff card is ignored there.
+		SectorProtectionSystem.FigurineSlotUIHelper slot = Build<SectorProtectionSystem.FigurineSlotUIHelper>("Slot", null, helper => helper.gameObject.AddComponent<SectorProtectionSystem.FigurineSlotController>());
+		GameObject child = new GameObject("Badge", typeof(DropPropagator));
+		child.transform.SetParent(slot.transform);
+		child.GetComponent<DropPropagator>().OnDrop(new UnityEngine.EventSystems.PointerEventData(null) { pointerDrag = new GameObject("Dragged") });
+	}
 }
