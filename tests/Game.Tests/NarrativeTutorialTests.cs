@@ -6,8 +6,18 @@ using SceneManagement;
 using UnityEngine;
 using Xunit;
 
-public class NarrativeTutorialTests : GameTest
+public class NarrativeTutorialTests : GameTest, System.IDisposable
 {
+	readonly List<UnityEngine.Events.UnityAction<UnityEngine.SceneManagement.Scene, UnityEngine.SceneManagement.LoadSceneMode>> _onLoad = new List<UnityEngine.Events.UnityAction<UnityEngine.SceneManagement.Scene, UnityEngine.SceneManagement.LoadSceneMode>>();
+
+	/// <summary>The scene builders of this test go with it, as its scenes do.</summary>
+	public new void Dispose()
+	{
+		foreach (var handler in _onLoad)
+			UnityEngine.SceneManagement.SceneManager.sceneLoaded -= handler;
+		base.Dispose();
+	}
+
 	NarrativeSceneController _narrative;
 
 	static readonly System.Type[] Wireable = { typeof(GameObject), typeof(UnityEngine.UI.Text), typeof(UnityEngine.UI.Image), typeof(UnityEngine.UI.Button), typeof(UnityEngine.UI.Slider), typeof(Animator), typeof(RectTransform), typeof(Transform), typeof(Canvas), typeof(UnityEngine.UI.RawImage), typeof(CanvasGroup), typeof(ParticleSystem) };
@@ -254,9 +264,9 @@ public class NarrativeTutorialTests : GameTest
 	}
 
 	/// <summary>Runs build inside each scene whose name starts with prefix, once it has loaded, as the scene file would.</summary>
-	static void OnLoad(string prefix, System.Action build)
+	void OnLoad(string prefix, System.Action build)
 	{
-		UnityEngine.SceneManagement.SceneManager.sceneLoaded += (scene, mode) =>
+		UnityEngine.Events.UnityAction<UnityEngine.SceneManagement.Scene, UnityEngine.SceneManagement.LoadSceneMode> handler = (scene, mode) =>
 		{
 			if (!scene.name.StartsWith(prefix))
 				return;
@@ -265,6 +275,8 @@ public class NarrativeTutorialTests : GameTest
 			build();
 			UnityEngine.SceneManagement.SceneManager.SetActiveScene(active);
 		};
+		_onLoad.Add(handler);
+		UnityEngine.SceneManagement.SceneManager.sceneLoaded += handler;
 	}
 
 	MGBriefingWindowHandler Briefing()
