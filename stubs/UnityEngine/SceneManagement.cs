@@ -130,6 +130,13 @@ namespace UnityEngine.SceneManagement
             if (sceneUnloaded != null) sceneUnloaded(new Scene(scene));
         }
 
+        /// <summary>Moves a root object (with its children) into a loaded scene.</summary>
+        public static void MoveGameObjectToScene(GameObject go, Scene scene)
+        {
+            if (go == null || scene.Data == null || !s_scenes.Contains(scene.Data) || go.transform.parent != null) return;
+            go.MoveToScene(scene.Data);
+        }
+
         /// <summary>Moves the roots of source into destination and unloads source.</summary>
         public static void MergeScenes(Scene sourceScene, Scene destinationScene)
         {

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using CasesSystem;
 using SceneManagement;
 using SectorProtectionSystem;
@@ -9,9 +10,35 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
-public class DistrictCaseTests : GameTest
+public class DistrictCaseTests : GameTest, IDisposable
 {
 	DistrictsHandler _map;
+	CaseBoardNodesHandler _board;
+	readonly Dictionary<string, Func<GameObject>> _scenes = new Dictionary<string, Func<GameObject>>();
+
+	public DistrictCaseTests()
+	{
+		SceneManager.sceneLoaded += BuildLoadedScene;
+	}
+
+	void BuildLoadedScene(Scene scene, LoadSceneMode mode)
+	{
+		Func<GameObject> build;
+		if (_scenes.TryGetValue(scene.name, out build))
+			SceneManager.MoveGameObjectToScene(build(), scene);
+	}
+
+	void IDisposable.Dispose()
+	{
+		SceneManager.sceneLoaded -= BuildLoadedScene;
+		Dispose();
+	}
+
+	/// <summary>The scene's objects are made each time it loads, as its scene file holds them.</summary>
+	void OnLoad(SceneIndexEnum scene, Func<GameObject> build)
+	{
+		_scenes[scene.ToString()] = build;
+	}
 
 	#region J34 District map
 
@@ -74,19 +101,125 @@ public class DistrictCaseTests : GameTest
 
 	#endregion
 
+	#region J36 Partner case board
+
+	[Fact]
+	public void J36_PartnerLabelOpensItsBoardWhereEachCompletedNodeUnlocksItsChildren()
+	{
+		MapWithPartnerCase();
+		PartnerCaseLabel label = _map.GetComponentsInChildren<PartnerCaseLabel>(true).Single(l => l.gameObject.activeSelf);
+		Assert.Equal("1", FirstScene.Get<Text>(label, "_caseIndex").text);
+
+		label.OnCaseLabelClick();
+		RunUntil(() => _board != null && _board.IsInitialized && !SceneTransitionManager.Instance.IsLoading);
+		Assert.True(AssignmentCaseManager.Instance.HasSeenCase("P01"));
+		Assert.Equal(Constants.FTUE_FirstEntryToPartner + 1, FTUEManager.Instance.FtueStep);
+		CaseNode minigame = Node("M1"), assignment = Node("A2");
+		Assert.True(minigame.isHighlighted);
+		Assert.True(assignment.IsLocked);
+		Assert.False(assignment.gameObject.activeSelf);
+
+		assignment.OnClick();
+		Assert.False(SceneTransitionManager.Instance.IsAnyAdditiveSceneActive());
+		minigame.OnClick();
+		CaseWindowSceneModel briefing = Assert.IsType<CaseWindowSceneModel>(TopModel());
+		Assert.Same(minigame, briefing.origin);
+		Assert.Equal("P01_M1_In", briefing.narrativeID);
+
+		CaseBoardProgressionManager.Instance.CompleteNode(minigame.FullNodeID, true);
+		_board.Refresh();
+		Assert.False(assignment.IsLocked);
+		Assert.False(minigame.isHighlighted);
+		_board.CalculateCompletionVariables();
+		Assert.Equal(1f, _board.CompletedMinigames);
+		Assert.Equal(5f, _board.TotalMinigames);
+	}
+
+	/// <summary>The district map with two partner cases in the manager (scene data) and P01's board scene; the first
+	/// sector's flow is at its partner case, which protecting the sector spawns.</summary>
+	void MapWithPartnerCase()
+	{
+		Boot();
+		FTUEManager.Instance.FtueStep = Constants.FTUE_FirstEntryToPartner;
+		AssignmentCaseManager.Instance.PossiblePartnerCases.Add(new PartnerCase { ID = "P01", SceneToLoad = SceneIndexEnum.Partner01_SA_J5S });
+		AssignmentCaseManager.Instance.PossiblePartnerCases.Add(new PartnerCase { ID = "P02", SceneToLoad = SceneIndexEnum.Partner02_SA_TGM });
+		PlayerProfile.Instance.GetDistrictData("D0").AddSectorCasesGenerated("0");
+		PlayerProfile.Instance.GetDistrictData("D0").AddSectorCasesGenerated("0");
+		OnLoad(SceneIndexEnum.Partner01_SA_J5S, BuildBoard);
+		LoadMap(1, 2);
+		Protect(0);
+	}
+
+	CaseNode Node(string id)
+	{
+		return _board.nodesList.Single(n => n.nodeID == id);
+	}
+
+	#endregion
+
 	#region Scene objects
 
-	/// <summary>Loads the district scene; its objects are made when it loads, as the scene file holds them.</summary>
+	/// <summary>Partner case P01's board: a minigame, then an assignment, a partial conclusion with two suspects and the close-case node; a replayable hidden-object node on the side.</summary>
+	GameObject BuildBoard()
+	{
+		GameObject root = new GameObject("Board");
+		root.SetActive(false);
+		root.AddComponent<CaseBoardSceneController>();
+		_board = root.AddComponent<CaseBoardNodesHandler>();
+		root.AddComponent<CaseBoardBranchesDrawer>();
+		_board.caseCode = "P01";
+		_board.caseNameKey = "Case.P01";
+		_board.lockedNodePrefab = Child(root, "LockedNode");
+		_board.caseboardMargins = Child(root, "Margins").AddComponent<RectTransform>();
+		Filled<CaseDetailCard>(root, "Detail");
+		CNMinigame m1 = BoardNode<CNMinigame>(root, "M1", null, n =>
+		{
+			n.MGScene = SceneIndexEnum.J5S_Scan_bottle;
+			FirstScene.Set(n, "_entryNarrativeID", "P01_M1_In");
+		});
+		CNAssignment a2 = BoardNode<CNAssignment>(root, "A2", m1, n =>
+		{
+			Child(FirstScene.Get<GameObject>(n, "_timerObject"), "Text").AddComponent<Text>();
+			FirstScene.Set(n, "_assignmentTime", new TimeManagement.TimedTask { Seconds = 30 });
+		});
+		CNHOMinigame h3 = BoardNode<CNHOMinigame>(root, "H3", null, n => n.MGScene = SceneIndexEnum.J5S_HiddenObject);
+		h3.Steps.Add(new CNHOMinigame.HOReturnStep { PrequesiteNode = a2, BeginNarrativeID = "P01_H3_Back" });
+		CNPartialConclusion pc4 = BoardNode<CNPartialConclusion>(root, "PC4", a2, n => FirstScene.Set(n, "_entryKey", "P01.Partial"));
+		CNProfile s5 = BoardNode<CNProfile>(root, "S5", pc4, n => Suspect(n, "Ann", true));
+		CNProfile s6 = BoardNode<CNProfile>(root, "S6", pc4, n => Suspect(n, "Bob", false));
+		CNCloseCase cc7 = BoardNode<CNCloseCase>(root, "CC7", pc4, n =>
+		{
+			Child(FirstScene.Get<GameObject>(n, "_timerObject"), "Text").AddComponent<Text>();
+			FirstScene.Set(n, "_failLockTime", new TimeManagement.TimedTask { Minutes = 5 });
+			n.SuccessNarrativeID = "P01_Solved";
+			n.FailNarrativeID = "P01_WrongSuspect";
+		});
+		_board.nodesList = new CaseNode[] { m1, a2, h3, pc4, s5, s6, cc7 };
+		root.SetActive(true);
+		return root;
+	}
+
+	static T BoardNode<T>(GameObject board, string id, CaseNode parent, Action<T> setup) where T : CaseNode
+	{
+		return Filled<T>(board, id, n =>
+		{
+			n.nodeID = id;
+			n.Parent = parent;
+			setup(n);
+		});
+	}
+
+	static void Suspect(CNProfile profile, string name, bool guilty)
+	{
+		profile.Info.Name = name;
+		profile.Info.IsGuilty = guilty;
+		profile.Info.Entries.Add(new ProfileEntry { LocKey = name + ".Clue", Type = guilty ? EEntryType.Incriminating : EEntryType.Exonerating });
+	}
+
 	void LoadMap(int sectors, int subSectors)
 	{
 		_map = null;
-		UnityEngine.Events.UnityAction<Scene, LoadSceneMode> build = null;
-		build = (scene, mode) =>
-		{
-			SceneManager.sceneLoaded -= build;
-			_map = BuildMap(sectors, subSectors);
-		};
-		SceneManager.sceneLoaded += build;
+		OnLoad(SceneIndexEnum.D0_RiverDistrict, () => (_map = BuildMap(sectors, subSectors)).transform.parent.gameObject);
 		SceneTransitionManager.Instance.LoadScene(SceneIndexEnum.D0_RiverDistrict, new DistrictSceneModel { sceneIndex = SceneIndexEnum.D0_RiverDistrict });
 		RunUntil(() => _map != null && DistrictSceneController.s_sceneLoaded && FirstScene.Get<bool>(_map, "_started"));
 	}
@@ -96,9 +229,7 @@ public class DistrictCaseTests : GameTest
 		GameObject root = new GameObject("Map");
 		root.SetActive(false);
 		root.AddComponent<DistrictSceneController>();
-		GameObject camera = Child(root, "MapCamera");
-		camera.AddComponent<Camera>();
-		camera.AddComponent<InputMapCamera>();
+		Child(root, "MapCamera").AddComponent<Camera>().gameObject.AddComponent<InputMapCamera>();
 		DistrictsHandler handler = Child(root, "Districts").AddComponent<DistrictsHandler>();
 		GameObject d = Child(handler.gameObject, "D0");
 		DistrictPresenter district = d.AddComponent<DistrictPresenter>();
@@ -113,44 +244,26 @@ public class DistrictCaseTests : GameTest
 			mesh.AddComponent<SectorMeshController>();
 			GameObject sector = Child(d, "S" + s);
 			sector.AddComponent<SectorPresenter>();
-			slots.Add(Slot(sector));
-			LockedSectorController locked = Child(sector, "Lock").AddComponent<LockedSectorController>();
-			locked.lockedObject = Child(locked.gameObject, "Locked");
-			locked.unlockingObject = Child(locked.gameObject, "Unlocking");
-			SectorCasesUIHelper progress = Child(sector, "Progress").AddComponent<SectorCasesUIHelper>();
-			FirstScene.Set(progress, "_canvas", progress.gameObject.AddComponent<Canvas>());
-			FirstScene.Set(progress, "_sectorCasesText", Child(progress.gameObject, "Text").AddComponent<Text>());
+			FigurineSlotController slot = Filled<FigurineSlotController>(sector, "Figurine", f => FirstScene.Set(f, "_uiHelper", Fill(f.gameObject.AddComponent<FigurineSlotUIHelper>())));
+			slots.Add(slot);
+			Filled<LockedSectorController>(sector, "Lock");
+			Filled<SectorCasesUIHelper>(sector, "Progress");
 			for (int ss = 0; ss < subSectors; ss++)
 			{
 				Child(mesh, "Ss" + ss).AddComponent<SubSectorMeshController>();
-				GameObject sub = Child(sector, "Ss" + ss);
-				sub.AddComponent<SubSectorPresenter>();
-				GameObject labels = Child(sub, "Labels");
-				AssigmentCaseLabel assignment = Child(labels, "Assignment").AddComponent<AssigmentCaseLabel>();
-				foreach (string field in new[] { "Highlight", "AnimatedTimer", "DoneIcon", "WarningIcon", "LockedIcon" })
-					FirstScene.Set(assignment, field, Child(assignment.gameObject, field));
-				FirstScene.Set(assignment, "Thumbnail", Child(assignment.gameObject, "Thumbnail").AddComponent<Image>());
-				FirstScene.Set(assignment, "TimerText", Child(assignment.gameObject, "Timer").AddComponent<Text>());
-				PartnerCaseLabel partner = Child(labels, "Partner").AddComponent<PartnerCaseLabel>();
-				partner.gameObject.AddComponent<Animator>();
-				FirstScene.Set(partner, "_caseIndex", Child(partner.gameObject, "Index").AddComponent<Text>());
-				ConsultantCaseLabel consultant = Child(labels, "Consultant").AddComponent<ConsultantCaseLabel>();
-				consultant.gameObject.AddComponent<Animator>();
-				FirstScene.Set(consultant, "_thumbnail", Child(consultant.gameObject, "Thumbnail").AddComponent<Image>());
-				FirstScene.Set(consultant, "_thumbnailBackground", Child(consultant.gameObject, "Background").AddComponent<Image>());
-				partner.gameObject.SetActive(false);
-				consultant.gameObject.SetActive(false);
+				GameObject labels = Child(Child(sector, "Ss" + ss), "Labels");
+				labels.transform.parent.gameObject.AddComponent<SubSectorPresenter>();
+				Filled<AssigmentCaseLabel>(labels, "Assignment");
+				Filled<PartnerCaseLabel>(labels, "Partner", l => l.gameObject.AddComponent<Animator>()).gameObject.SetActive(false);
+				Filled<ConsultantCaseLabel>(labels, "Consultant", l => l.gameObject.AddComponent<Animator>()).gameObject.SetActive(false);
 			}
 		}
-		PoliceStationHandler station = Child(d, "Station").AddComponent<PoliceStationHandler>();
-		foreach (string field in new[] { "_buildButton", "_timer", "_upgradeButton" })
+		PoliceStationHandler station = Filled<PoliceStationHandler>(d, "Station", p =>
 		{
-			RectTransform rect = Child(station.gameObject, field).AddComponent<RectTransform>();
-			Child(rect.gameObject, "Label").AddComponent<Text>();
-			FirstScene.Set(station, field, rect);
-		}
-		FirstScene.Set(station, "_buildingStates", Enumerable.Range(0, 6).Select(i => Child(station.gameObject, "Level" + i)).ToArray());
-		FirstScene.Set(station, "_inConstructionState", Child(station.gameObject, "Building"));
+			foreach (string field in new[] { "_buildButton", "_timer", "_upgradeButton", "_missionsCompletedNotif" })
+				Child(FirstScene.Get<RectTransform>(p, field).gameObject, "Label").AddComponent<Text>();
+			FirstScene.Set(p, "_buildingStates", Enumerable.Range(0, 6).Select(i => Child(p.gameObject, "Level" + i)).ToArray());
+		});
 		StaffCardBuilder cards = Child(root, "Cards").AddComponent<StaffCardBuilder>();
 		FirstScene.Set(cards, "_rarityColors", new Color[5]);
 		System.Collections.IList icons = FirstScene.Get<System.Collections.IList>(cards, "_icons");
@@ -161,31 +274,36 @@ public class DistrictCaseTests : GameTest
 			icons.Add(icon);
 		}
 		cards.OnAfterDeserialize();
-		SectorProtectionManager protection = Child(root, "Protection").AddComponent<SectorProtectionManager>();
-		protection.FigurineSlots = slots;
+		Child(root, "Protection").AddComponent<SectorProtectionManager>().FigurineSlots = slots;
 		root.SetActive(true);
 		return handler;
 	}
 
-	static FigurineSlotController Slot(GameObject sector)
+	/// <summary>A scene object holding T, its engine-typed serialized fields given objects of their own (as the scene file links them), then setup, then woken.</summary>
+	static T Filled<T>(GameObject parent, string name, Action<T> setup = null) where T : Component
 	{
-		GameObject go = Child(sector, "Figurine");
+		GameObject go = Child(parent, name);
 		go.SetActive(false);
-		FigurineSlotController slot = go.AddComponent<FigurineSlotController>();
-		FigurineSlotUIHelper ui = go.AddComponent<FigurineSlotUIHelper>();
-		FirstScene.Set(slot, "_uiHelper", ui);
-		foreach (string field in new[] { "_blockedObject", "_emptyObject", "_staffObject", "_collectBtn", "_addBtn", "_rechargeBtn", "_energyBar", "_focusZone" })
-			FirstScene.Set(ui, field, Child(go, field));
-		foreach (string field in new[] { "_energyLbl", "_characterLevelText" })
-			FirstScene.Set(ui, field, Child(go, field).AddComponent<Text>());
-		foreach (string field in new[] { "_backgroundRarity", "_characterImage", "_characterTypeImage" })
-			FirstScene.Set(ui, field, Child(go, field).AddComponent<Image>());
-		foreach (string field in new[] { "_figurineAnimator", "_coinAnimator", "_energyBarAnimator" })
-			FirstScene.Set(ui, field, Child(go, field).AddComponent<Animator>());
-		FirstScene.Set(ui, "_staffParentModel", Child(go, "Model").transform);
-		FirstScene.Set(ui, "_energyBarSlider", Child(go, "Slider").AddComponent<Slider>());
+		T component = Fill(go.AddComponent<T>());
+		if (setup != null)
+			setup(component);
 		go.SetActive(true);
-		return slot;
+		return component;
+	}
+
+	static T Fill<T>(T component) where T : Component
+	{
+		for (Type t = component.GetType(); t != typeof(MonoBehaviour); t = t.BaseType)
+			foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+			{
+				if (!(f.IsPublic || f.IsDefined(typeof(SerializeField))) || (f.GetValue(component) as UnityEngine.Object) != null)
+					continue;
+				if (f.FieldType == typeof(GameObject))
+					f.SetValue(component, Child(component.gameObject, f.Name));
+				else if (typeof(Component).IsAssignableFrom(f.FieldType) && f.FieldType.Assembly == typeof(Component).Assembly)
+					f.SetValue(component, Child(component.gameObject, f.Name).AddComponent(f.FieldType == typeof(Transform) ? typeof(RectTransform) : f.FieldType));
+			}
+		return component;
 	}
 
 	static GameObject Child(GameObject parent, string name)
