@@ -157,7 +157,102 @@ public class DistrictCaseTests : GameTest, IDisposable
 
 	#endregion
 
+	#region J37 Minigame node and task tally
+
+	[Fact]
+	public void J37_MinigameNodeBriefsLoadsItsSceneAndTheTallyRewardsAndCompletesTheNode()
+	{
+		MapWithPartnerCase();
+		OnLoad(SceneIndexEnum.MGBriefingWindow, () => CaseWindow<MGBriefingWindowHandler>(h =>
+		{
+			FirstScene.Set(h, "_leaderboardHandlerPrefab", null);
+			FirstScene.Get<Text>(h, "UIRepMultiplier").transform.SetParent(Child(h.gameObject, "RepMultiplier").transform);
+			FirstScene.Set(h, "m_UIStaffSlots", Enumerable.Range(0, 3).Select(i => Filled<StaffSlotHandler>(h.gameObject, "Slot" + i, slot => Child(slot.gameObject, "Remove").AddComponent<Button>())).ToArray());
+		}));
+		OnLoad(SceneIndexEnum.J5S_Scan_bottle, () => new GameObject("Minigame", typeof(SceneController)));
+		OnLoad(SceneIndexEnum.TaskTallyScreen, () => TallyScreen(TallyManager.TallyType.Task, Filled<TaskTallyHandler>(new GameObject("TallyHandlers"), "Task", t =>
+		{
+			t._fakeScoreBar = Filled<SimulatedScoreBar>(t.gameObject, "ScoreBar");
+			t._fakeStatusBar = Filled<SimulatedStatusBar>(t.gameObject, "StatusBar");
+		})));
+		OpenBoard();
+
+		Node("M1").OnClick();
+		RunUntil(() => !SceneTransitionManager.Instance.IsLoading);
+		Assert.Equal("Case.P01.Title", FirstScene.Get<Text>(MGBriefingWindowHandler.Instance, "WindowTitle").text);
+		MGBriefingWindowHandler.Instance.StartCoroutine(MGBriefingWindowHandler.Instance.LoadMinigameInstance());
+		RunUntil(() => TopModel() is MinigameSceneModel && !SceneTransitionManager.Instance.IsLoading);
+		MinigameSceneModel minigame = (MinigameSceneModel)TopModel();
+		Assert.Equal("P01M1", minigame.OwnerNodeID);
+		Assert.False(minigame.IsReplay);
+
+		SceneTransitionManager.Instance.AddScene(SceneIndexEnum.TaskTallyScreen, new TallyManagerModel { sceneIndex = SceneIndexEnum.TaskTallyScreen, TallyModel = new TaskTallySceneModel(), TallyType = TallyManager.TallyType.Task });
+		RunUntil(() => !SceneTransitionManager.Instance.IsLoading);
+		HUDManager.Instance.CurrentHints = 2;
+		int score = HUDManager.Instance.GetTotalScore();
+		double reputation = PlayerProfile.Instance.Reputation;
+		TallyManager.Instance.DisplayTally();
+		Assert.Equal(reputation + (int)(score * GlobalConfigManager.Instance.PartnerCase.ScoreToReputationFactor), PlayerProfile.Instance.Reputation);
+		Assert.Equal(1, PlayerProfile.Instance.Wallet.CommonGachaPoints);
+		Assert.True(CaseBoardProgressionManager.Instance.IsNodeCompleted("P01M1"));
+		Assert.Equal("P01M1", CaseBoardProgressionManager.Instance.lastCompletedMinigame);
+
+		TallyManager.Instance.CloseTally();
+		RunUntil(() => _board != null && _board.IsInitialized && !SceneTransitionManager.Instance.IsLoading);
+		Assert.False(Node("A2").IsLocked);
+		Assert.Equal(1f, _board.CompletedMinigames);
+	}
+
+	#endregion
+
 	#region Scene objects
+
+	void OpenBoard()
+	{
+		_map.GetComponentsInChildren<PartnerCaseLabel>(true).Single(l => l.gameObject.activeSelf).OnCaseLabelClick();
+		RunUntil(() => _board != null && _board.IsInitialized && !SceneTransitionManager.Instance.IsLoading);
+	}
+
+	/// <summary>A case board window scene: its controller hands the model to the handler T (whose first child is its root).</summary>
+	static GameObject CaseWindow<T>(Action<T> setup = null) where T : Component
+	{
+		GameObject root = new GameObject(typeof(T).Name + "Scene");
+		root.SetActive(false);
+		CaseWindowSceneController controller = root.AddComponent<CaseWindowSceneController>();
+		controller.windowHandlerObject = Filled<T>(root, typeof(T).Name, h =>
+		{
+			Child(h.gameObject, "Root").transform.SetSiblingIndex(0);
+			if (setup != null)
+				setup(h);
+		}).gameObject;
+		root.SetActive(true);
+		return root;
+	}
+
+	/// <summary>The tally screen: its controller hands the model to the tally manager, which routes it to the handler of its type.</summary>
+	static GameObject TallyScreen(TallyManager.TallyType type, Component handler)
+	{
+		GameObject root = handler.transform.parent.gameObject;
+		root.SetActive(false);
+		TallySceneController controller = root.AddComponent<TallySceneController>();
+		TallyManager manager = Filled<TallyManager>(root, "TallyManager", m =>
+		{
+			Child(m.gameObject, "Canvas").AddComponent<Canvas>();
+			System.Collections.IList pointers = FirstScene.Get<System.Collections.IList>(m, "_talliesObjects");
+			object pointer = Activator.CreateInstance(pointers.GetType().GetGenericArguments()[0], true);
+			FirstScene.Set(pointer, "type", type);
+			FirstScene.Set(pointer, "tallyHandler", handler.gameObject);
+			pointers.Add(pointer);
+		});
+		controller.windowHandlerObject = manager.gameObject;
+		Filled<StatusBarManager>(root, "StatusBar", bar =>
+		{
+			Child(bar.gameObject, "Canvas").AddComponent<Canvas>();
+			FirstScene.Set(bar, "_rankTierIcons", new Sprite[6]);
+		});
+		root.SetActive(true);
+		return root;
+	}
 
 	/// <summary>Partner case P01's board: a minigame, then an assignment, a partial conclusion with two suspects and the close-case node; a replayable hidden-object node on the side.</summary>
 	GameObject BuildBoard()
@@ -172,8 +267,10 @@ public class DistrictCaseTests : GameTest, IDisposable
 		_board.lockedNodePrefab = Child(root, "LockedNode");
 		_board.caseboardMargins = Child(root, "Margins").AddComponent<RectTransform>();
 		Filled<CaseDetailCard>(root, "Detail");
+		Cards(root);
 		CNMinigame m1 = BoardNode<CNMinigame>(root, "M1", null, n =>
 		{
+			n.windowTitleID = "Case.P01.Title";
 			n.MGScene = SceneIndexEnum.J5S_Scan_bottle;
 			FirstScene.Set(n, "_entryNarrativeID", "P01_M1_In");
 		});
@@ -264,8 +361,20 @@ public class DistrictCaseTests : GameTest, IDisposable
 				Child(FirstScene.Get<RectTransform>(p, field).gameObject, "Label").AddComponent<Text>();
 			FirstScene.Set(p, "_buildingStates", Enumerable.Range(0, 6).Select(i => Child(p.gameObject, "Level" + i)).ToArray());
 		});
+		Cards(root);
+		Child(root, "Protection").AddComponent<SectorProtectionManager>().FigurineSlots = slots;
+		root.SetActive(true);
+		return handler;
+	}
+
+	/// <summary>The scene's card builder: colours and type icons, and the tray card prefab.</summary>
+	static void Cards(GameObject root)
+	{
 		StaffCardBuilder cards = Child(root, "Cards").AddComponent<StaffCardBuilder>();
 		FirstScene.Set(cards, "_rarityColors", new Color[5]);
+		GameObject trayCard = Filled<StaffSystem.TrayMinimalStaffController>(cards.gameObject, "TrayCard").gameObject;
+		trayCard.SetActive(false);
+		FirstScene.Set(cards, "_trayCardMinimalPrefab", trayCard);
 		System.Collections.IList icons = FirstScene.Get<System.Collections.IList>(cards, "_icons");
 		foreach (StaffSystem.EStaffType type in Enum.GetValues(typeof(StaffSystem.EStaffType)))
 		{
@@ -274,9 +383,6 @@ public class DistrictCaseTests : GameTest, IDisposable
 			icons.Add(icon);
 		}
 		cards.OnAfterDeserialize();
-		Child(root, "Protection").AddComponent<SectorProtectionManager>().FigurineSlots = slots;
-		root.SetActive(true);
-		return handler;
 	}
 
 	/// <summary>A scene object holding T, its engine-typed serialized fields given objects of their own (as the scene file links them), then setup, then woken.</summary>
