@@ -16,7 +16,7 @@ using SaveSystem;
 using AnalyticsSystem;
 using HeadquartersSystem;
 
-public class TimedProcessWindowHandler : Singleton<TimedProcessWindowHandler>, IBriefingWindowHandler
+public class TimedProcessWindowHandler : Singleton<TimedProcessWindowHandler>, IBriefingWindowHandler, IWindowHandler
 {
     [SerializeField] StaffSlotHandler[] _uIStaffSlots = null;
 
@@ -809,7 +809,7 @@ public class TimedProcessWindowHandler : Singleton<TimedProcessWindowHandler>, I
                     Singleton<SaveDataManager>.Instance.Flush();
 
                     HideWindow();
-                    SceneTransitionManager.Instance.CloseCurrentAdditiveScene();
+                    SceneTransitionManager.Instance.CloseAdditiveSceneBySceneModel(_model);
                 }
                 break;
 

@@ -205,7 +205,84 @@ public class DistrictCaseTests : GameTest, IDisposable
 
 	#endregion
 
+	#region J38 Assignment node on the board
+
+	[Fact]
+	public void J38_AssignmentNodeRunsItsTimerAcrossAReloadAndItsTallyUnlocksTheConclusion()
+	{
+		MapWithPartnerCase();
+		OnLoad(SceneIndexEnum.TimedProcess, () => Window<TimedProcessWindowHandler>(h =>
+		{
+			FirstScene.Set(h, "_uIStaffSlots", Enumerable.Range(0, 3).Select(i => Filled<StaffSlotHandler>(h.gameObject, "Slot" + i, slot => Child(slot.gameObject, "Remove").AddComponent<Button>())).ToArray());
+			FirstScene.Set(h, "_assignedStaffSlots", new[] { Child(h.gameObject, "Waiting").transform, Child(h.gameObject, "Claim").transform });
+			Child(h.gameObject, "Root").AddComponent<Canvas>().transform.SetSiblingIndex(0);
+		}));
+		OnLoad(SceneIndexEnum.TaskTallyScreen, () => TallyScreen(TallyManager.TallyType.Assignment, Filled<SimplifiedTallyHandler>(new GameObject("TallyHandlers"), "Assignment", t =>
+		{
+			t._fakeStatusBar = Filled<SimulatedStatusBar>(t.gameObject, "StatusBar");
+			FirstScene.Set(t, "_caseInfo", Filled<CaseInfoStep>(t.gameObject, "CaseInfo"));
+		})));
+		CaseBoardProgressionManager.Instance.CompleteNode("P01M1", true);
+		OpenBoard();
+		int energy = PlayerProfile.Instance.CurrentEnergy;
+
+		Node("A2").OnClick();
+		RunUntil(() => !SceneTransitionManager.Instance.IsLoading);
+		TimedProcessWindowHandler.Instance.StartTask();
+		RunUntil(() => TimeManagement.TimeManager.Instance.GetTaskWithId("P01A2") != null);
+		Assert.Equal(energy - GlobalConfigManager.Instance.Minigame.MinigameEnergyCost[ETaskType.eAssignment], PlayerProfile.Instance.CurrentEnergy);
+
+		SceneTransitionManager.Instance.ReloadCurrentScene();
+		RunUntil(() => _board != null && _board.IsInitialized && ((CNAssignment)Node("A2")).IsRunning && !SceneTransitionManager.Instance.IsLoading);
+		TimeManagement.TimedTask timer = TimeManagement.TimeManager.Instance.GetTaskWithId("P01A2");
+		timer.FinishTime = timer.StartTime = DateTime.Now.AddMinutes(-1);
+		RunUntil(() => Node("A2").GetCurrentStepIndex() == 1);
+
+		double reputation = PlayerProfile.Instance.Reputation;
+		Node("A2").OnClick();
+		RunUntil(() => !SceneTransitionManager.Instance.IsLoading);
+		TimedProcessWindowHandler.Instance.Claim();
+		RunUntil(() => !SceneTransitionManager.Instance.IsLoading && TopModel() is TallyManagerModel);
+		Assert.Equal(reputation + ((CNAssignment)Node("A2")).RewardReputation, PlayerProfile.Instance.Reputation);
+		Assert.Null(TimeManagement.TimeManager.Instance.GetTaskWithId("P01A2"));
+		Assert.Equal(2f, _board.CompletedMinigames);
+
+		TallyManager.Instance.CloseTally();
+		Assert.False(Node("PC4").IsLocked);
+	}
+
+	#endregion
+
 	#region Scene objects
+
+	/// <summary>A window scene: its controller hands the model to the handler T.</summary>
+	static GameObject Window<T>(Action<T> setup) where T : Component
+	{
+		GameObject root = new GameObject(typeof(T).Name + "Scene");
+		root.SetActive(false);
+		WindowSceneController controller = root.AddComponent<WindowSceneController>();
+		controller.windowHandlerObject = Filled<T>(root, typeof(T).Name, setup).gameObject;
+		root.SetActive(true);
+		return root;
+	}
+
+	/// <summary>The top bar and the particle manager a scene holds for the energy and currency flights.</summary>
+	static void Overlay(GameObject root)
+	{
+		Filled<StatusBarManager>(root, "StatusBar", bar =>
+		{
+			Child(bar.gameObject, "Canvas").AddComponent<Canvas>();
+			FirstScene.Set(bar, "_rankTierIcons", new Sprite[6]);
+		});
+		ParticleVFX.VFX flight = Child(root, "EnergyFlight").AddComponent<ParticleVFX.VFX>();
+		Child(flight.gameObject, "Particles").AddComponent<ParticleSystem>();
+		flight.gameObject.SetActive(false);
+		Filled<ParticleVFX.VFXManager>(root, "VFX", vfx =>
+		{
+			Child(vfx.gameObject, "Camera").AddComponent<Camera>();
+			FirstScene.Get<List<ParticleVFX.VFXManager.VFXAsset>>(vfx, "_possibleVFXs").Add(new ParticleVFX.VFXManager.VFXAsset { VfxPrefab = flight, InitialPoolSize = 1, Type = ParticleVFX.VFX.VFXId.GlobalEnergyTarget });
+		});
+	}
 
 	void OpenBoard()
 	{
@@ -245,11 +322,7 @@ public class DistrictCaseTests : GameTest, IDisposable
 			pointers.Add(pointer);
 		});
 		controller.windowHandlerObject = manager.gameObject;
-		Filled<StatusBarManager>(root, "StatusBar", bar =>
-		{
-			Child(bar.gameObject, "Canvas").AddComponent<Canvas>();
-			FirstScene.Set(bar, "_rankTierIcons", new Sprite[6]);
-		});
+		Overlay(root);
 		root.SetActive(true);
 		return root;
 	}
@@ -268,6 +341,7 @@ public class DistrictCaseTests : GameTest, IDisposable
 		_board.caseboardMargins = Child(root, "Margins").AddComponent<RectTransform>();
 		Filled<CaseDetailCard>(root, "Detail");
 		Cards(root);
+		Overlay(root);
 		CNMinigame m1 = BoardNode<CNMinigame>(root, "M1", null, n =>
 		{
 			n.windowTitleID = "Case.P01.Title";
@@ -278,6 +352,7 @@ public class DistrictCaseTests : GameTest, IDisposable
 		{
 			Child(FirstScene.Get<GameObject>(n, "_timerObject"), "Text").AddComponent<Text>();
 			FirstScene.Set(n, "_assignmentTime", new TimeManagement.TimedTask { Seconds = 30 });
+			n.AssignmentPrefab = Filled<AssignmentTimegateHelper>(n.gameObject, "Timegate").gameObject;
 		});
 		CNHOMinigame h3 = BoardNode<CNHOMinigame>(root, "H3", null, n => n.MGScene = SceneIndexEnum.J5S_HiddenObject);
 		h3.Steps.Add(new CNHOMinigame.HOReturnStep { PrequesiteNode = a2, BeginNarrativeID = "P01_H3_Back" });
