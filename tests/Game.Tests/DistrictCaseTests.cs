@@ -253,6 +253,47 @@ public class DistrictCaseTests : GameTest, IDisposable
 
 	#endregion
 
+	#region J39 Conclusions
+
+	[Fact]
+	public void J39_ConclusionsCompleteTheirNodeAndThePartialConclusionTallyClosesTheCase()
+	{
+		MapWithPartnerCase();
+		OnLoad(SceneIndexEnum.ConclusionWindow, () => CaseWindow<ConclusionWindowHandler>());
+		OnLoad(SceneIndexEnum.PartialConclusionWindow, () => CaseWindow<PartialConclusionWindowHandler>());
+		OnLoad(SceneIndexEnum.TaskTallyScreen, () => TallyScreen(TallyManager.TallyType.PartialConclusion, Filled<PartialConclusionTallyHandler>(new GameObject("TallyHandlers"), "Partial", t =>
+		{
+			t._fakeStatusBar = Filled<SimulatedStatusBar>(t.gameObject, "StatusBar");
+			FirstScene.Set(t, "_caseInfoStep", Filled<CaseInfoStep>(t.gameObject, "CaseInfo"));
+			FirstScene.Set(t, "_softAndRepStep", Filled<MultipleRollUpLabelStep>(t.gameObject, "Rewards"));
+		})));
+		CaseBoardProgressionManager.Instance.CompleteNode("P01M1", true);
+		CaseBoardProgressionManager.Instance.CompleteNode("P01A2");
+		OpenBoard();
+
+		Node("C8").OnClick();
+		RunUntil(() => !SceneTransitionManager.Instance.IsLoading);
+		Assert.Equal("P01.Motive", FirstScene.Get<Text>(ConclusionWindowHandler.Instance, "_entry").text);
+		Assert.True(CaseBoardProgressionManager.Instance.IsNodeCompleted("P01C8"));
+		Assert.True(Node("S5").IsLocked);
+
+		Node("PC4").OnClick();
+		RunUntil(() => !SceneTransitionManager.Instance.IsLoading);
+		Assert.True(CaseBoardProgressionManager.Instance.IsNodeCompleted("P01PC4"));
+		float cash = PlayerProfile.Instance.SoftC;
+		int safety = PlayerProfile.Instance.GetDistrictData("D0").SafetyPoints;
+		FirstScene.Get<Button>(PartialConclusionWindowHandler.Instance, "_continueButton").onClick.Invoke();
+		RunUntil(() => !SceneTransitionManager.Instance.IsLoading && CaseBoardProgressionManager.Instance.isCaseCompleted("P01"));
+		Assert.Equal(cash + GlobalConfigManager.Instance.PartnerCase.GetCashRewardPerSafetyRank(0), PlayerProfile.Instance.SoftC);
+		Assert.Equal(safety + GlobalConfigManager.Instance.PartnerCase.SafetyRankPerPartner[0], PlayerProfile.Instance.GetDistrictData("D0").SafetyPoints);
+
+		TallyManager.Instance.CloseTally();
+		RunUntil(() => _map != null && FirstScene.Get<bool>(_map, "_started"));
+		Assert.Empty(AssignmentCaseManager.Instance.CurrentAssignedCases);
+	}
+
+	#endregion
+
 	#region Scene objects
 
 	/// <summary>A window scene: its controller hands the model to the handler T.</summary>
@@ -356,6 +397,7 @@ public class DistrictCaseTests : GameTest, IDisposable
 		});
 		CNHOMinigame h3 = BoardNode<CNHOMinigame>(root, "H3", null, n => n.MGScene = SceneIndexEnum.J5S_HiddenObject);
 		h3.Steps.Add(new CNHOMinigame.HOReturnStep { PrequesiteNode = a2, BeginNarrativeID = "P01_H3_Back" });
+		CNConclusion c8 = BoardNode<CNConclusion>(root, "C8", m1, n => FirstScene.Set(n, "_entryKey", "P01.Motive"));
 		CNPartialConclusion pc4 = BoardNode<CNPartialConclusion>(root, "PC4", a2, n => FirstScene.Set(n, "_entryKey", "P01.Partial"));
 		CNProfile s5 = BoardNode<CNProfile>(root, "S5", pc4, n => Suspect(n, "Ann", true));
 		CNProfile s6 = BoardNode<CNProfile>(root, "S6", pc4, n => Suspect(n, "Bob", false));
@@ -366,7 +408,7 @@ public class DistrictCaseTests : GameTest, IDisposable
 			n.SuccessNarrativeID = "P01_Solved";
 			n.FailNarrativeID = "P01_WrongSuspect";
 		});
-		_board.nodesList = new CaseNode[] { m1, a2, h3, pc4, s5, s6, cc7 };
+		_board.nodesList = new CaseNode[] { m1, a2, h3, pc4, s5, s6, cc7, c8 };
 		root.SetActive(true);
 		return root;
 	}
