@@ -294,6 +294,67 @@ public class DistrictCaseTests : GameTest, IDisposable
 
 	#endregion
 
+	#region J40 Close a case
+
+	[Fact]
+	public void J40_WrongSuspectLocksTheCloseCaseNodeAndTheRightOneIsRewardedByTheCaseTally()
+	{
+		MapWithPartnerCase();
+		OnLoad(SceneIndexEnum.CloseCaseWindow, () => CaseWindow<CloseCaseWindowHandler>(h =>
+		{
+			FirstScene.Set(h, "_suspectToggles", Enumerable.Range(0, 3).Select(i => new GameObject("Suspect" + i, typeof(Image), typeof(Animator), typeof(Toggle)).GetComponent<Toggle>()).ToArray());
+			ProfileEntryHandler entry = Filled<ProfileEntryHandler>(h.gameObject, "EntryPrefab", e => FirstScene.Set(e, "_clueTypeIcons", new[] { Child(e.gameObject, "Exonerating").AddComponent<Image>(), Child(e.gameObject, "Incriminating").AddComponent<Image>() }));
+			FirstScene.Set(h, "_entryPrefab", entry.gameObject);
+		}));
+		OnLoad(SceneIndexEnum.TaskTallyScreen, () => TallyScreen(TallyManager.TallyType.CaseResolved, Filled<CaseTallyHandler>(new GameObject("TallyHandlers"), "Case", t =>
+		{
+			t._fakeStatusBar = Filled<SimulatedStatusBar>(t.gameObject, "StatusBar");
+			FirstScene.Set(t, "_caseInfoStep", Filled<CaseInfoStep>(t.gameObject, "CaseInfo"));
+			FirstScene.Set(t, "_cashStep", Filled<RollUpLabelStep>(t.gameObject, "Cash"));
+			FirstScene.Set(t, "_safetyStep", Filled<RollUpLabelStep>(t.gameObject, "Safety"));
+		})));
+		foreach (string node in new[] { "P01M1", "P01A2", "P01PC4" })
+			CaseBoardProgressionManager.Instance.CompleteNode(node);
+		OpenBoard();
+		CloseCaseWindowHandler window = OpenCloseCaseWindow();
+		Assert.Equal(new[] { "Ann", "Bob" }, _board.SuspectsInfoList.Select(p => p.Name));
+		Assert.Equal(0, CaseBoardProgressionManager.Instance.GetLastCompletedNodeStepIndex("P01CC7"));
+
+		window.SelectSuspect(1);
+		Assert.Equal("Bob", FirstScene.Get<Text>(window, "_name").text);
+		window.Accuse();
+		RunUntil(() => TimeManagement.TimeManager.Instance.GetTaskWithId("P01CC7") != null);
+		Assert.False(CaseBoardProgressionManager.Instance.IsNodeCompleted("P01CC7"));
+		SceneTransitionManager.Instance.CloseCurrentAdditiveScene();
+		RunUntil(() => !SceneTransitionManager.Instance.IsAnyAdditiveSceneActive() && SceneTransitionManager.Instance.IsAvailableForTransition());
+		Node("CC7").OnClick();
+		Assert.False(SceneTransitionManager.Instance.IsAnyAdditiveSceneActive());
+		TimeManagement.TimedTask failLock = TimeManagement.TimeManager.Instance.GetTaskWithId("P01CC7");
+		failLock.FinishTime = failLock.StartTime = DateTime.Now.AddMinutes(-1);
+		RunUntil(() => TimeManagement.TimeManager.Instance.GetTaskWithId("P01CC7") == null);
+
+		window = OpenCloseCaseWindow();
+		float cash = PlayerProfile.Instance.SoftC;
+		window.SelectSuspect(0);
+		window.Accuse();
+		RunUntil(() => !SceneTransitionManager.Instance.IsLoading && CaseBoardProgressionManager.Instance.isCaseCompleted("P01"));
+		Assert.True(CaseBoardProgressionManager.Instance.IsNodeCompleted("P01CC7"));
+		Assert.Equal(cash + GlobalConfigManager.Instance.PartnerCase.GetCashRewardPerSafetyRank(0), PlayerProfile.Instance.SoftC);
+		Assert.Equal(1, TimeOfferManager.Instance.PartnerCasesCompleted);
+
+		TallyManager.Instance.CloseTally();
+		RunUntil(() => _map != null && FirstScene.Get<bool>(_map, "_started"));
+	}
+
+	CloseCaseWindowHandler OpenCloseCaseWindow()
+	{
+		Node("CC7").OnClick();
+		RunUntil(() => !SceneTransitionManager.Instance.IsLoading);
+		return CloseCaseWindowHandler.Instance;
+	}
+
+	#endregion
+
 	#region Scene objects
 
 	/// <summary>A window scene: its controller hands the model to the handler T.</summary>
@@ -427,7 +488,7 @@ public class DistrictCaseTests : GameTest, IDisposable
 	{
 		profile.Info.Name = name;
 		profile.Info.IsGuilty = guilty;
-		profile.Info.Entries.Add(new ProfileEntry { LocKey = name + ".Clue", Type = guilty ? EEntryType.Incriminating : EEntryType.Exonerating });
+		profile.Info.Entries.Add(new ProfileEntry { LocKey = name + ".Clue", UnlockingNodeID = "P01PC4", Type = guilty ? EEntryType.Incriminating : EEntryType.Exonerating });
 	}
 
 	void LoadMap(int sectors, int subSectors)
