@@ -88,6 +88,7 @@ public class RCGCaseBoardNodesHandler : CaseBoardNodesHandler
         }
 
         Refresh();
+        _isInitialized = true;
     }
 
     protected override void Start()

@@ -355,6 +355,114 @@ public class DistrictCaseTests : GameTest, IDisposable
 
 	#endregion
 
+	#region J41 Consultant case
+
+	[Fact]
+	public void J41_ConsultantLabelBriefsItsMinigameAndAGeneratedBoardClosesThroughItsTally()
+	{
+		Boot();
+		FTUEManager.Instance.FtueStep = Constants.FTUE_EndForcedStep + 1;
+		PlayerProfile.Instance.GetDistrictData("D0").AddSectorCasesGenerated("0");
+		LoadMap(1, 2);
+		Protect(0);
+		AssignmentCaseManager cases = AssignmentCaseManager.Instance;
+		ConsultantCase mapCase = Assert.Single(cases.CurrentConsultantCases).Value;
+		_map.GetComponentsInChildren<ConsultantCaseLabel>(true).Single(l => l.gameObject.activeSelf).OnCaseLabelClick();
+		Assert.Same(mapCase, cases.CurrentConsultantInfo);
+		CaseWindowSceneModel briefing = Assert.IsType<CaseWindowSceneModel>(TopModel());
+		Assert.True(((CNMinigame)briefing.origin).TriggerFromDistrictMap);
+		Assert.Equal("RCGTheme_HiddenObject", briefing.config.RawTheme.name);
+
+		OnLoad(SceneIndexEnum.ConsultantCaseBriefingWindow, () => Window<ConsultantBriefingWindowHandler>(ConsultantBriefing));
+		OnLoad(SceneIndexEnum.RCG_Caseboard, BuildGeneratedBoard);
+		OnLoad(SceneIndexEnum.NarrativeBottom, BuildNarrative);
+		OnLoad(SceneIndexEnum.TaskTallyScreen, () => TallyScreen(TallyManager.TallyType.RCGStat, Filled<RCGCaseTallyHandler>(new GameObject("TallyHandlers"), "RCG", t =>
+		{
+			t._fakeStatusBar = Filled<SimulatedStatusBar>(t.gameObject, "StatusBar");
+			FirstScene.Set(t, "_caseInfoStep", Filled<CaseInfoStep>(t.gameObject, "CaseInfo"));
+			FirstScene.Set(t, "_softAndRepStep", Filled<MultipleRollUpLabelStep>(t.gameObject, "Rewards"));
+		})));
+		UnityEngine.Random.Seed = 7;
+		ConsultantCase boardCase = new ConsultantCase { ID = "RCG_Board", RCGData = new RandomCaseGeneration.RCGeneratorLogic(cases.AttributesDatabase, cases.OriginatorNarrativeDatabase, cases.NamesDatabase).GenerateRandomCaseData("RCG_Board") };
+		SceneTransitionManager.Instance.AddScene(SceneIndexEnum.ConsultantCaseBriefingWindow, new RCGWindowSceneModel { coreData = boardCase, rcgAttributesDatabase = cases.AttributesDatabase, rcgOriginatorDatabase = cases.OriginatorNarrativeDatabase });
+		RunUntil(() => !SceneTransitionManager.Instance.IsLoading);
+		ConsultantBriefingWindowHandler.Instance.LoadCase();
+		RunUntil(() => _board != null && _board.IsInitialized && !SceneTransitionManager.Instance.IsLoading);
+		Assert.Equal("RCG_Board", _board.caseCode);
+		Assert.True(cases.HasSeenCase("RCG_Board"));
+		RCGMinigame[] tasks = _board.nodesList.OfType<RCGMinigame>().Where(n => !n.isDisabled).ToArray();
+		Assert.Equal(boardCase.RCGData.IdMinigameConfigurations.Count, tasks.Length);
+		RCGCloseCase close = ((RCGCaseBoardNodesHandler)_board).CaseCloseNode;
+		Assert.True(close.IsLocked);
+
+		foreach (RCGMinigame task in tasks)
+			CaseBoardProgressionManager.Instance.CompleteNode(task.FullNodeID, true);
+		_board.Refresh();
+		Assert.False(close.IsLocked);
+		float cash = PlayerProfile.Instance.SoftC;
+		close.OnClick();
+		RunUntil(() => !SceneTransitionManager.Instance.IsLoading && NarrativesSystem.NarrativesManager.Instance.IsShowingNarrative());
+		NarrativesSystem.NarrativesManager.Instance.FinishNarrative();
+		RunUntil(() => !SceneTransitionManager.Instance.IsLoading && CaseBoardProgressionManager.Instance.isCaseCompleted("RCG_Board"));
+		Assert.Equal(cash + _board.GetGlobalConfigSoftCurrencyReward(), PlayerProfile.Instance.SoftC);
+	}
+
+	static void ConsultantBriefing(ConsultantBriefingWindowHandler window)
+	{
+		Child(window.gameObject, "Root").transform.SetSiblingIndex(0);
+		foreach (string field in new[] { "_victimPresenter", "_suspectPresenter" })
+			FirstScene.Set(window, field, new ConsultantBriefingWindowHandler.PersonPresenter { Surname = Label(window, "Surname"), Lastname = Label(window, "Lastname"), Age = Label(window, "Age"), Gender = Label(window, "Gender") });
+		FirstScene.Set(window, "_briefingNarrative", new ConsultantBriefingWindowHandler.NarrativePresenter { OriginatorImage = Child(window.gameObject, "Originator").AddComponent<Image>(), OriginatorName = Label(window, "Name"), OriginatorJobDesc = Label(window, "Job"), NarrativeText = Label(window, "Text") });
+	}
+
+	static Text Label(Component parent, string name)
+	{
+		return Child(parent.gameObject, name).AddComponent<Text>();
+	}
+
+	/// <summary>The generated case board: six task nodes in a row (those past the case's tasks are hidden) and the close-case node.</summary>
+	GameObject BuildGeneratedBoard()
+	{
+		GameObject root = new GameObject("GeneratedBoard");
+		root.SetActive(false);
+		Fill(root.AddComponent<RCGCaseBoardSceneController>());
+		RCGCaseBoardNodesHandler handler = root.AddComponent<RCGCaseBoardNodesHandler>();
+		_board = handler;
+		root.AddComponent<CaseBoardBranchesDrawer>();
+		handler.lockedNodePrefab = Child(root, "LockedNode");
+		handler.caseboardMargins = Child(root, "Margins").AddComponent<RectTransform>();
+		handler.RCGIconDB = AssignmentCaseManager.Instance.MinigameIconsByTypeForMap;
+		Filled<CaseDetailCard>(root, "Detail");
+		Filled<RCGCaseDetailName>(root, "CaseName", n => FirstScene.Set(n, "_randomCaseNameFormat", "Case {0:X}"));
+		Overlay(root);
+		List<CaseNode> nodes = new List<CaseNode>();
+		for (int i = 0; i < 6; i++)
+			nodes.Add(BoardNode<RCGMinigame>(root, "T" + i, i == 0 ? null : nodes[i - 1], n => n.gameObject.AddComponent<Image>()));
+		handler.CaseCloseNode = BoardNode<RCGCloseCase>(root, "Close", null, n => { });
+		nodes.Add(handler.CaseCloseNode);
+		handler.nodesList = nodes.ToArray();
+		root.SetActive(true);
+		return root;
+	}
+
+	/// <summary>The narrative scene at the bottom of the screen: text box, two portraits, no end animation.</summary>
+	static GameObject BuildNarrative()
+	{
+		GameObject root = new GameObject("Narrative");
+		root.SetActive(false);
+		root.AddComponent<CanvasGroup>();
+		Filled<NarrativesSystem.NarrativeSceneController>(root, "Controller", n =>
+		{
+			n.gameObject.AddComponent<CanvasGroup>();
+			FirstScene.Set(n, "_animator", null);
+			FirstScene.Set(n, "_charPortraits", Enumerable.Range(0, 2).Select(i => Filled<NarrativesSystem.NarrativePortrait>(n.gameObject, "Portrait" + i, p => p.gameObject.AddComponent<Image>())).ToArray());
+		});
+		root.SetActive(true);
+		return root;
+	}
+
+	#endregion
+
 	#region Scene objects
 
 	/// <summary>A window scene: its controller hands the model to the handler T.</summary>
