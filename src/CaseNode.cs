@@ -32,7 +32,7 @@ public abstract class CaseNode : MonoBehaviour
     {
         // FullNodeID is the case code plus nodeID and stays null if no board handler exists at
         // Awake; timers and progression are keyed by it.
-        if(CaseBoardNodesHandler.Instance != null)
+        if(FindObjectOfType<CaseBoardNodesHandler>() != null)
         {
             this.FullNodeID = CaseBoardNodesHandler.Instance.caseCode + nodeID;
         }

@@ -163,31 +163,15 @@ public class DistrictCaseTests : GameTest, IDisposable
 	public void J37_MinigameNodeBriefsLoadsItsSceneAndTheTallyRewardsAndCompletesTheNode()
 	{
 		MapWithPartnerCase();
-		OnLoad(SceneIndexEnum.MGBriefingWindow, () => CaseWindow<MGBriefingWindowHandler>(h =>
-		{
-			FirstScene.Set(h, "_leaderboardHandlerPrefab", null);
-			FirstScene.Get<Text>(h, "UIRepMultiplier").transform.SetParent(Child(h.gameObject, "RepMultiplier").transform);
-			FirstScene.Set(h, "m_UIStaffSlots", Enumerable.Range(0, 3).Select(i => Filled<StaffSlotHandler>(h.gameObject, "Slot" + i, slot => Child(slot.gameObject, "Remove").AddComponent<Button>())).ToArray());
-		}));
-		OnLoad(SceneIndexEnum.J5S_Scan_bottle, () => new GameObject("Minigame", typeof(SceneController)));
-		OnLoad(SceneIndexEnum.TaskTallyScreen, () => TallyScreen(TallyManager.TallyType.Task, Filled<TaskTallyHandler>(new GameObject("TallyHandlers"), "Task", t =>
-		{
-			t._fakeScoreBar = Filled<SimulatedScoreBar>(t.gameObject, "ScoreBar");
-			t._fakeStatusBar = Filled<SimulatedStatusBar>(t.gameObject, "StatusBar");
-		})));
+		BriefingAndTaskTallyScenes(SceneIndexEnum.J5S_Scan_bottle);
 		OpenBoard();
 
 		Node("M1").OnClick();
 		RunUntil(() => !SceneTransitionManager.Instance.IsLoading);
 		Assert.Equal("Case.P01.Title", FirstScene.Get<Text>(MGBriefingWindowHandler.Instance, "WindowTitle").text);
-		MGBriefingWindowHandler.Instance.StartCoroutine(MGBriefingWindowHandler.Instance.LoadMinigameInstance());
-		RunUntil(() => TopModel() is MinigameSceneModel && !SceneTransitionManager.Instance.IsLoading);
-		MinigameSceneModel minigame = (MinigameSceneModel)TopModel();
+		MinigameSceneModel minigame = PlayBriefedMinigame();
 		Assert.Equal("P01M1", minigame.OwnerNodeID);
 		Assert.False(minigame.IsReplay);
-
-		SceneTransitionManager.Instance.AddScene(SceneIndexEnum.TaskTallyScreen, new TallyManagerModel { sceneIndex = SceneIndexEnum.TaskTallyScreen, TallyModel = new TaskTallySceneModel(), TallyType = TallyManager.TallyType.Task });
-		RunUntil(() => !SceneTransitionManager.Instance.IsLoading);
 		HUDManager.Instance.CurrentHints = 2;
 		int score = HUDManager.Instance.GetTotalScore();
 		double reputation = PlayerProfile.Instance.Reputation;
@@ -407,6 +391,34 @@ public class DistrictCaseTests : GameTest, IDisposable
 		Assert.Equal(cash + _board.GetGlobalConfigSoftCurrencyReward(), PlayerProfile.Instance.SoftC);
 	}
 
+	[Fact]
+	public void J41_ConsultantMinigameFromTheMapIsTalliedAsAMapCaseAndLeavesTheMap()
+	{
+		Boot();
+		FTUEManager.Instance.FtueStep = Constants.FTUE_EndForcedStep + 1;
+		PlayerProfile.Instance.GetDistrictData("D0").AddSectorCasesGenerated("0");
+		LoadMap(1, 2);
+		Protect(0);
+		ConsultantCase mapCase = AssignmentCaseManager.Instance.CurrentConsultantCases.Values.Single();
+		BriefingAndTaskTallyScenes(((CaseWindowSceneModel)OpenMapConsultantBriefing()).config is MGHiddenObject.RCGHiddenObjectConfig hidden ? hidden.sceneIndex : SceneIndexEnum.None);
+		RunUntil(() => !SceneTransitionManager.Instance.IsLoading);
+
+		MinigameSceneModel minigame = PlayBriefedMinigame();
+		Assert.True(minigame.IsTriggeredFromMap);
+		TallyManager.Instance.DisplayTally();
+		Assert.True(CaseBoardProgressionManager.Instance.isCaseCompleted(mapCase.ID));
+		TallyManager.Instance.CloseTally();
+		RunUntil(() => _map != null && FirstScene.Get<bool>(_map, "_started"));
+		Assert.DoesNotContain(mapCase.ID, AssignmentCaseManager.Instance.CurrentConsultantCases.Values.Select(c => c.ID));
+		Assert.Equal(1, PlayerProfile.Instance.GetDistrictData("D0").GetSectorCasesCompleted("0"));
+	}
+
+	SceneModel OpenMapConsultantBriefing()
+	{
+		_map.GetComponentsInChildren<ConsultantCaseLabel>(true).Single(l => l.gameObject.activeSelf).OnCaseLabelClick();
+		return TopModel();
+	}
+
 	static void ConsultantBriefing(ConsultantBriefingWindowHandler window)
 	{
 		Child(window.gameObject, "Root").transform.SetSiblingIndex(0);
@@ -492,6 +504,35 @@ public class DistrictCaseTests : GameTest, IDisposable
 			Child(vfx.gameObject, "Camera").AddComponent<Camera>();
 			FirstScene.Get<List<ParticleVFX.VFXManager.VFXAsset>>(vfx, "_possibleVFXs").Add(new ParticleVFX.VFXManager.VFXAsset { VfxPrefab = flight, InitialPoolSize = 1, Type = ParticleVFX.VFX.VFXId.GlobalEnergyTarget });
 		});
+	}
+
+	/// <summary>The minigame briefing window, the minigame's scene (its controller only) and the task tally screen.</summary>
+	void BriefingAndTaskTallyScenes(SceneIndexEnum minigame)
+	{
+		OnLoad(SceneIndexEnum.MGBriefingWindow, () => CaseWindow<MGBriefingWindowHandler>(h =>
+		{
+			FirstScene.Set(h, "_leaderboardHandlerPrefab", null);
+			FirstScene.Get<Text>(h, "UIRepMultiplier").transform.SetParent(Child(h.gameObject, "RepMultiplier").transform);
+			FirstScene.Set(h, "m_UIStaffSlots", Enumerable.Range(0, 3).Select(i => Filled<StaffSlotHandler>(h.gameObject, "Slot" + i, slot => Child(slot.gameObject, "Remove").AddComponent<Button>())).ToArray());
+		}));
+		OnLoad(minigame, () => new GameObject("Minigame", typeof(SceneController)));
+		OnLoad(SceneIndexEnum.TaskTallyScreen, () => TallyScreen(TallyManager.TallyType.Task, Filled<TaskTallyHandler>(new GameObject("TallyHandlers"), "Task", t =>
+		{
+			t._fakeScoreBar = Filled<SimulatedScoreBar>(t.gameObject, "ScoreBar");
+			t._fakeStatusBar = Filled<SimulatedStatusBar>(t.gameObject, "StatusBar");
+		})));
+	}
+
+	/// <summary>From the open briefing: the briefing loads the minigame (the energy flight before it is J61's), whose
+	/// controller adds its tally screen as MGController does.</summary>
+	MinigameSceneModel PlayBriefedMinigame()
+	{
+		MGBriefingWindowHandler.Instance.StartCoroutine(MGBriefingWindowHandler.Instance.LoadMinigameInstance());
+		RunUntil(() => TopModel() is MinigameSceneModel && !SceneTransitionManager.Instance.IsLoading);
+		MinigameSceneModel minigame = (MinigameSceneModel)TopModel();
+		SceneTransitionManager.Instance.AddScene(SceneIndexEnum.TaskTallyScreen, new TallyManagerModel { sceneIndex = SceneIndexEnum.TaskTallyScreen, TallyModel = new TaskTallySceneModel(), TallyType = TallyManager.TallyType.Task });
+		RunUntil(() => !SceneTransitionManager.Instance.IsLoading);
+		return minigame;
 	}
 
 	void OpenBoard()
