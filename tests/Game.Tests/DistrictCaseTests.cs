@@ -61,6 +61,26 @@ public class DistrictCaseTests : GameTest, IDisposable
 		Assert.Equal(SceneIndexEnum.DailyRewardScreen, TopModel().sceneIndex);
 	}
 
+	[Fact]
+	public void J34_AfterTheStarterPackEachFocusOfTheMapOpensTheNextPopupAndEarlyTutorialStepsOpenNone()
+	{
+		Boot();
+		FTUEManager.Instance.FtueStep = Constants.FTUE_FirstEntryToPartner - 1;
+		LoadMap(1, 1);
+		Assert.False(SceneTransitionManager.Instance.IsAnyAdditiveSceneActive());
+
+		FTUEManager.Instance.FtueStep = Constants.FTUE_EndForcedStep + 1;
+		PlayerProfile.Instance.Wallet.GachasAvailable[GameSparksManager.s_commonGacha] = 1;
+		LoadMap(1, 1);
+		Assert.Equal(SceneIndexEnum.StarterPack, FirstScene.Get<SceneIndexEnum>(TopScene(), "SceneIndex"));
+		foreach (SceneIndexEnum next in new[] { SceneIndexEnum.DailyRewardScreen, SceneIndexEnum.GenericConfirmationPopUp })
+		{
+			SceneTransitionManager.Instance.CloseCurrentAdditiveScene();
+			RunUntil(() => SceneTransitionManager.Instance.IsAvailableForTransition());
+			Assert.Equal(next, FirstScene.Get<SceneIndexEnum>(TopScene(), "SceneIndex"));
+		}
+	}
+
 	#endregion
 
 	#region J35 Case spawning
@@ -91,6 +111,25 @@ public class DistrictCaseTests : GameTest, IDisposable
 		LoadMap(2, 2);
 		ConsultantCaseLabel label = _map.GetComponentsInChildren<ConsultantCaseLabel>(true).Single(l => l.gameObject.activeSelf);
 		Assert.Equal(consultant.ID, FirstScene.Get<IConsultantInfo>(label, "_caseInfo").GetID());
+	}
+
+	[Fact]
+	public void J35_CasesGoOnlyToFreeSubSectorsOfTheDistrictAndTheSectorFlowStopsAtItsEnd()
+	{
+		Boot();
+		FTUEManager.Instance.FtueStep = Constants.FTUE_CompletedHQTutorial + 2;
+		LoadMap(1, 2);
+		DistrictPresenter district = _map.GetComponentInChildren<DistrictPresenter>();
+		Assert.False(district.GenerateConsultantCaseInSubSector("D0S0Ss7"));
+		Assert.True(district.GenerateConsultantCaseInSubSector("D0S0Ss1"));
+		Assert.False(district.GenerateConsultantCaseInSubSector("D0S0Ss1"));
+		Assert.Single(AssignmentCaseManager.Instance.AllCurrentAssignedCases);
+
+		for (int i = 1; i < 3; i++)
+			PlayerProfile.Instance.GetDistrictData("D0").AddSectorCasesGenerated("0");
+		Assert.Null(district.GetNextCaseForSectorConfiguration(0));
+		Protect(0);
+		Assert.Single(AssignmentCaseManager.Instance.AllCurrentAssignedCases);
 	}
 
 	/// <summary>Puts the profile's staff card on the sector's figurine slot, as the slot's tray does.</summary>
@@ -187,6 +226,35 @@ public class DistrictCaseTests : GameTest, IDisposable
 		Assert.Equal(1f, _board.CompletedMinigames);
 	}
 
+	[Fact]
+	public void J37_HiddenObjectNodeBriefsItsNextStepOnceUnlockedAndAReplayWithoutNarratives()
+	{
+		MapWithPartnerCase();
+		OpenBoard();
+		CaseWindowSceneModel first = ClickForBriefing("H3");
+		Assert.Equal(0, first.currentNodeStepIndex);
+		Assert.Equal("P01_H3_In", first.narrativeID);
+		Assert.Equal(GlobalConfigManager.Instance.Minigame.MinigameEnergyCost[ETaskType.eHidden], ((CNHOMinigame)Node("H3")).Requirements.EnergyRequirement);
+
+		CaseBoardProgressionManager.Instance.CompleteNodeStep("P01H3", 0);
+		CaseWindowSceneModel replay = ClickForBriefing("H3");
+		Assert.Equal(-1, replay.currentNodeStepIndex);
+		Assert.Equal(string.Empty, replay.narrativeID);
+
+		CaseBoardProgressionManager.Instance.CompleteNode("P01A2");
+		CaseWindowSceneModel back = ClickForBriefing("H3");
+		Assert.Equal(1, back.currentNodeStepIndex);
+		Assert.Equal("P01_H3_Back", back.narrativeID);
+	}
+
+	CaseWindowSceneModel ClickForBriefing(string node)
+	{
+		Node(node).OnClick();
+		CaseWindowSceneModel model = (CaseWindowSceneModel)TopModel();
+		SceneTransitionManager.Instance.CloseCurrentAdditiveScene();
+		return model;
+	}
+
 	#endregion
 
 	#region J38 Assignment node on the board
@@ -274,6 +342,23 @@ public class DistrictCaseTests : GameTest, IDisposable
 		TallyManager.Instance.CloseTally();
 		RunUntil(() => _map != null && FirstScene.Get<bool>(_map, "_started"));
 		Assert.Empty(AssignmentCaseManager.Instance.CurrentAssignedCases);
+	}
+
+	[Fact]
+	public void J39_TutorialConclusionClosesThroughItsWindowIntoTheArchiveAndPlayerIdentification()
+	{
+		MapWithPartnerCase();
+		OnLoad(SceneIndexEnum.PartialConclusionWindow, () => CaseWindow<PartialConclusionWindowHandler>());
+		CaseBoardProgressionManager.Instance.CompleteNode("P01M1", true);
+		OpenBoard();
+		Assert.False(Node("F9").IsLocked);
+
+		Node("F9").OnClick();
+		RunUntil(() => !SceneTransitionManager.Instance.IsLoading);
+		FirstScene.Get<Button>(PartialConclusionWindowHandler.Instance, "_continueButton").onClick.Invoke();
+		RunUntil(() => TopModel() is PlayerIdentificationSceneModel);
+		Assert.True(CaseBoardProgressionManager.Instance.IsNodeCompleted("P01F9"));
+		Assert.Contains("P01", ArchiveSystem.ArchiveManager.Instance.JustCompletedCases);
 	}
 
 	#endregion
@@ -605,9 +690,14 @@ public class DistrictCaseTests : GameTest, IDisposable
 			FirstScene.Set(n, "_assignmentTime", new TimeManagement.TimedTask { Seconds = 30 });
 			n.AssignmentPrefab = Filled<AssignmentTimegateHelper>(n.gameObject, "Timegate").gameObject;
 		});
-		CNHOMinigame h3 = BoardNode<CNHOMinigame>(root, "H3", null, n => n.MGScene = SceneIndexEnum.J5S_HiddenObject);
+		CNHOMinigame h3 = BoardNode<CNHOMinigame>(root, "H3", null, n =>
+		{
+			n.MGScene = SceneIndexEnum.J5S_HiddenObject;
+			FirstScene.Set(n, "_entryNarrativeID", "P01_H3_In");
+		});
 		h3.Steps.Add(new CNHOMinigame.HOReturnStep { PrequesiteNode = a2, BeginNarrativeID = "P01_H3_Back" });
 		CNConclusion c8 = BoardNode<CNConclusion>(root, "C8", m1, n => FirstScene.Set(n, "_entryKey", "P01.Motive"));
+		CNFTUEConclusion f9 = BoardNode<CNFTUEConclusion>(root, "F9", c8, n => FirstScene.Set(n, "_entryKey", "P01.Tutorial"));
 		CNPartialConclusion pc4 = BoardNode<CNPartialConclusion>(root, "PC4", a2, n => FirstScene.Set(n, "_entryKey", "P01.Partial"));
 		CNProfile s5 = BoardNode<CNProfile>(root, "S5", pc4, n => Suspect(n, "Ann", true));
 		CNProfile s6 = BoardNode<CNProfile>(root, "S6", pc4, n => Suspect(n, "Bob", false));
@@ -618,7 +708,7 @@ public class DistrictCaseTests : GameTest, IDisposable
 			n.SuccessNarrativeID = "P01_Solved";
 			n.FailNarrativeID = "P01_WrongSuspect";
 		});
-		_board.nodesList = new CaseNode[] { m1, a2, h3, pc4, s5, s6, cc7, c8 };
+		_board.nodesList = new CaseNode[] { m1, a2, h3, pc4, s5, s6, cc7, c8, f9 };
 		root.SetActive(true);
 		return root;
 	}
@@ -749,9 +839,13 @@ public class DistrictCaseTests : GameTest, IDisposable
 	/// <summary>The model of the scene on top of the transition stack (added scenes first).</summary>
 	static SceneModel TopModel()
 	{
+		return FirstScene.Get<SceneModel>(TopScene(), "Model");
+	}
+
+	static object TopScene()
+	{
 		System.Collections.IList added = FirstScene.Get<System.Collections.IList>(SceneTransitionManager.Instance, "_additiveScenes");
-		object top = added.Count > 0 ? added[added.Count - 1] : FirstScene.Get<object>(SceneTransitionManager.Instance, "_mainScene");
-		return FirstScene.Get<SceneModel>(top, "Model");
+		return added.Count > 0 ? added[added.Count - 1] : FirstScene.Get<object>(SceneTransitionManager.Instance, "_mainScene");
 	}
 
 	#endregion
