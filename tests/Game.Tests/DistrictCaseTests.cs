@@ -49,7 +49,6 @@ public class DistrictCaseTests : GameTest, IDisposable
 		FTUEManager.Instance.FtueStep = Constants.FTUE_FirstEntryToPartner;
 		LoadMap(3, 2);
 
-		DistrictPresenter district = _map.GetComponentInChildren<DistrictPresenter>();
 		Assert.Equal("D0", PlayerProfile.Instance.LatestActiveDistrict);
 		Assert.Equal(new[] { SectorPresenter.SectorState.Available, SectorPresenter.SectorState.Locked, SectorPresenter.SectorState.Locked },
 			_map.GetComponentsInChildren<SectorPresenter>(true).Select(s => s.State));
@@ -97,6 +96,7 @@ public class DistrictCaseTests : GameTest, IDisposable
 		Protect(0);
 		GameCase assignment = Assert.Single(cases.AllCurrentAssignedCases).Value;
 		Assert.Equal(GameCase.CaseType.Assignment, assignment.CaseMapType);
+		Assert.Single(_map.GetComponentsInChildren<AssigmentCaseLabel>(true), l => l.gameObject.activeSelf);
 		DistrictPresenter district = _map.GetComponentInChildren<DistrictPresenter>();
 		district.RemoveAssigmentCaseFromDistrict((AssignmentCase)assignment);
 		district.OnNewCaseSolved();
@@ -429,16 +429,10 @@ public class DistrictCaseTests : GameTest, IDisposable
 	[Fact]
 	public void J41_ConsultantLabelBriefsItsMinigameAndAGeneratedBoardClosesThroughItsTally()
 	{
-		Boot();
-		FTUEManager.Instance.FtueStep = Constants.FTUE_EndForcedStep + 1;
-		PlayerProfile.Instance.GetDistrictData("D0").AddSectorCasesGenerated("0");
-		LoadMap(1, 2);
-		Protect(0);
+		ConsultantCase mapCase = MapWithConsultantCase();
+		CaseWindowSceneModel briefing = OpenMapConsultantBriefing();
 		AssignmentCaseManager cases = AssignmentCaseManager.Instance;
-		ConsultantCase mapCase = Assert.Single(cases.CurrentConsultantCases).Value;
-		_map.GetComponentsInChildren<ConsultantCaseLabel>(true).Single(l => l.gameObject.activeSelf).OnCaseLabelClick();
 		Assert.Same(mapCase, cases.CurrentConsultantInfo);
-		CaseWindowSceneModel briefing = Assert.IsType<CaseWindowSceneModel>(TopModel());
 		Assert.True(((CNMinigame)briefing.origin).TriggerFromDistrictMap);
 		Assert.Equal("RCGTheme_HiddenObject", briefing.config.RawTheme.name);
 
@@ -461,6 +455,7 @@ public class DistrictCaseTests : GameTest, IDisposable
 		Assert.True(cases.HasSeenCase("RCG_Board"));
 		RCGMinigame[] tasks = _board.nodesList.OfType<RCGMinigame>().Where(n => !n.isDisabled).ToArray();
 		Assert.Equal(boardCase.RCGData.IdMinigameConfigurations.Count, tasks.Length);
+		Assert.InRange(tasks.Length, 2, 6);
 		RCGCloseCase close = ((RCGCaseBoardNodesHandler)_board).CaseCloseNode;
 		Assert.True(close.IsLocked);
 
@@ -479,13 +474,8 @@ public class DistrictCaseTests : GameTest, IDisposable
 	[Fact]
 	public void J41_ConsultantMinigameFromTheMapIsTalliedAsAMapCaseAndLeavesTheMap()
 	{
-		Boot();
-		FTUEManager.Instance.FtueStep = Constants.FTUE_EndForcedStep + 1;
-		PlayerProfile.Instance.GetDistrictData("D0").AddSectorCasesGenerated("0");
-		LoadMap(1, 2);
-		Protect(0);
-		ConsultantCase mapCase = AssignmentCaseManager.Instance.CurrentConsultantCases.Values.Single();
-		BriefingAndTaskTallyScenes(((CaseWindowSceneModel)OpenMapConsultantBriefing()).config is MGHiddenObject.RCGHiddenObjectConfig hidden ? hidden.sceneIndex : SceneIndexEnum.None);
+		ConsultantCase mapCase = MapWithConsultantCase();
+		BriefingAndTaskTallyScenes(((MGHiddenObject.RCGHiddenObjectConfig)OpenMapConsultantBriefing().config).sceneIndex);
 		RunUntil(() => !SceneTransitionManager.Instance.IsLoading);
 
 		MinigameSceneModel minigame = PlayBriefedMinigame();
@@ -498,10 +488,21 @@ public class DistrictCaseTests : GameTest, IDisposable
 		Assert.Equal(1, PlayerProfile.Instance.GetDistrictData("D0").GetSectorCasesCompleted("0"));
 	}
 
-	SceneModel OpenMapConsultantBriefing()
+	/// <summary>The map with the first sector's flow at its consultant case, which protecting the sector spawns.</summary>
+	ConsultantCase MapWithConsultantCase()
+	{
+		Boot();
+		FTUEManager.Instance.FtueStep = Constants.FTUE_EndForcedStep + 1;
+		PlayerProfile.Instance.GetDistrictData("D0").AddSectorCasesGenerated("0");
+		LoadMap(1, 2);
+		Protect(0);
+		return Assert.Single(AssignmentCaseManager.Instance.CurrentConsultantCases).Value;
+	}
+
+	CaseWindowSceneModel OpenMapConsultantBriefing()
 	{
 		_map.GetComponentsInChildren<ConsultantCaseLabel>(true).Single(l => l.gameObject.activeSelf).OnCaseLabelClick();
-		return TopModel();
+		return Assert.IsType<CaseWindowSceneModel>(TopModel());
 	}
 
 	static void ConsultantBriefing(ConsultantBriefingWindowHandler window)
