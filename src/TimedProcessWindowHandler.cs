@@ -809,7 +809,7 @@ public class TimedProcessWindowHandler : Singleton<TimedProcessWindowHandler>, I
                     Singleton<SaveDataManager>.Instance.Flush();
 
                     HideWindow();
-                    SceneTransitionManager.Instance.CloseCurrentAdditiveScene();
+                    SceneTransitionManager.Instance.CloseAdditiveSceneBySceneModel(_model);
                 }
                 break;
 
