@@ -105,9 +105,7 @@ public class DistrictCaseTests : GameTest, IDisposable
 		Assert.Equal(2, PlayerProfile.Instance.GetDistrictData("D0").GetSectorCasesGenerated("0"));
 
 		EngineLoop.Frame();
-		EngineLoop.Reset();
-		FirstSceneLoaded = null;
-		Boot();
+		Restart();
 		LoadMap(2, 2);
 		ConsultantCaseLabel label = _map.GetComponentsInChildren<ConsultantCaseLabel>(true).Single(l => l.gameObject.activeSelf);
 		Assert.Equal(consultant.ID, FirstScene.Get<IConsultantInfo>(label, "_caseInfo").GetID());

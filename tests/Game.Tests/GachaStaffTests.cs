@@ -70,9 +70,7 @@ public class GachaStaffTests : GameTest
 		Profile.OpenGacha(GameSparksManager.s_commonGacha);
 		RunUntil(() => Profile.Wallet.CommonGachaOpened == 1);
 		EngineLoop.Frame();
-		EngineLoop.Reset();
-		FirstSceneLoaded = null;
-		Boot();
+		Restart();
 
 		Assert.Equal(1, Profile.Wallet.CommonGachaOpened);
 	}
@@ -440,9 +438,7 @@ public class GachaStaffTests : GameTest
 		Boot();
 		Singleton<TimeOfferManager>.Instance.ShowStarterPack(TimeOfferManager.StaterPackShowEvents.PoliStationLevel3);
 		EngineLoop.Frames(5);
-		EngineLoop.Reset();
-		FirstSceneLoaded = null;
-		Boot();
+		Restart();
 		TimeOfferManager offers = Singleton<TimeOfferManager>.Instance;
 		var activator = Screen<StarterPackButtonActivator>(a => a.button = new GameObject("StarterPackButton"));
 		Assert.True(activator.button.activeSelf);

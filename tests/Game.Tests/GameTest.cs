@@ -24,8 +24,17 @@ public abstract class GameTest : IDisposable
 		Directory.CreateDirectory(DataPath);
 		Environment.SetEnvironmentVariable("GAME_DATA_PATH", DataPath);
 		EngineLoop.Reset();
-		ClearStaticEvents();
+		NewRunStatics();
 		SceneManager.sceneLoaded += OnSceneLoaded;
+	}
+
+	/// <summary>A new run of the app on the same data: the engine and the static state start afresh, then the start runs.</summary>
+	protected void Restart()
+	{
+		EngineLoop.Reset();
+		NewRunStatics();
+		FirstSceneLoaded = null;
+		Boot();
 	}
 
 	void OnSceneLoaded(Scene scene, LoadSceneMode mode)
@@ -48,9 +57,17 @@ public abstract class GameTest : IDisposable
 		Assert.True(EngineLoop.RunUntil(done, maxFrames), "waited in vain");
 	}
 
-	/// <summary>Drops the static event handlers of the game's classes, as a new run of the app starts without them.</summary>
-	static void ClearStaticEvents()
+	/// <summary>
+	/// What a new run of the app starts without: the static event handlers of the game's classes,
+	/// the purchaser's store connection and the push lists and hooks.
+	/// </summary>
+	static void NewRunStatics()
 	{
+		foreach (string field in new[] { "StoreController", "StoreExtensionProvider" })
+			typeof(StoreSystem.Purchaser).GetField(field, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+		typeof(PushNotifications.PushNotificationHandler).GetProperty("RequestedNotifications").SetValue(null, null);
+		PushNotifications.PushNotificationHandler.OnNotificationOpened = null;
+		PushNotifications.PushNotificationHandler.OnNotificationReceived = null;
 		foreach (Type type in typeof(SplashSceneLoader).Assembly.GetTypes().Where(t => !t.ContainsGenericParameters))
 			foreach (FieldInfo field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
 				if (typeof(Delegate).IsAssignableFrom(field.FieldType) && type.GetEvent(field.Name, BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic) != null)

@@ -36,7 +36,7 @@ public class ProfileEconomyTests : GameTest
 		FirstScene.Get<PlayerData>(Profile, "_playerData").LastTimeUsed -= TimeSpan.FromSeconds(650);
 		Profile.StaffRoster["STAFF_100"].Level = 0;
 		TimeManager.Instance.AddTask("Lost", null);
-		Restart();
+		SaveAndRestart();
 
 		Assert.Empty(Profile.olderVersionID);
 		Assert.Equal(2, Profile.ReputationLevel);
@@ -55,7 +55,7 @@ public class ProfileEconomyTests : GameTest
 		FirstScene.Set(Profile, "_currentGameVersion", "0.11.0");
 		FirstScene.Set(Profile, "_playerAge", 30);
 		Profile.ModifyEnergy(-20, true);
-		Restart();
+		SaveAndRestart();
 
 		Assert.Equal("0.11.0", Profile.olderVersionID);
 		Assert.Equal(1, Profile.PlayerAge);
@@ -65,9 +65,9 @@ public class ProfileEconomyTests : GameTest
 
 		FirstScene.Set(Profile, "_currentGameVersion", "0.11.0");
 		FirstScene.Set(Profile, "_playerAge", -1);
-		Restart();
+		SaveAndRestart();
 		Assert.Equal(-1, Profile.PlayerAge);
-		Restart();
+		SaveAndRestart();
 		Assert.Empty(Profile.olderVersionID);
 	}
 	#endregion
@@ -96,7 +96,7 @@ public class ProfileEconomyTests : GameTest
 		Assert.Equal(50, Profile.HardC);
 
 		EditAccount(a => a["currencies"]["gold"] = 100);
-		Restart();
+		SaveAndRestart();
 		Assert.Equal(100, Profile.HardC);
 		Singleton<GameSparksManager>.Instance.ProcessPendingRequests();
 		RunUntil(() => Wallet().Item2 == 20, 100);
@@ -283,7 +283,7 @@ public class ProfileEconomyTests : GameTest
 
 		Profile.AddSafetyPoints("D0", 2000, false);
 		Assert.Equal((0, 0, 1), (d0.SafetyPoints, d0.SafetyRank, d0.SafetyTier));
-		Restart();
+		SaveAndRestart();
 		Assert.Equal(1, Profile.GetDistrictData("D0").SafetyTier);
 	}
 
@@ -345,7 +345,7 @@ public class ProfileEconomyTests : GameTest
 		Assert.True(Profile.StaffRoster.ContainsKey("STAFF_101"));
 
 		ServerStreak(5, 3);
-		Restart();
+		SaveAndRestart();
 		Assert.Equal(0, Daily.DaysRewarded);
 		DailyWindow().Claim();
 		RunUntil(() => Wallet().Item1 == 2200, 100);
@@ -366,14 +366,12 @@ public class ProfileEconomyTests : GameTest
 
 	#region Helpers
 	/// <summary>Saves, ends the run and starts the game again on the same data folder.</summary>
-	void Restart()
+	void SaveAndRestart()
 	{
 		TimeManager.Instance.ForceSave();
 		Singleton<SaveSystem.SaveDataManager>.Instance.PartialSave(Profile);
 		EngineLoop.Frame();
-		EngineLoop.Reset();
-		FirstSceneLoaded = null;
-		Boot();
+		Restart();
 	}
 
 	static Dictionary<string, DistrictData> Districts() => FirstScene.Get<Dictionary<string, DistrictData>>(Profile, "_districtsInformation");

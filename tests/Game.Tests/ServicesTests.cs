@@ -21,7 +21,6 @@ public class ServicesTests : GameTest
 
 	public ServicesTests()
 	{
-		FreshRun();
 		SceneManager.sceneLoaded += (scene, mode) => _scenes.Add(scene.name);
 	}
 
@@ -345,26 +344,6 @@ public class ServicesTests : GameTest
 	}
 
 	#region Helpers
-	/// <summary>A new run of the app on the same data: the engine, static handlers and store connection start afresh.</summary>
-	void Restart()
-	{
-		EngineLoop.Reset();
-		typeof(GameTest).GetMethod("ClearStaticEvents", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
-		FreshRun();
-		FirstSceneLoaded = null;
-		Boot();
-	}
-
-	/// <summary>What a new run of the app starts without: the purchaser's store connection and the push lists and hooks (static fields).</summary>
-	static void FreshRun()
-	{
-		foreach (string field in new[] { "StoreController", "StoreExtensionProvider" })
-			typeof(Purchaser).GetField(field, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-		typeof(PushNotificationHandler).GetProperty("RequestedNotifications").SetValue(null, null);
-		PushNotificationHandler.OnNotificationOpened = null;
-		PushNotificationHandler.OnNotificationReceived = null;
-	}
-
 	/// <summary>What the game writes to the log while the action runs (still shown).</summary>
 	static string Log(Action action)
 	{

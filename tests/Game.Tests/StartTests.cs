@@ -36,9 +36,7 @@ public class StartTests : GameTest
 		Singleton<PlayerProfile>.Instance.StaffRoster.Remove("STAFF_100");
 		Singleton<SaveSystem.SaveDataManager>.Instance.PartialSave(Singleton<PlayerProfile>.Instance);
 		EngineLoop.Frame();
-		EngineLoop.Reset();
-		FirstSceneLoaded = null;
-		Boot();
+		Restart();
 
 		Assert.Equal(user, Singleton<GameSparksManager>.Instance.UserID);
 		Assert.False(Singleton<PlayerProfile>.Instance.StaffRoster.ContainsKey("STAFF_100"));
