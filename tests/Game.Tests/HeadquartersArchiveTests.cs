@@ -1,13 +1,157 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
+using ArchiveSystem;
 using CasesSystem;
+using LeaderboardSystem;
 using SceneManagement;
 using UnityEngine;
+using UnityEngine.Events;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
 public class HeadquartersArchiveTests : GameTest
 {
+	/// <summary>
+	/// A scene object as the scene file gives it: made inactive, its component added, every serialized
+	/// reference it leaves unset wired (engine components and GameObjects as children, arrays and lists
+	/// empty, serializable classes filled the same way), setup run, then woken.
+	/// </summary>
+	static T Make<T>(GameObject parent = null, Action<T> setup = null) where T : Component
+	{
+		GameObject go = new GameObject(typeof(T).Name);
+		go.SetActive(false);
+		if (parent != null)
+			go.transform.SetParent(parent.transform);
+		T component = go.AddComponent<T>();
+		Wire(component, go);
+		setup?.Invoke(component);
+		go.SetActive(true);
+		return component;
+	}
+
+	static void Wire(object target, GameObject owner)
+	{
+		for (Type t = target.GetType(); t != null && t.Assembly != typeof(GameObject).Assembly; t = t.BaseType)
+			foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+			{
+				if (f.GetValue(target) != null || f.IsNotSerialized || !(f.IsPublic || f.IsDefined(typeof(SerializeField))))
+					continue;
+				Type type = f.FieldType;
+				if (type == typeof(GameObject) || (typeof(Component).IsAssignableFrom(type) && type.Assembly == typeof(GameObject).Assembly))
+				{
+					GameObject child = new GameObject(f.Name);
+					child.transform.SetParent(owner.transform);
+					f.SetValue(target, type == typeof(GameObject) ? (object)child : child.GetComponent(type) ?? child.AddComponent(type));
+				}
+				else if (type.IsArray)
+					f.SetValue(target, Array.CreateInstance(type.GetElementType(), 0));
+				else if (type == typeof(string))
+					f.SetValue(target, "");
+				else if (type.IsClass && (type.IsSerializable || type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>)) && type.GetConstructor(Type.EmptyTypes) != null)
+				{
+					object value = Activator.CreateInstance(type);
+					Wire(value, owner);
+					f.SetValue(target, value);
+				}
+			}
+	}
+
+	static GameObject Inactive(string name, GameObject parent = null)
+	{
+		GameObject go = new GameObject(name);
+		go.SetActive(false);
+		if (parent != null)
+			go.transform.SetParent(parent.transform);
+		return go;
+	}
+
+	/// <summary>Builds a scene's objects when the scene manager brings the scene in, as its scene file would.</summary>
+	static void OnLoad(SceneIndexEnum scene, Action build)
+	{
+		UnityAction<Scene, LoadSceneMode> handler = null;
+		handler = (loaded, mode) =>
+		{
+			if (loaded.name != scene.ToString())
+				return;
+			SceneManager.sceneLoaded -= handler;
+			Scene active = SceneManager.GetActiveScene();
+			SceneManager.SetActiveScene(loaded);
+			build();
+			SceneManager.SetActiveScene(active);
+		};
+		SceneManager.sceneLoaded += handler;
+	}
+
+	// J43/J50: the archive hidden-object scene (its controller, MGController with one block, HUD) and
+	// the tally scene MGController adds (TallySceneController, TallyManager, the archive TaskTallyHandler
+	// with its ArchiveRewardsStep and the leaderboard step).
+	MGController _minigame;
+	TallySceneController _tallyScene;
+	ArchiveRewardsStep _rewards;
+	LeaderboardStep _leaderboard;
+
+	TaskTallyHandler PlayArchiveMinigame(string archiveID)
+	{
+		OnLoad(SceneIndexEnum.RCG_HiddenObject_Drugs_Lair, () =>
+		{
+			GameObject root = Inactive("Minigame");
+			GameObject controller = Make<MinigameSceneController>(root).gameObject;
+			Make<HUDManager>(root, hud => FirstScene.Get<RectTransform>(hud, "_timer").gameObject.AddComponent<Text>());
+			_minigame = Make<MGController>(controller, mg => FirstScene.Set(mg, "_minigameBlocks", new List<MinigameBlock> { Make<MinigameBlock>(mg.gameObject, b => b.HasHUDActive = false) }));
+			root.SetActive(true);
+		});
+		OnLoad(SceneIndexEnum.TaskTallyScreen, () =>
+		{
+			GameObject root = Inactive("Tally");
+			GameObject manager = Inactive("TallyManager", root);
+			GameObject handler = Make<Canvas>(manager).gameObject;
+			TaskTallyHandler tally = Make<TaskTallyHandler>(handler, h =>
+			{
+				h._fakeScoreBar = Make<SimulatedScoreBar>(h.gameObject);
+				h._fakeStatusBar = Make<SimulatedStatusBar>(h.gameObject);
+				_leaderboard = Make<LeaderboardStep>(h.gameObject, l =>
+				{
+					l.gameObject.SetActive(false);
+					GameObject board = GameObject.CreatePrefab("Leaderboard", typeof(LeaderboardHandler));
+					GameObject row = GameObject.CreatePrefab("Row");
+					for (int i = 0; i < 3; i++)
+						new GameObject("Cell").AddComponent<Text>().transform.SetParent(row.transform);
+					FirstScene.Set(board.GetComponent<LeaderboardHandler>(), "_entryPrefab", row);
+					FirstScene.Set(l, "_leaderboardHandlerPrefab", board);
+				});
+				_rewards = Make<ArchiveRewardsStep>(h.gameObject, r =>
+				{
+					r.gameObject.AddComponent<Animator>();
+					FirstScene.Set(r, "_leaderBoardStep", _leaderboard.gameObject);
+				});
+				FirstScene.Set(h, "_tallySteps", new[] { _rewards.GetComponent<Animator>() });
+			});
+			TallyManager tallies = manager.AddComponent<TallyManager>();
+			Wire(tallies, manager);
+			Type pointerType = typeof(TallyManager).GetNestedType("TallyPointer", BindingFlags.NonPublic);
+			object pointer = Activator.CreateInstance(pointerType);
+			FirstScene.Set(pointer, "type", TallyManager.TallyType.Archive);
+			FirstScene.Set(pointer, "tallyHandler", tally.gameObject);
+			FirstScene.Get<IList>(tallies, "_talliesObjects").Add(pointer);
+			_tallyScene = Make<TallySceneController>(root, c => c.windowHandlerObject = manager);
+			manager.SetActive(true);
+			root.SetActive(true);
+		});
+
+		ArchiveManager.Instance.CurrentArchiveSceneID = archiveID;
+		MinigameSceneModel model = new MinigameSceneModel("caseName", new SceneModel { sceneIndex = SceneIndexEnum.ArchiveScreen }, 0f, 0f, "", "", null, false, -1)
+		{
+			sceneIndex = SceneIndexEnum.RCG_HiddenObject_Drugs_Lair,
+			IsArchive = true
+		};
+		SceneTransitionManager.Instance.LoadScene(model.sceneIndex, model);
+		RunUntil(() => _tallyScene != null && SceneTransitionManager.Instance.IsAvailableForTransition());
+		return TallyManager.Instance.GetTallyAs<TaskTallyHandler>(TallyManager.TallyType.Archive);
+	}
 	static T Ui<T>(GameObject parent = null, string name = "ui") where T : Component
 	{
 		GameObject go = new GameObject(name);
@@ -80,5 +224,34 @@ public class HeadquartersArchiveTests : GameTest
 		RunUntil(() => SceneManager.GetActiveScene().name == "SCC_Townsend_01_Caseboard_00");
 		Assert.True(AssignmentCaseManager.Instance.HasSeenCase("SCC_Townsend_01"));
 		Assert.False(AssignmentCaseManager.Instance.HasSeenCase("SCC_Townsend_00"));
+	}
+
+	[Fact]
+	public void J43_TheTallyShowsOverTheMinigameSkipsOnATapAndClosesBackToItsScreen()
+	{
+		Boot();
+		double reputation = PlayerProfile.Instance.Reputation;
+		TaskTallyHandler tally = PlayArchiveMinigame("RCG_HiddenObject_Drugs_Lair");
+		Assert.Equal(TallyManager.TallyType.Archive, TallyManager.Instance.GetCurrentType);
+		Assert.True(tally.MGModel.IsArchive);
+		Assert.False(TallyManager.Instance.Canvas.gameObject.activeSelf);
+
+		_minigame.MinigameBlockCompleted();
+		EngineLoop.Frame();
+		Assert.True(TallyManager.Instance.Canvas.gameObject.activeSelf);
+		Assert.True(tally.TotalScore > 0);
+		Assert.True(PlayerProfile.Instance.Reputation > reputation);
+
+		TallyManager.Instance.OnIntroAnimFinished();
+		Assert.True(TallyManager.Instance.skipTally.gameObject.activeSelf);
+		Input.SimulatePointer(Vector2.zero, true);
+		Input.SimulatePointer(Vector2.zero, false);
+		EngineLoop.Frames(3);
+		Assert.True(tally.Skipped);
+		Assert.False(TallyManager.Instance.skipTally.gameObject.activeSelf);
+		RunUntil(() => FirstScene.Get<Text>(_rewards, "_scoreLabel").text == tally.TotalScore.ToString(), 100);
+
+		_tallyScene.OnBackTransition();
+		RunUntil(() => SceneManager.GetActiveScene().name == "ArchiveScreen");
 	}
 }
