@@ -67,6 +67,7 @@ namespace ArchiveSystem
                 _completedObj.SetActive(true);
                 _comCaseName.text = Applanga.GetString(entry.CaseNameLocKey, entry.CaseNameLocKey);
                 AddLoadBriefingCallback(button);
+                OnUnlockAnimationReady();
             }
             else if (Singleton<ArchiveManager>.Instance.UnlockedPartnerArchives.Contains(_entry.CaseID) ||
                       Singleton<ArchiveManager>.Instance.UnlockedRCGArchives.Contains(_entry.CaseID))

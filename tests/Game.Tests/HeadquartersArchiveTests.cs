@@ -38,7 +38,7 @@ public class HeadquartersArchiveTests : GameTest
 		for (Type t = target.GetType(); t != null && t.Assembly != typeof(GameObject).Assembly; t = t.BaseType)
 			foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 			{
-				if (f.GetValue(target) != null || f.IsNotSerialized || !(f.IsPublic || f.IsDefined(typeof(SerializeField))))
+				if (f.GetValue(target) != null || f.IsDefined(typeof(NonSerializedAttribute)) || !(f.IsPublic || f.IsDefined(typeof(SerializeField))))
 					continue;
 				Type type = f.FieldType;
 				if (type == typeof(GameObject) || (typeof(Component).IsAssignableFrom(type) && type.Assembly == typeof(GameObject).Assembly))
@@ -51,7 +51,7 @@ public class HeadquartersArchiveTests : GameTest
 					f.SetValue(target, Array.CreateInstance(type.GetElementType(), 0));
 				else if (type == typeof(string))
 					f.SetValue(target, "");
-				else if (type.IsClass && (type.IsSerializable || type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>)) && type.GetConstructor(Type.EmptyTypes) != null)
+				else if (type.IsClass && (type.IsDefined(typeof(SerializableAttribute), false) || type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>)) && type.GetConstructor(Type.EmptyTypes) != null)
 				{
 					object value = Activator.CreateInstance(type);
 					Wire(value, owner);
@@ -86,6 +86,13 @@ public class HeadquartersArchiveTests : GameTest
 		SceneManager.sceneLoaded += handler;
 	}
 
+	static void Tap()
+	{
+		Input.SimulatePointer(Vector2.zero, true);
+		Input.SimulatePointer(Vector2.zero, false);
+		EngineLoop.Frames(3);
+	}
+
 	// J43/J50: the archive hidden-object scene (its controller, MGController with one block, HUD) and
 	// the tally scene MGController adds (TallySceneController, TallyManager, the archive TaskTallyHandler
 	// with its ArchiveRewardsStep and the leaderboard step).
@@ -115,14 +122,15 @@ public class HeadquartersArchiveTests : GameTest
 				h._fakeStatusBar = Make<SimulatedStatusBar>(h.gameObject);
 				_leaderboard = Make<LeaderboardStep>(h.gameObject, l =>
 				{
-					l.gameObject.SetActive(false);
 					GameObject board = GameObject.CreatePrefab("Leaderboard", typeof(LeaderboardHandler));
 					GameObject row = GameObject.CreatePrefab("Row");
 					for (int i = 0; i < 3; i++)
 						new GameObject("Cell").AddComponent<Text>().transform.SetParent(row.transform);
+					Wire(board.GetComponent<LeaderboardHandler>(), board);
 					FirstScene.Set(board.GetComponent<LeaderboardHandler>(), "_entryPrefab", row);
 					FirstScene.Set(l, "_leaderboardHandlerPrefab", board);
 				});
+				_leaderboard.gameObject.SetActive(false);
 				_rewards = Make<ArchiveRewardsStep>(h.gameObject, r =>
 				{
 					r.gameObject.AddComponent<Animator>();
@@ -242,16 +250,98 @@ public class HeadquartersArchiveTests : GameTest
 		Assert.True(tally.TotalScore > 0);
 		Assert.True(PlayerProfile.Instance.Reputation > reputation);
 
+		Tap();
+		Assert.False(tally.Skipped);
 		TallyManager.Instance.OnIntroAnimFinished();
 		Assert.True(TallyManager.Instance.skipTally.gameObject.activeSelf);
-		Input.SimulatePointer(Vector2.zero, true);
-		Input.SimulatePointer(Vector2.zero, false);
-		EngineLoop.Frames(3);
+		Tap();
 		Assert.True(tally.Skipped);
 		Assert.False(TallyManager.Instance.skipTally.gameObject.activeSelf);
 		RunUntil(() => FirstScene.Get<Text>(_rewards, "_scoreLabel").text == tally.TotalScore.ToString(), 100);
 
 		_tallyScene.OnBackTransition();
 		RunUntil(() => SceneManager.GetActiveScene().name == "ArchiveScreen");
+	}
+
+	// J50: the archive screen's handler with its thumbnail prefab, entries and two FTUE triggers.
+	ArchiveHandler ArchiveScreen(params string[] caseIDs)
+	{
+		GameObject thumb = GameObject.CreatePrefab("Thumbnail", typeof(Image), typeof(Button), typeof(ArchiveButton));
+		thumb.GetComponent<Button>().image = thumb.GetComponent<Image>();
+		Wire(thumb.GetComponent<ArchiveButton>(), thumb);
+		foreach (Transform state in thumb.transform)
+			state.gameObject.AddComponent<Animator>();
+		return Make<ArchiveHandler>(null, archive =>
+		{
+			FirstScene.Set(archive, "ThumbnailPrefab", thumb.GetComponent<ArchiveButton>());
+			FirstScene.Set(archive, "EntriesList", caseIDs.Select(id => new ArchiveHandler.ArchiveEntry { CaseID = id, CaseNameLocKey = id, HOScene = (SceneIndexEnum)Enum.Parse(typeof(SceneIndexEnum), id) }).ToList());
+			GameObject triggers = Inactive("FTUE", archive.gameObject);
+			FirstScene.Set(archive, "_ftueTriggers", new[] { triggers.AddComponent<FTUETrigger>(), triggers.AddComponent<FTUETrigger>() });
+			foreach (FTUETrigger trigger in FirstScene.Get<FTUETrigger[]>(archive, "_ftueTriggers"))
+			{
+				trigger.TriggerID = "Archive" + trigger.GetHashCode();
+				trigger.enabled = false;
+			}
+		});
+	}
+
+	[Fact]
+	public void J50_ArchiveOpensAnUnlockedCaseAndItsTallyScoresProgressAndTheLeaderboard()
+	{
+		Boot();
+		const string drugs = "RCG_HiddenObject_Drugs_Lair", hitman = "RCG_HiddenObject_Hitman_Room", alley = "RCG_HiddenObject_Followers_Alley";
+		ArchiveManager archive = ArchiveManager.Instance;
+		Assert.True(archive.CheckAndAddToJustCompletedCases(drugs));
+		Assert.False(archive.CheckAndAddToJustCompletedCases(drugs));
+		archive.LevelsScoreProgress[drugs] = 4990;
+		archive.LevelsScoreProgress[alley] = 5000;
+
+		ArchiveHandler screen = ArchiveScreen(drugs, hitman, alley);
+		EngineLoop.Frame();
+		Transform container = FirstScene.Get<Transform>(screen, "ThumbnailsContainer");
+		Assert.Equal(8, container.childCount);
+		Assert.Empty(archive.JustCompletedCases);
+		ArchiveButton[] buttons = container.GetComponentsInChildren<ArchiveButton>().Take(3).ToArray();
+		Assert.Equal("99%", FirstScene.Get<Text>(buttons[0], "_scoreLabel").text);
+		Assert.True(FirstScene.Get<GameObject>(buttons[1], "_blockedObj").activeSelf);
+		Assert.True(FirstScene.Get<GameObject>(buttons[2], "_completedObj").activeSelf);
+
+		buttons[0].GetComponent<Button>().onClick.Invoke();
+		Assert.Null(archive.CurrentArchiveSceneID);
+		buttons[0].OnUnlockAnimationReady();
+		buttons[0].GetComponent<Button>().onClick.Invoke();
+		Assert.Equal(drugs, archive.CurrentArchiveSceneID);
+		Assert.True(SceneTransitionManager.Instance.IsAnyAdditiveSceneActive());
+
+		TaskTallyHandler tally = PlayArchiveMinigame(drugs);
+		_minigame.MinigameBlockCompleted();
+		LevelUpSceneController levelUp = null;
+		OnLoad(SceneIndexEnum.ReputationLevelUp, () => levelUp = Make<LevelUpSceneController>());
+		TallyManager.Instance.OnIntroAnimFinished();
+		RunUntil(() => levelUp != null && !_rewards.CanSkipRightNow());
+		levelUp.OnButtonClick();
+		RunUntil(() => _rewards.GetComponent<Animator>().parameters.Any(p => p.name == "ShowButtons"), 900);
+		Assert.Equal(5000, archive.LevelsScoreProgress[drugs]);
+		Assert.Equal("5000/5000", FirstScene.Get<Text>(_rewards, "_gachaPointText").text);
+		Assert.Equal(1, PlayerProfile.Instance.Wallet.GachasAvailable[GameSparksManager.s_archiveGacha]);
+
+		_leaderboard.gameObject.SetActive(true);
+		RunUntil(() => _leaderboard.GetComponentsInChildren<Text>().Length > 0);
+		string[] cells = _leaderboard.GetComponentsInChildren<Text>().Select(t => t.text).ToArray();
+		Assert.Contains(tally.TotalScore.ToString(), cells);
+		Assert.Contains("Det. Harper", cells);
+	}
+
+	[Fact]
+	public void J50_ACompletedArchiveStillOpensItsBriefingAndLetsTheTutorialGoOn()
+	{
+		Boot();
+		ArchiveManager.Instance.LevelsScoreProgress["RCG_HiddenObject_Followers_Alley"] = 5000;
+		ArchiveHandler screen = ArchiveScreen("RCG_HiddenObject_Followers_Alley");
+		EngineLoop.Frame();
+
+		Assert.True(FirstScene.Get<FTUETrigger[]>(screen, "_ftueTriggers")[0].enabled);
+		FirstScene.Get<Transform>(screen, "ThumbnailsContainer").GetComponentInChildren<Button>().onClick.Invoke();
+		Assert.Equal("RCG_HiddenObject_Followers_Alley", ArchiveManager.Instance.CurrentArchiveSceneID);
 	}
 }
