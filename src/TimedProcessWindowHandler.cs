@@ -16,7 +16,7 @@ using SaveSystem;
 using AnalyticsSystem;
 using HeadquartersSystem;
 
-public class TimedProcessWindowHandler : Singleton<TimedProcessWindowHandler>, IBriefingWindowHandler
+public class TimedProcessWindowHandler : Singleton<TimedProcessWindowHandler>, IBriefingWindowHandler, IWindowHandler
 {
     [SerializeField] StaffSlotHandler[] _uIStaffSlots = null;
 

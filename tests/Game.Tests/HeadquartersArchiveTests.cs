@@ -20,44 +20,140 @@ public class HeadquartersArchiveTests : GameTest
 	/// reference it leaves unset wired (engine components and GameObjects as children, arrays and lists
 	/// empty, serializable classes filled the same way), setup run, then woken.
 	/// </summary>
-	static T Make<T>(GameObject parent = null, Action<T> setup = null) where T : Component
+	static T Make<T>(GameObject parent = null, Action<T> setup = null, bool window = false) where T : Component
 	{
-		GameObject go = new GameObject(typeof(T).Name);
-		go.SetActive(false);
-		if (parent != null)
-			go.transform.SetParent(parent.transform);
-		T component = go.AddComponent<T>();
-		Wire(component, go);
+		GameObject go = Inactive(typeof(T).Name, parent);
+		if (window)
+			Make<Canvas>(go);
+		T component = Add<T>(go);
 		setup?.Invoke(component);
+		(component as ISerializationCallbackReceiver)?.OnAfterDeserialize();
 		go.SetActive(true);
 		return component;
 	}
 
+	static T Add<T>(GameObject go) where T : Component
+	{
+		T component = go.AddComponent<T>();
+		Wire(component, go);
+		return component;
+	}
+
+#pragma warning disable SYSLIB0050 // Unity's serializer still reads these flags
 	static void Wire(object target, GameObject owner)
 	{
 		for (Type t = target.GetType(); t != null && t.Assembly != typeof(GameObject).Assembly; t = t.BaseType)
 			foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 			{
-				if (f.GetValue(target) != null || f.IsDefined(typeof(NonSerializedAttribute)) || !(f.IsPublic || f.IsDefined(typeof(SerializeField))))
-					continue;
 				Type type = f.FieldType;
-				if (type == typeof(GameObject) || (typeof(Component).IsAssignableFrom(type) && type.Assembly == typeof(GameObject).Assembly))
+				object value = f.GetValue(target);
+				if (f.IsNotSerialized || !(f.IsPublic || f.IsDefined(typeof(SerializeField))))
+					continue;
+				if (value == null && (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type) && type.Assembly == typeof(GameObject).Assembly))
 				{
 					GameObject child = new GameObject(f.Name);
 					child.transform.SetParent(owner.transform);
 					f.SetValue(target, type == typeof(GameObject) ? (object)child : child.GetComponent(type) ?? child.AddComponent(type));
 				}
-				else if (type.IsArray)
+				else if (value == null && type.IsArray)
 					f.SetValue(target, Array.CreateInstance(type.GetElementType(), 0));
-				else if (type == typeof(string))
+				else if (value == null && type == typeof(string))
 					f.SetValue(target, "");
-				else if (type.IsClass && (type.IsDefined(typeof(SerializableAttribute), false) || type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>)) && type.GetConstructor(Type.EmptyTypes) != null)
+				else if (type.IsClass && (type.IsSerializable && !typeof(UnityEngine.Object).IsAssignableFrom(type) || type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>)) && type.GetConstructor(Type.EmptyTypes) != null)
 				{
-					object value = Activator.CreateInstance(type);
+					f.SetValue(target, value = value ?? Activator.CreateInstance(type));
 					Wire(value, owner);
-					f.SetValue(target, value);
 				}
 			}
+	}
+#pragma warning restore SYSLIB0050
+
+	static void TutorialDone()
+	{
+		FTUEManager.Instance.FtueStep = Constants.FTUE_EndForcedStep + 1;
+	}
+
+	/// <summary>The card builder the screens share: a card prefab for every size, a colour per rarity and an icon per staff type.</summary>
+	static void StaffCards()
+	{
+		Make<StaffCardBuilder>(null, builder =>
+		{
+			GameObject card = GameObject.CreatePrefab("Card", typeof(Image));
+			Wire(card.AddComponent<StaffSystem.TrayMinimalStaffController>(), card);
+			foreach (string prefab in new[] { "_cardBigPrefab", "_cardMediumPrefab", "_cardMinimalPrefab", "_trayCardMinimalPrefab", "_collectionCardPrefab" })
+				FirstScene.Set(builder, prefab, card);
+			FirstScene.Set(builder, "_rarityColors", new Color[8]);
+			IList icons = FirstScene.Get<IList>(builder, "_icons");
+			foreach (StaffSystem.EStaffType type in Enum.GetValues(typeof(StaffSystem.EStaffType)))
+			{
+				object icon = Activator.CreateInstance(typeof(StaffCardBuilder).GetNestedType("TypeIconHash", BindingFlags.NonPublic));
+				FirstScene.Set(icon, "type", type);
+				icons.Add(icon);
+			}
+		});
+	}
+
+	static StaffSystem.StaffCardController Card(string staffID)
+	{
+		return StaffCardBuilder.Instance.BuildMediumCard(PlayerProfile.Instance.GetStaff(staffID)).GetComponent<StaffSystem.StaffCardController>();
+	}
+
+	static T FindObjectOfType<T>() where T : UnityEngine.Object
+	{
+		return UnityEngine.Object.FindObjectOfType<T>();
+	}
+
+	// J44-J48: the district map as its scene holds it: DistrictsHandler over the D0 presenter with its
+	// meshes, police station and sectors (figurine slot, lock, case counter, sub-sectors with the three
+	// case labels), the SectorProtectionManager holding the slots, and the effects camera.
+	DistrictPresenter _district;
+	PoliceStationHandler _station;
+	List<SectorPresenter> _sectors = new List<SectorPresenter>();
+
+	void DistrictMap(int sectors = 2, int subSectors = 2)
+	{
+		OnLoad(SceneIndexEnum.D0_RiverDistrict, () =>
+		{
+			Make<ParticleVFX.VFXManager>(null, vfx => Make<Camera>(vfx.gameObject));
+			StaffCards();
+			Make<StatusBarManager>(null, bar => FirstScene.Set(bar, "_rankTierIcons", new Sprite[8]), true);
+			GameObject root = Inactive("Districts");
+			Add<DistrictSceneController>(root);
+			Add<DistrictsHandler>(root);
+			_district = Make<DistrictPresenter>(root);
+			GameObject d = _district.gameObject, mesh = Make<DistrictMeshController>(d).gameObject;
+			d.SetActive(false);
+			_station = Make<PoliceStationHandler>(d, station =>
+			{
+				foreach (string field in new[] { "_timer", "_upgradeButton", "_missionsCompletedNotif" })
+					FirstScene.Get<RectTransform>(station, field).gameObject.AddComponent<Text>();
+				FirstScene.Set(station, "_buildingStates", Enumerable.Range(0, 8).Select(i => new GameObject("Level" + i)).ToArray());
+			});
+			List<SectorProtectionSystem.FigurineSlotController> slots = new List<SectorProtectionSystem.FigurineSlotController>();
+			for (int s = 0; s < sectors; s++)
+			{
+				GameObject sectorMesh = Make<SectorMeshController>(mesh, m => Add<MeshRenderer>(m.gameObject)).gameObject;
+				Add<MeshRenderer>(Inactive((s + 1).ToString("00") + "_slot", sectorMesh));
+				SectorPresenter sector = Make<SectorPresenter>(d);
+				_sectors.Add(sector);
+				slots.Add(Make<SectorProtectionSystem.FigurineSlotController>(sector.gameObject, slot => FirstScene.Set(slot, "_uiHelper", Add<SectorProtectionSystem.FigurineSlotUIHelper>(slot.gameObject))));
+				Make<LockedSectorController>(sector.gameObject);
+				Make<SectorCasesUIHelper>(sector.gameObject);
+				for (int ss = 0; ss < subSectors; ss++)
+				{
+					Make<SubSectorMeshController>(sectorMesh);
+					GameObject subSector = Make<SubSectorPresenter>(sector.gameObject).gameObject;
+					Make<AssigmentCaseLabel>(subSector);
+					Make<PartnerCaseLabel>(subSector);
+					Make<ConsultantCaseLabel>(subSector);
+				}
+			}
+			d.SetActive(true);
+			Make<SectorProtectionSystem.SectorProtectionManager>(root, protection => protection.FigurineSlots = slots);
+			root.SetActive(true);
+		});
+		SceneTransitionManager.Instance.LoadScene(SceneIndexEnum.D0_RiverDistrict, new SceneModel { sceneIndex = SceneIndexEnum.D0_RiverDistrict });
+		RunUntil(() => _district != null && FirstScene.Get<bool>(DistrictsHandler.Instance, "_started"));
 	}
 
 	static GameObject Inactive(string name, GameObject parent = null)
@@ -171,25 +267,7 @@ public class HeadquartersArchiveTests : GameTest
 	// J42: the consultant briefing window of a special case, as its scene holds it.
 	static T Briefing<T>() where T : ConsultantBriefingWindowHandler
 	{
-		GameObject window = new GameObject("Briefing");
-		window.SetActive(false);
-		new GameObject("Root").transform.SetParent(window.transform);
-		T handler = window.AddComponent<T>();
-		FirstScene.Set(handler, "_victimPresenter", Person());
-		FirstScene.Set(handler, "_suspectPresenter", Person());
-		FirstScene.Set(handler, "_causeOfDeath", Ui<Text>());
-		FirstScene.Set(handler, "_location", Ui<Text>());
-		FirstScene.Set(handler, "_briefingNarrative", new ConsultantBriefingWindowHandler.NarrativePresenter
-		{
-			OriginatorImage = Ui<Image>(), OriginatorName = Ui<Text>(), OriginatorJobDesc = Ui<Text>(), NarrativeText = Ui<Text>()
-		});
-		window.SetActive(true);
-		return handler;
-	}
-
-	static ConsultantBriefingWindowHandler.PersonPresenter Person()
-	{
-		return new ConsultantBriefingWindowHandler.PersonPresenter { Surname = Ui<Text>(), Lastname = Ui<Text>(), Age = Ui<Text>(), Gender = Ui<Text>() };
+		return Make<T>(null, null, true);
 	}
 
 	[Fact]
@@ -343,5 +421,76 @@ public class HeadquartersArchiveTests : GameTest
 		Assert.True(FirstScene.Get<FTUETrigger[]>(screen, "_ftueTriggers")[0].enabled);
 		FirstScene.Get<Transform>(screen, "ThumbnailsContainer").GetComponentInChildren<Button>().onClick.Invoke();
 		Assert.Equal("RCG_HiddenObject_Followers_Alley", ArchiveManager.Instance.CurrentArchiveSceneID);
+	}
+
+	[Fact]
+	public void J44_AnAssignmentOnTheMapRunsWithStaffIsRushedAndPaysOnClaim()
+	{
+		Boot();
+		TutorialDone();
+		string[] staff = { "STAFF_100", "STAFF_101", "STAFF_102", "STAFF_103", "STAFF_104" };
+		foreach (string id in staff.Skip(1))
+			PlayerProfile.Instance.AddStaffToRoster(id);
+		DistrictMap();
+		_district.GenerateAssigmentCaseInSubSector("D0S0Ss0");
+		_district.GenerateAssigmentCaseInSubSector("D0S0Ss1");
+		AssigmentCaseLabel label = _sectors[0].SubSectors[0].GetComponentInChildren<AssigmentCaseLabel>();
+		Assert.Equal(AssignmentCaseState.NotStarted, label.caseState);
+		CasesSystem.AssignmentCase assignment = (CasesSystem.AssignmentCase)_sectors[0].SubSectors[0].CurrentCase;
+		Assert.NotEqual(assignment.ID, _sectors[0].SubSectors[1].CurrentCase.ID);
+
+		TimedProcessWindowHandler window = null;
+		OnLoad(SceneIndexEnum.TimedProcess, () =>
+		{
+			window = Make<TimedProcessWindowHandler>(null, w =>
+			{
+				GameObject windowRoot = w.transform.GetChild(0).gameObject;
+				FirstScene.Set(w, "_uIStaffSlots", Enumerable.Range(0, 2).Select(i => Make<StaffSlotHandler>(windowRoot, slot => Make<Button>(slot.gameObject))).ToArray());
+				FirstScene.Set(w, "_assignedStaffSlots", new[] { "Waiting", "Claim" }.Select(mode =>
+				{
+					GameObject slots = Inactive(mode, windowRoot);
+					for (int i = 0; i < 2; i++)
+						Inactive("StaffImage", Inactive("Slot", slots)).AddComponent<Image>();
+					return slots.transform;
+				}).ToArray());
+			}, true);
+			Make<WindowSceneController>(null, c => c.windowHandlerObject = window.gameObject);
+		});
+		label.OnCaseLabelClick();
+		RunUntil(() => window != null && window.transform.GetChild(0).gameObject.activeSelf);
+
+		List<string> team = new List<string>();
+		foreach (var requirement in assignment.StaffRequirement)
+		{
+			team.Add(staff.First(id => !team.Contains(id) && (requirement.TypeRequirement == StaffSystem.EStaffType.None || PlayerProfile.Instance.GetStaff(id).Type == requirement.TypeRequirement)));
+			window.SelectStaffMember(Card(team.Last()));
+		}
+		window.SelectStaffMember(Card(team[0]));
+		Assert.False(window.AreAllSlotsSelected());
+		window.SelectStaffMember(Card(team[0]));
+		Assert.True(window.AreAllSlotsSelected());
+		int energy = PlayerProfile.Instance.CurrentEnergy;
+		window.StartTask();
+		RunUntil(() => label.caseState == AssignmentCaseState.InProgress);
+		Assert.Equal(energy - assignment.EnergyRequirement, PlayerProfile.Instance.CurrentEnergy);
+		Assert.All(team, id => Assert.Equal(StaffSystem.EStaffStatus.Busy, PlayerProfile.Instance.StaffRoster[id].State));
+
+		SceneController popup = null;
+		OnLoad(SceneIndexEnum.HardCurrencyConfirmPopUp, () => popup = Make<SceneController>());
+		int gold = PlayerProfile.Instance.HardC;
+		window.Rush();
+		RunUntil(() => popup != null && popup.GetSceneModel() != null);
+		((GenericConfirmationPopupModel)popup.GetSceneModel()).onConfirm();
+		RunUntil(() => label.caseState == AssignmentCaseState.Finished, 5);
+		Assert.True(PlayerProfile.Instance.HardC < gold);
+
+		double cash = PlayerProfile.Instance.SoftC;
+		int safety = PlayerProfile.Instance.GetDistrictData("D0").SafetyPoints;
+		window.Claim();
+		Assert.Equal(cash + assignment.SoftCurrencyReward, PlayerProfile.Instance.SoftC);
+		Assert.Equal(safety + assignment.SafetyPointsReward, PlayerProfile.Instance.GetDistrictData("D0").SafetyPoints);
+		Assert.Null(_sectors[0].SubSectors[0].CurrentCase);
+		Assert.NotNull(_sectors[0].SubSectors[1].CurrentCase);
+		Assert.All(team, id => Assert.Equal(StaffSystem.EStaffStatus.Resting, PlayerProfile.Instance.StaffRoster[id].State));
 	}
 }
