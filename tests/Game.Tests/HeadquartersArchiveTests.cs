@@ -134,6 +134,7 @@ public class HeadquartersArchiveTests : GameTest
 			{
 				GameObject sectorMesh = Make<SectorMeshController>(mesh, m => Add<MeshRenderer>(m.gameObject)).gameObject;
 				Add<MeshRenderer>(Inactive((s + 1).ToString("00") + "_slot", sectorMesh));
+				Make<UpgradeAlternativeObjectLoader>(sectorMesh);
 				SectorPresenter sector = Make<SectorPresenter>(d);
 				_sectors.Add(sector);
 				slots.Add(Make<SectorProtectionSystem.FigurineSlotController>(sector.gameObject, slot => FirstScene.Set(slot, "_uiHelper", Add<SectorProtectionSystem.FigurineSlotUIHelper>(slot.gameObject))));
@@ -150,6 +151,13 @@ public class HeadquartersArchiveTests : GameTest
 			}
 			d.SetActive(true);
 			Make<SectorProtectionSystem.SectorProtectionManager>(root, protection => protection.FigurineSlots = slots);
+			Make<MapManagementWindowHandler>(root, map =>
+			{
+				map.gameObject.AddComponent<Canvas>();
+				GameObject option = GameObject.CreatePrefab("Option");
+				Wire(option.AddComponent<UpgradeAlternativeHUDHandler>(), option);
+				FirstScene.Set(map, "ContentAlternativePrefab", option);
+			});
 			root.SetActive(true);
 		});
 		SceneTransitionManager.Instance.LoadScene(SceneIndexEnum.D0_RiverDistrict, new SceneModel { sceneIndex = SceneIndexEnum.D0_RiverDistrict });
@@ -492,5 +500,46 @@ public class HeadquartersArchiveTests : GameTest
 		Assert.Null(_sectors[0].SubSectors[0].CurrentCase);
 		Assert.NotNull(_sectors[0].SubSectors[1].CurrentCase);
 		Assert.All(team, id => Assert.Equal(StaffSystem.EStaffStatus.Resting, PlayerProfile.Instance.StaffRoster[id].State));
+	}
+
+	[Fact]
+	public void J45_ACompletedSectorIsUpgradedWithTheChosenAlternativeAndUnlocksTheNext()
+	{
+		Boot();
+		TutorialDone();
+		DistrictMap();
+		Assert.Equal(SectorPresenter.SectorState.Locked, _sectors[1].State);
+		DistrictData district = PlayerProfile.Instance.GetDistrictData("D0");
+		for (int i = 0; i < 3; i++)
+			district.AddSectorCasesGenerated("0");
+		district.AddSectorCasesCompleted("0");
+		district.AddSectorCasesCompleted("0");
+		SectorCompletedPopUp popup = null;
+		OnLoad(SceneIndexEnum.SectorCompletedPopUp, () =>
+		{
+			popup = Make<SectorCompletedPopUp>();
+			Make<WindowSceneController>(null, c => c.windowHandlerObject = popup.gameObject);
+		});
+
+		DistrictsHandler.Instance.OnNewCaseSolved();
+		Assert.Equal(SectorPresenter.SectorState.Completed, _sectors[0].State);
+		RunUntil(() => popup != null && DistrictSceneController.IsAnyWindowOpen());
+		popup.HideWindow();
+		MapManagementWindowHandler.Instance.OnRepairSelected();
+		UpgradeAlternativeHUDHandler[] options = FirstScene.Get<Transform>(MapManagementWindowHandler.Instance, "ContentAlternativesAnchor").GetComponentsInChildren<UpgradeAlternativeHUDHandler>();
+		Assert.Equal(3, options.Length);
+
+		PlayerProfile.Instance.ModifyCurrency(ECurrencyTypes.eSoftCurrency, 600 - (int)PlayerProfile.Instance.SoftC, false, AnalyticsSystem.EGoldSources.eNone, AnalyticsSystem.ECashSources.eNone, AnalyticsSystem.ECashProductPurchasable.eNone, AnalyticsSystem.EGoldProductPurchasable.eNone);
+		options[1].OnSelected();
+		options[1].OnConfirmSelection();
+		EngineLoop.Frames(40);
+		Assert.True(_sectors[0].CanUpgrade());
+		options[0].OnSelected();
+		options[0].OnConfirmSelection();
+		RunUntil(() => _sectors[1].State == SectorPresenter.SectorState.Available && !DistrictPresenter.UnlockingSector);
+
+		Assert.Equal(100, PlayerProfile.Instance.SoftC);
+		Assert.Equal("Districts/D0/S0/Upgrade_0", district.GetSectorCompletedUpgradeData("0"));
+		Assert.False(_sectors[0].CanUpgrade());
 	}
 }
