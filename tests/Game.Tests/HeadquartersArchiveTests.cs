@@ -542,4 +542,43 @@ public class HeadquartersArchiveTests : GameTest
 		Assert.Equal("Districts/D0/S0/Upgrade_0", district.GetSectorCompletedUpgradeData("0"));
 		Assert.False(_sectors[0].CanUpgrade());
 	}
+
+	[Fact]
+	public void J46_ALockedSectorShowsItsTeaserAndTheNextDistrictTeaserOpensAndCloses()
+	{
+		Boot();
+		TutorialDone();
+		DistrictMap(3);
+		SectorLockedInformationPopUp teaser = null;
+		OnLoad(SceneIndexEnum.NextSectorTeaserPopUp, () =>
+		{
+			SectorLockedInformationPopUpWindowHandler handler = Make<SectorLockedInformationPopUpWindowHandler>(null, h => FirstScene.Set(h, "_popup", teaser = Make<SectorLockedInformationPopUp>(h.gameObject)));
+			Make<WindowSceneController>(null, c => c.windowHandlerObject = handler.gameObject);
+		});
+
+		_sectors[0].lockedSectorController.OnLockedSectorSelected();
+		EngineLoop.Frames(3);
+		Assert.Null(teaser);
+		_sectors[2].lockedSectorController.OnLockedSectorSelected();
+		RunUntil(() => teaser != null && teaser.gameObject.activeSelf);
+		Assert.Equal("UI.NextSectorTeaser.Desc.S03", FirstScene.Get<Text>(teaser, "_descriptionText").text);
+		teaser.Close();
+		RunUntil(() => !SceneManager.GetSceneByName("NextSectorTeaserPopUp").isLoaded);
+
+		NextDistrictTeaserWindowHandler district = null;
+		OnLoad(SceneIndexEnum.NextDistrictTeaserPopUp, () =>
+		{
+			district = Make<NextDistrictTeaserWindowHandler>(null, null, true);
+			Make<WindowSceneController>(null, c => c.windowHandlerObject = district.gameObject);
+		});
+		Make<LoadSceneOnClick>(null, click =>
+		{
+			FirstScene.Set(click, "_loadMode", LoadSceneMode.Additive);
+			FirstScene.Set(click, "_isWindow", true);
+			FirstScene.Set(click, "_sceneToLoad", SceneIndexEnum.NextDistrictTeaserPopUp);
+		}).LoadScene();
+		RunUntil(() => district != null && district.transform.GetChild(0).gameObject.activeSelf && SceneTransitionManager.Instance.IsAvailableForTransition());
+		district.HideWindow();
+		RunUntil(() => !SceneManager.GetSceneByName("NextDistrictTeaserPopUp").isLoaded);
+	}
 }
