@@ -581,4 +581,51 @@ public class HeadquartersArchiveTests : GameTest
 		district.HideWindow();
 		RunUntil(() => !SceneManager.GetSceneByName("NextDistrictTeaserPopUp").isLoaded);
 	}
+
+	[Fact]
+	public void J47_StaffOnTwoSectorSlotsProtectEarnCashToCollectAndLeave()
+	{
+		Boot();
+		TutorialDone();
+		PlayerProfile.Instance.AddStaffToRoster("STAFF_101");
+		DistrictData district = PlayerProfile.Instance.GetDistrictData("D0");
+		foreach (string sector in new[] { "0", "1" })
+		{
+			for (int i = 0; i < 3; i++)
+			{
+				district.AddSectorCasesGenerated(sector);
+				district.AddSectorCasesCompleted(sector);
+			}
+			district.SetSectorCompletedUpgradeData(sector, "Districts/D0/S" + sector + "/Upgrade_0");
+		}
+		district.ChangeSectorState("D0S1", SectorPresenter.SectorState.Completed);
+		DistrictMap();
+		SectorProtectionSystem.FigurineSlotController[] slots = _sectors.Select(sector => sector.figurineSlot).ToArray();
+		SectorProtectionSystem.FigurineSlotUIHelper[] helpers = slots.Select(slot => slot.GetComponent<SectorProtectionSystem.FigurineSlotUIHelper>()).ToArray();
+
+		helpers[0].AddStaff();
+		StaffTrayWindowHandler.Instance.SelectStaff(Card("STAFF_100"));
+		helpers[1].AddStaff();
+		StaffTrayWindowHandler.Instance.SelectStaff(Card("STAFF_101"));
+		Assert.True(slots[0].IsStaffAssigned && slots[1].IsStaffAssigned);
+		Assert.Equal(StaffSystem.EStaffBusyLevel.Protecting, PlayerProfile.Instance.StaffRoster["STAFF_100"].BusyLevel);
+		Assert.Equal("STAFF_101", SectorProtectionSystem.SectorProtectionManager.Instance.StaffSectorAssignment["D0S1"].StaffUID);
+
+		double cash = PlayerProfile.Instance.SoftC;
+		helpers[0].Collect();
+		Assert.True(StaffTrayWindowHandler.Instance.IsOpen);
+		slots[0].SSData.LastCycleDate = slots[0].SSData.LastCycleDate.AddHours(-2);
+		RunUntil(() => (TimeManagement.TimeManager.Instance.GetCurrentTime() - slots[0].SSData.LastCycleDate).TotalMinutes < slots[0].MinutesToCycle);
+		float earned = slots[0].SSData.CurrentCashGenerated;
+		Assert.Equal(Mathf.Min(60 * PlayerProfile.Instance.GetStaff("STAFF_100").CashGenerationRate, slots[0].MaxStaffCapacity), earned, 3);
+		helpers[0].Collect();
+		RunUntil(() => PlayerProfile.Instance.SoftC > cash);
+		Assert.Equal(cash + earned, PlayerProfile.Instance.SoftC, 3);
+		Assert.Equal(0f, slots[0].SSData.CurrentCashGenerated);
+
+		helpers[1].RemoveStaff();
+		Assert.False(slots[1].IsStaffAssigned);
+		Assert.False(SectorProtectionSystem.SectorProtectionManager.Instance.StaffSectorAssignment.ContainsKey("D0S1"));
+		Assert.Equal(StaffSystem.EStaffStatus.Inactive, PlayerProfile.Instance.StaffRoster["STAFF_101"].State);
+	}
 }
