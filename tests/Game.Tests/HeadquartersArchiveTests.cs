@@ -68,6 +68,11 @@ public class HeadquartersArchiveTests : GameTest
 	}
 #pragma warning restore SYSLIB0050
 
+	static void SetCash(int cash)
+	{
+		PlayerProfile.Instance.ModifyCurrency(ECurrencyTypes.eSoftCurrency, cash - (int)PlayerProfile.Instance.SoftC, false, AnalyticsSystem.EGoldSources.eNone, AnalyticsSystem.ECashSources.eNone, AnalyticsSystem.ECashProductPurchasable.eNone, AnalyticsSystem.EGoldProductPurchasable.eNone);
+	}
+
 	static void TutorialDone()
 	{
 		FTUEManager.Instance.FtueStep = Constants.FTUE_EndForcedStep + 1;
@@ -162,6 +167,58 @@ public class HeadquartersArchiveTests : GameTest
 		});
 		SceneTransitionManager.Instance.LoadScene(SceneIndexEnum.D0_RiverDistrict, new SceneModel { sceneIndex = SceneIndexEnum.D0_RiverDistrict });
 		RunUntil(() => _district != null && FirstScene.Get<bool>(DistrictsHandler.Instance, "_started"));
+	}
+
+	/// <summary>The saved progress of a district whose first two sectors had all their cases solved and were upgraded.</summary>
+	static void CompleteTwoSectors()
+	{
+		DistrictData district = PlayerProfile.Instance.GetDistrictData("D0");
+		foreach (string sector in new[] { "0", "1" })
+		{
+			for (int i = 0; i < 3; i++)
+			{
+				district.AddSectorCasesGenerated(sector);
+				district.AddSectorCasesCompleted(sector);
+			}
+			district.SetSectorCompletedUpgradeData(sector, "Districts/D0/S" + sector + "/Upgrade_0");
+		}
+		district.ChangeSectorState("D0S1", SectorPresenter.SectorState.Completed);
+	}
+
+	// J48/J49: the headquarters scene: its police station handler, the room management window and a
+	// room object per room (upgrade loader, HUD prefab with the timer label), each started by Init with
+	// its saved room data as the building does when it places the room prefabs.
+	List<HeadquartersSystem.RoomObjectController> _rooms = new List<HeadquartersSystem.RoomObjectController>();
+	PoliceStationHeadquartersHandler _hqStation;
+
+	void OnHeadquarters(params string[] roomIDs)
+	{
+		OnLoad(SceneIndexEnum.HeadquartersMain, () =>
+		{
+			_hqStation = Make<PoliceStationHeadquartersHandler>(null, station => FirstScene.Get<RectTransform>(station, "_missionsCompletedNotif").gameObject.AddComponent<Text>());
+			Make<HeadquartersSystem.RoomManagementWindowHandler>(null, window =>
+			{
+				window.gameObject.AddComponent<Canvas>();
+				GameObject option = GameObject.CreatePrefab("Option");
+				Wire(option.AddComponent<UpgradeAlternativeHUDHandler>(), option);
+				FirstScene.Set(window, "ContentAlternativePrefab", option);
+			});
+			GameObject hud = GameObject.CreatePrefab("RoomHUD");
+			HeadquartersSystem.RoomHUDController hudController = Add<HeadquartersSystem.RoomHUDController>(hud);
+			GameObject timer = new GameObject("Timer");
+			timer.transform.SetParent(hud.transform);
+			FirstScene.Set(hudController, "_timerHandler", Add<HeadquartersSystem.RoomUpgradeProcessLabel>(timer));
+			foreach (string id in roomIDs)
+			{
+				HeadquartersSystem.RoomObjectController room = Make<HeadquartersSystem.RoomObjectController>(null, r =>
+				{
+					Make<UpgradeAlternativeObjectLoader>(r.gameObject);
+					FirstScene.Set(r, "RoomHUD", hudController);
+				});
+				room.Init(HeadquartersSystem.HeadquartersManager.Instance.RoomData[id], position => { });
+				_rooms.Add(room);
+			}
+		});
 	}
 
 	static GameObject Inactive(string name, GameObject parent = null)
@@ -529,7 +586,7 @@ public class HeadquartersArchiveTests : GameTest
 		UpgradeAlternativeHUDHandler[] options = FirstScene.Get<Transform>(MapManagementWindowHandler.Instance, "ContentAlternativesAnchor").GetComponentsInChildren<UpgradeAlternativeHUDHandler>();
 		Assert.Equal(3, options.Length);
 
-		PlayerProfile.Instance.ModifyCurrency(ECurrencyTypes.eSoftCurrency, 600 - (int)PlayerProfile.Instance.SoftC, false, AnalyticsSystem.EGoldSources.eNone, AnalyticsSystem.ECashSources.eNone, AnalyticsSystem.ECashProductPurchasable.eNone, AnalyticsSystem.EGoldProductPurchasable.eNone);
+		SetCash(600);
 		options[1].OnSelected();
 		options[1].OnConfirmSelection();
 		EngineLoop.Frames(40);
@@ -588,17 +645,7 @@ public class HeadquartersArchiveTests : GameTest
 		Boot();
 		TutorialDone();
 		PlayerProfile.Instance.AddStaffToRoster("STAFF_101");
-		DistrictData district = PlayerProfile.Instance.GetDistrictData("D0");
-		foreach (string sector in new[] { "0", "1" })
-		{
-			for (int i = 0; i < 3; i++)
-			{
-				district.AddSectorCasesGenerated(sector);
-				district.AddSectorCasesCompleted(sector);
-			}
-			district.SetSectorCompletedUpgradeData(sector, "Districts/D0/S" + sector + "/Upgrade_0");
-		}
-		district.ChangeSectorState("D0S1", SectorPresenter.SectorState.Completed);
+		CompleteTwoSectors();
 		DistrictMap();
 		SectorProtectionSystem.FigurineSlotController[] slots = _sectors.Select(sector => sector.figurineSlot).ToArray();
 		SectorProtectionSystem.FigurineSlotUIHelper[] helpers = slots.Select(slot => slot.GetComponent<SectorProtectionSystem.FigurineSlotUIHelper>()).ToArray();
@@ -627,5 +674,58 @@ public class HeadquartersArchiveTests : GameTest
 		Assert.False(slots[1].IsStaffAssigned);
 		Assert.False(SectorProtectionSystem.SectorProtectionManager.Instance.StaffSectorAssignment.ContainsKey("D0S1"));
 		Assert.Equal(StaffSystem.EStaffStatus.Inactive, PlayerProfile.Instance.StaffRoster["STAFF_101"].State);
+	}
+
+	[Fact]
+	public void J48_ThePoliceStationIsUpgradedFromItsHeadquartersWindowAndRushedToTheNextLevel()
+	{
+		Boot();
+		TutorialDone();
+		CompleteTwoSectors();
+		DistrictMap();
+		Assert.Equal(1, _station.Data.Level);
+		Assert.Equal(3, _station.Data.CurrentMissions.Count);
+
+		OnHeadquarters();
+		_station.OpenStationScreen();
+		RunUntil(() => _hqStation != null && _hqStation.Data != null);
+		PoliceStationWindowHandler window = null;
+		Action openStation = () =>
+		{
+			window = null;
+			OnLoad(SceneIndexEnum.PoliceStationPopUp, () =>
+			{
+				window = Make<PoliceStationWindowHandler>(null, w => FirstScene.Set(w, "_buildingLvlImages", new Sprite[5]), true);
+				Make<WindowSceneController>(null, c => c.windowHandlerObject = window.gameObject);
+			});
+			_hqStation.OpenStationScreen();
+			RunUntil(() => window != null && window.transform.GetChild(0).gameObject.activeSelf);
+		};
+		openStation();
+		Assert.True(FirstScene.Get<GameObject>(window, "_upgradeContainer").activeSelf);
+
+		SetCash(1000);
+		window.LvlUpStation();
+		Assert.False(_hqStation.IsUpgrading());
+		SetCash(2000);
+		window.LvlUpStation();
+		Assert.True(_hqStation.IsUpgrading());
+		Assert.Equal(500, PlayerProfile.Instance.SoftC);
+
+		RunUntil(() => SceneTransitionManager.Instance.IsAvailableForTransition());
+		openStation();
+		Assert.True(FirstScene.Get<GameObject>(window, "_rushContainer").activeSelf);
+		SceneController popup = null;
+		OnLoad(SceneIndexEnum.HardCurrencyConfirmPopUp, () => popup = Make<SceneController>());
+		int gold = PlayerProfile.Instance.HardC;
+		window.RushLvlUp();
+		RunUntil(() => popup != null && popup.GetSceneModel() != null);
+		// The rush is paid and finished; the window's refresh then fails on the empty DistrictsHandler
+		// that Singleton.Instance makes in the headquarters (see the report), as the engine would log.
+		Record.Exception(() => ((GenericConfirmationPopupModel)popup.GetSceneModel()).onConfirm());
+		RunUntil(() => _hqStation.Data.Level == 2);
+		Assert.True(PlayerProfile.Instance.HardC < gold);
+		Assert.Equal(2, PoliceStationManager.Instance.GetStationData("D0").Level);
+		Assert.Equal(3, PoliceStationManager.Instance.GetStationData("D0").CurrentMissions.Count);
 	}
 }
