@@ -159,9 +159,7 @@ public class HeadquartersArchiveTests : GameTest
 			Make<MapManagementWindowHandler>(root, map =>
 			{
 				map.gameObject.AddComponent<Canvas>();
-				GameObject option = GameObject.CreatePrefab("Option");
-				Wire(option.AddComponent<UpgradeAlternativeHUDHandler>(), option);
-				FirstScene.Set(map, "ContentAlternativePrefab", option);
+				FirstScene.Set(map, "ContentAlternativePrefab", OptionPrefab());
 			});
 			root.SetActive(true);
 		});
@@ -199,9 +197,7 @@ public class HeadquartersArchiveTests : GameTest
 			Make<HeadquartersSystem.RoomManagementWindowHandler>(null, window =>
 			{
 				window.gameObject.AddComponent<Canvas>();
-				GameObject option = GameObject.CreatePrefab("Option");
-				Wire(option.AddComponent<UpgradeAlternativeHUDHandler>(), option);
-				FirstScene.Set(window, "ContentAlternativePrefab", option);
+				FirstScene.Set(window, "ContentAlternativePrefab", OptionPrefab());
 			});
 			GameObject hud = GameObject.CreatePrefab("RoomHUD");
 			HeadquartersSystem.RoomHUDController hudController = Add<HeadquartersSystem.RoomHUDController>(hud);
@@ -219,6 +215,14 @@ public class HeadquartersArchiveTests : GameTest
 				_rooms.Add(room);
 			}
 		});
+	}
+
+	/// <summary>The upgrade option card the map and headquarters windows list.</summary>
+	static GameObject OptionPrefab()
+	{
+		GameObject option = GameObject.CreatePrefab("Option");
+		Wire(option.AddComponent<UpgradeAlternativeHUDHandler>(), option);
+		return option;
 	}
 
 	static GameObject Inactive(string name, GameObject parent = null)
@@ -727,5 +731,82 @@ public class HeadquartersArchiveTests : GameTest
 		Assert.True(PlayerProfile.Instance.HardC < gold);
 		Assert.Equal(2, PoliceStationManager.Instance.GetStationData("D0").Level);
 		Assert.Equal(3, PoliceStationManager.Instance.GetStationData("D0").CurrentMissions.Count);
+	}
+
+	[Fact]
+	public void J49_SolvedCasesUnlockARoomUpgradeThatIsBoughtRushedAndAnnounced()
+	{
+		Boot();
+		TutorialDone();
+		HeadquartersSystem.RoomUpgradedUnlockedPopUp unlocked = null;
+		OnLoad(SceneIndexEnum.CongratulationsPopUp, () =>
+		{
+			HeadquartersSystem.RoomUpgradeUnlockedPopUpWindowHandler handler = Make<HeadquartersSystem.RoomUpgradeUnlockedPopUpWindowHandler>(null, h => FirstScene.Set(h, "_popup", unlocked = Make<HeadquartersSystem.RoomUpgradedUnlockedPopUp>(h.gameObject)));
+			Make<WindowSceneController>(null, c => c.windowHandlerObject = handler.gameObject);
+		});
+		HeadquartersSystem.HeadquartersManager hq = HeadquartersSystem.HeadquartersManager.Instance;
+		for (int i = 0; i < 3; i++)
+			hq.OnNewCrimeSolved(true);
+		Assert.True(hq.HasRoomUpgradeAvailable("ROOM_100"));
+		Assert.False(hq.HasRoomUpgradeAvailable("ROOM_101"));
+		RunUntil(() => unlocked != null && unlocked.gameObject.activeSelf);
+		Assert.Equal("HQ.Room.Forensics", FirstScene.Get<Text>(unlocked, "_roomTitle").text);
+
+		OnHeadquarters("ROOM_100", "ROOM_101");
+		unlocked.Confirm();
+		RunUntil(() => _rooms.Count == 2);
+		HeadquartersSystem.RoomManagementWindowHandler window = HeadquartersSystem.RoomManagementWindowHandler.Instance;
+		_rooms[0].OnRoomSelected();
+		Assert.True(FirstScene.Get<GameObject>(window, "UpgradeMenuContainer").activeSelf);
+		window.OnRepairSelected();
+		UpgradeAlternativeHUDHandler[] options = FirstScene.Get<Transform>(window, "ContentAlternativesAnchor").GetComponentsInChildren<UpgradeAlternativeHUDHandler>();
+		SetCash(600);
+		options[1].OnSelected();
+		options[1].OnConfirmSelection();
+		EngineLoop.Frames(40);
+		Assert.Equal(HeadquartersSystem.ERoomState.Idle, _rooms[0].GetRoomState());
+		options[0].OnSelected();
+		options[0].OnConfirmSelection();
+		RunUntil(() => _rooms[0].GetRoomState() == HeadquartersSystem.ERoomState.Upgrading);
+		Assert.Equal(100, PlayerProfile.Instance.SoftC);
+
+		HeadquartersSystem.RoomUpgradeReadySceneController ready = null;
+		OnLoad(SceneIndexEnum.HQRoomUpgradeReady, () => ready = Make<HeadquartersSystem.RoomUpgradeReadySceneController>(null, r => FirstScene.Set(r, "_contentAlternativePrefab", OptionPrefab())));
+		int gold = PlayerProfile.Instance.HardC;
+		_rooms[0].OnRoomSelected();
+		Assert.True(FirstScene.Get<GameObject>(window, "RushMenuContainer").activeSelf);
+		window.OnRushSelected();
+		RunUntil(() => ready != null && SceneTransitionManager.Instance.IsAvailableForTransition());
+		Assert.Equal(1, _rooms[0].GetRoomLevel());
+		Assert.Equal(gold - 20, PlayerProfile.Instance.HardC);
+		Assert.Equal("HQ.Room.Forensics", FirstScene.Get<Text>(ready, "_roomNameLabel").text);
+		Assert.Equal(3, FirstScene.Get<Transform>(ready, "_contentAlternativesAnchor").childCount);
+		Assert.Equal(0, _rooms[1].GetRoomLevel());
+	}
+
+	[Fact]
+	public void J49_ARoomUpgradeWhoseTimeRanOutWhileOnTheMapCountsAsFinished()
+	{
+		Boot();
+		TutorialDone();
+		HeadquartersSystem.HeadquartersManager hq = HeadquartersSystem.HeadquartersManager.Instance;
+		for (int i = 0; i < 3; i++)
+			hq.OnNewCrimeSolved(false);
+		OnHeadquarters("ROOM_100");
+		hq.LoadHeadquartersScene();
+		RunUntil(() => _rooms.Count == 1);
+		_rooms[0].OnRoomSelected();
+		HeadquartersSystem.RoomManagementWindowHandler.Instance.OnRepairSelected();
+		UpgradeAlternativeHUDHandler option = FirstScene.Get<Transform>(HeadquartersSystem.RoomManagementWindowHandler.Instance, "ContentAlternativesAnchor").GetComponentInChildren<UpgradeAlternativeHUDHandler>();
+		SetCash(600);
+		option.OnSelected();
+		option.OnConfirmSelection();
+		RunUntil(() => _rooms[0].GetRoomState() == HeadquartersSystem.ERoomState.Upgrading);
+		Assert.False(hq.HasAnyRoomUpgradeFinished());
+
+		DistrictMap();
+		TimeManagement.TimedTask upgrade = TimeManagement.TimeManager.Instance.GetTaskWithId("ROOM_100");
+		upgrade.FinishTime = TimeManagement.TimeManager.Instance.GetCurrentTime().AddSeconds(-1);
+		Assert.True(hq.HasAnyRoomUpgradeFinished());
 	}
 }
