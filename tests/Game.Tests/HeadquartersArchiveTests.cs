@@ -103,11 +103,6 @@ public class HeadquartersArchiveTests : GameTest
 		return StaffCardBuilder.Instance.BuildMediumCard(PlayerProfile.Instance.GetStaff(staffID)).GetComponent<StaffSystem.StaffCardController>();
 	}
 
-	static T FindObjectOfType<T>() where T : UnityEngine.Object
-	{
-		return UnityEngine.Object.FindObjectOfType<T>();
-	}
-
 	// J44-J48: the district map as its scene holds it: DistrictsHandler over the D0 presenter with its
 	// meshes, police station and sectors (figurine slot, lock, case counter, sub-sectors with the three
 	// case labels), the SectorProtectionManager holding the slots, and the effects camera.
@@ -325,19 +320,6 @@ public class HeadquartersArchiveTests : GameTest
 		RunUntil(() => _tallyScene != null && SceneTransitionManager.Instance.IsAvailableForTransition());
 		return TallyManager.Instance.GetTallyAs<TaskTallyHandler>(TallyManager.TallyType.Archive);
 	}
-	static T Ui<T>(GameObject parent = null, string name = "ui") where T : Component
-	{
-		GameObject go = new GameObject(name);
-		if (parent != null)
-			go.transform.SetParent(parent.transform);
-		return go.AddComponent<T>();
-	}
-
-	// J42: the consultant briefing window of a special case, as its scene holds it.
-	static T Briefing<T>() where T : ConsultantBriefingWindowHandler
-	{
-		return Make<T>(null, null, true);
-	}
 
 	[Fact]
 	public void J42_SpecialConsultantBriefingShowsTheBundledCaseAndLoadsItsBoard()
@@ -346,7 +328,7 @@ public class HeadquartersArchiveTests : GameTest
 		SpecialConsultantCase scc = AssignmentCaseManager.Instance.GetNextSpecialConsultantCase();
 		Assert.Equal("SCC_Townsend_00", scc.ID);
 
-		ConsultantBriefingWindowHandler window = Briefing<ConsultantBriefingWindowHandler>();
+		ConsultantBriefingWindowHandler window = Make<ConsultantBriefingWindowHandler>(null, null, true);
 		window.ShowWindow(scc, AssignmentCaseManager.Instance.AttributesDatabase, AssignmentCaseManager.Instance.OriginatorNarrativeDatabase);
 		ConsultantBriefingWindowHandler.NarrativePresenter narrative = FirstScene.Get<ConsultantBriefingWindowHandler.NarrativePresenter>(window, "_briefingNarrative");
 		Assert.Equal("Character.HomicideDet.Name", narrative.OriginatorName.text);
@@ -371,7 +353,7 @@ public class HeadquartersArchiveTests : GameTest
 			Victim = scc.Suspect, Suspect = scc.Victim, Originator = scc.Originator, StartNarrativeID = scc.StartNarrativeID, PreCaseboardNarrativeId = "SCC_NoSuchNarrative"
 		};
 
-		SpecialConsultantBriefingWindowHandler window = Briefing<SpecialConsultantBriefingWindowHandler>();
+		SpecialConsultantBriefingWindowHandler window = Make<SpecialConsultantBriefingWindowHandler>(null, null, true);
 		window.ShowWindow(other, AssignmentCaseManager.Instance.AttributesDatabase, AssignmentCaseManager.Instance.OriginatorNarrativeDatabase);
 		Assert.Equal("Irene", FirstScene.Get<ConsultantBriefingWindowHandler.PersonPresenter>(window, "_victimPresenter").Surname.text);
 		window.LoadCase();
@@ -408,88 +390,6 @@ public class HeadquartersArchiveTests : GameTest
 
 		_tallyScene.OnBackTransition();
 		RunUntil(() => SceneManager.GetActiveScene().name == "ArchiveScreen");
-	}
-
-	// J50: the archive screen's handler with its thumbnail prefab, entries and two FTUE triggers.
-	ArchiveHandler ArchiveScreen(params string[] caseIDs)
-	{
-		GameObject thumb = GameObject.CreatePrefab("Thumbnail", typeof(Image), typeof(Button), typeof(ArchiveButton));
-		thumb.GetComponent<Button>().image = thumb.GetComponent<Image>();
-		Wire(thumb.GetComponent<ArchiveButton>(), thumb);
-		foreach (Transform state in thumb.transform)
-			state.gameObject.AddComponent<Animator>();
-		return Make<ArchiveHandler>(null, archive =>
-		{
-			FirstScene.Set(archive, "ThumbnailPrefab", thumb.GetComponent<ArchiveButton>());
-			FirstScene.Set(archive, "EntriesList", caseIDs.Select(id => new ArchiveHandler.ArchiveEntry { CaseID = id, CaseNameLocKey = id, HOScene = (SceneIndexEnum)Enum.Parse(typeof(SceneIndexEnum), id) }).ToList());
-			GameObject triggers = Inactive("FTUE", archive.gameObject);
-			FirstScene.Set(archive, "_ftueTriggers", new[] { triggers.AddComponent<FTUETrigger>(), triggers.AddComponent<FTUETrigger>() });
-			foreach (FTUETrigger trigger in FirstScene.Get<FTUETrigger[]>(archive, "_ftueTriggers"))
-			{
-				trigger.TriggerID = "Archive" + trigger.GetHashCode();
-				trigger.enabled = false;
-			}
-		});
-	}
-
-	[Fact]
-	public void J50_ArchiveOpensAnUnlockedCaseAndItsTallyScoresProgressAndTheLeaderboard()
-	{
-		Boot();
-		const string drugs = "RCG_HiddenObject_Drugs_Lair", hitman = "RCG_HiddenObject_Hitman_Room", alley = "RCG_HiddenObject_Followers_Alley";
-		ArchiveManager archive = ArchiveManager.Instance;
-		Assert.True(archive.CheckAndAddToJustCompletedCases(drugs));
-		Assert.False(archive.CheckAndAddToJustCompletedCases(drugs));
-		archive.LevelsScoreProgress[drugs] = 4990;
-		archive.LevelsScoreProgress[alley] = 5000;
-
-		ArchiveHandler screen = ArchiveScreen(drugs, hitman, alley);
-		EngineLoop.Frame();
-		Transform container = FirstScene.Get<Transform>(screen, "ThumbnailsContainer");
-		Assert.Equal(8, container.childCount);
-		Assert.Empty(archive.JustCompletedCases);
-		ArchiveButton[] buttons = container.GetComponentsInChildren<ArchiveButton>().Take(3).ToArray();
-		Assert.Equal("99%", FirstScene.Get<Text>(buttons[0], "_scoreLabel").text);
-		Assert.True(FirstScene.Get<GameObject>(buttons[1], "_blockedObj").activeSelf);
-		Assert.True(FirstScene.Get<GameObject>(buttons[2], "_completedObj").activeSelf);
-
-		buttons[0].GetComponent<Button>().onClick.Invoke();
-		Assert.Null(archive.CurrentArchiveSceneID);
-		buttons[0].OnUnlockAnimationReady();
-		buttons[0].GetComponent<Button>().onClick.Invoke();
-		Assert.Equal(drugs, archive.CurrentArchiveSceneID);
-		Assert.True(SceneTransitionManager.Instance.IsAnyAdditiveSceneActive());
-
-		TaskTallyHandler tally = PlayArchiveMinigame(drugs);
-		_minigame.MinigameBlockCompleted();
-		LevelUpSceneController levelUp = null;
-		OnLoad(SceneIndexEnum.ReputationLevelUp, () => levelUp = Make<LevelUpSceneController>());
-		TallyManager.Instance.OnIntroAnimFinished();
-		RunUntil(() => levelUp != null && !_rewards.CanSkipRightNow());
-		levelUp.OnButtonClick();
-		RunUntil(() => _rewards.GetComponent<Animator>().parameters.Any(p => p.name == "ShowButtons"), 900);
-		Assert.Equal(5000, archive.LevelsScoreProgress[drugs]);
-		Assert.Equal("5000/5000", FirstScene.Get<Text>(_rewards, "_gachaPointText").text);
-		Assert.Equal(1, PlayerProfile.Instance.Wallet.GachasAvailable[GameSparksManager.s_archiveGacha]);
-
-		_leaderboard.gameObject.SetActive(true);
-		RunUntil(() => _leaderboard.GetComponentsInChildren<Text>().Length > 0);
-		string[] cells = _leaderboard.GetComponentsInChildren<Text>().Select(t => t.text).ToArray();
-		Assert.Contains(tally.TotalScore.ToString(), cells);
-		Assert.Contains("Det. Harper", cells);
-	}
-
-	[Fact]
-	public void J50_ACompletedArchiveStillOpensItsBriefingAndLetsTheTutorialGoOn()
-	{
-		Boot();
-		ArchiveManager.Instance.LevelsScoreProgress["RCG_HiddenObject_Followers_Alley"] = 5000;
-		ArchiveHandler screen = ArchiveScreen("RCG_HiddenObject_Followers_Alley");
-		EngineLoop.Frame();
-
-		Assert.True(FirstScene.Get<FTUETrigger[]>(screen, "_ftueTriggers")[0].enabled);
-		FirstScene.Get<Transform>(screen, "ThumbnailsContainer").GetComponentInChildren<Button>().onClick.Invoke();
-		Assert.Equal("RCG_HiddenObject_Followers_Alley", ArchiveManager.Instance.CurrentArchiveSceneID);
 	}
 
 	[Fact]
@@ -808,5 +708,88 @@ public class HeadquartersArchiveTests : GameTest
 		TimeManagement.TimedTask upgrade = TimeManagement.TimeManager.Instance.GetTaskWithId("ROOM_100");
 		upgrade.FinishTime = TimeManagement.TimeManager.Instance.GetCurrentTime().AddSeconds(-1);
 		Assert.True(hq.HasAnyRoomUpgradeFinished());
+	}
+
+	// J50: the archive screen's handler with its thumbnail prefab, entries and two FTUE triggers.
+	ArchiveHandler ArchiveScreen(params string[] caseIDs)
+	{
+		GameObject thumb = GameObject.CreatePrefab("Thumbnail", typeof(Image), typeof(Button), typeof(ArchiveButton));
+		thumb.GetComponent<Button>().image = thumb.GetComponent<Image>();
+		Wire(thumb.GetComponent<ArchiveButton>(), thumb);
+		foreach (Transform state in thumb.transform)
+			state.gameObject.AddComponent<Animator>();
+		return Make<ArchiveHandler>(null, archive =>
+		{
+			FirstScene.Set(archive, "ThumbnailPrefab", thumb.GetComponent<ArchiveButton>());
+			FirstScene.Set(archive, "EntriesList", caseIDs.Select(id => new ArchiveHandler.ArchiveEntry { CaseID = id, CaseNameLocKey = id, HOScene = (SceneIndexEnum)Enum.Parse(typeof(SceneIndexEnum), id) }).ToList());
+			GameObject triggers = Inactive("FTUE", archive.gameObject);
+			FirstScene.Set(archive, "_ftueTriggers", new[] { triggers.AddComponent<FTUETrigger>(), triggers.AddComponent<FTUETrigger>() });
+			foreach (FTUETrigger trigger in FirstScene.Get<FTUETrigger[]>(archive, "_ftueTriggers"))
+			{
+				trigger.TriggerID = "Archive" + trigger.GetHashCode();
+				trigger.enabled = false;
+			}
+		});
+	}
+
+	[Fact]
+	public void J50_ArchiveOpensAnUnlockedCaseAndItsTallyScoresProgressAndTheLeaderboard()
+	{
+		Boot();
+		const string drugs = "RCG_HiddenObject_Drugs_Lair", hitman = "RCG_HiddenObject_Hitman_Room", alley = "RCG_HiddenObject_Followers_Alley";
+		ArchiveManager archive = ArchiveManager.Instance;
+		Assert.True(archive.CheckAndAddToJustCompletedCases(drugs));
+		Assert.False(archive.CheckAndAddToJustCompletedCases(drugs));
+		archive.LevelsScoreProgress[drugs] = 4990;
+		archive.LevelsScoreProgress[alley] = 5000;
+
+		ArchiveHandler screen = ArchiveScreen(drugs, hitman, alley);
+		EngineLoop.Frame();
+		Transform container = FirstScene.Get<Transform>(screen, "ThumbnailsContainer");
+		Assert.Equal(8, container.childCount);
+		Assert.Empty(archive.JustCompletedCases);
+		ArchiveButton[] buttons = container.GetComponentsInChildren<ArchiveButton>().Take(3).ToArray();
+		Assert.Equal("99%", FirstScene.Get<Text>(buttons[0], "_scoreLabel").text);
+		Assert.True(FirstScene.Get<GameObject>(buttons[1], "_blockedObj").activeSelf);
+		Assert.True(FirstScene.Get<GameObject>(buttons[2], "_completedObj").activeSelf);
+
+		buttons[0].GetComponent<Button>().onClick.Invoke();
+		Assert.Null(archive.CurrentArchiveSceneID);
+		Assert.False(SceneTransitionManager.Instance.IsAnyAdditiveSceneActive());
+		buttons[0].OnUnlockAnimationReady();
+		buttons[0].GetComponent<Button>().onClick.Invoke();
+		Assert.Equal(drugs, archive.CurrentArchiveSceneID);
+		Assert.True(SceneTransitionManager.Instance.IsAnyAdditiveSceneActive());
+
+		TaskTallyHandler tally = PlayArchiveMinigame(drugs);
+		_minigame.MinigameBlockCompleted();
+		LevelUpSceneController levelUp = null;
+		OnLoad(SceneIndexEnum.ReputationLevelUp, () => levelUp = Make<LevelUpSceneController>());
+		TallyManager.Instance.OnIntroAnimFinished();
+		RunUntil(() => levelUp != null && !_rewards.CanSkipRightNow());
+		levelUp.OnButtonClick();
+		RunUntil(() => _rewards.GetComponent<Animator>().parameters.Any(p => p.name == "ShowButtons"), 900);
+		Assert.Equal(5000, archive.LevelsScoreProgress[drugs]);
+		Assert.Equal("5000/5000", FirstScene.Get<Text>(_rewards, "_gachaPointText").text);
+		Assert.Equal(1, PlayerProfile.Instance.Wallet.GachasAvailable[GameSparksManager.s_archiveGacha]);
+
+		_leaderboard.gameObject.SetActive(true);
+		RunUntil(() => _leaderboard.GetComponentsInChildren<Text>().Length > 0);
+		string[] cells = _leaderboard.GetComponentsInChildren<Text>().Select(t => t.text).ToArray();
+		Assert.Contains(tally.TotalScore.ToString(), cells);
+		Assert.Contains("Det. Harper", cells);
+	}
+
+	[Fact]
+	public void J50_ACompletedArchiveStillOpensItsBriefingAndLetsTheTutorialGoOn()
+	{
+		Boot();
+		ArchiveManager.Instance.LevelsScoreProgress["RCG_HiddenObject_Followers_Alley"] = 5000;
+		ArchiveHandler screen = ArchiveScreen("RCG_HiddenObject_Followers_Alley");
+		EngineLoop.Frame();
+
+		Assert.True(FirstScene.Get<FTUETrigger[]>(screen, "_ftueTriggers")[0].enabled);
+		FirstScene.Get<Transform>(screen, "ThumbnailsContainer").GetComponentInChildren<Button>().onClick.Invoke();
+		Assert.Equal("RCG_HiddenObject_Followers_Alley", ArchiveManager.Instance.CurrentArchiveSceneID);
 	}
 }
