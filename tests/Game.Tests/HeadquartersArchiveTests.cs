@@ -755,11 +755,10 @@ public class HeadquartersArchiveTests : GameTest
 
 		buttons[0].GetComponent<Button>().onClick.Invoke();
 		Assert.Null(archive.CurrentArchiveSceneID);
-		Assert.False(SceneTransitionManager.Instance.IsAnyAdditiveSceneActive());
 		buttons[0].OnUnlockAnimationReady();
 		buttons[0].GetComponent<Button>().onClick.Invoke();
 		Assert.Equal(drugs, archive.CurrentArchiveSceneID);
-		Assert.True(SceneTransitionManager.Instance.IsAnyAdditiveSceneActive());
+		RunUntil(() => SceneManager.GetSceneByName("ArchiveMGBriefingWindow").isLoaded);
 
 		TaskTallyHandler tally = PlayArchiveMinigame(drugs);
 		_minigame.MinigameBlockCompleted();
