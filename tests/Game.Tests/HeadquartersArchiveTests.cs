@@ -334,7 +334,7 @@ public class HeadquartersArchiveTests : GameTest
 		Assert.Equal("Character.HomicideDet.Name", narrative.OriginatorName.text);
 		Assert.Contains("Walter Hale was shot", narrative.NarrativeText.text);
 		Assert.Contains("Irene Moss was the last", narrative.NarrativeText.text);
-		Assert.True(DistrictSceneController.IsAnyWindowOpen());
+		Assert.True(window.transform.GetChild(0).gameObject.activeSelf);
 
 		window.LoadCase();
 		Assert.False(DistrictSceneController.IsAnyWindowOpen() || window.transform.GetChild(0).gameObject.activeSelf);
