@@ -1,4 +1,6 @@
 using System;
+using System.Collections;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -57,21 +59,45 @@ public abstract class GameTest : IDisposable
 		Assert.True(EngineLoop.RunUntil(done, maxFrames), "waited in vain");
 	}
 
+	/// <summary>The static fields of the game's classes as a new run of the app finds them (value, and contents of a collection), taken before any test ran.</summary>
+	static readonly List<Tuple<FieldInfo, object, object>> s_initialStatics = typeof(SplashSceneLoader).Assembly.GetTypes()
+		.Where(t => !t.ContainsGenericParameters)
+		.SelectMany(t => t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+		.Where(f => !f.IsLiteral)
+		.Select(f => { object value = f.GetValue(null); return Tuple.Create(f, value, Contents(value)); })
+		.ToList();
+
 	/// <summary>
-	/// What a new run of the app starts without: the static event handlers of the game's classes,
-	/// the purchaser's store connection and the push lists and hooks.
+	/// Puts the game's static fields back as a new run of the app has them, as Unity's domain
+	/// reload does: each field gets its first value again, and a collection its first contents.
 	/// </summary>
 	static void NewRunStatics()
 	{
-		foreach (string field in new[] { "StoreController", "StoreExtensionProvider" })
-			typeof(StoreSystem.Purchaser).GetField(field, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-		typeof(PushNotifications.PushNotificationHandler).GetProperty("RequestedNotifications").SetValue(null, null);
-		PushNotifications.PushNotificationHandler.OnNotificationOpened = null;
-		PushNotifications.PushNotificationHandler.OnNotificationReceived = null;
-		foreach (Type type in typeof(SplashSceneLoader).Assembly.GetTypes().Where(t => !t.ContainsGenericParameters))
-			foreach (FieldInfo field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
-				if (typeof(Delegate).IsAssignableFrom(field.FieldType) && type.GetEvent(field.Name, BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic) != null)
-					field.SetValue(null, null);
+		foreach (Tuple<FieldInfo, object, object> initial in s_initialStatics)
+		{
+			if (!initial.Item1.IsInitOnly)
+				initial.Item1.SetValue(null, initial.Item2);
+			if (initial.Item2 is Array array)
+				Array.Copy((Array)initial.Item3, array, array.Length);
+			else if (initial.Item2 is IList list)
+			{
+				list.Clear();
+				foreach (object item in (ArrayList)initial.Item3) list.Add(item);
+			}
+			else if (initial.Item2 is IDictionary dictionary)
+			{
+				dictionary.Clear();
+				foreach (DictionaryEntry entry in (Hashtable)initial.Item3) dictionary.Add(entry.Key, entry.Value);
+			}
+		}
+	}
+
+	static object Contents(object value)
+	{
+		if (value is Array array) return array.Clone();
+		if (value is IList list) return new ArrayList(list);
+		if (value is IDictionary dictionary) return new Hashtable(dictionary);
+		return null;
 	}
 
 	public void Dispose()
