@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using UnityEngine;
+using UnityEngine.Events;
 using UnityEngine.SceneManagement;
 using Xunit;
 
@@ -19,6 +20,7 @@ public abstract class GameTest : IDisposable
 {
 	protected readonly string DataPath;
 	protected string FirstSceneLoaded;
+	readonly List<UnityAction<Scene, LoadSceneMode>> _sceneBuilders = new List<UnityAction<Scene, LoadSceneMode>>();
 
 	protected GameTest()
 	{
@@ -51,6 +53,41 @@ public abstract class GameTest : IDisposable
 		FirstScene.Build();
 		Assert.True(EngineLoop.RunUntil(() => FirstSceneLoaded != null || FirstScene.ErrorPopup.gameObject.activeSelf, maxFrames), "the start reached no scene");
 		EngineLoop.Frames(5);
+	}
+
+	/// <summary>The next load of the scene brings the objects build makes, as its scene file would.</summary>
+	protected void OnSceneLoad(string sceneName, Action build)
+	{
+		UnityAction<Scene, LoadSceneMode> handler = null;
+		handler = (loaded, mode) =>
+		{
+			if (loaded.name != sceneName)
+				return;
+			SceneManager.sceneLoaded -= handler;
+			Scene active = SceneManager.GetActiveScene();
+			SceneManager.SetActiveScene(loaded);
+			build();
+			SceneManager.SetActiveScene(active);
+		};
+		SceneManager.sceneLoaded += handler;
+		_sceneBuilders.Add(handler);
+	}
+
+	/// <summary>What the game writes to the log while the action runs.</summary>
+	protected static string Logged(Action action)
+	{
+		TextWriter console = Console.Out;
+		StringWriter log = new StringWriter();
+		Console.SetOut(log);
+		try
+		{
+			action();
+		}
+		finally
+		{
+			Console.SetOut(console);
+		}
+		return log.ToString();
 	}
 
 	/// <summary>Runs frames until done() is true, failing the test when it never is.</summary>
@@ -103,6 +140,7 @@ public abstract class GameTest : IDisposable
 	public void Dispose()
 	{
 		SceneManager.sceneLoaded -= OnSceneLoaded;
+		_sceneBuilders.ForEach(handler => SceneManager.sceneLoaded -= handler);
 		EngineLoop.Reset();
 		try { Directory.Delete(DataPath, true); } catch (IOException) { }
 	}

@@ -112,7 +112,7 @@ public class HeadquartersArchiveTests : GameTest
 
 	void DistrictMap(int sectors = 2, int subSectors = 2)
 	{
-		OnLoad(SceneIndexEnum.D0_RiverDistrict, () =>
+		OnSceneLoad(SceneIndexEnum.D0_RiverDistrict.ToString(), () =>
 		{
 			Make<ParticleVFX.VFXManager>(null, vfx => Make<Camera>(vfx.gameObject));
 			StaffCards();
@@ -186,7 +186,7 @@ public class HeadquartersArchiveTests : GameTest
 
 	void OnHeadquarters(params string[] roomIDs)
 	{
-		OnLoad(SceneIndexEnum.HeadquartersMain, () =>
+		OnSceneLoad(SceneIndexEnum.HeadquartersMain.ToString(), () =>
 		{
 			_hqStation = Make<PoliceStationHeadquartersHandler>(null, station => FirstScene.Get<RectTransform>(station, "_missionsCompletedNotif").gameObject.AddComponent<Text>());
 			Make<HeadquartersSystem.RoomManagementWindowHandler>(null, window =>
@@ -229,23 +229,6 @@ public class HeadquartersArchiveTests : GameTest
 		return go;
 	}
 
-	/// <summary>Builds a scene's objects when the scene manager brings the scene in, as its scene file would.</summary>
-	static void OnLoad(SceneIndexEnum scene, Action build)
-	{
-		UnityAction<Scene, LoadSceneMode> handler = null;
-		handler = (loaded, mode) =>
-		{
-			if (loaded.name != scene.ToString())
-				return;
-			SceneManager.sceneLoaded -= handler;
-			Scene active = SceneManager.GetActiveScene();
-			SceneManager.SetActiveScene(loaded);
-			build();
-			SceneManager.SetActiveScene(active);
-		};
-		SceneManager.sceneLoaded += handler;
-	}
-
 	static void Tap()
 	{
 		Input.SimulatePointer(Vector2.zero, true);
@@ -263,7 +246,7 @@ public class HeadquartersArchiveTests : GameTest
 
 	TaskTallyHandler PlayArchiveMinigame(string archiveID)
 	{
-		OnLoad(SceneIndexEnum.RCG_HiddenObject_Drugs_Lair, () =>
+		OnSceneLoad(SceneIndexEnum.RCG_HiddenObject_Drugs_Lair.ToString(), () =>
 		{
 			GameObject root = Inactive("Minigame");
 			GameObject controller = Make<MinigameSceneController>(root).gameObject;
@@ -271,7 +254,7 @@ public class HeadquartersArchiveTests : GameTest
 			_minigame = Make<MGController>(controller, mg => FirstScene.Set(mg, "_minigameBlocks", new List<MinigameBlock> { Make<MinigameBlock>(mg.gameObject, b => b.HasHUDActive = false) }));
 			root.SetActive(true);
 		});
-		OnLoad(SceneIndexEnum.TaskTallyScreen, () =>
+		OnSceneLoad(SceneIndexEnum.TaskTallyScreen.ToString(), () =>
 		{
 			GameObject root = Inactive("Tally");
 			GameObject manager = Inactive("TallyManager", root);
@@ -409,7 +392,7 @@ public class HeadquartersArchiveTests : GameTest
 		Assert.NotEqual(assignment.ID, _sectors[0].SubSectors[1].CurrentCase.ID);
 
 		TimedProcessWindowHandler window = null;
-		OnLoad(SceneIndexEnum.TimedProcess, () =>
+		OnSceneLoad(SceneIndexEnum.TimedProcess.ToString(), () =>
 		{
 			window = Make<TimedProcessWindowHandler>(null, w =>
 			{
@@ -445,7 +428,7 @@ public class HeadquartersArchiveTests : GameTest
 		Assert.All(team, id => Assert.Equal(StaffSystem.EStaffStatus.Busy, PlayerProfile.Instance.StaffRoster[id].State));
 
 		SceneController popup = null;
-		OnLoad(SceneIndexEnum.HardCurrencyConfirmPopUp, () => popup = Make<SceneController>());
+		OnSceneLoad(SceneIndexEnum.HardCurrencyConfirmPopUp.ToString(), () => popup = Make<SceneController>());
 		int gold = PlayerProfile.Instance.HardC;
 		window.Rush();
 		RunUntil(() => popup != null && popup.GetSceneModel() != null);
@@ -476,7 +459,7 @@ public class HeadquartersArchiveTests : GameTest
 		district.AddSectorCasesCompleted("0");
 		district.AddSectorCasesCompleted("0");
 		SectorCompletedPopUp popup = null;
-		OnLoad(SceneIndexEnum.SectorCompletedPopUp, () =>
+		OnSceneLoad(SceneIndexEnum.SectorCompletedPopUp.ToString(), () =>
 		{
 			popup = Make<SectorCompletedPopUp>();
 			Make<WindowSceneController>(null, c => c.windowHandlerObject = popup.gameObject);
@@ -511,7 +494,7 @@ public class HeadquartersArchiveTests : GameTest
 		TutorialDone();
 		DistrictMap(3);
 		SectorLockedInformationPopUp teaser = null;
-		OnLoad(SceneIndexEnum.NextSectorTeaserPopUp, () =>
+		OnSceneLoad(SceneIndexEnum.NextSectorTeaserPopUp.ToString(), () =>
 		{
 			SectorLockedInformationPopUpWindowHandler handler = Make<SectorLockedInformationPopUpWindowHandler>(null, h => FirstScene.Set(h, "_popup", teaser = Make<SectorLockedInformationPopUp>(h.gameObject)));
 			Make<WindowSceneController>(null, c => c.windowHandlerObject = handler.gameObject);
@@ -527,7 +510,7 @@ public class HeadquartersArchiveTests : GameTest
 		RunUntil(() => !SceneManager.GetSceneByName("NextSectorTeaserPopUp").isLoaded);
 
 		NextDistrictTeaserWindowHandler district = null;
-		OnLoad(SceneIndexEnum.NextDistrictTeaserPopUp, () =>
+		OnSceneLoad(SceneIndexEnum.NextDistrictTeaserPopUp.ToString(), () =>
 		{
 			district = Make<NextDistrictTeaserWindowHandler>(null, null, true);
 			Make<WindowSceneController>(null, c => c.windowHandlerObject = district.gameObject);
@@ -597,7 +580,7 @@ public class HeadquartersArchiveTests : GameTest
 		Action openStation = () =>
 		{
 			window = null;
-			OnLoad(SceneIndexEnum.PoliceStationPopUp, () =>
+			OnSceneLoad(SceneIndexEnum.PoliceStationPopUp.ToString(), () =>
 			{
 				window = Make<PoliceStationWindowHandler>(null, w => FirstScene.Set(w, "_buildingLvlImages", new Sprite[5]), true);
 				Make<WindowSceneController>(null, c => c.windowHandlerObject = window.gameObject);
@@ -620,7 +603,7 @@ public class HeadquartersArchiveTests : GameTest
 		openStation();
 		Assert.True(FirstScene.Get<GameObject>(window, "_rushContainer").activeSelf);
 		SceneController popup = null;
-		OnLoad(SceneIndexEnum.HardCurrencyConfirmPopUp, () => popup = Make<SceneController>());
+		OnSceneLoad(SceneIndexEnum.HardCurrencyConfirmPopUp.ToString(), () => popup = Make<SceneController>());
 		int gold = PlayerProfile.Instance.HardC;
 		window.RushLvlUp();
 		RunUntil(() => popup != null && popup.GetSceneModel() != null);
@@ -639,7 +622,7 @@ public class HeadquartersArchiveTests : GameTest
 		Boot();
 		TutorialDone();
 		HeadquartersSystem.RoomUpgradedUnlockedPopUp unlocked = null;
-		OnLoad(SceneIndexEnum.CongratulationsPopUp, () =>
+		OnSceneLoad(SceneIndexEnum.CongratulationsPopUp.ToString(), () =>
 		{
 			HeadquartersSystem.RoomUpgradeUnlockedPopUpWindowHandler handler = Make<HeadquartersSystem.RoomUpgradeUnlockedPopUpWindowHandler>(null, h => FirstScene.Set(h, "_popup", unlocked = Make<HeadquartersSystem.RoomUpgradedUnlockedPopUp>(h.gameObject)));
 			Make<WindowSceneController>(null, c => c.windowHandlerObject = handler.gameObject);
@@ -671,7 +654,7 @@ public class HeadquartersArchiveTests : GameTest
 		Assert.Equal(100, PlayerProfile.Instance.SoftC);
 
 		HeadquartersSystem.RoomUpgradeReadySceneController ready = null;
-		OnLoad(SceneIndexEnum.HQRoomUpgradeReady, () => ready = Make<HeadquartersSystem.RoomUpgradeReadySceneController>(null, r => FirstScene.Set(r, "_contentAlternativePrefab", OptionPrefab())));
+		OnSceneLoad(SceneIndexEnum.HQRoomUpgradeReady.ToString(), () => ready = Make<HeadquartersSystem.RoomUpgradeReadySceneController>(null, r => FirstScene.Set(r, "_contentAlternativePrefab", OptionPrefab())));
 		int gold = PlayerProfile.Instance.HardC;
 		_rooms[0].OnRoomSelected();
 		Assert.True(FirstScene.Get<GameObject>(window, "RushMenuContainer").activeSelf);
@@ -763,7 +746,7 @@ public class HeadquartersArchiveTests : GameTest
 		TaskTallyHandler tally = PlayArchiveMinigame(drugs);
 		_minigame.MinigameBlockCompleted();
 		LevelUpSceneController levelUp = null;
-		OnLoad(SceneIndexEnum.ReputationLevelUp, () => levelUp = Make<LevelUpSceneController>());
+		OnSceneLoad(SceneIndexEnum.ReputationLevelUp.ToString(), () => levelUp = Make<LevelUpSceneController>());
 		TallyManager.Instance.OnIntroAnimFinished();
 		RunUntil(() => levelUp != null && !_rewards.CanSkipRightNow());
 		levelUp.OnButtonClick();

@@ -79,7 +79,7 @@ public class ServicesTests : GameTest
 		Boot();
 		List<StoreItem> items = OpenStore();
 		UnityEngine.Purchasing.BillingStandIn.PayNextPurchaseForTest = true;
-		string log = Log(() =>
+		string log = Logged(() =>
 		{
 			Click(items, "handful_of_gold", "_purchaseButton");
 			RunUntil(() => FirstScene.ErrorPopup.gameObject.activeSelf);
@@ -88,7 +88,7 @@ public class ServicesTests : GameTest
 		Assert.Equal(1, Count(log, "GooglePlayBuyGoodsRequest -> error"));
 		Assert.Equal(50, Singleton<PlayerProfile>.Instance.HardC);
 
-		log = Log(() =>
+		log = Logged(() =>
 		{
 			FirstScene.Get<Button>(FirstScene.ErrorPopup, "_closeButton").OnPointerClick(null);
 			EngineLoop.Frames(5);
@@ -165,7 +165,7 @@ public class ServicesTests : GameTest
 	[Fact]
 	public void J12_AnalyticsStartsWithTheGameAndReportsTheFunnelOnceAndTheDistrictIds()
 	{
-		string log = Log(() => Boot());
+		string log = Logged(() => Boot());
 		Assert.Contains("[AWS stand-in] MobileAnalyticsManager.GetOrCreateInstance", log);
 		Assert.Contains("RecordEvent app=YOUR_MOBILE_ANALYTICS_APP_ID gen_nuu", log);
 		Assert.Contains("[Answers stand-in] LogSignUp", log);
@@ -173,7 +173,7 @@ public class ServicesTests : GameTest
 		Assert.Contains("at_5_step_id=FUNN_101", log);
 
 		AnalyticsSystem.AnalyticsManager analytics = Singleton<AnalyticsSystem.AnalyticsManager>.Instance;
-		log = Log(() =>
+		log = Logged(() =>
 		{
 			analytics.FTUEFunnelEvent(AnalyticsSystem.EFTUEFunnelStep.eStep2);
 			analytics.FacilityUpgradedEvent("D0", 2);
@@ -203,7 +203,7 @@ public class ServicesTests : GameTest
 		Assert.True(Social.localUser.authenticated);
 		// Eagle eye adds its share of 20 finds; fast-and-smart needs 60 s or less; each completes once.
 		AchievementsManager achievements = Singleton<AchievementsManager>.Instance;
-		string log = Log(() =>
+		string log = Logged(() =>
 		{
 			achievements.AddProgress(EAchievements.Ach_EagleEye, 5);
 			achievements.AddProgress(EAchievements.Ach_FastAndSmart, 90);
@@ -257,7 +257,7 @@ public class ServicesTests : GameTest
 		RateUsSystem.RateUsManager rateUs = Singleton<RateUsSystem.RateUsManager>.Instance;
 		AssignmentCaseManager cases = Singleton<AssignmentCaseManager>.Instance;
 		RateUsSystem.RateUsSceneController screen = null;
-		SceneHolds("RateUs", () => screen = RateUsScreen());
+		OnSceneLoad("RateUs", () => screen = RateUsScreen());
 		// Not during the first partner case; once per source; not again within the delay.
 		cases.CurrentPartnerCaseIndex = 0;
 		rateUs.TryToShowRateUsPopup(RateUsSystem.ERateUsSources.ePartner);
@@ -271,7 +271,7 @@ public class ServicesTests : GameTest
 		Assert.Equal(1, _scenes.Count(s => s == "RateUs"));
 
 		// Rating opens the store page and closes the screen.
-		string log = Log(() =>
+		string log = Logged(() =>
 		{
 			screen.OnRateUs();
 			EngineLoop.Frames(5);
@@ -288,7 +288,7 @@ public class ServicesTests : GameTest
 	[Fact]
 	public void J16_FacebookIsInitializedOnceAndEveryManagerActivatesTheApp()
 	{
-		string log = Log(() =>
+		string log = Logged(() =>
 		{
 			Live("Facebook", typeof(FacebookManager)).SetActive(true);
 			Live("Facebook", typeof(FacebookManager)).SetActive(true);
@@ -344,44 +344,9 @@ public class ServicesTests : GameTest
 	}
 
 	#region Helpers
-	/// <summary>What the game writes to the log while the action runs (still shown).</summary>
-	static string Log(Action action)
-	{
-		TextWriter console = Console.Out;
-		StringWriter log = new StringWriter();
-		Console.SetOut(log);
-		try
-		{
-			action();
-		}
-		finally
-		{
-			Console.SetOut(console);
-			console.Write(log.ToString());
-		}
-		return log.ToString();
-	}
-
 	static int Count(string text, string part)
 	{
 		return Regex.Matches(text, Regex.Escape(part)).Count;
-	}
-
-	/// <summary>The next load of the scene brings these objects, as its scene file would.</summary>
-	static void SceneHolds(string sceneName, Action build)
-	{
-		UnityAction<Scene, LoadSceneMode> loaded = null;
-		loaded = (scene, mode) =>
-		{
-			if (scene.name != sceneName)
-				return;
-			SceneManager.sceneLoaded -= loaded;
-			Scene active = SceneManager.GetActiveScene();
-			SceneManager.SetActiveScene(scene);
-			build();
-			SceneManager.SetActiveScene(active);
-		};
-		SceneManager.sceneLoaded += loaded;
 	}
 
 	static RateUsSystem.RateUsSceneController RateUsScreen()

@@ -441,23 +441,6 @@ public class StartTests : GameTest
 		return settings;
 	}
 
-	/// <summary>What the game writes to the log while action runs.</summary>
-	static string Logged(Action action)
-	{
-		TextWriter console = Console.Out;
-		StringWriter log = new StringWriter();
-		Console.SetOut(log);
-		try
-		{
-			action();
-		}
-		finally
-		{
-			Console.SetOut(console);
-		}
-		return log.ToString();
-	}
-
 	[Fact]
 	public void J8_PauseStopsTheMinigameClockAndExitReturnsToTheCaseBoardOnceTheTutorialAllowsIt()
 	{
