@@ -13,15 +13,6 @@ using Xunit;
 
 public class StartTests : GameTest
 {
-	/// <summary>Scene builders of WhenSceneLoads still waiting for their scene; a new test drops them.</summary>
-	static readonly List<UnityEngine.Events.UnityAction<Scene, LoadSceneMode>> s_sceneBuilders = new List<UnityEngine.Events.UnityAction<Scene, LoadSceneMode>>();
-
-	public StartTests()
-	{
-		s_sceneBuilders.ForEach(builder => SceneManager.sceneLoaded -= builder);
-		s_sceneBuilders.Clear();
-	}
-
 	[Fact]
 	public void J1_BootTakesTheFirstRunRouteOnceAndFindsTheSaveAgain()
 	{
@@ -624,29 +615,20 @@ public class StartTests : GameTest
 		Boot();
 		PlayerPrefs.SetString("PlayerProfile._currentGameVersion", "\"" + version + "\"");
 		PlayerPrefs.SetString("FTUEManager._ftueStep", ftueStep.ToString());
-		EngineLoop.Reset();
-		FirstSceneLoaded = null;
 		WhenSceneLoads(SceneIndexEnum.GDPROldPlayersPopup, ConsentWindow);
-		Boot();
+		Restart();
 	}
 
-	/// <summary>Builds a scene's objects as the scene file would, when sceneIndex loads.</summary>
-	static void WhenSceneLoads(SceneIndexEnum sceneIndex, Action<GameObject> build)
+	/// <summary>Builds a scene's objects under one root, woken once built, as the scene file would, when sceneIndex loads.</summary>
+	void WhenSceneLoads(SceneIndexEnum sceneIndex, Action<GameObject> build)
 	{
-		UnityEngine.Events.UnityAction<Scene, LoadSceneMode> handler = null;
-		handler = (scene, mode) =>
+		OnSceneLoad(sceneIndex.ToString(), () =>
 		{
-			if (scene.name != sceneIndex.ToString())
-				return;
-			SceneManager.sceneLoaded -= handler;
-			GameObject root = new GameObject(scene.name);
+			GameObject root = new GameObject(sceneIndex.ToString());
 			root.SetActive(false);
 			build(root);
-			SceneManager.MoveGameObjectToScene(root, scene);
 			root.SetActive(true);
-		};
-		SceneManager.sceneLoaded += handler;
-		s_sceneBuilders.Add(handler);
+		});
 	}
 
 	/// <summary>The consent popup scene: a window whose handler shows a PopupHandler.</summary>
