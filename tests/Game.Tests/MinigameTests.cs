@@ -6,11 +6,10 @@ using System.Reflection;
 using SceneManagement;
 using UnityEngine;
 using UnityEngine.EventSystems;
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
-public class MinigameTests : GameTest, IDisposable
+public class MinigameTests : GameTest
 {
 	const SceneIndexEnum MinigameScene = SceneIndexEnum.NB_Scan_Gun;
 	MinigameSceneModel _model;
@@ -18,7 +17,6 @@ public class MinigameTests : GameTest, IDisposable
 	MGController _mg;
 	HUDManager _hud;
 	TaskTallyHandler _tally;
-	Action<GameObject>[] _blocks;
 	bool _replay;
 
 	[Fact]
@@ -660,32 +658,21 @@ public class MinigameTests : GameTest, IDisposable
 	{
 		Boot();
 		Singleton<PlayerProfile>.Instance.Modifiers.HintsGranted = 0;
-		_blocks = blocks;
-		SceneManager.sceneLoaded += OnSceneLoaded;
+		OnSceneLoad(MinigameScene.ToString(), () => BuildMinigameScene(blocks));
+		OnSceneLoad(SceneIndexEnum.TaskTallyScreen.ToString(), BuildTallyScene);
 		_model = new MinigameSceneModel("CASE_KEY", null, 0, 3, "NODE_A", null, new string[0], _replay, _replay ? -1 : 0) { sceneIndex = MinigameScene };
 		Singleton<SceneTransitionManager>.Instance.LoadScene(MinigameScene, _model);
 		RunUntil(() => _tally != null && _tally.MGModel == _model, 300);
 	}
 
-	void OnSceneLoaded(Scene scene, LoadSceneMode mode)
-	{
-		Scene active = SceneManager.GetActiveScene();
-		SceneManager.SetActiveScene(scene);
-		if (scene.name == MinigameScene.ToString())
-			BuildMinigameScene();
-		else if (scene.name == SceneIndexEnum.TaskTallyScreen.ToString())
-			BuildTallyScene();
-		SceneManager.SetActiveScene(active);
-	}
-
-	void BuildMinigameScene()
+	void BuildMinigameScene(Action<GameObject>[] blocks)
 	{
 		GameObject root = new GameObject("MinigameScene");
 		root.SetActive(false);
 		_controller = root.AddComponent<MinigameSceneController>();
 		_mg = Child(root, "MGController").AddComponent<MGController>();
 		var list = new List<MinigameBlock>();
-		foreach (Action<GameObject> build in _blocks)
+		foreach (Action<GameObject> build in blocks)
 		{
 			MinigameBlock block = Child(_mg.gameObject, "Block").AddComponent<MinigameBlock>();
 			block.MinigameObject = Child(block.gameObject, "Minigame");
@@ -739,12 +726,6 @@ public class MinigameTests : GameTest, IDisposable
 		pointers.Add(pointer);
 		FirstScene.Set(manager, "_talliesObjects", pointers);
 		root.SetActive(true);
-	}
-
-	void IDisposable.Dispose()
-	{
-		SceneManager.sceneLoaded -= OnSceneLoaded;
-		Dispose();
 	}
 	#endregion
 
