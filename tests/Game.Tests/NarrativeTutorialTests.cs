@@ -441,7 +441,7 @@ public class NarrativeTutorialTests : GameTest, System.IDisposable
 	MGController Minigame(SceneIndexEnum scene, MinigameSceneModel model, params System.Action<GameObject>[] blocks)
 	{
 		MGController controller = null;
-		OnLoad(scene.ToString(), () =>
+		OnSceneLoad(scene.ToString(), () =>
 		{
 			Build<HUDManager>("HUD", null, hud =>
 			{
