@@ -9,8 +9,6 @@ namespace AssetBundles {
     public class AssetBundleLoadAllAssetsOperation : AssetBundleLoadOperation {
         protected Type _type;
         protected bool _loadInmediately;
-        protected AssetBundle _assetBundle;
-        protected AssetBundleRequest _request;
 
         public AssetBundleLoadAllAssetsOperation(string assetBundleName, Type type, bool loadInmediately) {
             AssetBundleName = assetBundleName;
@@ -18,26 +16,8 @@ namespace AssetBundles {
             _loadInmediately = loadInmediately;
         }
 
-        public override bool Update() {
-            if (_assetBundle != null) {
-                return false;
-            }
-
-            string error;
-            LoadedAssetBundle bundle = AssetBundleManager.GetLoadedAssetBundle(AssetBundleName, out error);
-            if (bundle == null) {
-                return true;
-            }
-
-            _assetBundle = bundle.m_AssetBundle;
-            if (_loadInmediately) {
-                _request = _assetBundle.LoadAllAssetsAsync(_type);
-            }
-            return false;
-        }
-
-        public override bool IsDone() {
-            return _assetBundle != null && (_request == null || _request.isDone);
+        protected override AsyncOperation StartLoad() {
+            return _loadInmediately ? _assetBundle.LoadAllAssetsAsync(_type) : null;
         }
 
         /// <summary>
@@ -49,11 +29,6 @@ namespace AssetBundles {
                 return new T[0];
             }
             return _assetBundle.LoadAllAssets<T>();
-        }
-
-        public override void Reset() {
-            _assetBundle = null;
-            _request = null;
         }
     }
 }

@@ -11,8 +11,6 @@ namespace AssetBundles {
         protected string _assetName;
         protected Type _type;
         protected bool _loadInmediately;
-        protected AssetBundle _assetBundle;
-        protected AssetBundleRequest _request;
 
         public AssetBundleLoadAssetOperationFull(string assetBundleName, string assetName, Type type, bool loadInmediately) {
             AssetBundleName = assetBundleName;
@@ -21,45 +19,18 @@ namespace AssetBundles {
             _loadInmediately = loadInmediately;
         }
 
-        public override bool Update() {
-            if (_assetBundle != null) {
-                return false;
-            }
-
-            string error;
-            LoadedAssetBundle bundle = AssetBundleManager.GetLoadedAssetBundle(AssetBundleName, out error);
-            if (bundle == null) {
-                return true;
-            }
-
-            _assetBundle = bundle.m_AssetBundle;
-            if (_loadInmediately) {
-                _request = _assetBundle.LoadAssetAsync(_assetName, _type);
-            }
-            return false;
-        }
-
-        public override bool IsDone() {
-            return IsAssetLoaded();
+        protected override AsyncOperation StartLoad() {
+            return _loadInmediately ? _assetBundle.LoadAssetAsync(_assetName, _type) : null;
         }
 
         public override T GetAsset<T>() {
-            if (!IsAssetLoaded()) {
+            if (!IsLoaded()) {
                 return null;
             }
             if (_request != null) {
-                return _request.asset as T;
+                return ((AssetBundleRequest)_request).asset as T;
             }
             return _assetBundle.LoadAsset(_assetName, _type) as T;
-        }
-
-        public override void Reset() {
-            _assetBundle = null;
-            _request = null;
-        }
-
-        protected bool IsAssetLoaded() {
-            return _assetBundle != null && (_request == null || _request.isDone);
         }
     }
 }

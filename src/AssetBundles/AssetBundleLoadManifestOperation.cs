@@ -19,7 +19,7 @@ namespace AssetBundles {
         }
 
         public override bool IsDone() {
-            if (!_manifestSet && IsAssetLoaded()) {
+            if (!_manifestSet && IsLoaded()) {
                 AssetBundleManager.AssetBundleManifestObject = GetAsset<AssetBundleManifest>();
                 _manifestSet = true;
             }
