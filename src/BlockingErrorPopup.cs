@@ -17,8 +17,6 @@ public class BlockingErrorPopup : MonoBehaviour
     [SerializeField]
     private Text _closeButtonText;
     [SerializeField]
-    private Text _confirmButtonText;
-    [SerializeField]
     private GameObject _waitIndicator;
 
     private Action _onClose;
@@ -46,15 +44,11 @@ public class BlockingErrorPopup : MonoBehaviour
     }
 
     /// <summary>
-    /// A null text leaves that label as it is.
+    /// The popup has only its close button, so confirmText is not shown. A null closeText leaves
+    /// the label as it is.
     /// </summary>
     public void SetButtonText(string confirmText, string closeText = null)
     {
-        if (confirmText != null && _confirmButtonText != null)
-        {
-            _confirmButtonText.text = confirmText;
-        }
-
         if (closeText != null && _closeButtonText != null)
         {
             _closeButtonText.text = closeText;
