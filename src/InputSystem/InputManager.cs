@@ -32,7 +32,6 @@ namespace InputSystem
 		private bool _isPressing;
 		private bool _isTap;
 		private Vector2 _pressPosition;
-		private float _lastPinchDelta;
 
 		#region Properties
 
@@ -53,9 +52,12 @@ namespace InputSystem
 		}
 
 		/// <summary>
-		/// True while two fingers pinch.
+		/// True while two fingers pinch: never, with the single pointer of this build.
 		/// </summary>
-		public bool IsZooming { get; private set; }
+		public bool IsZooming
+		{
+			get { return false; }
+		}
 
 		/// <summary>
 		/// False while the game's own input is off, including when only the UI is left on.
@@ -108,7 +110,7 @@ namespace InputSystem
 		/// </summary>
 		public bool CheckPinchZoom(out float zoomDelta)
 		{
-			zoomDelta = IsZooming ? _lastPinchDelta : 0f;
+			zoomDelta = 0f;
 			return IsZooming;
 		}
 
@@ -190,9 +192,6 @@ namespace InputSystem
 
 		private void EndGestures()
 		{
-			IsZooming = false;
-			_lastPinchDelta = 0f;
-
 			if (_isPressing)
 			{
 				_isPressing = false;
