@@ -78,9 +78,7 @@ namespace TimeManagement
         /// </summary>
         public IEnumerator StartTask(Action onDone)
         {
-            StartTime = TimeManager.Instance.GetCurrentTime();
-            FinishTime = StartTime + TotalTime;
-            _lastSecondsLeft = -1;
+            RestartTask();
             return WaitUntilFinished(_run, onDone);
         }
 
