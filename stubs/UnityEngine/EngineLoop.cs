@@ -8,7 +8,7 @@ namespace UnityEngine
 {
     /// <summary>
     /// One call of <see cref="Frame"/> runs one frame: input, due async operations (web requests,
-    /// scene loads), Start, Update, coroutines, LateUpdate, <see cref="PluginUpdate"/>,
+    /// scene loads), Start, Update, coroutines, LateUpdate, queued SDK answers, <see cref="PluginUpdate"/>,
     /// WaitForEndOfFrame coroutines, end-of-frame destroys. Time advances DeltaTime a frame.
     /// </summary>
     public static class EngineLoop
@@ -16,7 +16,7 @@ namespace UnityEngine
         /// <summary>Virtual time step per frame (tests may set it; Reset puts back 1/30).</summary>
         public static float DeltaTime = 1f / 30f;
 
-        /// <summary>Raised once a frame after LateUpdate (tweens, SDK answers).</summary>
+        /// <summary>Raised once a frame after LateUpdate and the queued SDK answers (tweens, the GameSparks server).</summary>
         public static event Action PluginUpdate;
 
         /// <summary>Stand-in only: raised at the end of Reset, so plugin stand-ins can drop their state.</summary>
@@ -27,6 +27,7 @@ namespace UnityEngine
         internal static readonly List<Coroutine> Coroutines = new List<Coroutine>();
         static readonly List<KeyValuePair<int, Action>> s_ops = new List<KeyValuePair<int, Action>>();
         static readonly List<KeyValuePair<Object, double>> s_destroys = new List<KeyValuePair<Object, double>>();
+        static readonly Queue<Action> s_sdkAnswers = new Queue<Action>();
 
         internal static int FrameCount;
         internal static double Now;
@@ -77,6 +78,8 @@ namespace UnityEngine
             foreach (Component c in snapshot)
                 if (c._started && Runnable(c)) Lifecycle.Call(c, Lifecycle.LateUpdate);
 
+            // An answer queued by an answer waits for the next frame; a Reset in one drops the rest.
+            for (int n = s_sdkAnswers.Count; n > 0 && s_sdkAnswers.Count > 0; n--) Safe(s_sdkAnswers.Dequeue());
             if (PluginUpdate != null)
                 foreach (Action a in PluginUpdate.GetInvocationList()) Safe(a);
 
@@ -118,6 +121,13 @@ namespace UnityEngine
             s_ops.Add(new KeyValuePair<int, Action>(FrameCount + 1, a));
         }
 
+        /// <summary>Stand-in only: an SDK stand-in's answer (ads, store), run in order at the next
+        /// PluginUpdate step, before its handlers; Reset drops those pending.</summary>
+        public static void QueueSdkAnswer(Action a)
+        {
+            s_sdkAnswers.Enqueue(a);
+        }
+
         internal static void ScheduleDestroy(Object obj, float delay)
         {
             s_destroys.Add(new KeyValuePair<Object, double>(obj, Now + Math.Max(0f, delay)));
@@ -137,6 +147,7 @@ namespace UnityEngine
             Coroutines.Clear();
             s_ops.Clear();
             s_destroys.Clear();
+            s_sdkAnswers.Clear();
             FrameCount = 0;
             Now = 0;
             LevelLoadTime = 0;

@@ -23,7 +23,7 @@ namespace GoogleMobileAds.Api
         public void LoadAd(AdRequest request)
         {
             Debug.Log("[Ads stand-in] InterstitialAd.LoadAd " + _adUnitId);
-            AdCallbacks.NextFrame(() =>
+            EngineLoop.QueueSdkAnswer(() =>
             {
                 if (AdCallbacks.Offline)
                 {
@@ -46,7 +46,7 @@ namespace GoogleMobileAds.Api
 
             _loaded = false;
             Debug.Log("[Ads stand-in] InterstitialAd.Show " + _adUnitId);
-            AdCallbacks.NextFrame(() =>
+            EngineLoop.QueueSdkAnswer(() =>
             {
                 OnAdOpening?.Invoke(this, EventArgs.Empty);
                 OnAdClosed?.Invoke(this, EventArgs.Empty);

@@ -20,6 +20,9 @@ namespace GoogleMobileAds.Api
         public event EventHandler<Reward> OnAdRewarded;
         public event EventHandler<EventArgs> OnAdClosed;
 
+        /// <summary>After the engine's Reset: no ad loaded, no handlers of destroyed objects left.</summary>
+        static RewardBasedVideoAd() { EngineLoop.AfterReset += s_instance.Clear; }
+
         RewardBasedVideoAd()
         {
         }
@@ -34,7 +37,7 @@ namespace GoogleMobileAds.Api
         {
             _adUnitId = adUnitId;
             Debug.Log("[Ads stand-in] RewardBasedVideoAd.LoadAd " + adUnitId);
-            AdCallbacks.NextFrame(() =>
+            EngineLoop.QueueSdkAnswer(() =>
             {
                 if (AdCallbacks.Offline)
                 {
@@ -46,8 +49,7 @@ namespace GoogleMobileAds.Api
             });
         }
 
-        /// <summary>After the engine's Reset: no ad loaded, no handlers of destroyed objects left.</summary>
-        internal void Clear()
+        void Clear()
         {
             _loaded = false;
             OnAdLoaded = null;
@@ -72,7 +74,7 @@ namespace GoogleMobileAds.Api
 
             _loaded = false;
             Debug.Log("[Ads stand-in] RewardBasedVideoAd.Show " + _adUnitId + ": reward " + RewardAmount + " " + RewardType);
-            AdCallbacks.NextFrame(() =>
+            EngineLoop.QueueSdkAnswer(() =>
             {
                 OnAdRewarded?.Invoke(this, new Reward { Type = RewardType, Amount = RewardAmount });
                 OnAdClosed?.Invoke(this, EventArgs.Empty);

@@ -11,6 +11,8 @@ namespace UnityEngine.Purchasing
     /// </summary>
     public static class BillingStandIn
     {
+        static BillingStandIn() { EngineLoop.AfterReset += () => PayNextPurchaseForTest = false; }
+
         /// <summary>When true, the next purchase pays (with a fake receipt) instead of failing; it then turns false again.</summary>
         public static bool PayNextPurchaseForTest;
 
@@ -25,7 +27,7 @@ namespace UnityEngine.Purchasing
         {
             List<Product> products = new List<Product>(builder.Products);
             Debug.Log("[IAP stand-in] Initialize with " + products.Count + " products");
-            StoreCallbacks.NextFrame(() =>
+            EngineLoop.QueueSdkAnswer(() =>
             {
                 if (products.Count == 0)
                 {
@@ -61,21 +63,21 @@ namespace UnityEngine.Purchasing
                 if (product == null || !product.availableToPurchase)
                 {
                     Debug.Log("[IAP stand-in] InitiatePurchase: product unavailable");
-                    StoreCallbacks.NextFrame(() => _listener.OnPurchaseFailed(product, PurchaseFailureReason.ProductUnavailable));
+                    EngineLoop.QueueSdkAnswer(() => _listener.OnPurchaseFailed(product, PurchaseFailureReason.ProductUnavailable));
                     return;
                 }
 
                 if (!BillingStandIn.PayNextPurchaseForTest)
                 {
                     Debug.Log("[IAP stand-in] InitiatePurchase " + product.Id + ": declined");
-                    StoreCallbacks.NextFrame(() => _listener.OnPurchaseFailed(product, PurchaseFailureReason.PaymentDeclined));
+                    EngineLoop.QueueSdkAnswer(() => _listener.OnPurchaseFailed(product, PurchaseFailureReason.PaymentDeclined));
                     return;
                 }
 
                 BillingStandIn.PayNextPurchaseForTest = false;
                 product.receipt = FakeReceipt(product);
                 Debug.Log("[IAP stand-in] InitiatePurchase " + product.Id + ": paid for a test, fake receipt");
-                StoreCallbacks.NextFrame(() => _listener.ProcessPurchase(new PurchaseEventArgs(product)));
+                EngineLoop.QueueSdkAnswer(() => _listener.ProcessPurchase(new PurchaseEventArgs(product)));
             }
 
             public T GetExtension<T>() where T : Extension.IStoreExtension
