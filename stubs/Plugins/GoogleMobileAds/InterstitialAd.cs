@@ -19,20 +19,15 @@ namespace GoogleMobileAds.Api
             _adUnitId = adUnitId;
         }
 
-        /// <summary>Loads on the next frame; fails only while the device is offline.</summary>
+        /// <summary>Loads on the next frame (see AdCallbacks.Load).</summary>
         public void LoadAd(AdRequest request)
         {
             Debug.Log("[Ads stand-in] InterstitialAd.LoadAd " + _adUnitId);
-            EngineLoop.QueueSdkAnswer(() =>
+            AdCallbacks.Load(() =>
             {
-                if (AdCallbacks.Offline)
-                {
-                    OnAdFailedToLoad?.Invoke(this, new AdFailedToLoadEventArgs { Message = "Network Error" });
-                    return;
-                }
                 _loaded = true;
                 OnAdLoaded?.Invoke(this, EventArgs.Empty);
-            });
+            }, e => OnAdFailedToLoad?.Invoke(this, e));
         }
 
         /// <summary>A loaded ad opens and closes on the next frame; an ad not loaded does nothing.</summary>

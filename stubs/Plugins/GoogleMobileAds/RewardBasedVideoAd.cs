@@ -32,21 +32,16 @@ namespace GoogleMobileAds.Api
             get { return s_instance; }
         }
 
-        /// <summary>Loads on the next frame; fails only while the device is offline.</summary>
+        /// <summary>Loads on the next frame (see AdCallbacks.Load).</summary>
         public void LoadAd(AdRequest request, string adUnitId)
         {
             _adUnitId = adUnitId;
             Debug.Log("[Ads stand-in] RewardBasedVideoAd.LoadAd " + adUnitId);
-            EngineLoop.QueueSdkAnswer(() =>
+            AdCallbacks.Load(() =>
             {
-                if (AdCallbacks.Offline)
-                {
-                    OnAdFailedToLoad?.Invoke(this, new AdFailedToLoadEventArgs { Message = "Network Error" });
-                    return;
-                }
                 _loaded = true;
                 OnAdLoaded?.Invoke(this, EventArgs.Empty);
-            });
+            }, e => OnAdFailedToLoad?.Invoke(this, e));
         }
 
         void Clear()
