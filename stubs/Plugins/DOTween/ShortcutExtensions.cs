@@ -119,16 +119,6 @@ namespace DG.Tweening
 
         #region Material
 
-        public static Tweener DOFade(this Material target, float endValue, float duration)
-        {
-            return DOTween.Shortcut(target, () => target.color.a, v =>
-            {
-                Color c = target.color;
-                c.a = v;
-                target.color = c;
-            }, endValue, duration, Lerp.Float, Lerp.FloatDistance);
-        }
-
         /// <summary>Fades the alpha of the colour property <paramref name="property"/>.</summary>
         public static Tweener DOFade(this Material target, float endValue, string property, float duration)
         {

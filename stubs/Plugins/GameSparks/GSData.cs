@@ -103,7 +103,7 @@ namespace GameSparks.Core
         }
 
         /// <summary>Turns a JSON token into GSData, List&lt;object&gt;, long, double, string, bool or null.</summary>
-        public static object FromToken(JToken token)
+        private static object FromToken(JToken token)
         {
             if (token == null)
                 return null;
@@ -138,7 +138,7 @@ namespace GameSparks.Core
         }
 
         /// <summary>Turns GSData and lists back into plain dictionaries and lists for serialising.</summary>
-        public static object ToPlain(object value)
+        private static object ToPlain(object value)
         {
             GSData data = value as GSData;
             if (data != null)

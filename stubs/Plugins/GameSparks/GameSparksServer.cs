@@ -56,10 +56,10 @@ namespace GameSparks.Core
         }
 
         /// <summary>
-        /// Test hook, also run by EngineLoop.Reset: drops queued requests, the session, listeners,
-        /// cached data and the Offline flag; the account file stays.
+        /// Run by EngineLoop.Reset: drops queued requests, the session, listeners, cached data and
+        /// the Offline flag; the account file stays.
         /// </summary>
-        public static void Reset()
+        private static void Reset()
         {
             s_queue.Clear();
             s_sessionUserId = null;
@@ -74,7 +74,7 @@ namespace GameSparks.Core
         internal static int CurrentTick { get { return s_tick; } }
 
         /// <summary>Where the data files are read from.</summary>
-        public static string DataPath { get { return Path.Combine(AppContext.BaseDirectory, "GameSparks", "Data"); } }
+        private static string DataPath { get { return Path.Combine(AppContext.BaseDirectory, "GameSparks", "Data"); } }
 
         /// <summary>Where the player's account is kept (read each time, as GAME_DATA_PATH may change).</summary>
         public static string AccountPath { get { return Path.Combine(Application.persistentDataPath, c_accountFile); } }

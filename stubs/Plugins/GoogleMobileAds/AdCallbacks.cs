@@ -13,7 +13,7 @@ namespace GoogleMobileAds.Api
             {
                 if (Application.internetReachability == NetworkReachability.NotReachable)
                 {
-                    failed(new AdFailedToLoadEventArgs { Message = "Network Error" });
+                    failed(new AdFailedToLoadEventArgs());
                     return;
                 }
                 loaded();

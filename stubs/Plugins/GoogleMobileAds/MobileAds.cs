@@ -29,7 +29,6 @@ namespace GoogleMobileAds.Api
 
     public class AdFailedToLoadEventArgs : EventArgs
     {
-        public string Message { get; set; }
     }
 
     /// <summary>What a rewarded video pays: a reward type and an amount.</summary>

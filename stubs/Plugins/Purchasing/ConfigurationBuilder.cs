@@ -74,7 +74,7 @@ namespace UnityEngine.Purchasing
         {
             string storeId = (storeIDs != null ? storeIDs.ForStore(GooglePlay.Name) : null) ?? id;
             _products.RemoveAll(p => p.Id == id);
-            _products.Add(new Product(id, type, storeId, new ProductMetadata(BillingStandIn.LocalizedPrice)));
+            _products.Add(new Product(id, storeId, new ProductMetadata(BillingStandIn.LocalizedPrice)));
             return this;
         }
 

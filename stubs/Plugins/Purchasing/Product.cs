@@ -15,17 +15,15 @@ namespace UnityEngine.Purchasing
 
     public class Product
     {
-        internal Product(string id, ProductType type, string storeSpecificId, ProductMetadata metadata)
+        internal Product(string id, string storeSpecificId, ProductMetadata metadata)
         {
             Id = id;
-            Type = type;
             StoreSpecificId = storeSpecificId;
             this.metadata = metadata;
             availableToPurchase = true;
         }
 
         internal string Id { get; private set; }
-        internal ProductType Type { get; private set; }
         internal string StoreSpecificId { get; private set; }
 
         public ProductMetadata metadata { get; private set; }

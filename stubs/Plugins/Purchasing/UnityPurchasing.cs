@@ -52,11 +52,6 @@ namespace UnityEngine.Purchasing
 
             public ProductCollection products { get; private set; }
 
-            public void InitiatePurchase(string productId)
-            {
-                InitiatePurchase(products.WithID(productId));
-            }
-
             /// <summary>Fails as declined on the next frame, unless a test set <see cref="BillingStandIn.PayNextPurchaseForTest"/>.</summary>
             public void InitiatePurchase(Product product)
             {

@@ -7,7 +7,7 @@ namespace UnityEngine.UI
     /// A toggle with an id. Turned on, it turns off the other toggles of the ExtensionsToggleGroup
     /// above it; clicking an on toggle in a group leaves it on.
     /// </summary>
-    public class ExtensionsToggle : Selectable, IPointerClickHandler, ISubmitHandler
+    public class ExtensionsToggle : Selectable, IPointerClickHandler
     {
         public string UniqueID;
 
@@ -38,11 +38,6 @@ namespace UnityEngine.UI
             {
                 return;
             }
-            Press();
-        }
-
-        public virtual void OnSubmit(BaseEventData eventData)
-        {
             Press();
         }
 
