@@ -41,18 +41,12 @@ namespace Amazon.MobileAnalytics.MobileAnalyticsManager
 
         public void AddGlobalAttribute(string attributeName, string attributeValue)
         {
-            lock (s_globalAttributes)
-            {
-                s_globalAttributes[attributeName] = attributeValue;
-            }
+            s_globalAttributes[attributeName] = attributeValue;
         }
 
         public void AddGlobalMetric(string metricName, double metricValue)
         {
-            lock (s_globalMetrics)
-            {
-                s_globalMetrics[metricName] = metricValue;
-            }
+            s_globalMetrics[metricName] = metricValue;
         }
 
         /// <summary>The global attributes with this event's own on top.</summary>
@@ -60,11 +54,7 @@ namespace Amazon.MobileAnalytics.MobileAnalyticsManager
         {
             get
             {
-                Dictionary<string, string> all;
-                lock (s_globalAttributes)
-                {
-                    all = new Dictionary<string, string>(s_globalAttributes);
-                }
+                Dictionary<string, string> all = new Dictionary<string, string>(s_globalAttributes);
                 foreach (KeyValuePair<string, string> attribute in _attributes)
                 {
                     all[attribute.Key] = attribute.Value;
@@ -78,11 +68,7 @@ namespace Amazon.MobileAnalytics.MobileAnalyticsManager
         {
             get
             {
-                Dictionary<string, double> all;
-                lock (s_globalMetrics)
-                {
-                    all = new Dictionary<string, double>(s_globalMetrics);
-                }
+                Dictionary<string, double> all = new Dictionary<string, double>(s_globalMetrics);
                 foreach (KeyValuePair<string, double> metric in _metrics)
                 {
                     all[metric.Key] = metric.Value;
@@ -115,21 +101,18 @@ namespace Amazon.MobileAnalytics.MobileAnalyticsManager
         public static MobileAnalyticsManager GetOrCreateInstance(string appID, AWSCredentials credentials, RegionEndpoint regionEndpoint,
             MobileAnalyticsManagerConfig maConfig)
         {
-            lock (s_instances)
+            MobileAnalyticsManager manager;
+            if (!s_instances.TryGetValue(appID, out manager))
             {
-                MobileAnalyticsManager manager;
-                if (!s_instances.TryGetValue(appID, out manager))
-                {
-                    manager = new MobileAnalyticsManager(appID);
-                    s_instances[appID] = manager;
-                }
-                Debug.Log("[AWS stand-in] MobileAnalyticsManager.GetOrCreateInstance app=" + appID + " region=" + regionEndpoint
-                    + (maConfig != null
-                        ? " allowDataNetwork=" + maConfig.AllowUseDataNetwork + " dbWarning=" + maConfig.DBWarningThreshold
-                          + " maxDB=" + maConfig.MaxDBSize + " maxRequest=" + maConfig.MaxRequestSize + " sessionTimeout=" + maConfig.SessionTimeout
-                        : string.Empty));
-                return manager;
+                manager = new MobileAnalyticsManager(appID);
+                s_instances[appID] = manager;
             }
+            Debug.Log("[AWS stand-in] MobileAnalyticsManager.GetOrCreateInstance app=" + appID + " region=" + regionEndpoint
+                + (maConfig != null
+                    ? " allowDataNetwork=" + maConfig.AllowUseDataNetwork + " dbWarning=" + maConfig.DBWarningThreshold
+                      + " maxDB=" + maConfig.MaxDBSize + " maxRequest=" + maConfig.MaxRequestSize + " sessionTimeout=" + maConfig.SessionTimeout
+                    : string.Empty));
+            return manager;
         }
 
         public void RecordEvent(IEvent theEvent)
