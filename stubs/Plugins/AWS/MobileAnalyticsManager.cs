@@ -52,29 +52,23 @@ namespace Amazon.MobileAnalytics.MobileAnalyticsManager
         /// <summary>The global attributes with this event's own on top.</summary>
         public IDictionary<string, string> AllAttributes
         {
-            get
-            {
-                Dictionary<string, string> all = new Dictionary<string, string>(s_globalAttributes);
-                foreach (KeyValuePair<string, string> attribute in _attributes)
-                {
-                    all[attribute.Key] = attribute.Value;
-                }
-                return all;
-            }
+            get { return Merged(s_globalAttributes, _attributes); }
         }
 
         /// <summary>The global metrics with this event's own on top.</summary>
         public IDictionary<string, double> AllMetrics
         {
-            get
+            get { return Merged(s_globalMetrics, _metrics); }
+        }
+
+        static Dictionary<string, TValue> Merged<TValue>(Dictionary<string, TValue> global, Dictionary<string, TValue> own)
+        {
+            Dictionary<string, TValue> all = new Dictionary<string, TValue>(global);
+            foreach (KeyValuePair<string, TValue> pair in own)
             {
-                Dictionary<string, double> all = new Dictionary<string, double>(s_globalMetrics);
-                foreach (KeyValuePair<string, double> metric in _metrics)
-                {
-                    all[metric.Key] = metric.Value;
-                }
-                return all;
+                all[pair.Key] = pair.Value;
             }
+            return all;
         }
     }
 
@@ -125,8 +119,12 @@ namespace Amazon.MobileAnalytics.MobileAnalyticsManager
             }
 
             Debug.Log("[AWS stand-in] RecordEvent app=" + _appId + " " + custom.EventType
-                + " attributes {" + string.Join(", ", custom.AllAttributes.Select(a => a.Key + "=" + a.Value)) + "}"
-                + " metrics {" + string.Join(", ", custom.AllMetrics.Select(m => m.Key + "=" + m.Value)) + "}");
+                + " attributes " + Describe(custom.AllAttributes) + " metrics " + Describe(custom.AllMetrics));
+        }
+
+        static string Describe<TValue>(IDictionary<string, TValue> values)
+        {
+            return "{" + string.Join(", ", values.Select(v => v.Key + "=" + v.Value)) + "}";
         }
 
         public void PauseSession()
