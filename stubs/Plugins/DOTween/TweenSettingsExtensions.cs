@@ -12,14 +12,10 @@ namespace DG.Tweening
             return t;
         }
 
-        /// <summary>-1 loops forever.</summary>
+        /// <summary>-1 loops forever; the loop type stays as it is.</summary>
         public static T SetLoops<T>(this T t, int loops) where T : Tween
         {
-            if (t != null && !t.startedUp)
-            {
-                t.loops = loops == 0 ? 1 : loops;
-            }
-            return t;
+            return t == null ? null : t.SetLoops(loops, t.loopType);
         }
 
         public static T SetLoops<T>(this T t, int loops, LoopType loopType) where T : Tween
