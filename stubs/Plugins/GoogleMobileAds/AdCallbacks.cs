@@ -1,53 +1,23 @@
-// Stand-in for Google Mobile Ads (GoogleMobileAds.Api): queues ad events so they reach the game on the next frame, as the SDK's do.
+// Stand-in for Google Mobile Ads (GoogleMobileAds.Api): how an ad loads, shared by the interstitial and the rewarded video; events reach the game on the next frame, as the SDK's do.
 using System;
-using System.Collections.Generic;
 using UnityEngine;
 
 namespace GoogleMobileAds.Api
 {
     internal static class AdCallbacks
     {
-        static readonly Queue<Action> s_pending = new Queue<Action>();
-        static bool s_hooked;
-
-        public static void NextFrame(Action action)
+        /// <summary>Loads on the next frame; fails only while the device is offline.</summary>
+        public static void Load(Action loaded, Action<AdFailedToLoadEventArgs> failed)
         {
-            if (!s_hooked)
+            EngineLoop.QueueSdkAnswer(() =>
             {
-                s_hooked = true;
-                EngineLoop.PluginUpdate += Deliver;
-                EngineLoop.AfterReset += Clear;
-            }
-            s_pending.Enqueue(action);
-        }
-
-        /// <summary>After the engine's Reset, answers still pending are dropped.</summary>
-        static void Clear()
-        {
-            s_pending.Clear();
-            RewardBasedVideoAd.Instance.Clear();
-        }
-
-        static void Deliver()
-        {
-            int count = s_pending.Count;
-            for (int i = 0; i < count; i++)
-            {
-                Action action = s_pending.Dequeue();
-                try
+                if (Application.internetReachability == NetworkReachability.NotReachable)
                 {
-                    action();
+                    failed(new AdFailedToLoadEventArgs());
+                    return;
                 }
-                catch (Exception e)
-                {
-                    Debug.LogException(e);
-                }
-            }
-        }
-
-        public static bool Offline
-        {
-            get { return Application.internetReachability == NetworkReachability.NotReachable; }
+                loaded();
+            });
         }
     }
 }

@@ -19,20 +19,15 @@ namespace GoogleMobileAds.Api
             _adUnitId = adUnitId;
         }
 
-        /// <summary>Loads on the next frame; fails only while the device is offline.</summary>
+        /// <summary>Loads on the next frame (see AdCallbacks.Load).</summary>
         public void LoadAd(AdRequest request)
         {
             Debug.Log("[Ads stand-in] InterstitialAd.LoadAd " + _adUnitId);
-            AdCallbacks.NextFrame(() =>
+            AdCallbacks.Load(() =>
             {
-                if (AdCallbacks.Offline)
-                {
-                    OnAdFailedToLoad?.Invoke(this, new AdFailedToLoadEventArgs { Message = "Network Error" });
-                    return;
-                }
                 _loaded = true;
                 OnAdLoaded?.Invoke(this, EventArgs.Empty);
-            });
+            }, e => OnAdFailedToLoad?.Invoke(this, e));
         }
 
         /// <summary>A loaded ad opens and closes on the next frame; an ad not loaded does nothing.</summary>
@@ -46,7 +41,7 @@ namespace GoogleMobileAds.Api
 
             _loaded = false;
             Debug.Log("[Ads stand-in] InterstitialAd.Show " + _adUnitId);
-            AdCallbacks.NextFrame(() =>
+            EngineLoop.QueueSdkAnswer(() =>
             {
                 OnAdOpening?.Invoke(this, EventArgs.Empty);
                 OnAdClosed?.Invoke(this, EventArgs.Empty);

@@ -20,6 +20,9 @@ namespace GoogleMobileAds.Api
         public event EventHandler<Reward> OnAdRewarded;
         public event EventHandler<EventArgs> OnAdClosed;
 
+        /// <summary>After the engine's Reset: no ad loaded, no handlers of destroyed objects left.</summary>
+        static RewardBasedVideoAd() { EngineLoop.AfterReset += s_instance.Clear; }
+
         RewardBasedVideoAd()
         {
         }
@@ -29,25 +32,19 @@ namespace GoogleMobileAds.Api
             get { return s_instance; }
         }
 
-        /// <summary>Loads on the next frame; fails only while the device is offline.</summary>
+        /// <summary>Loads on the next frame (see AdCallbacks.Load).</summary>
         public void LoadAd(AdRequest request, string adUnitId)
         {
             _adUnitId = adUnitId;
             Debug.Log("[Ads stand-in] RewardBasedVideoAd.LoadAd " + adUnitId);
-            AdCallbacks.NextFrame(() =>
+            AdCallbacks.Load(() =>
             {
-                if (AdCallbacks.Offline)
-                {
-                    OnAdFailedToLoad?.Invoke(this, new AdFailedToLoadEventArgs { Message = "Network Error" });
-                    return;
-                }
                 _loaded = true;
                 OnAdLoaded?.Invoke(this, EventArgs.Empty);
-            });
+            }, e => OnAdFailedToLoad?.Invoke(this, e));
         }
 
-        /// <summary>After the engine's Reset: no ad loaded, no handlers of destroyed objects left.</summary>
-        internal void Clear()
+        void Clear()
         {
             _loaded = false;
             OnAdLoaded = null;
@@ -72,7 +69,7 @@ namespace GoogleMobileAds.Api
 
             _loaded = false;
             Debug.Log("[Ads stand-in] RewardBasedVideoAd.Show " + _adUnitId + ": reward " + RewardAmount + " " + RewardType);
-            AdCallbacks.NextFrame(() =>
+            EngineLoop.QueueSdkAnswer(() =>
             {
                 OnAdRewarded?.Invoke(this, new Reward { Type = RewardType, Amount = RewardAmount });
                 OnAdClosed?.Invoke(this, EventArgs.Empty);
