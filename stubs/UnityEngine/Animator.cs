@@ -1,5 +1,4 @@
 // Stand-in for the Unity engine: Animator without clips or state graphs; every state reports finished.
-using System;
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -10,8 +9,6 @@ namespace UnityEngine
     {
         public string name;
         public AnimatorControllerParameterType type;
-        public bool defaultBool;
-        public int nameHash { get { return Animator.StringToHash(name); } }
     }
 
     /// <summary>A state that has played to its end: normalizedTime 1, length 0.</summary>
@@ -29,12 +26,9 @@ namespace UnityEngine
         }
 
         public int fullPathHash { get { return _hash; } }
-        public int shortNameHash { get { return _hash; } }
         public int tagHash { get { return _hash; } }
         public float normalizedTime { get { return 1f; } }
         public float length { get { return 0f; } }
-        public float speed { get { return 1f; } }
-        public bool loop { get { return false; } }
 
         /// <summary>
         /// True for the state last played by name. Right after a trigger or bool was set (this frame or
@@ -46,8 +40,6 @@ namespace UnityEngine
             if (_owner != null && _owner.AdoptPendingState(name)) return true;
             return _name != null && name != null && (name == _name || name.EndsWith("." + _name));
         }
-
-        public bool IsTag(string tag) { return false; }
     }
 
     public class Animator : Behaviour
@@ -78,11 +70,8 @@ namespace UnityEngine
         }
 
         public void Play(string stateName) { Play(stateName, -1, float.NegativeInfinity); }
-        public void Play(string stateName, int layer) { Play(stateName, layer, float.NegativeInfinity); }
         public void Play(string stateName, int layer, float normalizedTime) { EnterState(stateName, StringToHash(stateName)); }
 
-        public void Play(int stateNameHash) { Play(stateNameHash, -1, float.NegativeInfinity); }
-        public void Play(int stateNameHash, int layer) { Play(stateNameHash, layer, float.NegativeInfinity); }
         public void Play(int stateNameHash, int layer, float normalizedTime)
         {
             string name;
@@ -151,7 +140,6 @@ namespace UnityEngine
 
     public abstract class StateMachineBehaviour : ScriptableObject
     {
-        public virtual void OnStateEnter(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
         public virtual void OnStateUpdate(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
         public virtual void OnStateExit(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
     }

@@ -65,7 +65,6 @@ namespace UnityEngine
         }
 
         public static string streamingAssetsPath { get { return Path.Combine(AppContext.BaseDirectory, "Assets", "StreamingAssets"); } }
-        public static string dataPath { get { return Path.Combine(AppContext.BaseDirectory, "Assets"); } }
 
         public static void OpenURL(string url) { Debug.Log("Application.OpenURL: " + url); }
         public static void Quit() { Debug.Log("Application.Quit"); }

@@ -20,8 +20,6 @@ namespace UnityEngine
         readonly Dictionary<string, Object> _cache = new Dictionary<string, Object>();
         bool _unloaded;
 
-        internal static string Root { get { return Path.Combine(AppContext.BaseDirectory, "Assets", "AssetBundles"); } }
-
         AssetBundle(string folder)
         {
             _folder = folder;
@@ -51,21 +49,6 @@ namespace UnityEngine
             }
         }
 
-        public bool isStreamedSceneAssetBundle { get { return Files.Any(f => f.EndsWith(".unity")); } }
-
-        public string[] GetAllAssetNames()
-        {
-            return Files.Where(f => !f.EndsWith(".unity")).Select(f => Path.GetRelativePath(_folder, f).Replace('\\', '/').ToLowerInvariant()).ToArray();
-        }
-
-        public string[] GetAllScenePaths()
-        {
-            return Files.Where(f => f.EndsWith(".unity")).Select(f => Path.GetRelativePath(_folder, f).Replace('\\', '/')).ToArray();
-        }
-
-        public Object LoadAsset(string name) { return LoadAsset(name, typeof(Object)); }
-        public T LoadAsset<T>(string name) where T : Object { return (T)LoadAsset(name, typeof(T)); }
-
         public Object LoadAsset(string name, Type type)
         {
             if (_unloaded) return null;
@@ -74,23 +57,18 @@ namespace UnityEngine
             return AssetFiles.Load(files, wanted, type ?? typeof(Object), _cache);
         }
 
-        public Object[] LoadAllAssets() { return LoadAllAssets(typeof(Object)); }
         public T[] LoadAllAssets<T>() where T : Object { return LoadAllAssets(typeof(T)).Cast<T>().ToArray(); }
         public Object[] LoadAllAssets(Type type)
         {
             return _unloaded ? new Object[0] : AssetFiles.LoadAll(Files, type ?? typeof(Object), _cache);
         }
 
-        public AssetBundleRequest LoadAssetAsync(string name) { return LoadAssetAsync(name, typeof(Object)); }
-        public AssetBundleRequest LoadAssetAsync<T>(string name) where T : Object { return LoadAssetAsync(name, typeof(T)); }
         public AssetBundleRequest LoadAssetAsync(string name, Type type)
         {
             Object asset = LoadAsset(name, type);
             return AssetBundleRequest.Create(asset, asset == null ? new Object[0] : new[] { asset });
         }
 
-        public AssetBundleRequest LoadAllAssetsAsync() { return LoadAllAssetsAsync(typeof(Object)); }
-        public AssetBundleRequest LoadAllAssetsAsync<T>() where T : Object { return LoadAllAssetsAsync(typeof(T)); }
         public AssetBundleRequest LoadAllAssetsAsync(Type type)
         {
             Object[] all = LoadAllAssets(type);
@@ -141,7 +119,6 @@ namespace UnityEngine
             return m;
         }
 
-        public string[] GetAllAssetBundles() { return _bundles.Keys.ToArray(); }
         public string[] GetAllAssetBundlesWithVariant() { return _bundles.Keys.Where(k => k.Contains(".")).ToArray(); }
 
         public string[] GetAllDependencies(string assetBundleName)
@@ -162,7 +139,6 @@ namespace UnityEngine
         string _value;
 
         public static Hash128 Parse(string hashString) { return new Hash128 { _value = hashString }; }
-        public bool isValid { get { return !string.IsNullOrEmpty(_value) && _value.Trim('0').Length > 0; } }
         public override string ToString() { return _value ?? "00000000000000000000000000000000"; }
     }
 

@@ -24,22 +24,9 @@ namespace UnityEngine
 
         float? _aspect;
         public float aspect { get { return _aspect ?? (pixelHeight > 0 ? (float)pixelWidth / pixelHeight : 1f); } set { _aspect = value; } }
-        public void ResetAspect() { _aspect = null; }
 
         public int pixelWidth { get { return targetTexture != null ? targetTexture.width : Screen.width; } }
         public int pixelHeight { get { return targetTexture != null ? targetTexture.height : Screen.height; } }
-        public Rect pixelRect { get { return new Rect(0f, 0f, pixelWidth, pixelHeight); } }
-
-        /// <summary>The first enabled camera among the live objects, or null.</summary>
-        public static Camera main
-        {
-            get
-            {
-                foreach (Camera camera in FindObjectsOfType<Camera>())
-                    if (camera.enabled && camera.gameObject.activeInHierarchy) return camera;
-                return null;
-            }
-        }
 
         /// <summary>Nothing is drawn.</summary>
         public void Render() { }

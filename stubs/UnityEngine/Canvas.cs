@@ -19,7 +19,6 @@ namespace UnityEngine
     {
         public float alpha { get; set; } = 1f;
         public bool interactable { get; set; } = true;
-        public bool blocksRaycasts { get; set; } = true;
     }
 
     [Serializable]
@@ -29,9 +28,6 @@ namespace UnityEngine
 
         public RectOffset() { }
         public RectOffset(int left, int right, int top, int bottom) { this.left = left; this.right = right; this.top = top; this.bottom = bottom; }
-
-        public int horizontal { get { return left + right; } }
-        public int vertical { get { return top + bottom; } }
     }
 
     /// <summary>

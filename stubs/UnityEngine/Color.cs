@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: Color, Color32 and Vector4 value types.
+// Stand-in for the Unity engine: Color and Vector4 value types.
 using System;
 
 namespace UnityEngine
@@ -18,9 +18,7 @@ namespace UnityEngine
         public static Color blue { get { return new Color(0f, 0f, 1f, 1f); } }
         public static Color yellow { get { return new Color(1f, 0.92156863f, 0.015686275f, 1f); } }
         public static Color cyan { get { return new Color(0f, 1f, 1f, 1f); } }
-        public static Color magenta { get { return new Color(1f, 0f, 1f, 1f); } }
         public static Color gray { get { return new Color(0.5f, 0.5f, 0.5f, 1f); } }
-        public static Color grey { get { return gray; } }
         public static Color clear { get { return new Color(0f, 0f, 0f, 0f); } }
 
         public static Color Lerp(Color a, Color b, float t) { return LerpUnclamped(a, b, Mathf.Clamp01(t)); }
@@ -30,10 +28,7 @@ namespace UnityEngine
         }
 
         public static Color operator +(Color x, Color y) { return new Color(x.r + y.r, x.g + y.g, x.b + y.b, x.a + y.a); }
-        public static Color operator -(Color x, Color y) { return new Color(x.r - y.r, x.g - y.g, x.b - y.b, x.a - y.a); }
-        public static Color operator *(Color x, Color y) { return new Color(x.r * y.r, x.g * y.g, x.b * y.b, x.a * y.a); }
         public static Color operator *(Color x, float f) { return new Color(x.r * f, x.g * f, x.b * f, x.a * f); }
-        public static Color operator *(float f, Color x) { return x * f; }
         public static Color operator /(Color x, float f) { return new Color(x.r / f, x.g / f, x.b / f, x.a / f); }
 
         /// <summary>Approximate, as Unity: equal when the squared distance is below 1e-10.</summary>
@@ -48,25 +43,6 @@ namespace UnityEngine
         public override bool Equals(object obj) { return obj is Color && Equals((Color)obj); }
         public override int GetHashCode() { return HashCode.Combine(r, g, b, a); }
         public override string ToString() { return string.Format("RGBA({0:F3}, {1:F3}, {2:F3}, {3:F3})", r, g, b, a); }
-
-        public static implicit operator Vector4(Color c) { return new Vector4(c.r, c.g, c.b, c.a); }
-        public static implicit operator Color(Vector4 v) { return new Color(v.x, v.y, v.z, v.w); }
-    }
-
-    [Serializable]
-    public struct Color32
-    {
-        public byte r, g, b, a;
-
-        public Color32(byte r, byte g, byte b, byte a) { this.r = r; this.g = g; this.b = b; this.a = a; }
-
-        public static implicit operator Color(Color32 c) { return new Color(c.r / 255f, c.g / 255f, c.b / 255f, c.a / 255f); }
-        public static implicit operator Color32(Color c)
-        {
-            return new Color32(ToByte(c.r), ToByte(c.g), ToByte(c.b), ToByte(c.a));
-        }
-
-        static byte ToByte(float f) { return (byte)Mathf.Round(Mathf.Clamp01(f) * 255f); }
     }
 
     [Serializable]
@@ -76,14 +52,6 @@ namespace UnityEngine
 
         public Vector4(float x, float y, float z, float w) { this.x = x; this.y = y; this.z = z; this.w = w; }
         public Vector4(float x, float y, float z) : this(x, y, z, 0f) { }
-
-        public static Vector4 zero { get { return new Vector4(0f, 0f, 0f, 0f); } }
-        public static Vector4 one { get { return new Vector4(1f, 1f, 1f, 1f); } }
-
-        public static implicit operator Vector4(Vector3 v) { return new Vector4(v.x, v.y, v.z, 0f); }
-        public static implicit operator Vector3(Vector4 v) { return new Vector3(v.x, v.y, v.z); }
-        public static implicit operator Vector4(Vector2 v) { return new Vector4(v.x, v.y, 0f, 0f); }
-        public static implicit operator Vector2(Vector4 v) { return new Vector2(v.x, v.y); }
 
         public override string ToString() { return string.Format("({0:F1}, {1:F1}, {2:F1}, {3:F1})", x, y, z, w); }
     }

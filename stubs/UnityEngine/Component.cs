@@ -56,18 +56,11 @@ namespace UnityEngine
         }
 
         public T GetComponent<T>() { return _gameObject.GetComponent<T>(); }
-        public Component GetComponent(Type type) { return _gameObject.GetComponent(type); }
-        public T[] GetComponents<T>() { return _gameObject.GetComponents<T>(); }
-        public Component[] GetComponents(Type type) { return _gameObject.GetComponents(type); }
         public T GetComponentInChildren<T>() { return _gameObject.GetComponentInChildren<T>(false); }
         public T GetComponentInChildren<T>(bool includeInactive) { return _gameObject.GetComponentInChildren<T>(includeInactive); }
-        public Component GetComponentInChildren(Type type, bool includeInactive = false) { return _gameObject.GetComponentInChildren(type, includeInactive); }
         public T[] GetComponentsInChildren<T>() { return _gameObject.GetComponentsInChildren<T>(false); }
         public T[] GetComponentsInChildren<T>(bool includeInactive) { return _gameObject.GetComponentsInChildren<T>(includeInactive); }
-        public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) { return _gameObject.GetComponentsInChildren(type, includeInactive); }
         public T GetComponentInParent<T>() { return _gameObject.GetComponentInParent<T>(); }
-        public Component GetComponentInParent(Type type) { return _gameObject.GetComponentInParent(type); }
-        public void SendMessage(string methodName) { _gameObject.SendMessage(methodName); }
         public void SendMessage(string methodName, object value) { _gameObject.SendMessage(methodName, value); }
     }
 

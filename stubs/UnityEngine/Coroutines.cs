@@ -145,23 +145,9 @@ namespace UnityEngine
 
     public class AsyncOperation : YieldInstruction
     {
-        Action<AsyncOperation> _completed;
-
         public bool isDone { get; private set; }
-        public float progress { get { return isDone ? 1f : 0f; } }
 
-        public event Action<AsyncOperation> completed
-        {
-            add { if (isDone) value(this); else _completed += value; }
-            remove { _completed -= value; }
-        }
-
-        internal void Complete()
-        {
-            if (isDone) return;
-            isDone = true;
-            if (_completed != null) _completed(this);
-        }
+        internal void Complete() { isDone = true; }
     }
 
     public class ResourceRequest : AsyncOperation

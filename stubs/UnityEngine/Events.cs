@@ -7,14 +7,11 @@ namespace UnityEngine.Events
     public delegate void UnityAction();
     public delegate void UnityAction<T0>(T0 arg0);
     public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
-    public delegate void UnityAction<T0, T1, T2>(T0 arg0, T1 arg1, T2 arg2);
 
     [Serializable]
     public abstract class UnityEventBase
     {
         [NonSerialized] internal readonly List<Delegate> _listeners = new List<Delegate>();
-
-        public void RemoveAllListeners() { _listeners.Clear(); }
 
         internal void Add(Delegate call) { if (call != null) _listeners.Add(call); }
         internal void Remove(Delegate call) { int i = _listeners.LastIndexOf(call); if (i >= 0) _listeners.RemoveAt(i); }
@@ -34,7 +31,6 @@ namespace UnityEngine.Events
     public class UnityEvent<T0> : UnityEventBase
     {
         public void AddListener(UnityAction<T0> call) { Add(call); }
-        public void RemoveListener(UnityAction<T0> call) { Remove(call); }
         public void Invoke(T0 arg0) { foreach (Delegate d in Snapshot()) ((UnityAction<T0>)d)(arg0); }
     }
 }

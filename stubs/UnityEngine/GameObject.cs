@@ -49,7 +49,6 @@ namespace UnityEngine
 
         public GameObject gameObject { get { return this; } }
         public Transform transform { get { return _transform; } }
-        public Scene scene { get { return new Scene(_scene); } }
         public bool activeSelf { get { return _activeSelf; } }
         public bool activeInHierarchy { get { return !_isAsset && !_destroyed && ActiveInTree; } }
 
@@ -192,11 +191,9 @@ namespace UnityEngine
         }
 
         public T[] GetComponents<T>() { return Cast<T>(Find(typeof(T), false, false, false)); }
-        public Component[] GetComponents(Type type) { return Find(type, false, false, false).ToArray(); }
 
         public T GetComponentInChildren<T>() { return GetComponentInChildren<T>(false); }
         public T GetComponentInChildren<T>(bool includeInactive) { return (T)(object)GetComponentInChildren(typeof(T), includeInactive); }
-        public Component GetComponentInChildren(Type type) { return GetComponentInChildren(type, false); }
         public Component GetComponentInChildren(Type type, bool includeInactive)
         {
             List<Component> l = Find(type, true, includeInactive, true);
@@ -205,7 +202,6 @@ namespace UnityEngine
 
         public T[] GetComponentsInChildren<T>() { return GetComponentsInChildren<T>(false); }
         public T[] GetComponentsInChildren<T>(bool includeInactive) { return Cast<T>(Find(type: typeof(T), children: true, includeInactive: includeInactive, firstOnly: false)); }
-        public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) { return Find(type, true, includeInactive, false).ToArray(); }
 
         public T GetComponentInParent<T>() { return (T)(object)GetComponentInParent(typeof(T)); }
         public Component GetComponentInParent(Type type)
@@ -255,7 +251,6 @@ namespace UnityEngine
         #endregion
 
         #region SendMessage
-        public void SendMessage(string methodName) { SendMessage(methodName, null, false); }
         public void SendMessage(string methodName, object value) { SendMessage(methodName, value, true); }
 
         void SendMessage(string methodName, object value, bool hasValue)

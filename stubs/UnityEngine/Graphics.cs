@@ -6,8 +6,6 @@ namespace UnityEngine
         public static void SetRenderTarget(RenderTexture rt) { RenderTexture.active = rt; }
 
         /// <summary>Copies the source's pixels (nearest sample, material ignored) into dest and makes dest active.</summary>
-        public static void Blit(Texture source, RenderTexture dest) { Blit(source, dest, null); }
-
         public static void Blit(Texture source, RenderTexture dest, Material mat)
         {
             RenderTexture.active = dest;

@@ -19,7 +19,6 @@ namespace UnityEngine
         public static Vector3 mousePosition { get { return s_position; } }
         public static bool GetMouseButton(int button) { return button == 0 && s_held; }
         public static bool GetMouseButtonDown(int button) { return button == 0 && s_down; }
-        public static bool GetMouseButtonUp(int button) { return button == 0 && s_up; }
 
         /// <summary>Stand-in only: queues the pointer at a screen position, pressed or not, for the next frame.</summary>
         public static void SimulatePointer(Vector2 position, bool down)

@@ -46,13 +46,6 @@ namespace UnityEngine
                 JsonSerializer.Create(Settings).Populate(reader, objectToOverwrite);
         }
 
-        public static string ToJson(object obj) { return ToJson(obj, false); }
-        public static string ToJson(object obj, bool prettyPrint)
-        {
-            if (obj == null) return string.Empty;
-            return JsonConvert.SerializeObject(obj, prettyPrint ? Formatting.Indented : Formatting.None, Settings);
-        }
-
         sealed class UnityContractResolver : DefaultContractResolver
         {
             protected override List<MemberInfo> GetSerializableMembers(Type objectType)

@@ -41,11 +41,6 @@ namespace UnityEngine
         public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
         public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
 
-        public bool HasProperty(string name)
-        {
-            return _floats.ContainsKey(name) || _colors.ContainsKey(name) || _textures.ContainsKey(name);
-        }
-
         public void SetFloat(string name, float value) { _floats[name] = value; }
         public float GetFloat(string name) { float v; return _floats.TryGetValue(name, out v) ? v : 0f; }
 

@@ -11,10 +11,6 @@ namespace UnityEngine
         public Vector3 extents;
 
         public Bounds(Vector3 center, Vector3 size) { this.center = center; extents = size * 0.5f; }
-
-        public Vector3 size { get { return extents * 2f; } set { extents = value * 0.5f; } }
-        public Vector3 min { get { return center - extents; } }
-        public Vector3 max { get { return center + extents; } }
     }
 
     public class Mesh : Object
@@ -29,11 +25,9 @@ namespace UnityEngine
 
         /// <summary>Getters return copies, as Unity does; setters copy in.</summary>
         public Vector3[] vertices { get { return (Vector3[])_vertices.Clone(); } set { _vertices = Copy(value); } }
-        public Vector3[] normals { get { return (Vector3[])_normals.Clone(); } set { _normals = Copy(value); } }
         public Vector2[] uv { get { return (Vector2[])_uv.Clone(); } set { _uv = Copy(value); } }
         public Color[] colors { get { return (Color[])_colors.Clone(); } set { _colors = Copy(value); } }
         public int vertexCount { get { return _vertices.Length; } }
-        public int subMeshCount { get { return _submeshes.Count; } }
         public Bounds bounds { get; set; }
 
         /// <summary>All sub-meshes' triangles in order; setting makes a single sub-mesh.</summary>
@@ -82,6 +76,5 @@ namespace UnityEngine
 
         /// <summary>The filter's own mesh; an empty one is made on first use when none was set.</summary>
         public Mesh mesh { get { if (_mesh == null) _mesh = new Mesh(); return _mesh; } set { _mesh = value; } }
-        public Mesh sharedMesh { get { return _mesh; } set { _mesh = value; } }
     }
 }

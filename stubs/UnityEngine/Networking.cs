@@ -38,7 +38,6 @@ namespace UnityEngine.Networking
         {
             return new UnityWebRequest { url = uri, downloadHandler = new DownloadHandlerAssetBundle() };
         }
-        public static UnityWebRequest GetAssetBundle(string uri, uint version, uint crc) { return GetAssetBundle(uri, crc); }
         public static UnityWebRequest GetAssetBundle(string uri, Hash128 hash, uint crc) { return GetAssetBundle(uri, crc); }
 
         public void SetRequestHeader(string name, string value) { }
@@ -113,8 +112,6 @@ namespace UnityEngine.Networking
     public sealed class DownloadHandlerAssetBundle : DownloadHandler
     {
         internal AssetBundle _bundle;
-
-        public AssetBundle assetBundle { get { return _bundle; } }
 
         /// <summary>The bundle of a finished request, else null.</summary>
         public static AssetBundle GetContent(UnityWebRequest www)

@@ -21,7 +21,6 @@ namespace UnityEngine
         internal virtual string GetName() { return _name ?? string.Empty; }
         internal virtual void SetName(string value) { _name = value; }
 
-        public int GetInstanceID() { return _instanceId; }
         public override string ToString() { return name + " (" + GetType().FullName + ")"; }
         public override int GetHashCode() { return _instanceId; }
         public override bool Equals(object other) { return other is Object ? this == (Object)other : other == null && _destroyed; }
@@ -34,7 +33,6 @@ namespace UnityEngine
             return ReferenceEquals(a, b);
         }
         public static bool operator !=(Object a, Object b) { return !(a == b); }
-        public static implicit operator bool(Object o) { return !IsNull(o); }
 
         #region Destroy
         public static void Destroy(Object obj) { Destroy(obj, 0f); }
@@ -77,7 +75,6 @@ namespace UnityEngine
         public static T FindObjectOfType<T>() where T : Object { return (T)FindObjectOfType(typeof(T)); }
         public static Object FindObjectOfType(Type type) { return FindAll(type).FirstOrDefault(); }
         public static T[] FindObjectsOfType<T>() where T : Object { return FindAll(typeof(T)).Cast<T>().ToArray(); }
-        public static Object[] FindObjectsOfType(Type type) { return FindAll(type).ToArray(); }
 
         static IEnumerable<Object> FindAll(Type type)
         {
@@ -97,17 +94,6 @@ namespace UnityEngine
         public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object
         {
             return (T)Clone(original, parent, worldPositionStays);
-        }
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
-        {
-            return Instantiate(original, position, rotation, null);
-        }
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
-        {
-            T clone = (T)Clone(original, parent, false);
-            Transform t = clone is GameObject ? ((GameObject)(Object)clone).transform : clone is Component ? ((Component)(Object)clone).transform : null;
-            if (t != null) { t.position = position; t.rotation = rotation; }
-            return clone;
         }
 
         static Object Clone(Object original, Transform parent, bool worldPositionStays)

@@ -4,7 +4,6 @@ namespace UnityEngine
     public class ParticleSystem : Component
     {
         bool _loop = true;
-        float _duration = 5f;
 
         /// <summary>Settings view, writing through to its system, as Unity's module structs do.</summary>
         public struct MainModule
@@ -13,21 +12,17 @@ namespace UnityEngine
             internal MainModule(ParticleSystem system) { _system = system; }
 
             public bool loop { get { return _system._loop; } set { _system._loop = value; } }
-            public float duration { get { return _system._duration; } set { _system._duration = value; } }
         }
 
         public MainModule main { get { return new MainModule(this); } }
         public bool isPlaying { get; private set; }
-        public bool isStopped { get { return !isPlaying; } }
 
         public void Play() { Play(true); }
         public void Play(bool withChildren) { isPlaying = true; }
         public void Stop() { Stop(true); }
         public void Stop(bool withChildren) { isPlaying = false; }
         public void Clear() { }
-        public void Clear(bool withChildren) { }
         /// <summary>Alive while playing; false after Stop.</summary>
         public bool IsAlive() { return isPlaying; }
-        public bool IsAlive(bool withChildren) { return isPlaying; }
     }
 }

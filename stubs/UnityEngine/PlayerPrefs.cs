@@ -42,15 +42,7 @@ namespace UnityEngine
         public static string GetString(string key) { return GetString(key, string.Empty); }
         public static string GetString(string key, string defaultValue) { JToken t = Get(key, JTokenType.String); return t != null ? (string)t : defaultValue; }
         public static void SetString(string key, string value) { Set(key, new JValue(value)); }
-        public static int GetInt(string key) { return GetInt(key, 0); }
-        public static int GetInt(string key, int defaultValue) { JToken t = Get(key, JTokenType.Integer); return t != null ? (int)t : defaultValue; }
-        public static void SetInt(string key, int value) { Set(key, new JValue(value)); }
-        public static float GetFloat(string key) { return GetFloat(key, 0f); }
-        public static float GetFloat(string key, float defaultValue) { JToken t = Get(key, JTokenType.Float); return t != null ? (float)t : defaultValue; }
-        public static void SetFloat(string key, float value) { Set(key, new JValue((double)value)); }
         public static bool HasKey(string key) { return Data[key] != null; }
-        public static void DeleteKey(string key) { if (Data.Remove(key)) Save(); }
-        public static void DeleteAll() { Data.RemoveAll(); Save(); }
 
         public static void Save()
         {

@@ -14,13 +14,8 @@ namespace UnityEngine
         public Rect(float x, float y, float width, float height) { this.x = x; this.y = y; this.width = width; this.height = height; }
         public Rect(Vector2 position, Vector2 size) : this(position.x, position.y, size.x, size.y) { }
 
-        public static Rect zero { get { return new Rect(0f, 0f, 0f, 0f); } }
-
         public Vector2 position { get { return new Vector2(x, y); } set { x = value.x; y = value.y; } }
         public Vector2 size { get { return new Vector2(width, height); } set { width = value.x; height = value.y; } }
-        public Vector2 center { get { return new Vector2(x + width / 2f, y + height / 2f); } }
-        public Vector2 min { get { return new Vector2(xMin, yMin); } }
-        public Vector2 max { get { return new Vector2(xMax, yMax); } }
         public float xMin { get { return x; } set { float r = xMax; x = value; width = r - x; } }
         public float yMin { get { return y; } set { float t = yMax; y = value; height = t - y; } }
         public float xMax { get { return x + width; } set { width = value - x; } }
@@ -32,8 +27,6 @@ namespace UnityEngine
         }
         public bool Contains(Vector3 point) { return Contains(new Vector2(point.x, point.y)); }
 
-        public static bool operator ==(Rect a, Rect b) { return a.Equals(b); }
-        public static bool operator !=(Rect a, Rect b) { return !a.Equals(b); }
         public bool Equals(Rect o) { return x.Equals(o.x) && y.Equals(o.y) && width.Equals(o.width) && height.Equals(o.height); }
         public override bool Equals(object other) { return other is Rect && Equals((Rect)other); }
         public override int GetHashCode() { return x.GetHashCode() ^ (width.GetHashCode() << 2) ^ (y.GetHashCode() >> 2) ^ (height.GetHashCode() >> 1); }

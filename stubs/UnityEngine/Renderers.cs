@@ -14,16 +14,12 @@ namespace UnityEngine
             set { if (_materials.Length == 0) _materials = new Material[1]; _materials[0] = value; }
         }
 
-        public Material sharedMaterial { get { return material; } set { material = value; } }
-
         /// <summary>A new array holding this renderer's materials (the same instances).</summary>
         public Material[] materials
         {
             get { return (Material[])_materials.Clone(); }
             set { _materials = value == null ? new Material[0] : (Material[])value.Clone(); }
         }
-
-        public Material[] sharedMaterials { get { return materials; } set { materials = value; } }
     }
 
     public class MeshRenderer : Renderer { }
@@ -31,7 +27,6 @@ namespace UnityEngine
     public class SpriteRenderer : Renderer
     {
         public Sprite sprite { get; set; }
-        public Color color { get; set; } = Color.white;
     }
 
     public class Light : Behaviour { }

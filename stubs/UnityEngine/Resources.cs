@@ -16,7 +16,6 @@ namespace UnityEngine
         internal TextAsset(byte[] bytes) { _bytes = bytes; }
 
         public string text { get { return Encoding.UTF8.GetString(_bytes).TrimStart('\uFEFF'); } }
-        public byte[] bytes { get { return _bytes; } }
         public override string ToString() { return text; }
     }
 
@@ -33,7 +32,6 @@ namespace UnityEngine
 
         internal static string Root { get { return Path.Combine(AppContext.BaseDirectory, "Assets", "Resources"); } }
 
-        public static Object Load(string path) { return Load(path, typeof(Object)); }
         public static T Load<T>(string path) where T : Object { return (T)Load(path, typeof(T)); }
 
         public static Object Load(string path, Type systemTypeInstance)
@@ -55,7 +53,6 @@ namespace UnityEngine
             return AssetFiles.LoadAll(Directory.GetFiles(dir, "*", SearchOption.AllDirectories).OrderBy(f => f, StringComparer.Ordinal), systemTypeInstance, s_cache);
         }
 
-        public static ResourceRequest LoadAsync(string path) { return LoadAsync(path, typeof(Object)); }
         public static ResourceRequest LoadAsync<T>(string path) where T : Object { return LoadAsync(path, typeof(T)); }
 
         /// <summary>Loads at once; the request reports done on the next frame.</summary>

@@ -29,7 +29,6 @@ namespace UnityEngine.SceneManagement
 
         public string name { get { return _data == null ? null : _data.Name; } }
         public bool isLoaded { get { return _data != null && _data.Loaded; } }
-        public int buildIndex { get { return _data == null ? -1 : _data.BuildIndex; } }
         public int handle { get { return _data == null ? 0 : _data.Handle; } }
         public bool IsValid() { return _data != null; }
 
@@ -70,7 +69,6 @@ namespace UnityEngine.SceneManagement
             s_scenes.Add(s_active);
         }
 
-        public static int sceneCount { get { return s_scenes.Count; } }
         public static Scene GetActiveScene() { return new Scene(s_active); }
         public static Scene GetSceneByName(string name)
         {
@@ -84,10 +82,7 @@ namespace UnityEngine.SceneManagement
             return true;
         }
 
-        public static AsyncOperation LoadSceneAsync(string sceneName) { return Load(sceneName, -1, LoadSceneMode.Single); }
         public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode) { return Load(sceneName, -1, mode); }
-        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex) { return Load(sceneBuildIndex.ToString(), sceneBuildIndex, LoadSceneMode.Single); }
-        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex, LoadSceneMode mode) { return Load(sceneBuildIndex.ToString(), sceneBuildIndex, mode); }
 
         static AsyncOperation Load(string name, int index, LoadSceneMode mode)
         {
@@ -108,7 +103,6 @@ namespace UnityEngine.SceneManagement
             return op;
         }
 
-        public static AsyncOperation UnloadSceneAsync(string sceneName) { return UnloadSceneAsync(GetSceneByName(sceneName)); }
         public static AsyncOperation UnloadSceneAsync(Scene scene)
         {
             if (scene.Data == null || !s_scenes.Contains(scene.Data) || s_scenes.Count < 2) return null;

@@ -3,22 +3,14 @@ using System;
 
 namespace UnityEngine.SocialPlatforms
 {
-    public enum UserState { Online = 0, OnlineAndAway = 1, OnlineAndBusy = 2, Offline = 3, Playing = 4 }
-
     public interface IUserProfile
     {
-        string userName { get; }
-        string id { get; }
-        bool isFriend { get; }
-        UserState state { get; }
     }
 
     public interface ILocalUser : IUserProfile
     {
-        void Authenticate(Action<bool> callback);
         void Authenticate(Action<bool, string> callback);
         bool authenticated { get; }
-        bool underage { get; }
     }
 
     public interface ISocialPlatform
@@ -33,15 +25,7 @@ namespace UnityEngine.SocialPlatforms
     {
         public string userName { get { return "LocalPlayer"; } }
         public string id { get { return "local-player"; } }
-        public bool isFriend { get { return false; } }
-        public UserState state { get { return authenticated ? UserState.Online : UserState.Offline; } }
         public bool authenticated { get; private set; }
-        public bool underage { get { return false; } }
-
-        public void Authenticate(Action<bool> callback)
-        {
-            Authenticate((success, message) => { if (callback != null) callback(success); });
-        }
 
         public void Authenticate(Action<bool, string> callback)
         {
@@ -87,12 +71,5 @@ namespace UnityEngine
         }
 
         public static ILocalUser localUser { get { return Active.localUser; } }
-
-        public static void ReportProgress(string achievementID, double progress, Action<bool> callback)
-        {
-            Active.ReportProgress(achievementID, progress, callback);
-        }
-
-        public static void ShowAchievementsUI() { Active.ShowAchievementsUI(); }
     }
 }

@@ -24,10 +24,5 @@ namespace UnityEngine
         {
             return new Sprite(texture, rect, pivot, 100f);
         }
-
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit)
-        {
-            return new Sprite(texture, rect, pivot, pixelsPerUnit);
-        }
     }
 }

@@ -6,7 +6,6 @@ namespace UnityEngine
     public enum TextureFormat { Alpha8 = 1, ARGB4444 = 2, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, RGB565 = 7, BGRA32 = 14 }
     public enum RenderTextureFormat { ARGB32 = 0, Depth = 1, ARGBHalf = 2, Default = 7 }
     public enum TextureWrapMode { Repeat = 0, Clamp = 1, Mirror = 2, MirrorOnce = 3 }
-    public enum FilterMode { Point = 0, Bilinear = 1, Trilinear = 2 }
 
     public class Texture : Object
     {
@@ -18,7 +17,6 @@ namespace UnityEngine
         public virtual int width { get { return _width; } }
         public virtual int height { get { return _height; } }
         public TextureWrapMode wrapMode { get; set; }
-        public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
 
         /// <summary>Shared pixel store (row by row from the bottom-left, as Unity's GetPixels).</summary>
         internal Color[] _pixels = new Color[0];
@@ -69,21 +67,8 @@ namespace UnityEngine
             return i < 0 ? Color.clear : _pixels[i];
         }
 
-        public Color GetPixelBilinear(float u, float v)
-        {
-            if (_width <= 0 || _height <= 0) return Color.clear;
-            float fx = u * _width - 0.5f, fy = v * _height - 0.5f;
-            int x0 = Mathf.FloorToInt(fx), y0 = Mathf.FloorToInt(fy);
-            float tx = fx - x0, ty = fy - y0;
-            Color bottom = Color.LerpUnclamped(GetPixel(x0, y0), GetPixel(x0 + 1, y0), tx);
-            Color top = Color.LerpUnclamped(GetPixel(x0, y0 + 1), GetPixel(x0 + 1, y0 + 1), tx);
-            return Color.LerpUnclamped(bottom, top, ty);
-        }
-
         /// <summary>A copy of every pixel, rows from the bottom.</summary>
         public Color[] GetPixels() { return (Color[])_pixels.Clone(); }
-
-        public Color[] GetPixels(int miplevel) { return GetPixels(); }
 
         /// <summary>A copy of the block; coordinates outside the texture read the nearest edge pixel.</summary>
         public Color[] GetPixels(int x, int y, int blockWidth, int blockHeight)
@@ -106,8 +91,6 @@ namespace UnityEngine
 
         public void SetPixels(Color[] colors) { SetPixels(0, 0, _width, _height, colors); }
 
-        public void SetPixels(Color[] colors, int miplevel) { SetPixels(colors); }
-
         /// <summary>Writes the block; pixels falling outside the texture are dropped.</summary>
         public void SetPixels(int x, int y, int blockWidth, int blockHeight, Color[] colors)
         {
@@ -122,15 +105,8 @@ namespace UnityEngine
                 }
         }
 
-        public void SetPixels(int x, int y, int blockWidth, int blockHeight, Color[] colors, int miplevel)
-        {
-            SetPixels(x, y, blockWidth, blockHeight, colors);
-        }
-
         /// <summary>Uploads to the GPU in Unity; nothing to do here.</summary>
         public void Apply() { }
-        public void Apply(bool updateMipmaps) { }
-        public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
 
         /// <summary>Copies the rectangle from RenderTexture.active (if any) to (destX, destY).</summary>
         public void ReadPixels(Rect source, int destX, int destY)
@@ -147,8 +123,6 @@ namespace UnityEngine
                     _pixels[ty * _width + tx] = active._pixels[fy * active.width + fx];
                 }
         }
-
-        public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps) { ReadPixels(source, destX, destY); }
 
         int ClampedIndex(int x, int y)
         {
@@ -177,10 +151,6 @@ namespace UnityEngine
 
         public int depth { get; set; }
         public RenderTextureFormat format { get; set; }
-
-        public bool Create() { return true; }
-        public void Release() { }
-        public bool IsCreated() { return true; }
     }
 
     public class Cubemap : Texture

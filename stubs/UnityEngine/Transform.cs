@@ -17,7 +17,6 @@ namespace UnityEngine
 
         #region Hierarchy
         public Transform parent { get { return _parent; } set { SetParent(value, true); } }
-        public Transform root { get { Transform t = this; while (t._parent != null) t = t._parent; return t; } }
         public int childCount { get { return Children.Count; } }
 
         public void SetParent(Transform parent) { SetParent(parent, true); }
@@ -124,16 +123,12 @@ namespace UnityEngine
             set { _localRotation = _parent == null ? value : Quaternion.Inverse(_parent.rotation) * value; }
         }
 
-        public Vector3 eulerAngles { get { return rotation.eulerAngles; } set { rotation = Quaternion.Euler(value); } }
-
         public Vector3 lossyScale
         {
             get { return _parent == null ? _localScale : Vector3.Scale(_parent.lossyScale, _localScale); }
         }
 
         public Vector3 forward { get { return rotation * Vector3.forward; } }
-        public Vector3 up { get { return rotation * Vector3.up; } }
-        public Vector3 right { get { return rotation * Vector3.right; } }
 
         public Vector3 TransformPoint(Vector3 p)
         {
@@ -153,14 +148,7 @@ namespace UnityEngine
             return _parent == null ? v : _parent.TransformVector(v);
         }
 
-        public Vector3 InverseTransformVector(Vector3 v)
-        {
-            if (_parent != null) v = _parent.InverseTransformVector(v);
-            return Unscale(Quaternion.Inverse(_localRotation) * v);
-        }
-
         public Vector3 TransformDirection(Vector3 d) { return rotation * d; }
-        public Vector3 InverseTransformDirection(Vector3 d) { return Quaternion.Inverse(rotation) * d; }
 
         Vector3 Unscale(Vector3 v)
         {
@@ -172,7 +160,6 @@ namespace UnityEngine
         public void Translate(Vector3 translation) { position += TransformDirection(translation); }
         public void Translate(float x, float y, float z) { Translate(new Vector3(x, y, z)); }
         public void Rotate(Vector3 eulers) { _localRotation = _localRotation * Quaternion.Euler(eulers); }
-        public void Rotate(float xAngle, float yAngle, float zAngle) { Rotate(new Vector3(xAngle, yAngle, zAngle)); }
         #endregion
     }
 

@@ -29,12 +29,5 @@ namespace UnityEngine.Video
             isPlaying = false;
             isPaused = true;
         }
-
-        public void Stop()
-        {
-            isPlaying = false;
-            isPaused = false;
-            time = 0.0;
-        }
     }
 }

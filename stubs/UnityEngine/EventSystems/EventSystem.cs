@@ -16,17 +16,12 @@ namespace UnityEngine.EventSystems
 
         /// <summary>No pointer is ever over UI here.</summary>
         public bool IsPointerOverGameObject() { return false; }
-        public bool IsPointerOverGameObject(int pointerId) { return false; }
-
-        public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults) { }
 
         public void SetSelectedGameObject(GameObject selected) { currentSelectedGameObject = selected; }
-        public void SetSelectedGameObject(GameObject selected, BaseEventData pointer) { currentSelectedGameObject = selected; }
     }
 
     public abstract class BaseRaycaster : UIBehaviour
     {
         public abstract void Raycast(PointerEventData eventData, List<RaycastResult> resultAppendList);
-        public virtual Camera eventCamera { get { return null; } }
     }
 }

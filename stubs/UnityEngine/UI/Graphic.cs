@@ -22,26 +22,15 @@ namespace UnityEngine.UI
         public RectTransform rectTransform { get { return transform as RectTransform; } }
 
         public virtual void SetNativeSize() { }
-
-        /// <summary>Sets the alpha at once; there is no drawing to fade.</summary>
-        public virtual void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale)
-        {
-            Color c = color;
-            c.a = alpha;
-            color = c;
-        }
     }
 
     public abstract class MaskableGraphic : Graphic { }
 
     public class Image : MaskableGraphic
     {
-        public enum Type { Simple = 0, Sliced = 1, Tiled = 2, Filled = 3 }
-
         float _fillAmount = 1f;
 
         public Sprite sprite { get; set; }
-        public Type type { get; set; }
         public float fillAmount { get { return _fillAmount; } set { _fillAmount = Mathf.Clamp01(value); } }
 
         public override Texture mainTexture { get { return sprite != null ? sprite.texture : null; } }

@@ -15,27 +15,19 @@ namespace UnityEngine.UI
 
     public abstract class HorizontalOrVerticalLayoutGroup : LayoutGroup
     {
-        public float spacing { get; set; }
     }
 
     public class VerticalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
-
-    public class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
 
     public static class LayoutRebuilder
     {
         /// <summary>There is no layout pass here; nothing moves.</summary>
         public static void ForceRebuildLayoutImmediate(RectTransform layoutRoot) { }
-        public static void MarkLayoutForRebuild(RectTransform rect) { }
     }
 
     public class CanvasScaler : UIBehaviour
     {
-        public enum ScaleMode { ConstantPixelSize = 0, ScaleWithScreenSize = 1, ConstantPhysicalSize = 2 }
-
-        public ScaleMode uiScaleMode { get; set; }
         public Vector2 referenceResolution { get; set; } = new Vector2(800f, 600f);
-        public float matchWidthOrHeight { get; set; }
     }
 
     public class GraphicRaycaster : BaseRaycaster
@@ -51,16 +43,12 @@ namespace UnityEngine.UI
         public class ScrollRectEvent : UnityEvent<Vector2> { }
 
         public RectTransform content;
-        public RectTransform viewport;
         public bool horizontal = true;
         public bool vertical = true;
-        public bool inertia = true;
         public ScrollRectEvent onValueChanged = new ScrollRectEvent();
 
         float _horizontalNormalizedPosition;
         float _verticalNormalizedPosition = 1f;
-
-        public Vector2 velocity { get; set; }
 
         public float horizontalNormalizedPosition
         {
@@ -68,19 +56,11 @@ namespace UnityEngine.UI
             set { _horizontalNormalizedPosition = value; onValueChanged.Invoke(normalizedPosition); }
         }
 
-        public float verticalNormalizedPosition
-        {
-            get { return _verticalNormalizedPosition; }
-            set { _verticalNormalizedPosition = value; onValueChanged.Invoke(normalizedPosition); }
-        }
-
         public Vector2 normalizedPosition
         {
             get { return new Vector2(_horizontalNormalizedPosition, _verticalNormalizedPosition); }
             set { _horizontalNormalizedPosition = value.x; _verticalNormalizedPosition = value.y; onValueChanged.Invoke(value); }
         }
-
-        public void StopMovement() { velocity = Vector2.zero; }
 
         public virtual void OnBeginDrag(PointerEventData eventData) { }
 
