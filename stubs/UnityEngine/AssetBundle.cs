@@ -65,14 +65,12 @@ namespace UnityEngine
 
         public AssetBundleRequest LoadAssetAsync(string name, Type type)
         {
-            Object asset = LoadAsset(name, type);
-            return AssetBundleRequest.Create(asset, asset == null ? new Object[0] : new[] { asset });
+            return AssetBundleRequest.Create(LoadAsset(name, type));
         }
 
         public AssetBundleRequest LoadAllAssetsAsync(Type type)
         {
-            Object[] all = LoadAllAssets(type);
-            return AssetBundleRequest.Create(all.FirstOrDefault(), all);
+            return AssetBundleRequest.Create(LoadAllAssets(type).FirstOrDefault());
         }
 
         /// <summary>Frees the bundle; with true the objects loaded from it are destroyed too.</summary>
@@ -91,11 +89,10 @@ namespace UnityEngine
     public class AssetBundleRequest : AsyncOperation
     {
         public Object asset { get; private set; }
-        public Object[] allAssets { get; private set; }
 
-        internal static AssetBundleRequest Create(Object asset, Object[] all)
+        internal static AssetBundleRequest Create(Object asset)
         {
-            var r = new AssetBundleRequest { asset = asset, allAssets = all };
+            var r = new AssetBundleRequest { asset = asset };
             EngineLoop.NextFrame(r.Complete);
             return r;
         }

@@ -80,10 +80,6 @@ namespace UnityEngine
             return new Vector3(position.x * pixelWidth, position.y * pixelHeight, position.z);
         }
 
-        /// <summary>A ray from the screen point at the near plane, straight ahead (+z).</summary>
-        public Ray ScreenPointToRay(Vector3 position)
-        {
-            return new Ray(ScreenToWorldPoint(new Vector3(position.x, position.y, nearClipPlane)), new Vector3(0f, 0f, 1f));
-        }
+        public Ray ScreenPointToRay(Vector3 position) { return new Ray(); }
     }
 }

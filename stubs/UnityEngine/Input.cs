@@ -14,7 +14,7 @@ namespace UnityEngine
     {
         static readonly Queue<KeyValuePair<Vector2, bool>> s_queue = new Queue<KeyValuePair<Vector2, bool>>();
         static Vector3 s_position;
-        static bool s_held, s_down, s_up;
+        static bool s_held, s_down;
 
         public static Vector3 mousePosition { get { return s_position; } }
         public static bool GetMouseButton(int button) { return button == 0 && s_held; }
@@ -28,12 +28,11 @@ namespace UnityEngine
 
         internal static void BeginFrame()
         {
-            s_down = s_up = false;
+            s_down = false;
             if (s_queue.Count == 0) return;
             var next = s_queue.Dequeue();
             s_position = next.Key;
             s_down = next.Value && !s_held;
-            s_up = !next.Value && s_held;
             s_held = next.Value;
         }
 
@@ -41,7 +40,7 @@ namespace UnityEngine
         {
             s_queue.Clear();
             s_position = Vector3.zero;
-            s_held = s_down = s_up = false;
+            s_held = s_down = false;
         }
     }
 

@@ -46,7 +46,7 @@ namespace UnityEngine.Networking
         {
             if (_sent) throw new InvalidOperationException("UnityWebRequest has already been sent; cannot begin sending the request again");
             _sent = true;
-            var op = new UnityWebRequestAsyncOperation { webRequest = this };
+            var op = new UnityWebRequestAsyncOperation();
             EngineLoop.NextFrame(() =>
             {
                 if (!_aborted) Finish();
@@ -101,7 +101,6 @@ namespace UnityEngine.Networking
 
     public class UnityWebRequestAsyncOperation : AsyncOperation
     {
-        public UnityWebRequest webRequest { get; internal set; }
     }
 
     public class DownloadHandler : IDisposable

@@ -1,6 +1,4 @@
 // Stand-in for the Unity engine: colliders, rays and physics queries; there is no physics world, so nothing is ever hit.
-using System;
-
 namespace UnityEngine
 {
     public class Collider : Component
@@ -16,15 +14,8 @@ namespace UnityEngine
 
     public class PolygonCollider2D : Collider2D { }
 
-    [Serializable]
-    public struct Ray
-    {
-        Vector3 _direction;
-
-        public Ray(Vector3 origin, Vector3 direction) { this.origin = origin; _direction = direction.normalized; }
-
-        public Vector3 origin { get; set; }
-    }
+    /// <summary>Nothing is ever hit, so a ray carries no origin or direction.</summary>
+    public struct Ray { }
 
     public struct RaycastHit
     {

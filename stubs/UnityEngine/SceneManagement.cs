@@ -17,7 +17,6 @@ namespace UnityEngine.SceneManagement
         static int s_next;
         internal readonly int Handle = ++s_next;
         internal string Name;
-        internal int BuildIndex = -1;
         internal bool Loaded;
     }
 
@@ -65,7 +64,7 @@ namespace UnityEngine.SceneManagement
         internal static void ResetScenes()
         {
             s_scenes.Clear();
-            s_active = new SceneData { Name = "Splash", BuildIndex = 0, Loaded = true };
+            s_active = new SceneData { Name = "Splash", Loaded = true };
             s_scenes.Add(s_active);
         }
 
@@ -82,9 +81,9 @@ namespace UnityEngine.SceneManagement
             return true;
         }
 
-        public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode) { return Load(sceneName, -1, mode); }
+        public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode) { return Load(sceneName, mode); }
 
-        static AsyncOperation Load(string name, int index, LoadSceneMode mode)
+        static AsyncOperation Load(string name, LoadSceneMode mode)
         {
             var op = new AsyncOperation();
             EngineLoop.NextFrame(() =>
@@ -94,7 +93,7 @@ namespace UnityEngine.SceneManagement
                     foreach (SceneData old in s_scenes.ToArray()) Unload(old);
                     EngineLoop.LevelLoadTime = EngineLoop.Now;
                 }
-                var scene = new SceneData { Name = name, BuildIndex = index, Loaded = true };
+                var scene = new SceneData { Name = name, Loaded = true };
                 s_scenes.Add(scene);
                 if (mode == LoadSceneMode.Single) s_active = scene;
                 op.Complete();

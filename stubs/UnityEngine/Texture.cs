@@ -49,17 +49,14 @@ namespace UnityEngine
     public class Texture2D : Texture
     {
         /// <summary>Blank placeholder (4x4 white), as Resources.Load hands out for art it has no file for.</summary>
-        internal Texture2D() { Resize(4, 4, Color.white); format = TextureFormat.RGBA32; }
+        internal Texture2D() { Resize(4, 4, Color.white); }
 
         public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
 
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain)
         {
-            format = textureFormat;
             Resize(width, height, new Color(0f, 0f, 0f, 0f));
         }
-
-        public TextureFormat format { get; private set; }
 
         public Color GetPixel(int x, int y)
         {
@@ -144,13 +141,8 @@ namespace UnityEngine
 
         public RenderTexture(int width, int height, int depth, RenderTextureFormat format)
         {
-            this.depth = depth;
-            this.format = format;
             Resize(width, height, new Color(0f, 0f, 0f, 0f));
         }
-
-        public int depth { get; set; }
-        public RenderTextureFormat format { get; set; }
     }
 
     public class Cubemap : Texture

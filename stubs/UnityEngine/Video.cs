@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: VideoPlayer and VideoClip; a video plays to its end at once and shows nothing.
+// Stand-in for the Unity engine: VideoPlayer and VideoClip; nothing is shown or heard.
 namespace UnityEngine.Video
 {
     public class VideoClip : Object
@@ -12,22 +12,9 @@ namespace UnityEngine.Video
     public class VideoPlayer : Behaviour
     {
         public VideoClip clip { get; set; }
-        public bool isPlaying { get; private set; }
-        public bool isPaused { get; private set; }
-        public double time { get; set; }
 
-        /// <summary>Plays the whole clip at once: afterwards time is the clip's length and nothing plays.</summary>
-        public void Play()
-        {
-            isPaused = false;
-            isPlaying = false;
-            time = clip != null ? clip.length : 0.0;
-        }
-
-        public void Pause()
-        {
-            isPlaying = false;
-            isPaused = true;
-        }
+        /// <summary>Nothing is shown or heard, so playing and pausing change nothing.</summary>
+        public void Play() { }
+        public void Pause() { }
     }
 }

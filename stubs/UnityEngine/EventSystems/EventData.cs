@@ -1,13 +1,7 @@
 // Stand-in for the Unity engine: event data passed to UI handlers, and raycast results.
 namespace UnityEngine.EventSystems
 {
-    public abstract class AbstractEventData
-    {
-        protected bool m_Used;
-        public virtual void Reset() { m_Used = false; }
-    }
-
-    public class BaseEventData : AbstractEventData
+    public class BaseEventData
     {
         public BaseEventData(EventSystem eventSystem) { }
     }
