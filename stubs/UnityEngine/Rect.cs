@@ -15,15 +15,11 @@ namespace UnityEngine
         public Rect(Vector2 position, Vector2 size) : this(position.x, position.y, size.x, size.y) { }
 
         public Vector2 position { get { return new Vector2(x, y); } set { x = value.x; y = value.y; } }
-        public Vector2 size { get { return new Vector2(width, height); } set { width = value.x; height = value.y; } }
-        public float xMin { get { return x; } set { float r = xMax; x = value; width = r - x; } }
-        public float yMin { get { return y; } set { float t = yMax; y = value; height = t - y; } }
-        public float xMax { get { return x + width; } set { width = value - x; } }
-        public float yMax { get { return y + height; } set { height = value - y; } }
+        public Vector2 size { get { return new Vector2(width, height); } }
 
         public bool Contains(Vector2 point)
         {
-            return point.x >= xMin && point.x < xMax && point.y >= yMin && point.y < yMax;
+            return point.x >= x && point.x < x + width && point.y >= y && point.y < y + height;
         }
         public bool Contains(Vector3 point) { return Contains(new Vector2(point.x, point.y)); }
 

@@ -5,7 +5,6 @@ namespace UnityEngine
 {
     public enum TextureFormat { Alpha8 = 1, ARGB4444 = 2, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, RGB565 = 7, BGRA32 = 14 }
     public enum RenderTextureFormat { ARGB32 = 0, Depth = 1, ARGBHalf = 2, Default = 7 }
-    public enum TextureWrapMode { Repeat = 0, Clamp = 1, Mirror = 2, MirrorOnce = 3 }
 
     public class Texture : Object
     {
@@ -16,24 +15,16 @@ namespace UnityEngine
 
         public virtual int width { get { return _width; } }
         public virtual int height { get { return _height; } }
-        public TextureWrapMode wrapMode { get; set; }
 
         /// <summary>Shared pixel store (row by row from the bottom-left, as Unity's GetPixels).</summary>
         internal Color[] _pixels = new Color[0];
 
+        /// <summary>Coordinates outside the texture wrap around (Unity's default Repeat mode); -1 when it is empty.</summary>
         internal int Index(int x, int y)
         {
             if (_width <= 0 || _height <= 0) return -1;
-            if (wrapMode == TextureWrapMode.Repeat)
-            {
-                x = ((x % _width) + _width) % _width;
-                y = ((y % _height) + _height) % _height;
-            }
-            else
-            {
-                x = Mathf.Clamp(x, 0, _width - 1);
-                y = Mathf.Clamp(y, 0, _height - 1);
-            }
+            x = ((x % _width) + _width) % _width;
+            y = ((y % _height) + _height) % _height;
             return y * _width + x;
         }
 

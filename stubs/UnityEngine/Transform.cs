@@ -109,7 +109,7 @@ namespace UnityEngine
 
         public Quaternion localRotation { get { return _localRotation; } set { _localRotation = value; } }
         public Vector3 localScale { get { return _localScale; } set { _localScale = value; } }
-        public Vector3 localEulerAngles { get { return _localRotation.eulerAngles; } set { _localRotation = Quaternion.Euler(value); } }
+        public Vector3 localEulerAngles { get { return _localRotation.eulerAngles; } }
 
         public Vector3 position
         {
