@@ -28,7 +28,7 @@ namespace UnityEngine
         public static float Distance(Vector2 a, Vector2 b) { return (a - b).magnitude; }
         public static Vector2 Lerp(Vector2 a, Vector2 b, float t)
         {
-            t = t < 0f ? 0f : (t > 1f ? 1f : t);
+            t = Mathf.Clamp01(t);
             return new Vector2(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t);
         }
         public static Vector2 Scale(Vector2 a, Vector2 b) { return new Vector2(a.x * b.x, a.y * b.y); }

@@ -39,7 +39,7 @@ namespace UnityEngine
         }
         public static Vector3 Lerp(Vector3 a, Vector3 b, float t)
         {
-            t = t < 0f ? 0f : (t > 1f ? 1f : t);
+            t = Mathf.Clamp01(t);
             return new Vector3(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t, a.z + (b.z - a.z) * t);
         }
         public static Vector3 Scale(Vector3 a, Vector3 b) { return new Vector3(a.x * b.x, a.y * b.y, a.z * b.z); }
