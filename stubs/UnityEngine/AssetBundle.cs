@@ -20,8 +20,6 @@ namespace UnityEngine
         readonly Dictionary<string, Object> _cache = new Dictionary<string, Object>();
         bool _unloaded;
 
-        internal static string Root { get { return Path.Combine(AppContext.BaseDirectory, "Assets", "AssetBundles"); } }
-
         AssetBundle(string folder)
         {
             _folder = folder;
@@ -51,21 +49,6 @@ namespace UnityEngine
             }
         }
 
-        public bool isStreamedSceneAssetBundle { get { return Files.Any(f => f.EndsWith(".unity")); } }
-
-        public string[] GetAllAssetNames()
-        {
-            return Files.Where(f => !f.EndsWith(".unity")).Select(f => Path.GetRelativePath(_folder, f).Replace('\\', '/').ToLowerInvariant()).ToArray();
-        }
-
-        public string[] GetAllScenePaths()
-        {
-            return Files.Where(f => f.EndsWith(".unity")).Select(f => Path.GetRelativePath(_folder, f).Replace('\\', '/')).ToArray();
-        }
-
-        public Object LoadAsset(string name) { return LoadAsset(name, typeof(Object)); }
-        public T LoadAsset<T>(string name) where T : Object { return (T)LoadAsset(name, typeof(T)); }
-
         public Object LoadAsset(string name, Type type)
         {
             if (_unloaded) return null;
@@ -74,27 +57,20 @@ namespace UnityEngine
             return AssetFiles.Load(files, wanted, type ?? typeof(Object), _cache);
         }
 
-        public Object[] LoadAllAssets() { return LoadAllAssets(typeof(Object)); }
         public T[] LoadAllAssets<T>() where T : Object { return LoadAllAssets(typeof(T)).Cast<T>().ToArray(); }
         public Object[] LoadAllAssets(Type type)
         {
             return _unloaded ? new Object[0] : AssetFiles.LoadAll(Files, type ?? typeof(Object), _cache);
         }
 
-        public AssetBundleRequest LoadAssetAsync(string name) { return LoadAssetAsync(name, typeof(Object)); }
-        public AssetBundleRequest LoadAssetAsync<T>(string name) where T : Object { return LoadAssetAsync(name, typeof(T)); }
         public AssetBundleRequest LoadAssetAsync(string name, Type type)
         {
-            Object asset = LoadAsset(name, type);
-            return AssetBundleRequest.Create(asset, asset == null ? new Object[0] : new[] { asset });
+            return AssetBundleRequest.Create(LoadAsset(name, type));
         }
 
-        public AssetBundleRequest LoadAllAssetsAsync() { return LoadAllAssetsAsync(typeof(Object)); }
-        public AssetBundleRequest LoadAllAssetsAsync<T>() where T : Object { return LoadAllAssetsAsync(typeof(T)); }
         public AssetBundleRequest LoadAllAssetsAsync(Type type)
         {
-            Object[] all = LoadAllAssets(type);
-            return AssetBundleRequest.Create(all.FirstOrDefault(), all);
+            return AssetBundleRequest.Create(LoadAllAssets(type).FirstOrDefault());
         }
 
         /// <summary>Frees the bundle; with true the objects loaded from it are destroyed too.</summary>
@@ -113,11 +89,10 @@ namespace UnityEngine
     public class AssetBundleRequest : AsyncOperation
     {
         public Object asset { get; private set; }
-        public Object[] allAssets { get; private set; }
 
-        internal static AssetBundleRequest Create(Object asset, Object[] all)
+        internal static AssetBundleRequest Create(Object asset)
         {
-            var r = new AssetBundleRequest { asset = asset, allAssets = all };
+            var r = new AssetBundleRequest { asset = asset };
             EngineLoop.NextFrame(r.Complete);
             return r;
         }
@@ -141,7 +116,6 @@ namespace UnityEngine
             return m;
         }
 
-        public string[] GetAllAssetBundles() { return _bundles.Keys.ToArray(); }
         public string[] GetAllAssetBundlesWithVariant() { return _bundles.Keys.Where(k => k.Contains(".")).ToArray(); }
 
         public string[] GetAllDependencies(string assetBundleName)
@@ -162,7 +136,6 @@ namespace UnityEngine
         string _value;
 
         public static Hash128 Parse(string hashString) { return new Hash128 { _value = hashString }; }
-        public bool isValid { get { return !string.IsNullOrEmpty(_value) && _value.Trim('0').Length > 0; } }
         public override string ToString() { return _value ?? "00000000000000000000000000000000"; }
     }
 

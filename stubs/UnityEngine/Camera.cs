@@ -24,22 +24,9 @@ namespace UnityEngine
 
         float? _aspect;
         public float aspect { get { return _aspect ?? (pixelHeight > 0 ? (float)pixelWidth / pixelHeight : 1f); } set { _aspect = value; } }
-        public void ResetAspect() { _aspect = null; }
 
         public int pixelWidth { get { return targetTexture != null ? targetTexture.width : Screen.width; } }
         public int pixelHeight { get { return targetTexture != null ? targetTexture.height : Screen.height; } }
-        public Rect pixelRect { get { return new Rect(0f, 0f, pixelWidth, pixelHeight); } }
-
-        /// <summary>The first enabled camera among the live objects, or null.</summary>
-        public static Camera main
-        {
-            get
-            {
-                foreach (Camera camera in FindObjectsOfType<Camera>())
-                    if (camera.enabled && camera.gameObject.activeInHierarchy) return camera;
-                return null;
-            }
-        }
 
         /// <summary>Nothing is drawn.</summary>
         public void Render() { }
@@ -93,10 +80,6 @@ namespace UnityEngine
             return new Vector3(position.x * pixelWidth, position.y * pixelHeight, position.z);
         }
 
-        /// <summary>A ray from the screen point at the near plane, straight ahead (+z).</summary>
-        public Ray ScreenPointToRay(Vector3 position)
-        {
-            return new Ray(ScreenToWorldPoint(new Vector3(position.x, position.y, nearClipPlane)), new Vector3(0f, 0f, 1f));
-        }
+        public Ray ScreenPointToRay(Vector3 position) { return new Ray(); }
     }
 }

@@ -14,12 +14,11 @@ namespace UnityEngine
     {
         static readonly Queue<KeyValuePair<Vector2, bool>> s_queue = new Queue<KeyValuePair<Vector2, bool>>();
         static Vector3 s_position;
-        static bool s_held, s_down, s_up;
+        static bool s_held, s_down;
 
         public static Vector3 mousePosition { get { return s_position; } }
         public static bool GetMouseButton(int button) { return button == 0 && s_held; }
         public static bool GetMouseButtonDown(int button) { return button == 0 && s_down; }
-        public static bool GetMouseButtonUp(int button) { return button == 0 && s_up; }
 
         /// <summary>Stand-in only: queues the pointer at a screen position, pressed or not, for the next frame.</summary>
         public static void SimulatePointer(Vector2 position, bool down)
@@ -29,12 +28,11 @@ namespace UnityEngine
 
         internal static void BeginFrame()
         {
-            s_down = s_up = false;
+            s_down = false;
             if (s_queue.Count == 0) return;
             var next = s_queue.Dequeue();
             s_position = next.Key;
             s_down = next.Value && !s_held;
-            s_up = !next.Value && s_held;
             s_held = next.Value;
         }
 
@@ -42,7 +40,7 @@ namespace UnityEngine
         {
             s_queue.Clear();
             s_position = Vector3.zero;
-            s_held = s_down = s_up = false;
+            s_held = s_down = false;
         }
     }
 

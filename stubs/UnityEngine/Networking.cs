@@ -38,7 +38,6 @@ namespace UnityEngine.Networking
         {
             return new UnityWebRequest { url = uri, downloadHandler = new DownloadHandlerAssetBundle() };
         }
-        public static UnityWebRequest GetAssetBundle(string uri, uint version, uint crc) { return GetAssetBundle(uri, crc); }
         public static UnityWebRequest GetAssetBundle(string uri, Hash128 hash, uint crc) { return GetAssetBundle(uri, crc); }
 
         public void SetRequestHeader(string name, string value) { }
@@ -47,7 +46,7 @@ namespace UnityEngine.Networking
         {
             if (_sent) throw new InvalidOperationException("UnityWebRequest has already been sent; cannot begin sending the request again");
             _sent = true;
-            var op = new UnityWebRequestAsyncOperation { webRequest = this };
+            var op = new UnityWebRequestAsyncOperation();
             EngineLoop.NextFrame(() =>
             {
                 if (!_aborted) Finish();
@@ -102,7 +101,6 @@ namespace UnityEngine.Networking
 
     public class UnityWebRequestAsyncOperation : AsyncOperation
     {
-        public UnityWebRequest webRequest { get; internal set; }
     }
 
     public class DownloadHandler : IDisposable
@@ -113,8 +111,6 @@ namespace UnityEngine.Networking
     public sealed class DownloadHandlerAssetBundle : DownloadHandler
     {
         internal AssetBundle _bundle;
-
-        public AssetBundle assetBundle { get { return _bundle; } }
 
         /// <summary>The bundle of a finished request, else null.</summary>
         public static AssetBundle GetContent(UnityWebRequest www)

@@ -17,7 +17,6 @@ namespace UnityEngine.SceneManagement
         static int s_next;
         internal readonly int Handle = ++s_next;
         internal string Name;
-        internal int BuildIndex = -1;
         internal bool Loaded;
     }
 
@@ -29,7 +28,6 @@ namespace UnityEngine.SceneManagement
 
         public string name { get { return _data == null ? null : _data.Name; } }
         public bool isLoaded { get { return _data != null && _data.Loaded; } }
-        public int buildIndex { get { return _data == null ? -1 : _data.BuildIndex; } }
         public int handle { get { return _data == null ? 0 : _data.Handle; } }
         public bool IsValid() { return _data != null; }
 
@@ -66,11 +64,10 @@ namespace UnityEngine.SceneManagement
         internal static void ResetScenes()
         {
             s_scenes.Clear();
-            s_active = new SceneData { Name = "Splash", BuildIndex = 0, Loaded = true };
+            s_active = new SceneData { Name = "Splash", Loaded = true };
             s_scenes.Add(s_active);
         }
 
-        public static int sceneCount { get { return s_scenes.Count; } }
         public static Scene GetActiveScene() { return new Scene(s_active); }
         public static Scene GetSceneByName(string name)
         {
@@ -84,12 +81,9 @@ namespace UnityEngine.SceneManagement
             return true;
         }
 
-        public static AsyncOperation LoadSceneAsync(string sceneName) { return Load(sceneName, -1, LoadSceneMode.Single); }
-        public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode) { return Load(sceneName, -1, mode); }
-        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex) { return Load(sceneBuildIndex.ToString(), sceneBuildIndex, LoadSceneMode.Single); }
-        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex, LoadSceneMode mode) { return Load(sceneBuildIndex.ToString(), sceneBuildIndex, mode); }
+        public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode) { return Load(sceneName, mode); }
 
-        static AsyncOperation Load(string name, int index, LoadSceneMode mode)
+        static AsyncOperation Load(string name, LoadSceneMode mode)
         {
             var op = new AsyncOperation();
             EngineLoop.NextFrame(() =>
@@ -99,7 +93,7 @@ namespace UnityEngine.SceneManagement
                     foreach (SceneData old in s_scenes.ToArray()) Unload(old);
                     EngineLoop.LevelLoadTime = EngineLoop.Now;
                 }
-                var scene = new SceneData { Name = name, BuildIndex = index, Loaded = true };
+                var scene = new SceneData { Name = name, Loaded = true };
                 s_scenes.Add(scene);
                 if (mode == LoadSceneMode.Single) s_active = scene;
                 op.Complete();
@@ -108,7 +102,6 @@ namespace UnityEngine.SceneManagement
             return op;
         }
 
-        public static AsyncOperation UnloadSceneAsync(string sceneName) { return UnloadSceneAsync(GetSceneByName(sceneName)); }
         public static AsyncOperation UnloadSceneAsync(Scene scene)
         {
             if (scene.Data == null || !s_scenes.Contains(scene.Data) || s_scenes.Count < 2) return null;
