@@ -9,5 +9,4 @@ namespace UnityEngine.EventSystems
     public interface IDragHandler : IEventSystemHandler { void OnDrag(PointerEventData eventData); }
     public interface IEndDragHandler : IEventSystemHandler { void OnEndDrag(PointerEventData eventData); }
     public interface IDropHandler : IEventSystemHandler { void OnDrop(PointerEventData eventData); }
-    public interface ISubmitHandler : IEventSystemHandler { void OnSubmit(BaseEventData eventData); }
 }
