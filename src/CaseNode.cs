@@ -32,7 +32,7 @@ public abstract class CaseNode : MonoBehaviour
     {
         // FullNodeID is the case code plus nodeID and stays null if no board handler exists at
         // Awake; timers and progression are keyed by it.
-        if(FindObjectOfType<CaseBoardNodesHandler>() != null)
+        if(CaseBoardNodesHandler.Instance != null)
         {
             this.FullNodeID = CaseBoardNodesHandler.Instance.caseCode + nodeID;
         }

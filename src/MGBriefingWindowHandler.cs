@@ -265,7 +265,7 @@ public class MGBriefingWindowHandler : Singleton<MGBriefingWindowHandler>, ICase
         MinigameSceneModel model;
         // No case board loaded: a district-map node builds a non-archive model with a formatted
         // name and 0 of 1 progress, anything else counts as archive.
-        if (FindObjectOfType<CaseBoardNodesHandler>() == null)
+        if (CaseBoardNodesHandler.Instance == null)
         {
             if (m_Node.TriggerFromDistrictMap)
             {

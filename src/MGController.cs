@@ -207,8 +207,8 @@ public class MGController : Singleton<MGController> {
 
     public bool FirstMinigameHasBanner()
     {
-        // A controller with no blocks (the bare one made outside a minigame) has no banner.
-        return _minigameBlocks.Count > 0 && _minigameBlocks[0].HasBanner();
+        // Requires at least one block.
+        return _minigameBlocks[0].HasBanner();
     }
 
     public bool isMinigameFinished()

@@ -4,13 +4,12 @@ using UnityEngine.SceneManagement;
 /// <summary>
 /// Base of the game's managers and of the scene objects that exist once at a time. Instance is
 /// the registered live object; without one it is the first live object of the type found, and
-/// without that a new object of the type's name, kept across scene loads. The newest object
-/// registers itself when it wakes or is enabled, so a scene's own object replaces one from an
-/// earlier scene, and subclasses that declare their own Awake still register.
-/// Instance is null after the application started quitting. While the objects of a scene are
-/// being destroyed, once the registered object is gone, Instance stays that destroyed object: it
-/// compares equal to null for handlers that test it, unsubscribing from its events still works,
-/// and no new object is made that would outlive the teardown.
+/// without that null: it never makes an object. The newest object registers itself when it wakes
+/// or is enabled, so a scene's own object replaces one from an earlier scene, and subclasses that
+/// declare their own Awake still register. Instance is null after the application started quitting.
+/// While the objects of a scene are being destroyed, once the registered object is gone, Instance
+/// stays that destroyed object: it compares equal to null for handlers that test it, and
+/// unsubscribing from its events still works.
 /// </summary>
 public class Singleton<T> : MonoBehaviour where T : MonoBehaviour
 {
@@ -50,11 +49,7 @@ public class Singleton<T> : MonoBehaviour where T : MonoBehaviour
                 return s_instance;
             }
 
-            GameObject singletonObject = new GameObject(typeof(T).Name);
-            DontDestroyOnLoad(singletonObject);
-            // AddComponent wakes the component at once, and its Awake registers it.
-            s_instance = singletonObject.AddComponent<T>();
-            return s_instance;
+            return null;
         }
     }
 
