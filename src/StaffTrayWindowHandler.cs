@@ -49,7 +49,7 @@ public class StaffTrayWindowHandler : Singleton<StaffTrayWindowHandler>
     protected override void onAwake()
     {
         // The first child holds the visible tray, so the singleton can stay in the scene hidden. A
-        // tray made on demand has no child and only keeps the state.
+        // tray without a child only keeps the state.
         if (transform.childCount > 0)
         {
             _root = transform.GetChild(0).gameObject;

@@ -21,7 +21,7 @@ public class StoreWindowHandler : Singleton<StoreWindowHandler>, IWindowHandler
     protected override void onAwake()
     {
         // The first child holds the visible content, so the window can be hidden while this object
-        // keeps running. A window made on demand has no child and shows nothing.
+        // keeps running. A window without a child shows nothing.
         if (transform.childCount > 0)
         {
             _root = transform.GetChild(0).gameObject;

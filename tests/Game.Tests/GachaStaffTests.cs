@@ -107,6 +107,7 @@ public class GachaStaffTests : GameTest
 			card.FigurinePrefab = Prefab<FigurineController>(null, typeof(MeshRenderer)).gameObject;
 		foreach (FigurineController figurine in s_prefabs.GetComponentsInChildren<FigurineController>(true))
 			figurine.GetComponent<MeshRenderer>().materials = new Material[2];
+		Screen<StaffTrayWindowHandler>();
 		var collection = Screen<StaffCollectionSceneController>(c =>
 		{
 			FirstScene.Set(c, "_shelfPrefab", Prefab<ShelfContainerController>().gameObject);
@@ -492,6 +493,7 @@ public class GachaStaffTests : GameTest
 	/// <summary>The district map: its districts handler with one district and its police station.</summary>
 	static DistrictsHandler Map()
 	{
+		Screen<SectorProtectionSystem.SectorProtectionManager>();
 		DistrictsHandler map = Screen<DistrictsHandler>(h =>
 		{
 			GameObject district = new GameObject("D0", typeof(RectTransform), typeof(DistrictMeshController));

@@ -115,6 +115,8 @@ public class HeadquartersArchiveTests : GameTest
 		OnSceneLoad(SceneIndexEnum.D0_RiverDistrict.ToString(), () =>
 		{
 			Make<ParticleVFX.VFXManager>(null, vfx => Make<Camera>(vfx.gameObject));
+			Make<InputMapCamera>(null, camera => Add<Camera>(camera.gameObject));
+			Make<StaffTrayWindowHandler>();
 			StaffCards();
 			Make<StatusBarManager>(null, bar => FirstScene.Set(bar, "_rankTierIcons", new Sprite[8]), true);
 			GameObject root = Inactive("Districts");
@@ -251,6 +253,7 @@ public class HeadquartersArchiveTests : GameTest
 			GameObject root = Inactive("Minigame");
 			GameObject controller = Make<MinigameSceneController>(root).gameObject;
 			Make<HUDManager>(root, hud => FirstScene.Get<RectTransform>(hud, "_timer").gameObject.AddComponent<Text>());
+			Make<ParticleVFX.VFXManager>(root, vfx => Make<Camera>(vfx.gameObject));
 			_minigame = Make<MGController>(controller, mg => FirstScene.Set(mg, "_minigameBlocks", new List<MinigameBlock> { Make<MinigameBlock>(mg.gameObject, b => b.HasHUDActive = false) }));
 			root.SetActive(true);
 		});
@@ -607,10 +610,9 @@ public class HeadquartersArchiveTests : GameTest
 		int gold = PlayerProfile.Instance.HardC;
 		window.RushLvlUp();
 		RunUntil(() => popup != null && popup.GetSceneModel() != null);
-		// The rush is paid and finished; the window's refresh then fails on the empty DistrictsHandler
-		// that Singleton.Instance makes in the headquarters (see the report), as the engine would log.
-		Record.Exception(() => ((GenericConfirmationPopupModel)popup.GetSceneModel()).onConfirm());
+		((GenericConfirmationPopupModel)popup.GetSceneModel()).onConfirm();
 		RunUntil(() => _hqStation.Data.Level == 2);
+		Assert.False(FirstScene.Get<GameObject>(window, "_rushContainer").activeSelf);
 		Assert.True(PlayerProfile.Instance.HardC < gold);
 		Assert.Equal(2, PoliceStationManager.Instance.GetStationData("D0").Level);
 		Assert.Equal(3, PoliceStationManager.Instance.GetStationData("D0").CurrentMissions.Count);

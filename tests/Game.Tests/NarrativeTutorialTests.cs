@@ -291,6 +291,7 @@ public class NarrativeTutorialTests : GameTest, System.IDisposable
 		new GameObject("VFXCamera", typeof(Camera)).transform.SetParent(vfx.transform);
 		vfx.AddComponent<ParticleVFX.VFXManager>();
 		vfx.SetActive(true);
+		Build<StaffTrayWindowHandler>("Tray");
 		StaffCardBuilder builder = Build<StaffCardBuilder>("CardBuilder");
 		FirstScene.Set(builder, "_cardMediumPrefab", Build<StaffSystem.MediumStaffController>("Medium", null, null, true).gameObject);
 		FirstScene.Set(builder, "_trayCardMinimalPrefab", Build<StaffSystem.TrayMinimalStaffController>("TrayCard", null, null, true).gameObject);

@@ -77,11 +77,17 @@ public class ProfileEconomyTests : GameTest
 	public void J19_CurrencyChangesReachTheBackendWhenTheWholeAmountMoves()
 	{
 		Boot();
-		Profile.ModifyCurrency(ECurrencyTypes.eSoftCurrency, 150);
-		Profile.ModifyCurrency(ECurrencyTypes.eHardCurrency, -20);
-		Profile.ModifyCurrency(ECurrencyTypes.eSoftCurrency, 0.4f);
-		EngineLoop.Frames(5);
+		// Off the map no status bar is there to update: its guard skips it.
+		string log = Logged(() =>
+		{
+			Profile.ModifyCurrency(ECurrencyTypes.eSoftCurrency, 150);
+			Profile.ModifyCurrency(ECurrencyTypes.eHardCurrency, -20);
+			Profile.ModifyCurrency(ECurrencyTypes.eSoftCurrency, 0.4f);
+			EngineLoop.Frames(5);
+		});
 
+		Assert.DoesNotContain("[Exception]", log);
+		Assert.Null(StatusBarManager.Instance);
 		Assert.Equal(2150.4f, Profile.SoftC);
 		Assert.Equal(30, Profile.HardC);
 		Assert.Equal((2150L, 30L), Wallet());

@@ -131,6 +131,7 @@ public class StartTests : GameTest
 	[Fact]
 	public void J2_ConfigCurvesInterpolateBetweenTheirPointsAndTablesReuseTheirLastRow()
 	{
+		Boot();
 		GlobalConfigManager config = Singleton<GlobalConfigManager>.Instance;
 		config.Staff.SetTrainingRushPriceTables(new[] { new double[] { 60, 1 }, new double[] { 3600, 20 }, new double[] { 21600, 80 }, new double[] { 86400, 250 } });
 		config.Staff.SetStaffRechargePriceTables(new[] { new double[] { 1, 1 }, new double[] { 10, 4 }, new double[] { 30, 10 }, new double[] { 100, 25 } });
@@ -264,6 +265,7 @@ public class StartTests : GameTest
 	[Fact]
 	public void J5_ClicksOpenScenesAndBackClosesTheWindowOnTop()
 	{
+		Boot();
 		SceneTransitionManager scenes = SceneTransitionManager.Instance;
 		SceneController map = null;
 		WhenSceneLoads(SceneIndexEnum.D0_RiverDistrict, root =>
@@ -298,7 +300,10 @@ public class StartTests : GameTest
 	[Fact]
 	public void J5_AWindowClosedWhileLoadingNeverOpensAndALoadClosesTheWindowsLeftOpen()
 	{
+		Boot();
 		SceneTransitionManager scenes = SceneTransitionManager.Instance;
+		Click(SceneIndexEnum.D0_RiverDistrict, LoadSceneMode.Single);
+		RunUntil(scenes.IsAvailableForTransition, 30);
 		WhenSceneLoads(SceneIndexEnum.GoToStorePopup, MessageWindow);
 		scenes.AddScene(SceneIndexEnum.GoToStorePopup, new PopUpWindowSceneModel { Description = "Closed at once" });
 		scenes.CloseCurrentAdditiveScene();
@@ -325,6 +330,7 @@ public class StartTests : GameTest
 	[Fact]
 	public void J6_NotEnoughCurrencyOffersTheStoreOnTheMatchingTab()
 	{
+		Boot();
 		SceneTransitionManager scenes = SceneTransitionManager.Instance;
 		foreach (bool gold in new[] { true, false })
 		{
