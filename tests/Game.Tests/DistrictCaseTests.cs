@@ -12,6 +12,8 @@ using Xunit;
 
 public class DistrictCaseTests : GameTest, IDisposable
 {
+	/// <summary>The first partner case's ID, which its board scene holds as its case code.</summary>
+	const string J5S = "P01_SA_J5S_";
 	DistrictsHandler _map;
 	CaseBoardNodesHandler _board;
 	readonly Dictionary<string, Func<GameObject>> _scenes = new Dictionary<string, Func<GameObject>>();
@@ -149,7 +151,7 @@ public class DistrictCaseTests : GameTest, IDisposable
 
 		label.OnCaseLabelClick();
 		RunUntil(() => _board != null && _board.IsInitialized && !SceneTransitionManager.Instance.IsLoading);
-		Assert.True(AssignmentCaseManager.Instance.HasSeenCase("P01"));
+		Assert.True(AssignmentCaseManager.Instance.HasSeenCase(J5S));
 		Assert.Equal(Constants.FTUE_FirstEntryToPartner + 1, FTUEManager.Instance.FtueStep);
 		CaseNode minigame = Node("M1"), assignment = Node("A2");
 		Assert.True(minigame.isHighlighted);
@@ -172,17 +174,15 @@ public class DistrictCaseTests : GameTest, IDisposable
 		Assert.Equal(5f, _board.TotalMinigames);
 	}
 
-	/// <summary>The district map with two partner cases in the manager (scene data) and P01's board scene; the first
-	/// sector's flow is at its partner case, which protecting the sector spawns.</summary>
+	/// <summary>The district map and the first partner case's board scene; the first sector's flow is at its partner
+	/// case, which protecting the sector spawns.</summary>
 	void MapWithPartnerCase()
 	{
 		Boot();
 		FTUEManager.Instance.FtueStep = Constants.FTUE_FirstEntryToPartner;
-		AssignmentCaseManager.Instance.PossiblePartnerCases.Add(new PartnerCase { ID = "P01", SceneToLoad = SceneIndexEnum.Partner01_SA_J5S });
-		AssignmentCaseManager.Instance.PossiblePartnerCases.Add(new PartnerCase { ID = "P02", SceneToLoad = SceneIndexEnum.Partner02_SA_TGM });
 		PlayerProfile.Instance.GetDistrictData("D0").AddSectorCasesGenerated("0");
 		PlayerProfile.Instance.GetDistrictData("D0").AddSectorCasesGenerated("0");
-		OnLoad(SceneIndexEnum.Partner01_SA_J5S, BuildBoard);
+		OnLoad(SceneIndexEnum.Partner01_SA_J5S, () => BuildBoard(J5S));
 		LoadMap(1, 2);
 		Protect(0);
 	}
@@ -207,7 +207,7 @@ public class DistrictCaseTests : GameTest, IDisposable
 		RunUntil(() => !SceneTransitionManager.Instance.IsLoading);
 		Assert.Equal("Case.P01.Title", FirstScene.Get<Text>(MGBriefingWindowHandler.Instance, "WindowTitle").text);
 		MinigameSceneModel minigame = PlayBriefedMinigame();
-		Assert.Equal("P01M1", minigame.OwnerNodeID);
+		Assert.Equal(J5S + "M1", minigame.OwnerNodeID);
 		Assert.False(minigame.IsReplay);
 		HUDManager.Instance.CurrentHints = 2;
 		int score = HUDManager.Instance.GetTotalScore();
@@ -215,8 +215,8 @@ public class DistrictCaseTests : GameTest, IDisposable
 		TallyManager.Instance.DisplayTally();
 		Assert.Equal(reputation + (int)(score * GlobalConfigManager.Instance.PartnerCase.ScoreToReputationFactor), PlayerProfile.Instance.Reputation);
 		Assert.Equal(1, PlayerProfile.Instance.Wallet.CommonGachaPoints);
-		Assert.True(CaseBoardProgressionManager.Instance.IsNodeCompleted("P01M1"));
-		Assert.Equal("P01M1", CaseBoardProgressionManager.Instance.lastCompletedMinigame);
+		Assert.True(CaseBoardProgressionManager.Instance.IsNodeCompleted(J5S + "M1"));
+		Assert.Equal(J5S + "M1", CaseBoardProgressionManager.Instance.lastCompletedMinigame);
 
 		TallyManager.Instance.CloseTally();
 		RunUntil(() => _board != null && _board.IsInitialized && !SceneTransitionManager.Instance.IsLoading);
@@ -234,12 +234,12 @@ public class DistrictCaseTests : GameTest, IDisposable
 		Assert.Equal("P01_H3_In", first.narrativeID);
 		Assert.Equal(GlobalConfigManager.Instance.Minigame.MinigameEnergyCost[ETaskType.eHidden], ((CNHOMinigame)Node("H3")).Requirements.EnergyRequirement);
 
-		CaseBoardProgressionManager.Instance.CompleteNodeStep("P01H3", 0);
+		CaseBoardProgressionManager.Instance.CompleteNodeStep(J5S + "H3", 0);
 		CaseWindowSceneModel replay = ClickForBriefing("H3");
 		Assert.Equal(-1, replay.currentNodeStepIndex);
 		Assert.Equal(string.Empty, replay.narrativeID);
 
-		CaseBoardProgressionManager.Instance.CompleteNode("P01A2");
+		CaseBoardProgressionManager.Instance.CompleteNode(J5S + "A2");
 		CaseWindowSceneModel back = ClickForBriefing("H3");
 		Assert.Equal(1, back.currentNodeStepIndex);
 		Assert.Equal("P01_H3_Back", back.narrativeID);
@@ -272,19 +272,19 @@ public class DistrictCaseTests : GameTest, IDisposable
 			t._fakeStatusBar = Filled<SimulatedStatusBar>(t.gameObject, "StatusBar");
 			FirstScene.Set(t, "_caseInfo", Filled<CaseInfoStep>(t.gameObject, "CaseInfo"));
 		})));
-		CaseBoardProgressionManager.Instance.CompleteNode("P01M1", true);
+		CaseBoardProgressionManager.Instance.CompleteNode(J5S + "M1", true);
 		OpenBoard();
 		int energy = PlayerProfile.Instance.CurrentEnergy;
 
 		Node("A2").OnClick();
 		RunUntil(() => !SceneTransitionManager.Instance.IsLoading);
 		TimedProcessWindowHandler.Instance.StartTask();
-		RunUntil(() => TimeManagement.TimeManager.Instance.GetTaskWithId("P01A2") != null);
+		RunUntil(() => TimeManagement.TimeManager.Instance.GetTaskWithId(J5S + "A2") != null);
 		Assert.Equal(energy - GlobalConfigManager.Instance.Minigame.MinigameEnergyCost[ETaskType.eAssignment], PlayerProfile.Instance.CurrentEnergy);
 
 		SceneTransitionManager.Instance.ReloadCurrentScene();
 		RunUntil(() => _board != null && _board.IsInitialized && ((CNAssignment)Node("A2")).IsRunning && !SceneTransitionManager.Instance.IsLoading);
-		TimeManagement.TimedTask timer = TimeManagement.TimeManager.Instance.GetTaskWithId("P01A2");
+		TimeManagement.TimedTask timer = TimeManagement.TimeManager.Instance.GetTaskWithId(J5S + "A2");
 		timer.FinishTime = timer.StartTime = DateTime.Now.AddMinutes(-1);
 		RunUntil(() => Node("A2").GetCurrentStepIndex() == 1);
 
@@ -294,7 +294,7 @@ public class DistrictCaseTests : GameTest, IDisposable
 		TimedProcessWindowHandler.Instance.Claim();
 		RunUntil(() => !SceneTransitionManager.Instance.IsLoading && TopModel() is TallyManagerModel);
 		Assert.Equal(reputation + ((CNAssignment)Node("A2")).RewardReputation, PlayerProfile.Instance.Reputation);
-		Assert.Null(TimeManagement.TimeManager.Instance.GetTaskWithId("P01A2"));
+		Assert.Null(TimeManagement.TimeManager.Instance.GetTaskWithId(J5S + "A2"));
 		Assert.Equal(2f, _board.CompletedMinigames);
 
 		TallyManager.Instance.CloseTally();
@@ -317,23 +317,23 @@ public class DistrictCaseTests : GameTest, IDisposable
 			FirstScene.Set(t, "_caseInfoStep", Filled<CaseInfoStep>(t.gameObject, "CaseInfo"));
 			FirstScene.Set(t, "_softAndRepStep", Filled<MultipleRollUpLabelStep>(t.gameObject, "Rewards"));
 		})));
-		CaseBoardProgressionManager.Instance.CompleteNode("P01M1", true);
-		CaseBoardProgressionManager.Instance.CompleteNode("P01A2");
+		CaseBoardProgressionManager.Instance.CompleteNode(J5S + "M1", true);
+		CaseBoardProgressionManager.Instance.CompleteNode(J5S + "A2");
 		OpenBoard();
 
 		Node("C8").OnClick();
 		RunUntil(() => !SceneTransitionManager.Instance.IsLoading);
 		Assert.Equal("P01.Motive", FirstScene.Get<Text>(ConclusionWindowHandler.Instance, "_entry").text);
-		Assert.True(CaseBoardProgressionManager.Instance.IsNodeCompleted("P01C8"));
+		Assert.True(CaseBoardProgressionManager.Instance.IsNodeCompleted(J5S + "C8"));
 		Assert.True(Node("S5").IsLocked);
 
 		Node("PC4").OnClick();
 		RunUntil(() => !SceneTransitionManager.Instance.IsLoading);
-		Assert.True(CaseBoardProgressionManager.Instance.IsNodeCompleted("P01PC4"));
+		Assert.True(CaseBoardProgressionManager.Instance.IsNodeCompleted(J5S + "PC4"));
 		float cash = PlayerProfile.Instance.SoftC;
 		int safety = PlayerProfile.Instance.GetDistrictData("D0").SafetyPoints;
 		FirstScene.Get<Button>(PartialConclusionWindowHandler.Instance, "_continueButton").onClick.Invoke();
-		RunUntil(() => !SceneTransitionManager.Instance.IsLoading && CaseBoardProgressionManager.Instance.isCaseCompleted("P01"));
+		RunUntil(() => !SceneTransitionManager.Instance.IsLoading && CaseBoardProgressionManager.Instance.isCaseCompleted(J5S));
 		Assert.Equal(cash + GlobalConfigManager.Instance.PartnerCase.GetCashRewardPerSafetyRank(0), PlayerProfile.Instance.SoftC);
 		Assert.Equal(safety + GlobalConfigManager.Instance.PartnerCase.SafetyRankPerPartner[0], PlayerProfile.Instance.GetDistrictData("D0").SafetyPoints);
 
@@ -345,18 +345,23 @@ public class DistrictCaseTests : GameTest, IDisposable
 	[Fact]
 	public void J39_TutorialConclusionClosesThroughItsWindowIntoTheArchiveAndPlayerIdentification()
 	{
-		MapWithPartnerCase();
+		// The prologue's board, case code F00_00_ (its minigame's node is F00_00_01), as its minigame's tally returns to it.
+		Boot();
+		FTUEManager.Instance.FtueStep = Constants.FTUE_EndPlayerIdentification - 1;
+		OnLoad(SceneIndexEnum.FTUE_Prologue_000, () => BuildBoard("F00_00_"));
 		OnLoad(SceneIndexEnum.PartialConclusionWindow, () => CaseWindow<PartialConclusionWindowHandler>());
-		CaseBoardProgressionManager.Instance.CompleteNode("P01M1", true);
-		OpenBoard();
+		CaseBoardProgressionManager.Instance.CompleteNode("F00_00_M1", true);
+		SceneTransitionManager.Instance.LoadScene(SceneIndexEnum.FTUE_Prologue_000, new SceneModel { sceneIndex = SceneIndexEnum.FTUE_Prologue_000 });
+		RunUntil(() => _board != null && _board.IsInitialized && !SceneTransitionManager.Instance.IsLoading);
 		Assert.False(Node("F9").IsLocked);
 
 		Node("F9").OnClick();
 		RunUntil(() => !SceneTransitionManager.Instance.IsLoading);
 		FirstScene.Get<Button>(PartialConclusionWindowHandler.Instance, "_continueButton").onClick.Invoke();
 		RunUntil(() => TopModel() is PlayerIdentificationSceneModel);
-		Assert.True(CaseBoardProgressionManager.Instance.IsNodeCompleted("P01F9"));
-		Assert.Contains("P01", ArchiveSystem.ArchiveManager.Instance.JustCompletedCases);
+		Assert.True(CaseBoardProgressionManager.Instance.IsNodeCompleted("F00_00_F9"));
+		Assert.Contains("F00_00_", ArchiveSystem.ArchiveManager.Instance.UnlockedRCGArchives);
+		Assert.Contains("F00_00_", ArchiveSystem.ArchiveManager.Instance.JustCompletedCases);
 	}
 
 	#endregion
@@ -380,34 +385,40 @@ public class DistrictCaseTests : GameTest, IDisposable
 			FirstScene.Set(t, "_cashStep", Filled<RollUpLabelStep>(t.gameObject, "Cash"));
 			FirstScene.Set(t, "_safetyStep", Filled<RollUpLabelStep>(t.gameObject, "Safety"));
 		})));
-		foreach (string node in new[] { "P01M1", "P01A2", "P01PC4" })
+		foreach (string node in new[] { J5S + "M1", J5S + "A2", J5S + "PC4" })
 			CaseBoardProgressionManager.Instance.CompleteNode(node);
 		OpenBoard();
 		CloseCaseWindowHandler window = OpenCloseCaseWindow();
 		Assert.Equal(new[] { "Ann", "Bob" }, _board.SuspectsInfoList.Select(p => p.Name));
-		Assert.Equal(0, CaseBoardProgressionManager.Instance.GetLastCompletedNodeStepIndex("P01CC7"));
+		Assert.Equal(0, CaseBoardProgressionManager.Instance.GetLastCompletedNodeStepIndex(J5S + "CC7"));
 
 		window.SelectSuspect(1);
 		Assert.Equal("Bob", FirstScene.Get<Text>(window, "_name").text);
 		window.Accuse();
-		RunUntil(() => TimeManagement.TimeManager.Instance.GetTaskWithId("P01CC7") != null);
-		Assert.False(CaseBoardProgressionManager.Instance.IsNodeCompleted("P01CC7"));
+		RunUntil(() => TimeManagement.TimeManager.Instance.GetTaskWithId(J5S + "CC7") != null);
+		Assert.False(CaseBoardProgressionManager.Instance.IsNodeCompleted(J5S + "CC7"));
 		SceneTransitionManager.Instance.CloseCurrentAdditiveScene();
 		RunUntil(() => !SceneTransitionManager.Instance.IsAnyAdditiveSceneActive() && SceneTransitionManager.Instance.IsAvailableForTransition());
 		Node("CC7").OnClick();
 		Assert.False(SceneTransitionManager.Instance.IsAnyAdditiveSceneActive());
-		TimeManagement.TimedTask failLock = TimeManagement.TimeManager.Instance.GetTaskWithId("P01CC7");
+		TimeManagement.TimedTask failLock = TimeManagement.TimeManager.Instance.GetTaskWithId(J5S + "CC7");
 		failLock.FinishTime = failLock.StartTime = DateTime.Now.AddMinutes(-1);
-		RunUntil(() => TimeManagement.TimeManager.Instance.GetTaskWithId("P01CC7") == null);
+		RunUntil(() => TimeManagement.TimeManager.Instance.GetTaskWithId(J5S + "CC7") == null);
 
 		window = OpenCloseCaseWindow();
 		float cash = PlayerProfile.Instance.SoftC;
 		window.SelectSuspect(0);
-		window.Accuse();
-		RunUntil(() => !SceneTransitionManager.Instance.IsLoading && CaseBoardProgressionManager.Instance.isCaseCompleted("P01"));
-		Assert.True(CaseBoardProgressionManager.Instance.IsNodeCompleted("P01CC7"));
+		string log = Logged(() =>
+		{
+			window.Accuse();
+			RunUntil(() => !SceneTransitionManager.Instance.IsLoading && CaseBoardProgressionManager.Instance.isCaseCompleted(J5S));
+		});
+		Assert.True(CaseBoardProgressionManager.Instance.IsNodeCompleted(J5S + "CC7"));
 		Assert.Equal(cash + GlobalConfigManager.Instance.PartnerCase.GetCashRewardPerSafetyRank(0), PlayerProfile.Instance.SoftC);
 		Assert.Equal(1, TimeOfferManager.Instance.PartnerCasesCompleted);
+		// The partner achievement is the first partner case closed; the case's archive opens.
+		Assert.Contains("ReportProgress ach_partner 100", log);
+		Assert.Contains("01_SA_J5S", ArchiveSystem.ArchiveManager.Instance.UnlockedPartnerArchives);
 
 		TallyManager.Instance.CloseTally();
 		RunUntil(() => _map != null && FirstScene.Get<bool>(_map, "_started"));
@@ -590,7 +601,13 @@ public class DistrictCaseTests : GameTest, IDisposable
 		});
 	}
 
-	/// <summary>The minigame briefing window, the minigame's scene (its controller only) and the task tally screen.</summary>
+	/// <summary>The staff tray the map and the board open for their slots, hidden under its root.</summary>
+	static void Tray(GameObject root)
+	{
+		Filled<StaffTrayWindowHandler>(root, "StaffTray", t => Child(t.gameObject, "Root").transform.SetSiblingIndex(0));
+	}
+
+	/// <summary>The minigame briefing window, the minigame's scene (its controller and HUD) and the task tally screen.</summary>
 	void BriefingAndTaskTallyScenes(SceneIndexEnum minigame)
 	{
 		OnLoad(SceneIndexEnum.MGBriefingWindow, () => CaseWindow<MGBriefingWindowHandler>(h =>
@@ -599,7 +616,12 @@ public class DistrictCaseTests : GameTest, IDisposable
 			FirstScene.Get<Text>(h, "UIRepMultiplier").transform.SetParent(Child(h.gameObject, "RepMultiplier").transform);
 			FirstScene.Set(h, "m_UIStaffSlots", Enumerable.Range(0, 3).Select(i => Filled<StaffSlotHandler>(h.gameObject, "Slot" + i, slot => Child(slot.gameObject, "Remove").AddComponent<Button>())).ToArray());
 		}));
-		OnLoad(minigame, () => new GameObject("Minigame", typeof(SceneController)));
+		OnLoad(minigame, () =>
+		{
+			GameObject root = new GameObject("Minigame", typeof(SceneController));
+			Filled<HUDManager>(root, "HUD", hud => FirstScene.Get<RectTransform>(hud, "_timer").gameObject.AddComponent<Text>());
+			return root;
+		});
 		OnLoad(SceneIndexEnum.TaskTallyScreen, () => TallyScreen(TallyManager.TallyType.Task, Filled<TaskTallyHandler>(new GameObject("TallyHandlers"), "Task", t =>
 		{
 			t._fakeScoreBar = Filled<SimulatedScoreBar>(t.gameObject, "ScoreBar");
@@ -662,20 +684,21 @@ public class DistrictCaseTests : GameTest, IDisposable
 		return root;
 	}
 
-	/// <summary>Partner case P01's board: a minigame, then an assignment, a partial conclusion with two suspects and the close-case node; a replayable hidden-object node on the side.</summary>
-	GameObject BuildBoard()
+	/// <summary>A case board: a minigame, then an assignment, a partial conclusion with two suspects and the close-case node; a replayable hidden-object node on the side.</summary>
+	GameObject BuildBoard(string caseCode)
 	{
 		GameObject root = new GameObject("Board");
 		root.SetActive(false);
 		root.AddComponent<CaseBoardSceneController>();
 		_board = root.AddComponent<CaseBoardNodesHandler>();
 		root.AddComponent<CaseBoardBranchesDrawer>();
-		_board.caseCode = "P01";
+		_board.caseCode = caseCode;
 		_board.caseNameKey = "Case.P01";
 		_board.lockedNodePrefab = Child(root, "LockedNode");
 		_board.caseboardMargins = Child(root, "Margins").AddComponent<RectTransform>();
 		Filled<CaseDetailCard>(root, "Detail");
 		Cards(root);
+		Tray(root);
 		Overlay(root);
 		CNMinigame m1 = BoardNode<CNMinigame>(root, "M1", null, n =>
 		{
@@ -726,7 +749,7 @@ public class DistrictCaseTests : GameTest, IDisposable
 	{
 		profile.Info.Name = name;
 		profile.Info.IsGuilty = guilty;
-		profile.Info.Entries.Add(new ProfileEntry { LocKey = name + ".Clue", UnlockingNodeID = "P01PC4", Type = guilty ? EEntryType.Incriminating : EEntryType.Exonerating });
+		profile.Info.Entries.Add(new ProfileEntry { LocKey = name + ".Clue", UnlockingNodeID = J5S + "PC4", Type = guilty ? EEntryType.Incriminating : EEntryType.Exonerating });
 	}
 
 	void LoadMap(int sectors, int subSectors)
@@ -778,6 +801,7 @@ public class DistrictCaseTests : GameTest, IDisposable
 			FirstScene.Set(p, "_buildingStates", Enumerable.Range(0, 6).Select(i => Child(p.gameObject, "Level" + i)).ToArray());
 		});
 		Cards(root);
+		Tray(root);
 		Child(root, "Protection").AddComponent<SectorProtectionManager>().FigurineSlots = slots;
 		root.SetActive(true);
 		return handler;

@@ -258,9 +258,10 @@ public class ServicesTests : GameTest
 		AssignmentCaseManager cases = Singleton<AssignmentCaseManager>.Instance;
 		RateUsSystem.RateUsSceneController screen = null;
 		OnSceneLoad("RateUs", () => screen = RateUsScreen());
-		// Not during the first partner case; once per source; not again within the delay.
+		// Neither source during the first partner case; once per source; not again within the delay.
 		cases.CurrentPartnerCaseIndex = 0;
 		rateUs.TryToShowRateUsPopup(RateUsSystem.ERateUsSources.ePartner);
+		rateUs.TryToShowRateUsPopup(RateUsSystem.ERateUsSources.eConsulting);
 		cases.CurrentPartnerCaseIndex = 1;
 		rateUs.TryToShowRateUsPopup(RateUsSystem.ERateUsSources.ePartner);
 		rateUs.TryToShowRateUsPopup(RateUsSystem.ERateUsSources.ePartner);
