@@ -46,7 +46,7 @@ public class MGController : Singleton<MGController> {
         };
 
 
-        Singleton<SceneManagement.SceneTransitionManager>.Instance.AddScene(tallyModel2.sceneIndex, tallyModel2, shouldAnimateIn: true, shouldTransitionInstantly: false, onTopOfCurrent: false);
+        Singleton<SceneManagement.SceneTransitionManager>.Instance.AddScene(tallyModel2.sceneIndex, tallyModel2, shouldAnimateIn: true, shouldTransitionInstantly: false, onTopOfCurrent: true);
 
         _canPlay = true;
 
