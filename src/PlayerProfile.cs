@@ -634,7 +634,7 @@ public class PlayerProfile : Singleton<PlayerProfile>
     /// <summary>
     /// The running total is kept as a float, but the backend is only told when the whole-number
     /// part changes. For example, 10.4 plus 0.3 gives 10.7: it stays 10, so nothing is sent. The
-    /// amount sent is (int)amount, not the change in the integer part.
+    /// amount sent is the change in the integer part: 10.4 plus 0.7 sends 1.
     /// </summary>
     public void ModifyCurrency(ECurrencyTypes type, float amount, bool skipBackend = false, EGoldSources gSource = EGoldSources.eNone, ECashSources cSource = ECashSources.eNone, ECashProductPurchasable cSpend = ECashProductPurchasable.eNone, EGoldProductPurchasable gSpend = EGoldProductPurchasable.eNone)
     {
@@ -645,7 +645,7 @@ public class PlayerProfile : Singleton<PlayerProfile>
         // skipBackend lets callers apply a change the backend already knows about without sending
         // it again.
         if (! skipBackend && previous != current)
-            GameSparksManager.ModifyCurrency(type, (int)amount);
+            GameSparksManager.ModifyCurrency(type, current - previous);
 
         if(StatusBarManager.Instance != null)
         {
