@@ -23,8 +23,9 @@ public class RankUpSceneController : SceneController
             
             int numSafetyPointsNeeded = Singleton<GlobalConfigManager>.Instance.PartnerCase.SafetyRankNeededForPartnerUnlock.Count;
             int partherCaseIndex = Singleton<AssignmentCaseManager>.Instance.CurrentPartnerCaseIndex;
-            // The index is clamped to the last entry. With 3 entries and index 5, entry 2 is used.
-            int targetSafetyPoints = Singleton<GlobalConfigManager>.Instance.PartnerCase.SafetyRankNeededForPartnerUnlock[Mathf.Min(partherCaseIndex, numSafetyPointsNeeded - 1)];
+            // The index is clamped to the first and last entries. With 3 entries and index 5, entry 2
+            // is used; before the first partner case (-1), entry 0.
+            int targetSafetyPoints = Singleton<GlobalConfigManager>.Instance.PartnerCase.SafetyRankNeededForPartnerUnlock[Mathf.Clamp(partherCaseIndex, 0, numSafetyPointsNeeded - 1)];
             
             _mainAnimator.SetTrigger("NoPriceTrigger");
             // The rank is shown 1-based: a rank of 2 displays "3".
