@@ -1,13 +1,37 @@
+using SaveSystem;
+
 /// <summary>
 /// Front for the game's sound: sound events by name, the music playlist and the mute switches.
 /// No audio is played in this build, so the sound calls do nothing; the mute switches keep what
-/// the settings set.
+/// the settings set, saved as the game's other settings are.
 /// </summary>
 public class MAAudioManager : Singleton<MAAudioManager>
 {
-    public bool MuteMusic { get; set; }
+    [SaveData]
+    private bool _muteMusic;
 
-    public bool MuteSFX { get; set; }
+    [SaveData]
+    private bool _muteSFX;
+
+    public bool MuteMusic
+    {
+        get { return _muteMusic; }
+        set
+        {
+            _muteMusic = value;
+            Singleton<SaveDataManager>.Instance.PartialSave(this);
+        }
+    }
+
+    public bool MuteSFX
+    {
+        get { return _muteSFX; }
+        set
+        {
+            _muteSFX = value;
+            Singleton<SaveDataManager>.Instance.PartialSave(this);
+        }
+    }
 
     /// <summary>
     /// Plays the sound event at the given pitch; a sound already playing is restarted unless

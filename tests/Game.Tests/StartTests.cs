@@ -397,6 +397,7 @@ public class StartTests : GameTest
 		Assert.True(SettingsManager.Instance.SkipAutopsies && MAAudioManager.Instance.MuteMusic && !MAAudioManager.Instance.MuteSFX);
 		Assert.Equal(0, SettingsManager.Instance.AcceptanceTimes);
 		Assert.Equal("true", PlayerPrefs.GetString("SettingsManager._skipAutopsies"));
+		Assert.Equal("true", PlayerPrefs.GetString("MAAudioManager._muteMusic"));
 		Assert.True(FirstScene.Get<GameObject>(settings, "_creditsPopup").activeSelf);
 		Assert.Contains("ShowAchievementsUI", Logged(settings.ShowAchievements));
 		string mail = Logged(settings.ReportIssue);
