@@ -131,7 +131,7 @@ public class NarrativeTutorialTests : GameTest, System.IDisposable
 
 		for (int seed = 1; seed <= 3; seed++)
 		{
-			UnityEngine.Random.Seed = seed;
+			UnityEngine.Random.InitState(seed);
 			IDRCGData data = Generator().GenerateRandomCaseData("C" + seed);
 			Assert.NotEqual(data.Victim.Surname, data.Suspect.Surname);
 			Assert.Equal("RCGPackage_HO", data.CasePackages[0].name);
@@ -433,6 +433,7 @@ public class NarrativeTutorialTests : GameTest, System.IDisposable
 		Assert.Equal(StaffSystem.EStaffStatus.Resting, profile.StaffRoster["STAFF_110"].State);
 		Assert.Equal(3, profile.Modifiers.HintsGranted);
 		Assert.Equal(2, profile.Modifiers.ScoreMultiplier);
+		Assert.Equal(1.25f, profile.Modifiers.ReputationMultiplier);
 	}
 
 	/// <summary>
@@ -527,7 +528,7 @@ public class NarrativeTutorialTests : GameTest, System.IDisposable
 	public void EstablishingStripGlitchStaysOnTheStripsLastFrames()
 	{
 		// The sprite strip steps one frame of 43 at 32 fps, then holds frame 40 with rare glitches to 41 and 42.
-		UnityEngine.Random.Seed = 1;
+		UnityEngine.Random.InitState(1);
 		MeshRenderer strip = new GameObject("Strip", typeof(MeshRenderer)).GetComponent<MeshRenderer>();
 		strip.gameObject.AddComponent<EstablishingAnimationPlayer>();
 		EngineLoop.Frames(16);
