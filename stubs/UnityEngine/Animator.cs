@@ -32,12 +32,12 @@ namespace UnityEngine
 
         /// <summary>
         /// True for the state last played by name. Right after a trigger or bool was set (this frame or
-        /// the next two), the stand-in cannot know which state the graph moves to, so the first name
-        /// asked becomes the current state.
+        /// the next two), the stand-in cannot know which state the graph moves to, so every name asked
+        /// is answered true; once that has passed, no name counts until a state is played by name.
         /// </summary>
         public bool IsName(string name)
         {
-            if (_owner != null && _owner.AdoptPendingState(name)) return true;
+            if (_owner != null && _owner.IsTransitionPending(name)) return true;
             return _name != null && name != null && (name == _name || name.EndsWith("." + _name));
         }
     }
@@ -101,8 +101,8 @@ namespace UnityEngine
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) { return new AnimatorStateInfo(this, _stateName, _stateHash); }
 
         /// <summary>
-        /// A transition is under way only right after a trigger or bool was set (see IsName), and its
-        /// next state is then the one adopted; otherwise there is no next state, as in Unity.
+        /// A transition is under way only right after a trigger or bool was set (see IsName); otherwise
+        /// there is no next state, as in Unity.
         /// </summary>
         public AnimatorStateInfo GetNextAnimatorStateInfo(int layerIndex)
         {
@@ -129,12 +129,9 @@ namespace UnityEngine
             if (name != null) _stateNames[hash] = name;
         }
 
-        internal bool AdoptPendingState(string name)
+        internal bool IsTransitionPending(string name)
         {
-            if (_pendingFrame == int.MinValue || name == null) return false;
-            if (Time.frameCount - _pendingFrame > PendingFrames) { _pendingFrame = int.MinValue; return false; }
-            EnterState(name, StringToHash(name));
-            return true;
+            return _pendingFrame != int.MinValue && name != null && Time.frameCount - _pendingFrame <= PendingFrames;
         }
     }
 
