@@ -18,13 +18,8 @@ public class TimeOfferManager : Singleton<TimeOfferManager>
     }
 
     private const string c_starterPackTaskId = "StarterPackTimer";
-    /// <summary>
-    /// Key of the store config's starterPackInfo that, when present, gives the offer length in
-    /// hours.
-    /// </summary>
-    private const string c_starterPackHoursId = "offer_hours";
 
-    [SerializeField, Tooltip("Hours the starter pack stays on offer when the store config does not say")]
+    [SerializeField, Tooltip("Hours the starter pack stays on offer")]
     private int _starterPackHours = 24;
 
     /// <summary>
@@ -122,7 +117,7 @@ public class TimeOfferManager : Singleton<TimeOfferManager>
 
         if (_starterPackTask == null)
         {
-            _starterPackTask = new TimedTask { Hours = GetStarterPackHours() };
+            _starterPackTask = new TimedTask { Hours = _starterPackHours };
             StartCoroutine(_starterPackTask.StartTask(OnStarterPackTaskFinished));
             TimeManager.Instance.AddTask(c_starterPackTaskId, _starterPackTask);
         }
@@ -161,17 +156,6 @@ public class TimeOfferManager : Singleton<TimeOfferManager>
         TimeManager.Instance.RemoveTask(c_starterPackTaskId);
         _starterPackTask = null;
         RefreshStarterPackButton();
-    }
-
-    private int GetStarterPackHours()
-    {
-        var starterPackInfo = Singleton<GlobalConfigManager>.Instance.Store.StarterPackInfo;
-        int hours;
-        if (starterPackInfo != null && starterPackInfo.TryGetValue(c_starterPackHoursId, out hours) && hours > 0)
-        {
-            return hours;
-        }
-        return _starterPackHours;
     }
 
     private void RefreshStarterPackButton()
