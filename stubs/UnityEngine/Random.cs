@@ -3,15 +3,15 @@ namespace UnityEngine
 {
     public static class Random
     {
-        /// <summary>Seed used at start and by InitState; tests may set Seed and call InitState to repeat a run.</summary>
-        public static int Seed = 12345;
+        /// <summary>Seed used at start and after every EngineLoop.Reset; InitState reseeds until the next Reset.</summary>
+        const int StartSeed = 12345;
 
-        static System.Random _generator = new System.Random(Seed);
+        static System.Random _generator = new System.Random(StartSeed);
 
-        /// <summary>EngineLoop.Reset restarts the sequence from Seed, so every test sees the same numbers.</summary>
-        static Random() { EngineLoop.AfterReset += () => InitState(Seed); }
+        /// <summary>EngineLoop.Reset restarts the sequence from StartSeed, so every test sees the same numbers.</summary>
+        static Random() { EngineLoop.AfterReset += () => InitState(StartSeed); }
 
-        public static void InitState(int seed) { Seed = seed; _generator = new System.Random(seed); }
+        public static void InitState(int seed) { _generator = new System.Random(seed); }
 
         /// <summary>Float in [0, 1], both ends included.</summary>
         public static float value { get { return (float)(_generator.Next(0, 16777217) / 16777216.0); } }

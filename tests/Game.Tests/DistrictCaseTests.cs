@@ -454,7 +454,7 @@ public class DistrictCaseTests : GameTest, IDisposable
 			FirstScene.Set(t, "_caseInfoStep", Filled<CaseInfoStep>(t.gameObject, "CaseInfo"));
 			FirstScene.Set(t, "_softAndRepStep", Filled<MultipleRollUpLabelStep>(t.gameObject, "Rewards"));
 		})));
-		UnityEngine.Random.Seed = 7;
+		UnityEngine.Random.InitState(7);
 		ConsultantCase boardCase = new ConsultantCase { ID = "RCG_Board", RCGData = new RandomCaseGeneration.RCGeneratorLogic(cases.AttributesDatabase, cases.OriginatorNarrativeDatabase, cases.NamesDatabase).GenerateRandomCaseData("RCG_Board") };
 		SceneTransitionManager.Instance.AddScene(SceneIndexEnum.ConsultantCaseBriefingWindow, new RCGWindowSceneModel { coreData = boardCase, rcgAttributesDatabase = cases.AttributesDatabase, rcgOriginatorDatabase = cases.OriginatorNarrativeDatabase });
 		RunUntil(() => !SceneTransitionManager.Instance.IsLoading);
