@@ -6,8 +6,9 @@ namespace InputSystem
 	/// <summary>
 	/// Reads the pointer each frame and raises the game's touch events: onPressEvent when it goes
 	/// down, onPressingEvent while it is held, and onReleaseEvent when it is lifted, followed by
-	/// onTapEvent when it did not move further than the gesture distance. Two-finger pinches
-	/// raise onZoom; the engine of this build offers a single pointer, so it never pinches here.
+	/// onTapEvent when it did not move further than the gesture distance. A second finger turns
+	/// the press into a pinch: onZoom each frame the finger distance changes, and onReleaseEvent
+	/// (no tap) once either finger is lifted.
 	/// Input can be switched off as a whole, or only the game's own (native) input while the UI
 	/// (the event system) keeps working.
 	/// </summary>
@@ -52,11 +53,15 @@ namespace InputSystem
 		}
 
 		/// <summary>
-		/// True while two fingers pinch: never, with the single pointer of this build.
+		/// True while two fingers are down and move apart or together.
 		/// </summary>
 		public bool IsZooming
 		{
-			get { return false; }
+			get
+			{
+				float zoomDelta;
+				return CheckPinchZoom(out zoomDelta);
+			}
 		}
 
 		/// <summary>
@@ -106,12 +111,27 @@ namespace InputSystem
 		}
 
 		/// <summary>
-		/// Gives the pinch step of this frame; false when no pinch is going on.
+		/// Gives the pinch step of this frame: the finger distance of the last frame less this
+		/// frame's, so closing fingers give a positive step and spreading ones a negative step;
+		/// false when no pinch is going on.
 		/// </summary>
 		public bool CheckPinchZoom(out float zoomDelta)
 		{
 			zoomDelta = 0f;
-			return IsZooming;
+			if (!_isNativeInputActive || Input.touchCount < 2)
+			{
+				return false;
+			}
+
+			Touch a = Input.GetTouch(0);
+			Touch b = Input.GetTouch(1);
+			if (a.phase == TouchPhase.Ended || b.phase == TouchPhase.Ended)
+			{
+				return false;
+			}
+
+			zoomDelta = Vector2.Distance(a.position - a.deltaPosition, b.position - b.deltaPosition) - Vector2.Distance(a.position, b.position);
+			return zoomDelta != 0f;
 		}
 
 		#endregion
@@ -130,6 +150,12 @@ namespace InputSystem
 		{
 			if (!_isNativeInputActive)
 			{
+				return;
+			}
+
+			if (Input.touchCount > 1)
+			{
+				UpdatePinch();
 				return;
 			}
 
@@ -187,6 +213,28 @@ namespace InputSystem
 			if (EventSystem != null)
 			{
 				EventSystem.enabled = active;
+			}
+		}
+
+		/// <summary>
+		/// The press becomes a pinch: no pressing or tap while it lasts, and the lift of either
+		/// finger ends it with onReleaseEvent, so the zoom listeners get their release.
+		/// </summary>
+		private void UpdatePinch()
+		{
+			_isPressing = true;
+			Touch a = Input.GetTouch(0);
+			Touch b = Input.GetTouch(1);
+			float zoomDelta;
+
+			if (CheckPinchZoom(out zoomDelta) && onZoom != null)
+			{
+				onZoom(zoomDelta, a.position, b.position);
+			}
+
+			if (a.phase == TouchPhase.Ended || b.phase == TouchPhase.Ended)
+			{
+				EndGestures();
 			}
 		}
 

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: Input (a pointer the tests drive), a fixed Screen and SystemInfo.
+// Stand-in for the Unity engine: Input (the mouse and two fingers the tests drive), a fixed Screen and SystemInfo.
 using System;
 using System.Collections.Generic;
 using System.Security.Cryptography;
@@ -6,41 +6,70 @@ using System.Text;
 
 namespace UnityEngine
 {
+    public enum TouchPhase { Began, Moved, Stationary, Ended }
+
+    public struct Touch
+    {
+        public Vector2 position { get; internal set; }
+        public Vector2 deltaPosition { get; internal set; }
+        public TouchPhase phase { get; internal set; }
+    }
+
     /// <summary>
-    /// The mouse/finger is driven by tests through <see cref="SimulatePointer"/>: each queued state
-    /// is taken at the start of one frame, so down and up land on separate frames.
+    /// Two fingers, driven by tests through <see cref="SimulatePointer"/>: each finger's queued states
+    /// are taken one at the start of each frame, so down and up land on separate frames and states
+    /// queued for both fingers land together. Finger 0 is also the mouse. A finger is a touch from
+    /// the frame it goes down (Began) to the frame it is lifted (Ended), in finger order.
     /// </summary>
     public static class Input
     {
-        static readonly Queue<KeyValuePair<Vector2, bool>> s_queue = new Queue<KeyValuePair<Vector2, bool>>();
-        static Vector3 s_position;
-        static bool s_held, s_down;
+        static readonly Queue<KeyValuePair<Vector2, bool>>[] s_queues = { new Queue<KeyValuePair<Vector2, bool>>(), new Queue<KeyValuePair<Vector2, bool>>() };
+        static readonly Touch[] s_fingers = new Touch[2];
+        static readonly bool[] s_held = new bool[2];
+        static readonly List<Touch> s_touches = new List<Touch>();
 
-        public static Vector3 mousePosition { get { return s_position; } }
-        public static bool GetMouseButton(int button) { return button == 0 && s_held; }
-        public static bool GetMouseButtonDown(int button) { return button == 0 && s_down; }
+        public static Vector3 mousePosition { get { return s_fingers[0].position; } }
+        public static bool GetMouseButton(int button) { return button == 0 && s_held[0]; }
+        public static bool GetMouseButtonDown(int button) { return GetMouseButton(button) && s_fingers[0].phase == TouchPhase.Began; }
+        public static int touchCount { get { return s_touches.Count; } }
+        public static Touch GetTouch(int index) { return s_touches[index]; }
 
-        /// <summary>Stand-in only: queues the pointer at a screen position, pressed or not, for the next frame.</summary>
-        public static void SimulatePointer(Vector2 position, bool down)
+        /// <summary>Stand-in only: queues a finger (0, the mouse, or 1) at a screen position, pressed or not, for the next frame.</summary>
+        public static void SimulatePointer(Vector2 position, bool down, int finger = 0)
         {
-            s_queue.Enqueue(new KeyValuePair<Vector2, bool>(position, down));
+            s_queues[finger].Enqueue(new KeyValuePair<Vector2, bool>(position, down));
         }
 
         internal static void BeginFrame()
         {
-            s_down = false;
-            if (s_queue.Count == 0) return;
-            var next = s_queue.Dequeue();
-            s_position = next.Key;
-            s_down = next.Value && !s_held;
-            s_held = next.Value;
+            s_touches.Clear();
+            for (int i = 0; i < s_fingers.Length; i++)
+            {
+                bool wasHeld = s_held[i];
+                Vector2 last = s_fingers[i].position;
+                if (s_queues[i].Count > 0)
+                {
+                    var next = s_queues[i].Dequeue();
+                    s_fingers[i].position = next.Key;
+                    s_held[i] = next.Value;
+                }
+                s_fingers[i].deltaPosition = wasHeld ? s_fingers[i].position - last : Vector2.zero;
+                s_fingers[i].phase = !wasHeld ? TouchPhase.Began : !s_held[i] ? TouchPhase.Ended
+                    : s_fingers[i].deltaPosition == Vector2.zero ? TouchPhase.Stationary : TouchPhase.Moved;
+                if (wasHeld || s_held[i])
+                    s_touches.Add(s_fingers[i]);
+            }
         }
 
         internal static void ResetState()
         {
-            s_queue.Clear();
-            s_position = Vector3.zero;
-            s_held = s_down = false;
+            for (int i = 0; i < s_fingers.Length; i++)
+            {
+                s_queues[i].Clear();
+                s_fingers[i] = new Touch();
+                s_held[i] = false;
+            }
+            s_touches.Clear();
         }
     }
 

@@ -148,13 +148,21 @@ public class MinigameTests : GameTest
 	}
 
 	[Fact]
-	public void J53_TapsWhileTheCameraIsDraggedAreIgnored()
+	public void J53_APinchZoomsTheCameraOnceTheStoryClueWasShownAndTapsWhileItIsDraggedAreIgnored()
 	{
 		StartMinigame(go => BuildHiddenObject(go, 6, 6));
 		MGHiddenObject ho = _mg.GetComponentInChildren<MGHiddenObject>();
-		HOClickableSprite clue = FirstScene.Get<List<HOClickableSprite>>(ho, "_currentHiddenObjects")[1];
-		ho.ForceZoom(1f);
-		Assert.Equal(400f, ho._cameraController.GetComponent<Camera>().orthographicSize);
+		var listed = FirstScene.Get<List<HOClickableSprite>>(ho, "_currentHiddenObjects");
+		HOClickableSprite clue = listed[1];
+		Camera camera = ho._cameraController.GetComponent<Camera>();
+		Pinch(new Vector2(540f, 960f), 100f, 900f);
+		Assert.Equal(800f, camera.orthographicSize);
+		TapObject(listed[0]);
+		EngineLoop.Frames(20);
+		HiddenObjectClueWindowHandler.Instance.HideClueDisplay();
+		Pinch(new Vector2(540f, 960f), 100f, 900f);
+		Assert.Equal(400f, camera.orthographicSize);
+		Assert.False(ho._cameraController.IsCameraBusy);
 
 		Input.SimulatePointer(Tap, true);
 		Input.SimulatePointer(Tap * 2f, true);
@@ -163,7 +171,7 @@ public class MinigameTests : GameTest
 		TapObject(clue);
 		EngineLoop.Frames(20);
 		Assert.True(clue.gameObject.activeSelf);
-		Assert.Equal(Vector3.zero, ho._cameraController.transform.position);
+		Assert.Equal(new Vector3(-50f, -50f, -1f), ho._cameraController.transform.position);
 
 		Input.SimulatePointer(Tap * 2f, false);
 		EngineLoop.Frame();
@@ -273,6 +281,19 @@ public class MinigameTests : GameTest
 			Input.SimulatePointer(to, true);
 		Input.SimulatePointer(to, false);
 		EngineLoop.Frames(22);
+	}
+
+	/// <summary>Two fingers go down beside each other about centre, move from apart to apart in one frame and lift.</summary>
+	internal static void Pinch(Vector2 centre, float from, float to)
+	{
+		for (int finger = 0; finger < 2; finger++)
+		{
+			Vector2 side = new Vector2(finger - 0.5f, 0f);
+			Input.SimulatePointer(centre + side * from, true, finger);
+			Input.SimulatePointer(centre + side * to, true, finger);
+			Input.SimulatePointer(centre + side * to, false, finger);
+		}
+		EngineLoop.Frames(3);
 	}
 
 	static void Press(Vector2 at)
