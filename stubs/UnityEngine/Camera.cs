@@ -80,6 +80,10 @@ namespace UnityEngine
             return new Vector3(position.x * pixelWidth, position.y * pixelHeight, position.z);
         }
 
-        public Ray ScreenPointToRay(Vector3 position) { return new Ray(); }
+        /// <summary>From the point on the near plane, straight ahead (+z), as the mapping above has it.</summary>
+        public Ray ScreenPointToRay(Vector3 position)
+        {
+            return new Ray(ScreenToWorldPoint(new Vector3(position.x, position.y, nearClipPlane)), Vector3.forward);
+        }
     }
 }

@@ -272,7 +272,7 @@ public class MinigameTests : GameTest
 	static readonly Vector2 FingerAnchor = new Vector2(100f, -100f);
 
 	/// <summary>Presses at from, drags to to over a few frames, holds there a moment and releases.</summary>
-	static void Drag(Vector2 from, Vector2 to)
+	internal static void Drag(Vector2 from, Vector2 to)
 	{
 		Input.SimulatePointer(from, true);
 		for (int i = 1; i <= 10; i++)
@@ -496,15 +496,13 @@ public class MinigameTests : GameTest
 		Assert.Equal(4, _hud.CurrentHints);
 
 		records[1].OnPointerClick(new PointerEventData(null));
-		PointerEventData drop = DragFragment(fragments[2]);
-		central.OnDrop(drop);
-		drop.pointerDrag.GetComponent<ClueDragHelper>().OnEndDrag(drop);
-		DropOnArea(match, central, fragments[0], 1);
+		DragOnto(central, fragments[2], MatchAreas[0]);
+		DragOnto(central, fragments[0], MatchAreas[1]);
 		Assert.Same(fragments[2].transform, fragments[2].FragmentImage.transform.parent);
 		Assert.Equal(2, FirstScene.Get<int>(_hud, "_mistakesMade"));
 		foreach (ClueFragment fragment in new[] { fragments[0], fragments[1] })
 		{
-			DropOnArea(match, central, fragment, fragment.AreaIndex);
+			DragOnto(central, fragment, MatchAreas[fragment.AreaIndex]);
 			Assert.True(fragment.HasBeenFound());
 		}
 		EngineLoop.Frame();
@@ -518,29 +516,24 @@ public class MinigameTests : GameTest
 		Assert.Equal(300 + 100, _hud.CurrentScore);
 	}
 
-	/// <summary>Starts dragging a fragment sideways out of its list; the event is the one its drop carries.</summary>
-	static PointerEventData DragFragment(ClueFragment fragment)
+	static readonly Vector3[] MatchAreas = { new Vector3(-1.5f, 0f, 0f), new Vector3(1.5f, 0f, 0f) };
+
+	/// <summary>A finger drags the fragment from where it shows to a point of the board and lets go over the clue: the handlers the event system calls.</summary>
+	static void DragOnto(ClueReconstructed central, ClueFragment fragment, Vector3 point)
 	{
 		ClueDragHelper helper = fragment.GetComponentInChildren<ClueDragHelper>();
-		var drag = new PointerEventData(null) { position = Tap, delta = Vector2.right, pointerDrag = helper.gameObject };
+		Camera camera = Singleton<MGMatch>.Instance.MGCamera;
+		var drag = new PointerEventData(null) { position = camera.WorldToScreenPoint(helper.transform.position), delta = Vector2.right, pointerDrag = helper.gameObject };
 		helper.OnBeginDrag(drag);
+		drag.position = camera.WorldToScreenPoint(point);
 		helper.OnDrag(drag);
-		return drag;
-	}
-
-	/// <summary>A drop that hits area index: what ClueReconstructed.OnDrop does once the physics finds that area.</summary>
-	static void DropOnArea(MGMatch match, ClueReconstructed central, ClueFragment fragment, int area)
-	{
-		PointerEventData drop = DragFragment(fragment);
-		central.SelectedIndex = area;
-		match.SelectFragment(fragment, drop);
-		match.SelectSection(central, drop);
-		drop.pointerDrag.GetComponent<ClueDragHelper>().OnEndDrag(drop);
+		central.OnDrop(drag);
+		helper.OnEndDrag(drag);
 	}
 
 	/// <summary>
 	/// A match board for a player past its tutorial: three fragments in a scrolled list (areas 0 and 1 and an
-	/// intruder), the clue with two areas, and two database records of which the first is the right one.
+	/// intruder), the clue with two areas 3 units apart, and two database records of which the first is the right one.
 	/// </summary>
 	static void BuildMatch(GameObject go)
 	{
@@ -560,7 +553,12 @@ public class MinigameTests : GameTest
 			fragment.ClueFeedbackCorrect.gameObject.SetActive(false);
 		}
 		ClueReconstructed central = Wire(Child(canvas, "Clue").AddComponent<ClueReconstructed>());
-		FirstScene.Set(central, "_fragmentAreas", new[] { Child(central.gameObject, "Area0").AddComponent<PolygonCollider2D>(), Child(central.gameObject, "Area1").AddComponent<PolygonCollider2D>() });
+		FirstScene.Set(central, "_fragmentAreas", MatchAreas.Select(point =>
+		{
+			GameObject area = Child(central.gameObject, "Area");
+			area.transform.position = point;
+			return area.AddComponent<PolygonCollider2D>();
+		}).ToArray());
 		Transform records = Scroll(FirstScene.Get<ScrollPageLabelUpdater>(match, "_databaseScroll"));
 		for (int i = 0; i < 2; i++)
 			FirstScene.Set(Wire(Child(records.gameObject, "Record").AddComponent<ClueEntry>()), "_rightClue", i == 0);
@@ -591,9 +589,16 @@ public class MinigameTests : GameTest
 		Assert.Equal(4, _hud.CurrentHints);
 		EngineLoop.Frames(30);
 
+		// Point 0 hides behind a cover: it shows no shine and a tap on it meets the cover.
+		GameObject cover = new GameObject("Cover");
+		cover.AddComponent<Collider>();
+		cover.transform.position = points[0].transform.position + new Vector3(0f, 0f, -2f);
+		TapPoint(puzzle, points[0]);
 		TapPoint(puzzle, points[1]);
 		TapPoint(puzzle, points[2]);
+		Assert.False(points[0].IsShineActive);
 		Assert.Equal(0, _hud.CurrentScore);
+		cover.SetActive(false);
 		TapPoint(puzzle, points[0]);
 		TapPoint(puzzle, points[1]);
 		Assert.Equal(MGInteractivePuzzle.InspectState.State.Discovered, puzzle.inspectStates[1].StepState);
@@ -607,23 +612,21 @@ public class MinigameTests : GameTest
 		Assert.Equal(100 + 200 + 300, _hud.CurrentScore);
 	}
 
-	/// <summary>What onRelease does once its ray hits the point's collider (the stand-in's physics hits nothing).</summary>
+	/// <summary>A finger taps where the point shows through the puzzle's camera.</summary>
 	static void TapPoint(MGInteractivePuzzle puzzle, PuzzleInteractivePoint point)
 	{
-		if (point.IsShineActive)
-			typeof(MGInteractivePuzzle).GetMethod("PressOnElement", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(puzzle, new object[] { point });
-		typeof(MGInteractivePuzzle).GetMethod("ManageInteractivePoints", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(puzzle, null);
-		EngineLoop.Frame();
+		Press(FirstScene.Get<Camera>(puzzle, "_coreCamera").WorldToScreenPoint(point.transform.position));
 	}
 
 	/// <summary>
 	/// An object to inspect with two states. State 0 has points 0 and 1 (1 needs 0, and opens state 1 once 0 was
-	/// played); state 1 has point 2. The points face the camera.
+	/// played); state 1 has point 2. The points face the camera, 10 units before them, 2 units apart.
 	/// </summary>
 	static void BuildInspect(GameObject go)
 	{
 		MGInteractivePuzzle puzzle = Wire(go.AddComponent<MGInteractivePuzzle>());
 		FirstScene.Set(puzzle, "FTUE3DInspectZoomTutorial", null);
+		FirstScene.Get<Camera>(puzzle, "_coreCamera").transform.position = new Vector3(0f, 0f, -10f);
 		Child(go, "Animator").AddComponent<Animator>();
 		var points = new PuzzleInteractivePoint[3];
 		for (int i = 0; i < points.Length; i++)
@@ -633,6 +636,7 @@ public class MinigameTests : GameTest
 			points[i].stepName = "Point" + i;
 			Child(points[i].gameObject, "Collider").AddComponent<Collider>();
 			Child(points[i].gameObject, "Shine").AddComponent<ParticleSystem>();
+			points[i].transform.position = new Vector3(2f * i - 2f, 0f, 0f);
 			FirstScene.Set(points[i], "_timeToFinishAnimation", 0.5f);
 		}
 		points[1].StateToChange = PuzzleInteractivePoint.PuzzleState.State1;

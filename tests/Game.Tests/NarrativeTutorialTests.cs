@@ -549,11 +549,12 @@ public class NarrativeTutorialTests : GameTest, System.IDisposable
 		return texture;
 	}
 
-	/// <summary>A unit quad facing the camera, its UVs matching its corners.</summary>
-	static MeshFilter Quad(string name, Transform parent, float lift = 0f)
+	/// <summary>A unit quad facing the camera at a place, its UVs matching its corners, hit through its mesh collider.</summary>
+	static MeshFilter Quad(string name, Transform parent, float lift = 0f, Vector3 place = default(Vector3))
 	{
-		MeshFilter filter = new GameObject(name, typeof(MeshFilter), typeof(MeshRenderer)).GetComponent<MeshFilter>();
+		MeshFilter filter = new GameObject(name, typeof(MeshFilter), typeof(MeshRenderer), typeof(MeshCollider)).GetComponent<MeshFilter>();
 		filter.transform.SetParent(parent);
+		filter.transform.position = place;
 		filter.mesh.vertices = new[] { new Vector3(0, 0, lift), new Vector3(1, 0, 0), new Vector3(0, 1, 0), new Vector3(1, 1, lift) };
 		filter.mesh.uv = new[] { new Vector2(0, 0), new Vector2(1, 0), new Vector2(0, 1), new Vector2(1, 1) };
 		filter.mesh.triangles = new[] { 0, 2, 1, 2, 3, 1 };
@@ -569,11 +570,15 @@ public class NarrativeTutorialTests : GameTest, System.IDisposable
 		return part;
 	}
 
-	/// <summary>The autopsy of a minigame block: the tool bar, the wound helpers and a controller over cut, clean and photo parts.</summary>
+	/// <summary>
+	/// The autopsy of a minigame block: the tool bar, the wound helpers and a controller over cut and retract (skin,
+	/// 0..1 on both axes), clean (chest, just below), photo and pick parts (a piece on the chest, to drop on the tray
+	/// below it). The camera sees x -0.625..1.625 and y -2..2.
+	/// </summary>
 	static void Autopsy(GameObject block)
 	{
 		AutopsyToolsLogic tools = new GameObject("Tools", typeof(UnityEngine.UI.GraphicRaycaster)).AddComponent<AutopsyToolsLogic>();
-		foreach (AutopsyTools tool in new[] { AutopsyTools.Scarpel, AutopsyTools.Cleaner, AutopsyTools.Camera })
+		foreach (AutopsyTools tool in new[] { AutopsyTools.Scarpel, AutopsyTools.Retractor, AutopsyTools.Cleaner, AutopsyTools.Camera, AutopsyTools.Pincer })
 			Build<AutopsyToolButton>(tool.ToString(), tools.transform, button =>
 			{
 				button.ToolType = tool;
@@ -589,8 +594,8 @@ public class NarrativeTutorialTests : GameTest, System.IDisposable
 		AutopsyController autopsy = body.AddComponent<AutopsyController>();
 		autopsy.mainCamera = new GameObject("Camera", typeof(Camera)).GetComponent<Camera>();
 		autopsy.mainCamera.orthographic = true;
-		autopsy.mainCamera.orthographicSize = 0.5f;
-		autopsy.mainCamera.transform.position = new Vector3(0.5f, 0.5f, -10f);
+		autopsy.mainCamera.orthographicSize = 2f;
+		autopsy.mainCamera.transform.position = new Vector3(0.5f, 0f, -10f);
 		autopsy.animator = body.AddComponent<Animator>();
 		autopsy.startAnimation = "Intro";
 
@@ -598,8 +603,12 @@ public class NarrativeTutorialTests : GameTest, System.IDisposable
 		AutopsyCutRetract cut = Part<AutopsyCutRetract>(body, skin);
 		cut.myMeshFilter = skin;
 		cut.cutMeshFilter = Quad("Cut", body.transform, 0.1f);
-		AutopsyReveal clean = Part<AutopsyReveal>(body, Quad("Chest", body.transform));
-		clean.myMeshFilter = clean.meshRenderer.GetComponent<MeshFilter>();
+		cut.retractMeshFilter = Quad("Retract", body.transform, 0.2f);
+		cut.cutMeshFilter.gameObject.SetActive(false);
+		cut.retractMeshFilter.gameObject.SetActive(false);
+		MeshFilter chest = Quad("Chest", body.transform, 0f, new Vector3(0f, -1f, 0f));
+		AutopsyReveal clean = Part<AutopsyReveal>(body, chest);
+		clean.myMeshFilter = chest;
 		clean.targetAreaSizeWidth = 4;
 		clean.targetTexture = Texture(16, Color.white);
 		clean.targetTexture.SetPixels(2, 2, 2, 2, Enumerable.Repeat(Color.red, 4).ToArray());
@@ -609,24 +618,29 @@ public class NarrativeTutorialTests : GameTest, System.IDisposable
 		photo._polaroidFeedback = Build<PolaroidFeedback>("Polaroid", null, null, true);
 		photo._polaroidCanvas = new GameObject("PolaroidCanvas", typeof(Canvas), typeof(RectTransform)).GetComponent<Canvas>();
 		photo._polaroidParent = (RectTransform)photo._polaroidCanvas.transform;
-		autopsy.autopsiesConfig = new[] { cut, clean, (AutopsyActionBase)photo }.Select(p => new AutopsyController.AutopsyPartConfig { autopsyConfig = p, endAnimation = "End" }).ToArray();
+		AutopsyPickObjects pick = body.AddComponent<AutopsyPickObjects>();
+		pick.myMeshCollider = chest.GetComponent<MeshCollider>();
+		MeshFilter piece = Quad("Piece", body.transform, 0f, new Vector3(0.4f, -0.6f, -0.05f));
+		piece.transform.localScale = new Vector3(0.2f, 0.2f, 1f);
+		pick.pickObjectsColliders = new[] { piece.GetComponent<MeshCollider>() };
+		TrayController tray = autopsy.trayController = new GameObject("Tray", typeof(Animator)).AddComponent<TrayController>();
+		tray.trayCamera = autopsy.mainCamera;
+		tray.trayAnimator = tray.GetComponent<Animator>();
+		tray.trayObject = new GameObject("TrayObject", typeof(Collider)) { layer = 8 };
+		tray.trayObject.transform.SetParent(tray.transform);
+		tray.trayObject.transform.position = new Vector3(0.5f, -1.5f, 0f);
+		tray.trayObject.transform.localScale = new Vector3(1f, 0.6f, 1f);
+		autopsy.autopsiesConfig = new AutopsyActionBase[] { cut, clean, photo, pick }.Select(p => new AutopsyController.AutopsyPartConfig { autopsyConfig = p, endAnimation = "End" }).ToArray();
 		body.SetActive(true);
 	}
 
-	static RaycastHit Hit(Vector3 point, Vector2 uv)
+	/// <summary>A finger presses the body where the world point shows, and lifts.</summary>
+	static void Press(AutopsyController autopsy, Vector3 point)
 	{
-		return new RaycastHit { point = point, textureCoord = uv };
-	}
-
-	/// <summary>A press on the body: the pointer goes down and up, and the part gets the hit the physics would report.</summary>
-	static void Press(AutopsyController autopsy, Vector2 screen, MeshFilter filter = null, RaycastHit hit = default(RaycastHit))
-	{
+		Vector2 screen = autopsy.mainCamera.WorldToScreenPoint(point);
 		Input.SimulatePointer(screen, true);
-		EngineLoop.Frame();
-		if (filter != null)
-			autopsy.CurrentAutopsyPartConfig.checkHit(screen, filter, hit);
 		Input.SimulatePointer(screen, false);
-		EngineLoop.Frame();
+		EngineLoop.Frames(2);
 	}
 
 	static void Pick(AutopsyTools tool)
@@ -635,7 +649,7 @@ public class NarrativeTutorialTests : GameTest, System.IDisposable
 	}
 
 	[Fact]
-	public void J59_AutopsyCutsCleansAndPhotographsTheWoundsThenCompletesTheBlock()
+	public void J59_AutopsyCutsRetractsCleansPhotographsAndPicksThenCompletesTheBlock()
 	{
 		Boot();
 		MGController controller = Minigame(SceneIndexEnum.Autopsy, MinigameModel(false, 0), Autopsy, block => { });
@@ -644,23 +658,27 @@ public class NarrativeTutorialTests : GameTest, System.IDisposable
 		Assert.Equal(AutopsyTools.Scarpel, autopsy.CorrectTool);
 		HUDManager hud = Singleton<HUDManager>.Instance;
 
-		// A cut with the cleaner is a mistake; the scalpel on both wound vertices opens the cut.
+		// A cut with the cleaner is a mistake; the scalpel on both wound vertices opens the cut, and spreading two
+		// fingers with the retractor pulls it open.
 		Pick(AutopsyTools.Cleaner);
-		Press(autopsy, new Vector2(500, 900));
+		Press(autopsy, new Vector3(0.5f, 0.5f, 0f));
 		Assert.Equal(1, FirstScene.Get<int>(hud, "_mistakesMade"));
 		Pick(AutopsyTools.Scarpel);
 		AutopsyCutRetract cut = (AutopsyCutRetract)autopsy.CurrentAutopsyPartConfig;
-		Press(autopsy, new Vector2(500, 900), cut.myMeshFilter, Hit(Vector3.zero, Vector2.zero));
-		Press(autopsy, new Vector2(500, 900), cut.myMeshFilter, Hit(new Vector3(1, 1, 0), Vector2.one));
+		Press(autopsy, new Vector3(0.003f, 0.003f, 0f));
+		Press(autopsy, new Vector3(0.997f, 0.997f, 0f));
+		RunUntil(() => autopsy.CorrectTool == AutopsyTools.Retractor, 120);
+		Pick(AutopsyTools.Retractor);
+		MinigameTests.Pinch(new Vector2(540f, 960f), 100f, 800f);
 		RunUntil(() => autopsy.CorrectTool == AutopsyTools.Cleaner, 120);
-		Assert.Equal(new Vector3(1, 1, 0.1f), cut.myMeshFilter.mesh.vertices[3]);
+		Assert.Equal(new Vector3(1, 1, 0.2f), cut.myMeshFilter.mesh.vertices[3]);
 
 		// Cleaning the red and the blue spot of the target texture ends the clean part.
 		Pick(AutopsyTools.Cleaner);
-		MeshFilter chest = ((AutopsyReveal)autopsy.CurrentAutopsyPartConfig).myMeshFilter;
-		Press(autopsy, new Vector2(100, 100), chest, Hit(Vector3.zero, new Vector2(2.5f, 2.5f) / 16));
+		Transform chest = ((AutopsyReveal)autopsy.CurrentAutopsyPartConfig).myMeshFilter.transform;
+		Press(autopsy, chest.TransformPoint(new Vector3(2.5f, 2.5f, 0f) / 16));
 		EngineLoop.Frames(20);
-		Press(autopsy, new Vector2(100, 100), chest, Hit(Vector3.zero, new Vector2(12.5f, 12.5f) / 16));
+		Press(autopsy, chest.TransformPoint(new Vector3(12.5f, 12.5f, 0f) / 16));
 		RunUntil(() => autopsy.CorrectTool == AutopsyTools.Camera, 120);
 		Assert.Equal(2, autopsy.PartPhotoPositions.Count);
 		Assert.Equal(Color.black, autopsy.PartMaskTexture.GetPixel(12, 12));
@@ -670,11 +688,18 @@ public class NarrativeTutorialTests : GameTest, System.IDisposable
 
 		// Each spot is photographed once, where it shows on screen; a shot beside them is a mistake.
 		Pick(AutopsyTools.Camera);
-		Press(autopsy, new Vector2(5, 5));
+		Press(autopsy, new Vector3(-0.5f, 1.9f, 0f));
 		Assert.Equal(2, FirstScene.Get<int>(hud, "_mistakesMade"));
 		foreach (Vector3 spot in autopsy.PartPhotoPositions.ToList())
-			Press(autopsy, autopsy.mainCamera.WorldToScreenPoint(spot));
+			Press(autopsy, spot);
 		Assert.True(hud.CurrentScore > score);
+
+		// The piece dropped beside the tray is a mistake and goes back; dropped on the tray, it ends the autopsy.
+		RunUntil(() => autopsy.CorrectTool == AutopsyTools.Pincer, 120);
+		Pick(AutopsyTools.Pincer);
+		foreach (Vector3 drop in new[] { new Vector3(0.5f, 0.5f, 0f), new Vector3(0.5f, -1.5f, 0f) })
+			MinigameTests.Drag(autopsy.mainCamera.WorldToScreenPoint(new Vector3(0.5f, -0.5f, 0f)), autopsy.mainCamera.WorldToScreenPoint(drop));
+		Assert.Equal(3, FirstScene.Get<int>(hud, "_mistakesMade"));
 		RunUntil(() => controller.CurrentIndex == 1, 200);
 	}
 
