@@ -25,6 +25,8 @@ public class MinigameTests : GameTest
 		StartMinigame(block => { }, block => { });
 		MinigameBlock[] blocks = _mg.GetComponentsInChildren<MinigameBlock>(true);
 		Assert.True(blocks[0].gameObject.activeSelf && !blocks[1].gameObject.activeSelf && _hud.gameObject.activeSelf);
+		// The tally waits hidden over the minigame, which keeps its lights on.
+		Assert.True(_controller.SceneLights.activeSelf);
 
 		EngineLoop.Frames(100);
 		Assert.Equal(3, _hud.CurrentTime);
@@ -695,6 +697,7 @@ public class MinigameTests : GameTest
 		GameObject root = new GameObject("MinigameScene");
 		root.SetActive(false);
 		_controller = root.AddComponent<MinigameSceneController>();
+		_controller.SceneLights = Child(root, "Lights");
 		_mg = Child(root, "MGController").AddComponent<MGController>();
 		var list = new List<MinigameBlock>();
 		foreach (Action<GameObject> build in blocks)
