@@ -37,7 +37,7 @@ namespace UnityEngine
         /// </summary>
         public bool IsName(string name)
         {
-            if (_owner != null && _owner.IsTransitionPending(name)) return true;
+            if (_owner != null && name != null && _owner.IsTransitionPending()) return true;
             return _name != null && name != null && (name == _name || name.EndsWith("." + _name));
         }
     }
@@ -106,8 +106,7 @@ namespace UnityEngine
         /// </summary>
         public AnimatorStateInfo GetNextAnimatorStateInfo(int layerIndex)
         {
-            bool pending = _pendingFrame != int.MinValue && Time.frameCount - _pendingFrame <= PendingFrames;
-            return pending ? GetCurrentAnimatorStateInfo(layerIndex) : default(AnimatorStateInfo);
+            return IsTransitionPending() ? GetCurrentAnimatorStateInfo(layerIndex) : default(AnimatorStateInfo);
         }
 
         void Parameter(string name, AnimatorControllerParameterType type)
@@ -129,9 +128,9 @@ namespace UnityEngine
             if (name != null) _stateNames[hash] = name;
         }
 
-        internal bool IsTransitionPending(string name)
+        internal bool IsTransitionPending()
         {
-            return _pendingFrame != int.MinValue && name != null && Time.frameCount - _pendingFrame <= PendingFrames;
+            return _pendingFrame != int.MinValue && Time.frameCount - _pendingFrame <= PendingFrames;
         }
     }
 

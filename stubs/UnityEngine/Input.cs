@@ -6,7 +6,7 @@ using System.Text;
 
 namespace UnityEngine
 {
-    public enum TouchPhase { Began, Moved, Stationary, Ended }
+    public enum TouchPhase { Began, Moved, Ended }
 
     public struct Touch
     {
@@ -54,8 +54,7 @@ namespace UnityEngine
                     s_held[i] = next.Value;
                 }
                 s_fingers[i].deltaPosition = wasHeld ? s_fingers[i].position - last : Vector2.zero;
-                s_fingers[i].phase = !wasHeld ? TouchPhase.Began : !s_held[i] ? TouchPhase.Ended
-                    : s_fingers[i].deltaPosition == Vector2.zero ? TouchPhase.Stationary : TouchPhase.Moved;
+                s_fingers[i].phase = !wasHeld ? TouchPhase.Began : !s_held[i] ? TouchPhase.Ended : TouchPhase.Moved;
                 if (wasHeld || s_held[i])
                     s_touches.Add(s_fingers[i]);
             }
