@@ -47,8 +47,8 @@ public class HardCurrencyConfirmationPopupWindowHandler : Singleton<HardCurrency
             _modelOnConfirm();
         }
         
-        // The model callback runs first, then the current additive scene closes.
-        SceneManagement.SceneTransitionManager.Instance.CloseCurrentAdditiveScene();
+        // The model callback runs first, then this popup's scene closes, unless the callback closed it already.
+        SceneManagement.SceneTransitionManager.Instance.CloseAdditiveSceneBySceneModel(_model);
     }
     
     private void OnCloseCallback ()
@@ -58,6 +58,6 @@ public class HardCurrencyConfirmationPopupWindowHandler : Singleton<HardCurrency
             _modelOnClose();
         }
         
-        SceneManagement.SceneTransitionManager.Instance.CloseCurrentAdditiveScene();
+        SceneManagement.SceneTransitionManager.Instance.CloseAdditiveSceneBySceneModel(_model);
     }
 }

@@ -320,6 +320,7 @@ public class GachaStaffTests : GameTest
 		Assert.Equal(1, Profile.CurrentEnergy);
 		Assert.Equal(EStaffStatus.Inactive, Profile.StaffRoster["STAFF_100"].State);
 		Assert.IsType<HardCurrencyConfirmationPopupModel>(Added());
+		Press(Window<HardCurrencyConfirmationPopupWindowHandler>(), "_closeButton");
 
 		Profile.ModifyEnergy(10, true);
 		window.StartTask();
@@ -328,6 +329,7 @@ public class GachaStaffTests : GameTest
 		window.Rush();
 		Press(Window<HardCurrencyConfirmationPopupWindowHandler>(), "_confirmButton");
 		Assert.IsType<PopUpWindowSceneModel>(Added());
+		Assert.IsType<TimedProcessModel>(Added(1));
 		Assert.True(node.GetTimedTask().IsRunning());
 		Assert.True(FirstScene.Get<GameObject>(window, "_waitingArea").activeSelf);
 	}
@@ -601,11 +603,11 @@ public class GachaStaffTests : GameTest
 		FirstScene.Get<Button>(FirstScene.Get<PopupHandler>(handler, "_popup"), button).onClick.Invoke();
 	}
 
-	/// <summary>The model of the scene last asked for.</summary>
-	static SceneModel Added()
+	/// <summary>The model of the scene last asked for, or of the one that many places below it.</summary>
+	static SceneModel Added(int below = 0)
 	{
 		IList scenes = FirstScene.Get<IList>(SceneTransitionManager.Instance, "_additiveScenes");
-		object open = scenes[scenes.Count - 1];
+		object open = scenes[scenes.Count - 1 - below];
 		return (SceneModel)open.GetType().GetField("Model").GetValue(open);
 	}
 

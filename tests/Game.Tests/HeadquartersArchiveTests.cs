@@ -430,14 +430,21 @@ public class HeadquartersArchiveTests : GameTest
 		Assert.Equal(energy - assignment.EnergyRequirement, PlayerProfile.Instance.CurrentEnergy);
 		Assert.All(team, id => Assert.Equal(StaffSystem.EStaffStatus.Busy, PlayerProfile.Instance.StaffRoster[id].State));
 
-		SceneController popup = null;
-		OnSceneLoad(SceneIndexEnum.HardCurrencyConfirmPopUp.ToString(), () => popup = Make<SceneController>());
+		HardCurrencyConfirmationPopupWindowHandler popup = null;
+		OnSceneLoad(SceneIndexEnum.HardCurrencyConfirmPopUp.ToString(), () =>
+		{
+			popup = Make<HardCurrencyConfirmationPopupWindowHandler>(null, p => FirstScene.Set(p, "_popup", Make<StaffDetailConfirmHardCurrencyPopUp>(p.gameObject)), true);
+			Make<WindowSceneController>(null, c => c.windowHandlerObject = popup.gameObject);
+		});
 		int gold = PlayerProfile.Instance.HardC;
 		window.Rush();
-		RunUntil(() => popup != null && popup.GetSceneModel() != null);
-		((GenericConfirmationPopupModel)popup.GetSceneModel()).onConfirm();
-		RunUntil(() => label.caseState == AssignmentCaseState.Finished, 5);
+		RunUntil(() => popup != null && popup.transform.GetChild(0).gameObject.activeSelf);
+		FirstScene.Get<Button>(FirstScene.Get<PopupHandler>(popup, "_popup"), "_confirmButton").onClick.Invoke();
+		EngineLoop.Frames(10);
+		Assert.True(popup == null);
+		Assert.Equal(AssignmentCaseState.Finished, label.caseState);
 		Assert.True(PlayerProfile.Instance.HardC < gold);
+		Assert.True(window != null && FirstScene.Get<GameObject>(window, "_claimArea").activeInHierarchy);
 
 		double cash = PlayerProfile.Instance.SoftC;
 		int safety = PlayerProfile.Instance.GetDistrictData("D0").SafetyPoints;
