@@ -113,7 +113,8 @@ public class AdManager : Singleton<AdManager>
         }
 
         // Create the new Ad
-        GenerateInterstitialAd(interstitialID);
+        InterstitialAd interstitialAd = GenerateInterstitialAd(interstitialID);
+        DisplayInterstitialAdWhenReady(interstitialAd);
     }
 
     public void ShowRewardVideo(bool isPremium)
@@ -203,11 +204,25 @@ public class AdManager : Singleton<AdManager>
         // each time round.
         if (_actionInQueue)
         {
-            while (_executeOnMainThread.Count > 0)
+            while (true)
             {
-                this._executeOnMainThread.Dequeue().Invoke();
+                System.Action action;
+                lock (_executeOnMainThread)
+                {
+                    if (_executeOnMainThread.Count <= 0) { _actionInQueue = false; break; }
+                    action = this._executeOnMainThread.Dequeue();
+                }
+                action.Invoke();
             }
-            if (_executeOnMainThread.Count <= 0) _actionInQueue = false;
+        }
+    }
+
+    private void EnqueueOnMainThread(System.Action action)
+    {
+        lock (_executeOnMainThread)
+        {
+            _executeOnMainThread.Enqueue(action);
+            _actionInQueue = true;
         }
     }
 
@@ -220,7 +235,7 @@ public class AdManager : Singleton<AdManager>
         _actionInQueue = true;
         // Only the waiting screen change is deferred to the main thread; the mute below runs on
         // the calling thread.
-        this._executeOnMainThread.Enqueue(() => { InternalManageScreen(manage); });
+        EnqueueOnMainThread(() => { InternalManageScreen(manage); });
         
         // Make sure we mute audio when in fullScreenAd
         MAAudioManager.Instance.MuteAll(manage);
@@ -263,7 +278,7 @@ public class AdManager : Singleton<AdManager>
 
     public void HandleOnAdFailedToLoad(object sender, AdFailedToLoadEventArgs args)
     {
-        StopWaitingForAds();
+        EnqueueOnMainThread(StopWaitingForAds);
         ManageLockScreen(false);
     }
 
@@ -293,12 +308,11 @@ public class AdManager : Singleton<AdManager>
     {
         // Admob failed to load means as well that the ad didn't complete or that the provider couldn't load an impression
         // In that case the video didn't succeed and give the player a GUI telling about a failure
-        videoAdNotCompleted();
-
         // Execute actions in the main Unity Thread (cannot call Unity API from different threads in mobile devices)
         _actionInQueue = true;
-        this._executeOnMainThread.Enqueue(() =>
+        EnqueueOnMainThread(() =>
         {
+            videoAdNotCompleted();
             StopWaitingForAds();
             ManageDisplayVideoAdSafety(false);
 
@@ -313,7 +327,7 @@ public class AdManager : Singleton<AdManager>
         _actionInQueue = true;
         // The reward is deferred to the main thread because the currency change and any error
         // popup touch Unity objects.
-        this._executeOnMainThread.Enqueue(() => { GiveReward(args); });
+        EnqueueOnMainThread(() => { GiveReward(args); });
     }
 
     void GiveReward(Reward args)
@@ -387,7 +401,7 @@ public class AdManager : Singleton<AdManager>
     {
         // Execute the Fade Out/In action's on the Unity Main Thread
         _actionInQueue = true;
-        this._executeOnMainThread.Enqueue(() =>
+        EnqueueOnMainThread(() =>
         {
             // Lock Level manager will only allow a certain amount of time for an ad to be played over the Safety
             if (manage)
