@@ -144,7 +144,12 @@ public class ArchiveRewardsStep : MonoBehaviour, ITallyStep
 
                 // The bonus pass passes the base gain as its delta so the label keeps counting up
                 // from the base amount.
-                yield return ReputationSliderFill(repFrom + baseRepValue, repFrom + reputationFinalValue, currentRepLevel, baseRepValue);
+                int bonusRepLevel = currentRepLevel;
+                while (repFrom + baseRepValue >= BalanceFunctionDefinitions.ReputationFunction(bonusRepLevel + 1))
+                {
+                    bonusRepLevel++;
+                }
+                yield return ReputationSliderFill(repFrom + baseRepValue, repFrom + reputationFinalValue, bonusRepLevel, baseRepValue);
             }
             // One level-up screen is shown even if the gain crosses several levels; the bar itself
             // animates through each level.
@@ -262,8 +267,9 @@ public class ArchiveRewardsStep : MonoBehaviour, ITallyStep
     {
         // Duration scales with the share of the gain that fits under the cap, up to 3 seconds; for
         // example from 2 to 12 with a cap of 10 gives 8/10 × 3 = 2.4 seconds. Equal from and to
-        // values give 0/0.
-        float realTime = ((Mathf.Min(toValue, cap) - fromValue) / (toValue - fromValue+delta)) * 3f;
+        // values take no time.
+        float gachaRange = toValue - fromValue + delta;
+        float realTime = gachaRange != 0 ? ((Mathf.Min(toValue, cap) - fromValue) / gachaRange) * 3f : 0f;
         Tween t = DOTween.To(() => fromValue, x =>
         {
             float progress = x / (float)cap;                             //PROGRESS VARIABLE
@@ -300,7 +306,8 @@ public class ArchiveRewardsStep : MonoBehaviour, ITallyStep
         //Tween is over for the current reputation bar
         double topLimit = BalanceFunctionDefinitions.ReputationFunction(currentLevel + 1);
         // Time is the share of this call's range that fits under the level top, times 3 seconds.
-        float realTime = (float)((Math.Min(toValue, topLimit) - fromValue) / (toValue - fromValue+deltaReputation)) * 3f;
+        double repRange = toValue - fromValue + deltaReputation;
+        float realTime = repRange != 0 ? (float)((Math.Min(toValue, topLimit) - fromValue) / repRange) * 3f : 0f;
 
         float from = BalanceFunctionDefinitions.NormalizedReputation(currentLevel, fromValue);
         float toNoClamp = BalanceFunctionDefinitions.NormalizedReputation(currentLevel, toValue);

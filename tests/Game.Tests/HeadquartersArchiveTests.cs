@@ -772,6 +772,27 @@ public class HeadquartersArchiveTests : GameTest
 	}
 
 	[Fact]
+	public void J50_ABonusAfterALevelUpKeepsCountingUpFromTheBaseGain()
+	{
+		Boot();
+		PlayerProfile.Instance.AddReputation(BalanceFunctionDefinitions.ReputationFunction(PlayerProfile.Instance.ReputationLevel + 1) - 1 - PlayerProfile.Instance.Reputation, false);
+		PlayerProfile.Instance.Modifiers.ReputationMultiplier = 2;
+		PlayArchiveMinigame("RCG_HiddenObject_Drugs_Lair");
+		_minigame.MinigameBlockCompleted();
+		LevelUpSceneController levelUp = null;
+		OnSceneLoad(SceneIndexEnum.ReputationLevelUp.ToString(), () => levelUp = Make<LevelUpSceneController>());
+		TallyManager.Instance.OnIntroAnimFinished();
+		Text label = FirstScene.Get<Text>(_rewards, "_reputationLabel");
+		var shown = new List<int>();
+		RunUntil(() =>
+		{
+			shown.Add(int.Parse(label.text.TrimStart('+')));
+			return levelUp != null;
+		});
+		Assert.Equal(shown.OrderBy(v => v), shown);
+	}
+
+	[Fact]
 	public void J50_ACompletedArchiveStillOpensItsBriefingAndLetsTheTutorialGoOn()
 	{
 		Boot();
