@@ -137,7 +137,7 @@ namespace AssetBundles {
 
             // Check dependencies.
             foreach (var dependency in dependencies) {
-                if (m_DownloadingErrors.TryGetValue(assetBundleName, out error))
+                if (m_DownloadingErrors.TryGetValue(dependency, out error))
                     return bundle;
 
                 LoadedAssetBundle dependentBundle;
@@ -177,6 +177,8 @@ namespace AssetBundles {
             string[] readText = kvps.text.Split("\n"[0]);
             foreach (string kvp in readText) {
                 string[] split = kvp.Trim().Split(","[0]);
+                if (split.Length < 2)
+                    continue;
                 assetsLookup[split[0]] = split[1];
             }
         }
@@ -541,7 +543,11 @@ namespace AssetBundles {
                 // not sent until the player taps retry. Its error entry is cleared so
                 // GetLoadedAssetBundle stops reporting it.
                 if (m_InProgressOperations[i].HasErrors()) {
-                    www = m_DownloadingWWWs[m_InProgressOperations[i].AssetBundleName];
+                    if (!m_DownloadingWWWs.TryGetValue(m_InProgressOperations[i].AssetBundleName, out www)) {
+                        // The download was already dropped, so its recorded error is kept.
+                        i++;
+                        continue;
+                    }
                     var url = www.url;
 
                     www.Abort();
