@@ -320,8 +320,8 @@ public class AssignmentCaseManager : Singleton<AssignmentCaseManager>
                 return null;
             }
         }
-        // Reached only when nothing is assigned; an empty list makes Random.Range return 0 and the
-        // index throws.
+        // Reached only when nothing is assigned; null when no case fits the player's staff.
+        if (possibleAssignmentCase.Count == 0) return null;
         return possibleAssignmentCase[UnityEngine.Random.Range(0, possibleAssignmentCase.Count)];
     }
 
