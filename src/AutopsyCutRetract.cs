@@ -135,6 +135,9 @@ public class AutopsyCutRetract : AutopsyPaintBase, IAutopsyInfo
         Texture2D endTexture = new Texture2D(originalTexture.width, originalTexture.height, TextureFormat.RGB24, false);
         endTexture.ReadPixels(new Rect(0, 0, rTexture.width, rTexture.height), 0, 0);
         endTexture.Apply();
+        RenderTexture.active = null;
+        rTexture.Release();
+        Destroy(rTexture);
         meshRenderer.materials[materialToUse].SetTexture("_mainTexture", newMainTexture);
         meshRenderer.materials[materialToUse].SetTexture("_secondaryTexture", endTexture);
 
@@ -172,9 +175,9 @@ public class AutopsyCutRetract : AutopsyPaintBase, IAutopsyInfo
                 _controller.setCorrectTool(AutopsyTools.Scarpel);
                 break;
 			case BlendMeshState.Retract:
-				// Retract starts from the cut mesh shape, which replaces whatever the vertices
-				// currently hold.
-				separateBlendMeshVertex(cutMeshFilter.mesh, retractMeshFilter.mesh);
+				// Retract starts from the cut mesh shape, or from myMesh when there is no cut mesh,
+				// which replaces whatever the vertices currently hold.
+				separateBlendMeshVertex(cutMeshFilter != null ? cutMeshFilter.mesh : myMeshFilter.mesh, retractMeshFilter.mesh);
 				_currentCompletition = 0;
 				_deltaMove = 0;
                 _controller.setCorrectTool(AutopsyTools.Retractor);

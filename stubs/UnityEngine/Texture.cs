@@ -134,6 +134,8 @@ namespace UnityEngine
         {
             Resize(width, height, new Color(0f, 0f, 0f, 0f));
         }
+
+        public void Release() { }
     }
 
     public class Cubemap : Texture

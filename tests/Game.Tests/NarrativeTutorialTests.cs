@@ -705,6 +705,24 @@ public class NarrativeTutorialTests : GameTest, System.IDisposable
 		RunUntil(() => controller.CurrentIndex == 1, 200);
 	}
 
+	[Fact]
+	public void J59_APartWithoutACutMeshStartsAtTheRetract()
+	{
+		Boot();
+		MGController controller = Minigame(SceneIndexEnum.Autopsy, MinigameModel(false, 0), block =>
+		{
+			Autopsy(block);
+			block.GetComponentInChildren<AutopsyCutRetract>(true).cutMeshFilter = null;
+		}, block => { });
+		AutopsyController autopsy = controller.GetComponentInChildren<AutopsyController>();
+		RunUntil(() => autopsy.CurrentAutopsyPartConfig != null, 30);
+		Assert.Equal(AutopsyTools.Retractor, autopsy.CorrectTool);
+		Pick(AutopsyTools.Retractor);
+		MinigameTests.Pinch(new Vector2(540f, 960f), 100f, 800f);
+		RunUntil(() => autopsy.CorrectTool == AutopsyTools.Cleaner, 120);
+		Assert.Equal(new Vector3(1, 1, 0.2f), ((AutopsyCutRetract)autopsy.autopsiesConfig[0].autopsyConfig).myMeshFilter.mesh.vertices[3]);
+	}
+
 	static void AutopsyPrompt(GameObject block)
 	{
 		GameObject prompt = new GameObject("Prompt");
