@@ -49,7 +49,7 @@ public class AutopsyToolsLogic: Singleton<AutopsyToolsLogic>
 
         foreach (var button in _autopsyButtons)
         {
-            button.gameObject.SetActive(true);
+            button.gameObject.SetActive(tools.Contains(button.ToolType));
         }
 
         _hintPresenter.Initialize(_coreController);
