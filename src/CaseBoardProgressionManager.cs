@@ -139,6 +139,7 @@ public class CaseBoardProgressionManager : Singleton<CaseBoardProgressionManager
             }
         }
 
+        SaveSystem.SaveDataManager.Instance.PartialSave(this, "_completedNodesTable");
         SaveSystem.SaveDataManager.Instance.PartialSave(this, "_completedNodesSteps");
 
         return maxPartnerCompleted;
