@@ -121,12 +121,14 @@ public class CaseBoardSceneController : SceneManagement.SceneController
         if (s_openWindows.Count > 0)
         {
             System.Action closeCallback = s_openWindows[s_openWindows.Count - 1];
-            // Removed after invoking, so a callback that unregisters itself only lowers the count
-            // once more.
+            // Removed after invoking; the count is lowered here only if the callback did not
+            // unregister itself.
             closeCallback.Invoke();
 
-            s_openWindows.Remove(closeCallback);
-            s_openWindowsCount--;
+            if (s_openWindows.Remove(closeCallback))
+            {
+                s_openWindowsCount--;
+            }
 
             return true;
         }
