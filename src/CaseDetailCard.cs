@@ -12,6 +12,8 @@ public class CaseDetailCard : MonoBehaviour
     [SerializeField]
     private Image _caseProgress;
 
+    private bool _initialized;
+
     public void Initialize()
     {
         // The case number is completed cases plus one, zero-padded to four digits, e.g. 7
@@ -21,6 +23,18 @@ public class CaseDetailCard : MonoBehaviour
 
         // Subscribes without removing first, so repeated Initialize calls add duplicate handlers.
         Singleton<CaseBoardNodesHandler>.Instance.onCalculateCompletionVariables += UpdateCasePercentage;
+        _initialized = true;
+    }
+
+    private void OnEnable()
+    {
+        if (!_initialized)
+        {
+            return;
+        }
+        Singleton<CaseBoardNodesHandler>.Instance.onCalculateCompletionVariables -= UpdateCasePercentage;
+        Singleton<CaseBoardNodesHandler>.Instance.onCalculateCompletionVariables += UpdateCasePercentage;
+        UpdateCasePercentage();
     }
 
     private void OnDisable()
