@@ -85,9 +85,12 @@ public class ClueDragHelper : MonoBehaviour, IBeginDragHandler, IDragHandler, IE
 		_scrollWindow.SendMessage("OnEndDrag", eventData);
 		// The fragment always snaps back home. A correct drop shows a copy inside the clue
 		// instead.
-		transform.SetParent(Parent.transform);
-		FragmentTransform.anchoredPosition3D = _startingPosition;
-		_image.raycastTarget = true;
+		if (_firstPositionSet)
+		{
+			transform.SetParent(Parent.transform);
+			FragmentTransform.anchoredPosition3D = _startingPosition;
+			_image.raycastTarget = true;
+		}
 	}
 
 	public void OnPointerUp(PointerEventData eventData)
