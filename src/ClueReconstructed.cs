@@ -104,7 +104,7 @@ public class ClueReconstructed : MonoBehaviour, IDropHandler
         var fragmentContainer = _fragmentAreas[fragment.AreaIndex].gameObject;
         img.transform.SetParent(fragmentContainer.transform);
         img.transform.SetAsLastSibling();
-        img.rectTransform.position = Vector3.zero;
+        img.rectTransform.localPosition = Vector3.zero;
         img.transform.localScale = fragmentContainer.transform.localScale / 100f;
         fragmentContainer.transform.localScale = Vector3.one;
     }

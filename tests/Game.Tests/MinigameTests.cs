@@ -518,6 +518,21 @@ public class MinigameTests : GameTest
 		Assert.Equal(300 + 100, _hud.CurrentScore);
 	}
 
+	[Fact]
+	public void J57_TheCopyOfAFragmentDroppedOnItsAreaShowsInThatArea()
+	{
+		StartMinigame(BuildMatch);
+		MGMatch match = _mg.GetComponentInChildren<MGMatch>();
+		ClueReconstructed central = match.GetComponentInChildren<ClueReconstructed>();
+		ClueFragment fragment = match.GetComponentsInChildren<ClueFragment>()[1];
+		RunUntil(() => FirstScene.Get<HintPresenter>(match, "_hintPresenter") != null, 30);
+
+		DragOnto(central, fragment, MatchAreas[1]);
+		Transform area = FirstScene.Get<PolygonCollider2D[]>(central, "_fragmentAreas")[1].transform;
+		Assert.True(fragment.HasBeenFound());
+		Assert.Equal(MatchAreas[1], area.GetChild(area.childCount - 1).position);
+	}
+
 	static readonly Vector3[] MatchAreas = { new Vector3(-1.5f, 0f, 0f), new Vector3(1.5f, 0f, 0f) };
 
 	/// <summary>A finger drags the fragment from where it shows to a point of the board and lets go over the clue: the handlers the event system calls.</summary>
