@@ -140,9 +140,8 @@ public class ConsultantBriefingWindowHandler : Singleton<ConsultantBriefingWindo
 
     IEnumerator OnFinishIntroNarrative()
     {
-        // Casts the stored IConsultantInfo, not the GameCase, so this only works when the info
-        // object itself is a SpecialConsultantCase.
-        SpecialConsultantCase specialCaseInfo = (SpecialConsultantCase)_coreData;
+        // Casts the GameCase held by the stored IConsultantInfo.
+        SpecialConsultantCase specialCaseInfo = (SpecialConsultantCase)_coreData.GetGameCase();
         SceneModel model = new SceneModel()
         {
             sceneIndex = specialCaseInfo.SceneToLoad
