@@ -24,8 +24,8 @@ namespace DailyRewardsSystem
             get
             {
                 // While waiting for the timer the claimed day is one before the counter, since the
-                // counter already moved past it.
-                return CanClaimDailyReward() ? _daysRewarded : _daysRewarded - 1;
+                // counter already moved past it, or wrapped back to 0 after the last day.
+                return CanClaimDailyReward() ? _daysRewarded : (_daysRewarded > 0 ? _daysRewarded - 1 : Singleton<GlobalConfigManager>.Instance.DailyRewards.DailyRewardItems.Count - 1);
             }
         }
 

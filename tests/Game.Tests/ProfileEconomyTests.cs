@@ -368,6 +368,24 @@ public class ProfileEconomyTests : GameTest
 		Assert.False(Daily.CanClaimDailyReward());
 		Assert.Equal(2000f, Profile.SoftC);
 	}
+
+	[Fact]
+	public void J25_AfterTheLastDayIsClaimedTheWindowStillShowsThatDayAsToday()
+	{
+		Boot();
+		int last = Singleton<GlobalConfigManager>.Instance.DailyRewards.DailyRewardItems.Count - 1;
+		ServerStreak(last, 1);
+		Singleton<GameSparksManager>.Instance.GetUserData();
+		RunUntil(() => Daily.DaysRewarded == last && Daily.CanClaimDailyReward(), 100);
+		DailyRewardsWindowHandler window = DailyWindow();
+		window.Claim();
+		RunUntil(() => Daily.DaysRewarded == 0 && !Daily.CanClaimDailyReward(), 100);
+
+		UnityEngine.Object.Destroy(window.gameObject);
+		EngineLoop.Frame();
+		DailyRewardObject[] slots = FirstScene.Get<DailyRewardObject[]>(DailyWindow(), "_rewards");
+		Assert.Equal("Today", Label(slots[last], "_dayLabel"));
+	}
 	#endregion
 
 	#region Helpers
