@@ -38,7 +38,7 @@ public class FTUE3DInspectCameraController : ZoomInputListener
                 if (b_pos.y > 0.55f && a_pos.y <= 0.55f)
                     return -1;
 
-                return (Mathf.Abs(a.transform.position.y - cam_pos.y) < Mathf.Abs(b.transform.position.y - cam_pos.y)) ? -1 : 1;
+                return Mathf.Abs(a.transform.position.y - cam_pos.y).CompareTo(Mathf.Abs(b.transform.position.y - cam_pos.y));
             });
 
             if (_validPoints.Count > 0)
