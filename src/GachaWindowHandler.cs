@@ -74,6 +74,10 @@ public class GachaWindowHandler : Singleton<GachaWindowHandler>,IWindowHandler
         {
             // A requested box is shown even if other boxes would come first; nothing is created if
             // the player holds none of it.
+            if (_selectedGacha != null)
+            {
+                Destroy(_selectedGacha.gameObject);
+            }
             CreateGachaBox(_model.OpenGachaId);
             _briefScreen.SetActive(true);
             _closeButton.gameObject.SetActive(false);
