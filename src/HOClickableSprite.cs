@@ -159,6 +159,7 @@ public class HOClickableSprite : MonoBehaviour
     {
         // Kills earlier tweens on the material so that repeated hints do not stack.
         _image.material.DOKill();
+        if (flashAnimation != null) flashAnimation.Kill(false);
         flashAnimation = DOTween.Sequence();
         flashAnimation.Append(_image.material.DOFloat(0.45f, "_FlashSlider", _hintObjectFlashDuration));
         flashAnimation.Append(_image.material.DOFloat(0, "_FlashSlider", _hintObjectFlashDuration));
