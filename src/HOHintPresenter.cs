@@ -97,7 +97,10 @@ public class HOHintPresenter : HintPresenter
         List<int> FreeHintData = Singleton<GlobalConfigManager>.Instance.Minigame.FreeHintTimeTable[ETaskType.eHidden];
         _inactiveTimeHint = FreeHintData[0];
         _showInactiveHintTime = FreeHintData[1];
+    }
 
+    private void OnEnable()
+    {
         // Each tap restarts the idle countdown. Pause stops it and resume starts it again.
         Singleton<InputManager>.Instance.onTapEvent += ReactivatePlayer;
         Singleton<MGController>.Instance.PauseListener += StopInactiveHint;
