@@ -111,6 +111,7 @@ public class HUDManager : Singleton<HUDManager>
         _baseMultiplier = PlayerProfile.Instance.Modifiers.ScoreMultiplier;
         CurrentTime = 0;
         _mistakesMade = 0;
+        _scorePerAction = -1;
         CurrentHints = PlayerProfile.Instance.Modifiers.HintsGranted;
 
 
