@@ -268,10 +268,9 @@ namespace HeadquartersSystem
 
             for (int i = 0; i < countOfUpgrades; i++)
             {
-                currentCasesNeededForUpgrade = lastUnlockConfig[i].MinAmountOfTotalCasesToUnlock;
-                if (_totalCrimesSolvedForUpgradeUnlocks < currentCasesNeededForUpgrade)
+                if (_totalCrimesSolvedForUpgradeUnlocks < lastUnlockConfig[i].MinAmountOfTotalCasesToUnlock)
                 {
-                    currentCasesNeededForUpgrade -= _totalCrimesSolvedForUpgradeUnlocks;
+                    currentCasesNeededForUpgrade = lastUnlockConfig[i].MinAmountOfTotalCasesToUnlock - _totalCrimesSolvedForUpgradeUnlocks;
                     break;
                 }
             }
