@@ -183,6 +183,9 @@ namespace HeadquartersSystem
                 {
                     _triggeringContext.OnRoomDeselected();
                 }
+                OnStateAlternativeTriggeredAction = null;
+                OnStateChangeTriggeredAction = null;
+                OnStateRushTriggeredAction = null;
             }
 
             // Context is set before the refresh because RefreshRoomInformation reads the new
@@ -355,9 +358,9 @@ namespace HeadquartersSystem
                         if (i >= upgradeConfigDef.RoomElementAlternativePrice.Count) continue;
 
                         UpgradeAlternativeHUDHandler alternativeHandler = null;
-                        // Handlers are created only while fewer are registered than the count.
-                        // Once the list is full, the existing handlers are reused by index.
-                        if (_registeredUpgradeOptions.Count < amountOfAlternatives)
+                        // Handlers are created only for indices not yet registered. Existing
+                        // handlers are reused by index.
+                        if (i >= _registeredUpgradeOptions.Count)
                         {
                             GameObject instantiatedAlternative = Instantiate(ContentAlternativePrefab);
                             alternativeHandler = instantiatedAlternative.GetComponent<UpgradeAlternativeHUDHandler>();
@@ -373,9 +376,9 @@ namespace HeadquartersSystem
 
                         alternativeHandler.Init(i, cost, currencyType, 
                             config.RoomElementAlternativesThumbnail[i], OnUpgradeOptionSelected, OnUpgradeSelectionConfirmed);
-                        // Every pass adds to the list, reused ones included, so each time the menu
-                        // opens the list grows by the number of alternatives.
-                        _registeredUpgradeOptions.Add(alternativeHandler);
+                        // Only newly created handlers are added to the list.
+                        if (i >= _registeredUpgradeOptions.Count)
+                            _registeredUpgradeOptions.Add(alternativeHandler);
                     }
                 }
             }

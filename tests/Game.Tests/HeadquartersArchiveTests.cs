@@ -702,6 +702,30 @@ public class HeadquartersArchiveTests : GameTest
 		Assert.True(hq.HasAnyRoomUpgradeFinished());
 	}
 
+	[Fact]
+	public void J49_ARoomChosenWhileAnotherRoomsWindowIsOpenIsTheOnlyOneUpgraded()
+	{
+		Boot();
+		TutorialDone();
+		HeadquartersSystem.HeadquartersManager hq = HeadquartersSystem.HeadquartersManager.Instance;
+		for (int i = 0; i < 5; i++)
+			hq.OnNewCrimeSolved(false);
+		OnHeadquarters("ROOM_100", "ROOM_101");
+		hq.LoadHeadquartersScene();
+		RunUntil(() => _rooms.Count == 2);
+		HeadquartersSystem.RoomManagementWindowHandler window = HeadquartersSystem.RoomManagementWindowHandler.Instance;
+		_rooms[0].OnRoomSelected();
+		_rooms[1].OnRoomSelected();
+		window.OnRepairSelected();
+		UpgradeAlternativeHUDHandler option = FirstScene.Get<Transform>(window, "ContentAlternativesAnchor").GetComponentInChildren<UpgradeAlternativeHUDHandler>();
+		SetCash(1000);
+		option.OnSelected();
+		option.OnConfirmSelection();
+		RunUntil(() => _rooms[1].GetRoomState() == HeadquartersSystem.ERoomState.Upgrading);
+		Assert.Equal(HeadquartersSystem.ERoomState.Idle, _rooms[0].GetRoomState());
+		Assert.Equal(0, PlayerProfile.Instance.SoftC);
+	}
+
 	// J50: the archive screen's handler with its thumbnail prefab, entries and two FTUE triggers.
 	ArchiveHandler ArchiveScreen(params string[] caseIDs)
 	{
