@@ -13,6 +13,7 @@ public abstract class HintPresenter : MonoBehaviour
     [SerializeField] protected Button _coreButton;
 
     private bool _initialized = false;
+    private bool _hintInFlight = false;
 
     private const float _hintAnimationLenght = 0.5f;
 
@@ -34,6 +35,7 @@ public abstract class HintPresenter : MonoBehaviour
 
     public void Initialize(object controller)
     {
+        _initialized = true;
         gameObject.SetActive(true);
         if(_coreButton == null)
         {
@@ -83,7 +85,7 @@ public abstract class HintPresenter : MonoBehaviour
             var tweenSeq = DOTween.Sequence();
             // The button stays locked while the particle flies. RefreshHintAmount in
             // OnHintParticleFinish unlocks it again.
-            tweenSeq.AppendCallback(() => _coreButton.interactable = false);
+            tweenSeq.AppendCallback(() => { _hintInFlight = true; _coreButton.interactable = false; });
             var rt = _hintParticleSystem.transform as RectTransform;
 
             rt.anchoredPosition3D = Vector3.zero;
@@ -92,6 +94,7 @@ public abstract class HintPresenter : MonoBehaviour
             // The extra wait is 0.4 s, so the finish callback runs about 0.9 s after the start.
             tweenSeq.AppendInterval(_hintAnimationLenght - 0.1f);
 
+            tweenSeq.AppendCallback(() => _hintInFlight = false);
             tweenSeq.AppendCallback(OnHintParticleFinish);
             _hintParticleSystem.Play();
         }
@@ -118,9 +121,9 @@ public abstract class HintPresenter : MonoBehaviour
         {
             return;
         }
-        // Every frame this overwrites the interactable state set elsewhere, using only the timer
-        // and finish state and not the hint count.
-        _coreButton.interactable = CanGetHint();
+        // Every frame this sets the interactable state from the timer and finish state, the
+        // hint count and whether a hint particle is in flight.
+        _coreButton.interactable = !_hintInFlight && CanGetHint() && Singleton<HUDManager>.Instance.CurrentHints > 0;
     }
 
     protected virtual bool CanGetHint()

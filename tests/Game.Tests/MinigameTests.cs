@@ -629,6 +629,23 @@ public class MinigameTests : GameTest
 		Assert.Equal(100 + 200 + 300, _hud.CurrentScore);
 	}
 
+	[Fact]
+	public void J58_AHintButtonThatStartsInactiveIsShownAndLocksWhileItsHintFlies()
+	{
+		StartMinigame(go =>
+		{
+			BuildInspect(go);
+			go.GetComponentInChildren<InspectHintPresenter>(true).gameObject.SetActive(false);
+		});
+		EngineLoop.Frames(2);
+		InspectHintPresenter hint = _mg.GetComponentInChildren<InspectHintPresenter>(true);
+		Assert.True(hint.gameObject.activeSelf);
+		hint.RequestHint();
+		Assert.Equal(4, _hud.CurrentHints);
+		EngineLoop.Frames(2);
+		Assert.False(FirstScene.Get<Button>(hint, "_coreButton").interactable);
+	}
+
 	/// <summary>A finger taps where the point shows through the puzzle's camera.</summary>
 	static void TapPoint(MGInteractivePuzzle puzzle, PuzzleInteractivePoint point)
 	{
