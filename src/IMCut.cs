@@ -241,6 +241,10 @@ public class IMCut : InteractiveMeshBase {
   {
     // Opening profile along the cut: p=0 gives sin(-π/2), so 0. p=0.5 gives
     // 2·L/_internalCutFactor. p=1 gives 0 again. With L=1 and factor 4, the middle is 0.5.
+    if (_woundCurrentLength <= 0)
+    {
+      return 0;
+    }
     float proportion = posLength/ _woundCurrentLength;
     proportion = proportion*2.0F - 0.5f;
     float currentDelta = (1+Mathf.Sin(proportion * 3.1415927f))*( _woundCurrentLength /_internalCutFactor);
