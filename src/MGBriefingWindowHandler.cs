@@ -85,6 +85,8 @@ public class MGBriefingWindowHandler : Singleton<MGBriefingWindowHandler>, ICase
 
     private GameObject _root;
 
+    private GameObject _leaderboardInstance = null;
+
     /// <summary>
     /// Never reset here, so after one start every later LoadMinigame call on this instance returns
     /// early.
@@ -108,7 +110,10 @@ public class MGBriefingWindowHandler : Singleton<MGBriefingWindowHandler>, ICase
 
         if(_leaderboardHandlerPrefab != null)
         {
+            if (_leaderboardInstance != null)
+                Destroy(_leaderboardInstance);
             GameObject leaderboardHandler = Instantiate(_leaderboardHandlerPrefab, _leaderboardContainer);
+            _leaderboardInstance = leaderboardHandler;
             leaderboardHandler.GetComponent<LeaderboardHandler>().Init("ARCHIVE_LB", ArchiveManager.Instance.CurrentArchiveSceneID, true, false, 4);
         }
 
@@ -342,7 +347,10 @@ public class MGBriefingWindowHandler : Singleton<MGBriefingWindowHandler>, ICase
                 }
             }
 
-            // If no slot fits, curSlot stays null and this throws.
+            // If no slot fits, curSlot stays null and the selection is ignored.
+            if (curSlot == null)
+                return;
+
             if (!curSlot.IsEmpty)
                 StaffTrayWindowHandler.Instance.SetStaffAsSelected(curSlot.CurrentCard, false);
 
