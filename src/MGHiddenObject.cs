@@ -118,9 +118,9 @@ public class MGHiddenObject : MonoBehaviour, MGInitializable
         // the corpse at the front.
         ListUtilities.Shuffle(ref _sceneHiddenObjects);
         SelectProperHiddenObjects();
-        // Throws if filtering left fewer than _maxHiddenObjects objects; the earlier count check
-        // ran before filtering.
-        _sceneHiddenObjects = _sceneHiddenObjects.GetRange(0, _maxHiddenObjects);
+        // Takes at most _maxHiddenObjects objects; filtering may have left fewer, since the earlier
+        // count check ran before filtering.
+        _sceneHiddenObjects = _sceneHiddenObjects.GetRange(0, Math.Min(_maxHiddenObjects, _sceneHiddenObjects.Count));
         // Reversed so that pushing onto the stack pops the front items first, making the corpse
         // and relevant clues appear early.
         _sceneHiddenObjects.Reverse();

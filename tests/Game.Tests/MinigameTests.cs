@@ -182,6 +182,26 @@ public class MinigameTests : GameTest
 		Assert.False(clue.gameObject.activeSelf);
 	}
 
+	[Fact]
+	public void J53_AReplayDropsTheStoryClueAndPlaysTheObjectsLeftUnderTheMaximum()
+	{
+		_replay = true;
+		StartMinigame(go => BuildHiddenObject(go, 6, 6));
+		MGHiddenObject ho = _mg.GetComponentInChildren<MGHiddenObject>();
+		var listed = FirstScene.Get<List<HOClickableSprite>>(ho, "_currentHiddenObjects");
+		Assert.Equal(4, listed.Count);
+		int found = 0;
+		while (listed.Count > 0)
+		{
+			Assert.False(listed[0].IsRelevantClue);
+			TapObject(listed[0]);
+			EngineLoop.Frames(20);
+			found++;
+		}
+		RunUntil(() => _mg.isMinigameFinished(), 100);
+		Assert.Equal(5, found);
+	}
+
 	static void TapObject(HOClickableSprite o)
 	{
 		o.GetComponentInChildren<TouchEventForwarder>(true).OnPointerClick(new PointerEventData(null) { position = Tap });
