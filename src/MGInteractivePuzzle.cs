@@ -292,9 +292,9 @@ public class MGInteractivePuzzle : InputSystem.ZoomInputListener
             return;
         }
 
-        // A tap only counts when the finger moved less than _dragThreshold pixels between press
-        // and release; any larger move is treated as a rotation drag.
-        if(isGameFinished || (Vector3.Distance(_oldInputPos, _onPressInputPos) >= _dragThreshold) ||  _rotateSequence != null && _rotateSequence.IsPlaying())
+        // A tap only counts when the finger moved less than _dragThreshold (as a fraction of the
+        // screen height) between press and release; any larger move is treated as a rotation drag.
+        if(isGameFinished || (Vector3.Distance(_oldInputPos, _onPressInputPos) / _sceneHeight >= _dragThreshold) ||  _rotateSequence != null && _rotateSequence.IsPlaying())
         {
             return;
         }

@@ -666,6 +666,19 @@ public class MinigameTests : GameTest
 		Assert.False(FirstScene.Get<Button>(hint, "_coreButton").interactable);
 	}
 
+	[Fact]
+	public void J58_ATapWhoseFingerSlipsOnePixelStillPressesThePoint()
+	{
+		StartMinigame(BuildInspect);
+		MGInteractivePuzzle puzzle = _mg.GetComponentInChildren<MGInteractivePuzzle>();
+		PuzzleInteractivePoint point = puzzle.GetComponentsInChildren<PuzzleInteractivePoint>(true)[0];
+		EngineLoop.Frames(32);
+		Vector2 at = FirstScene.Get<Camera>(puzzle, "_coreCamera").WorldToScreenPoint(point.transform.position);
+		Drag(at, at + Vector2.right);
+		EngineLoop.Frames(30);
+		Assert.Equal(100, _hud.CurrentScore);
+	}
+
 	/// <summary>A finger taps where the point shows through the puzzle's camera.</summary>
 	static void TapPoint(MGInteractivePuzzle puzzle, PuzzleInteractivePoint point)
 	{
