@@ -88,14 +88,14 @@ public class MGPhotography : InputListener {
         if (checkIfValidPhotoLocation(invalidRect)) {
             //Capture
             Texture2D focusedTexture = (FocusedImage.mainTexture as Texture2D);
-            // Photo size is the mask size scaled to the screen, rounded down.
-            Texture2D photo = new Texture2D(Mathf.FloorToInt(scaledDimensions.x), Mathf.FloorToInt(scaledDimensions.y), TextureFormat.ARGB32, false);
+            // Photo size is the mask size in texture pixels, rounded down.
+            Texture2D photo = new Texture2D(Mathf.FloorToInt(textureDimensions.x), Mathf.FloorToInt(textureDimensions.y), TextureFormat.ARGB32, false);
 
-            Vector2 capturePosition = new Vector2((screenPos.x / scaleFactor.x) - (scaledDimensions.x * 0.5f), (screenPos.y / scaleFactor.y) - (scaledDimensions.y * 0.5f));
+            Vector2 capturePosition = new Vector2((screenPos.x / scaleFactor.x) - (textureDimensions.x * 0.5f), (screenPos.y / scaleFactor.y) - (textureDimensions.y * 0.5f));
             Color[] cPixel = focusedTexture.GetPixels(Mathf.FloorToInt(capturePosition.x), Mathf.FloorToInt(capturePosition.y),
-                                                      Mathf.FloorToInt(invalidRect.width), Mathf.FloorToInt(invalidRect.height));
+                                                      Mathf.FloorToInt(textureDimensions.x), Mathf.FloorToInt(textureDimensions.y));
 
-            photo.SetPixels(0, 0, Mathf.FloorToInt(scaledDimensions.x), Mathf.FloorToInt(scaledDimensions.y), cPixel);
+            photo.SetPixels(0, 0, Mathf.FloorToInt(textureDimensions.x), Mathf.FloorToInt(textureDimensions.y), cPixel);
             photo.Apply();
 
             resultTexture = photo;
