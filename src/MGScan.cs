@@ -193,15 +193,15 @@ public class MGScan : InputSystem.InputListener
         MinigameSceneController minigameSceneController = Singleton<SceneManagement.SceneTransitionManager>.Instance.CurrentSceneController as MinigameSceneController;
         // Can be null when the controller or config is of another type; the null checks on the
         // next lines allow for that.
-        RCGScanConfig scanConfig = minigameSceneController.MinigameModel.MinigameConfig as RCGScanConfig;
+        RCGScanConfig scanConfig = minigameSceneController != null && minigameSceneController.MinigameModel != null ? minigameSceneController.MinigameModel.MinigameConfig as RCGScanConfig : null;
         bool hasSceneOverride = false;
         if (scanConfig != null && scanConfig.SceneIndex > SceneManagement.SceneIndexEnum.None)
             hasSceneOverride = true;
 
-        // Config assets are injected only when there is a config and no scene override; otherwise
+        // Config assets are injected only when there is a scan config and no scene override; otherwise
         // the serialized sprites and elements stay.
-        if (minigameSceneController != null && minigameSceneController.MinigameModel != null && minigameSceneController.MinigameModel.MinigameConfig != null && !hasSceneOverride)
-            yield return InjectRCG(minigameSceneController.MinigameModel.MinigameConfig);
+        if (scanConfig != null && !hasSceneOverride)
+            yield return InjectRCG(scanConfig);
 
         // The material is copied so the texture and color set next do not change the shared asset
         // used by other images.
