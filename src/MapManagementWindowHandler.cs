@@ -91,6 +91,8 @@ public class MapManagementWindowHandler : Singleton<MapManagementWindowHandler>,
         _root.enabled = _isOpen;
 
         ToggleUpgradeMenu(false);
+        ToggleContentAlternativesMenu(false);
+        _lastSelectedUpgradeOptionIdx = -1;
 
         // Callbacks are added with += in SetContextData, so they must be cleared on close or the
         // next opening would fire the old ones too.
@@ -121,6 +123,9 @@ public class MapManagementWindowHandler : Singleton<MapManagementWindowHandler>,
         if (_isOpen == false)
         {
             DistrictSceneController.ForceBlockMap = true;
+
+            // HideWindow closed both menus, so each opening starts again at the upgrade menu.
+            ToggleUpgradeMenu(true);
 
             _isOpen = true;
             _root.enabled = _isOpen;
