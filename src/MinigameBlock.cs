@@ -59,6 +59,7 @@ public class MinigameBlock : MonoBehaviour {
                 _bannerPresenter.transform.localRotation = Quaternion.identity;
                 _bannerPresenter.Initialize(_bannerLabelKey);
             }
+            hasBanner = true;
             ExecuteBanner();
             ExecuteBlockEnable(animation);
             // Play stays paused until the banner callback resumes it.
