@@ -20,7 +20,7 @@ public class MissionsWindowHandler : Singleton<MissionsWindowHandler>, IWindowHa
     {
         _root = transform.GetChild(0).gameObject; // root is the child of panel
         _missions = _missionsContainer.GetComponentsInChildren<MissionEntry>(true);
-        HideWindow();
+        SetActive(false);
     }
 
     public void ShowWindow(params object[] args)

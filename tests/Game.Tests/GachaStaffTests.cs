@@ -403,6 +403,18 @@ public class GachaStaffTests : GameTest
 	}
 
 	[Fact]
+	public void J31_AtTheMissionsStepTheWindowLoadingLeavesTheStepAndItsCloseTakesIt()
+	{
+		Boot();
+		UiKit();
+		FTUEManager.Instance.FtueStep = Constants.FTUE_MissionsWindow;
+		MissionsWindowHandler window = Screen<MissionsWindowHandler>(w => FirstScene.Set(w, "_missionsContainer", w.transform.GetChild(0).gameObject.AddComponent<RectTransform>()));
+		Assert.Equal(Constants.FTUE_MissionsWindow, FTUEManager.Instance.FtueStep);
+		window.HideWindow();
+		Assert.Equal(Constants.FTUE_MissionsWindow + 1, FTUEManager.Instance.FtueStep);
+	}
+
+	[Fact]
 	public void J32_TheStarterPackIsOfferedOnceWithACountdownAndItsUnpaidPurchaseGrantsNothing()
 	{
 		Boot();
