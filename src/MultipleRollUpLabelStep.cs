@@ -113,7 +113,7 @@ public class MultipleRollUpLabelStep : MonoBehaviour, ITallyStep
 
             , endValue
             , _animDuration
-            );
+            ).SetTarget(this);
         }
         //Wait until all the tweens are done
         yield return new WaitForSeconds(_animDuration);
@@ -121,8 +121,8 @@ public class MultipleRollUpLabelStep : MonoBehaviour, ITallyStep
 
     public void StopStep()
     {
-        // This kills only tweens whose target is this component, and these tweens have no target
-        // set.
+        // This kills only tweens whose target is this component, and the roll-up tweens use this
+        // component as their target.
         this.DOKill();
 
         for (int i = 0; i < _valueLabels.Length; i++)

@@ -28,6 +28,16 @@ namespace DG.Tweening
             return t;
         }
 
+        /// <summary>The object DOKill finds the tween by.</summary>
+        public static T SetTarget<T>(this T t, object target) where T : Tween
+        {
+            if (t != null)
+            {
+                t.target = target;
+            }
+            return t;
+        }
+
         public static T SetDelay<T>(this T t, float delay) where T : Tween
         {
             if (t != null && !t.startedUp)
