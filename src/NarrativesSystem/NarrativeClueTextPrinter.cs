@@ -94,7 +94,7 @@ namespace NarrativesSystem
                 int index = clueIndexesInString[i];
                 // Positions in the raw string are compared to the displayed length; the first one
                 // past the end stops the rest.
-                if (index > _dialogText.text.Length)
+                if (index > _dialogText.text.Length || step.Clues == null || i >= step.Clues.Count)
                     break;
 
                 // Tags are matched to clues by order: the i-th tag maps to the i-th clue.
