@@ -16,6 +16,7 @@ namespace NarrativesSystem
         [HideInInspector] public bool IsActive;
 
         private HashSet<ECharactersList> _charHistory;
+        private ECharactersList _currentChar = ECharactersList.eNone;
 
         public ECharactersList CurrentChar
         {
@@ -24,9 +25,8 @@ namespace NarrativesSystem
                 if (_charHistory.Count == 0)
                     return ECharactersList.eNone;
 
-                // HashSet has no guaranteed order, so Last() is whichever element enumeration ends
-                // on, not necessarily the most recently added character.
-                return _charHistory.Last();
+                // HashSet has no guaranteed order, so the most recently set character is tracked separately.
+                return _currentChar;
             }
         }
 
@@ -52,6 +52,7 @@ namespace NarrativesSystem
             // History only grows; a portrait that has shown a character is matched for that
             // character again by the scene controller.
             _charHistory.Add(def.CharID);
+            _currentChar = def.CharID;
 
             this.IsActive = true;
         }
