@@ -295,13 +295,18 @@ namespace NarrativesSystem
             nextIndex = Array.FindIndex(_charPortraits, c => c.isInHistory(def.CharID));
 
             // Lookup order: a portrait that has already shown this character, then a free one,
-            // then whichever is active. If all three fail, nextIndex stays -1.
+            // then whichever is active. If all three fail (a swap is still sliding in), the last
+            // speaker's slot is used.
             if (nextIndex == -1)
             {
                 nextIndex = Array.FindIndex(_charPortraits, c => c.CurrentChar == ECharactersList.eNone);
                 if (nextIndex == -1)
                 {
                     nextIndex = Array.FindIndex(_charPortraits, c => c.IsActive);
+                    if (nextIndex == -1)
+                    {
+                        nextIndex = _lastIndex;
+                    }
                 }
             }
 
