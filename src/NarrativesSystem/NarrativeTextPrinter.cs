@@ -22,6 +22,7 @@ namespace NarrativesSystem
         protected float _waitTimeTextAnim = 1f;
 
         private TweenCallback _onComplete;
+        private Coroutine _waitCoroutine;
 
         /// <summary>
         /// The character classes make the tag match case-insensitively, e.g. &lt;player&gt;,
@@ -90,7 +91,11 @@ namespace NarrativesSystem
             }
 
             _dialogText.text = string.Empty;
-            _dialogText.StartCoroutine(WaitForTextAnimation(translatedText, OnUpdate));
+            if (_waitCoroutine != null)
+            {
+                _dialogText.StopCoroutine(_waitCoroutine);
+            }
+            _waitCoroutine = _dialogText.StartCoroutine(WaitForTextAnimation(translatedText, OnUpdate));
         }
 
         protected IEnumerator WaitForTextAnimation(string translatedText, TweenCallback OnUpdate)

@@ -187,6 +187,20 @@ public class NarrativeTutorialTests : GameTest, System.IDisposable
 		Assert.True(completed);
 	}
 
+	[Fact]
+	public void J62_AClickDuringALinesWaitShowsOnlyTheNextLine()
+	{
+		NarrativeScreens();
+		Boot();
+
+		// The first line is clicked past while it still waits to appear; only the second line is typed.
+		RunUntil(() => _narrative != null && FirstScene.Get<UnityEngine.UI.Text>(_narrative, "_nameLabel").text.Length > 0, 200);
+		_narrative.OnButtonClick();
+		ReadStep("The scene is still fresh. Search it carefully and bring me anything that looks out of place.");
+		EngineLoop.Frames(60);
+		Assert.Equal("The scene is still fresh. Search it carefully and bring me anything that looks out of place.", NarrativeText);
+	}
+
 	static FTUETrigger Trigger(string id, string pre, int min, int max, GameObject ftueObject)
 	{
 		GameObject go = new GameObject("Trigger " + id);
