@@ -175,6 +175,7 @@ namespace NarrativesSystem
             // well.
             if (_currentTimer > 0)
             {
+                StopCoroutine("ScheduleSteps");
                 StartCoroutine("ScheduleSteps");
             }
 

@@ -218,6 +218,31 @@ public class NarrativeTutorialTests : GameTest, System.IDisposable
 	}
 
 	[Fact]
+	public void J62_AClickOnATimedNarrativeGivesTheNextStepItsFullTime()
+	{
+		NarrativeScreens();
+		Boot();
+		ReadStep("Detective, glad you made it. A body was found by the river an hour ago.");
+		_narrative.OnButtonClick();
+		ReadStep("The scene is still fresh. Search it carefully and bring me anything that looks out of place.");
+		_narrative.OnButtonClick();
+		ReadStep("Every clue you find brings us closer to whoever did this. Let's get to work.");
+		_narrative.OnButtonClick();
+		RunUntil(() => !Singleton<NarrativesManager>.Instance.IsShowingNarrative(), 300);
+
+		// Each step of a narrative with a 5 s timer moves on by itself after 5 s; at 2.5 s the player ends the typing and clicks on.
+		Singleton<NarrativesManager>.Instance.StartNarrative(Singleton<NarrativesManager>.Instance.GetNarrativeConfig("MainStory_Intro"), 5f);
+		RunUntil(() => Singleton<NarrativesManager>.Instance.IsShowingNarrative(), 100);
+		EngineLoop.Frames(75);
+		_narrative.OnButtonClick();
+		_narrative.OnButtonClick();
+		EngineLoop.Frames(90);
+		_narrative.OnButtonClick();
+		EngineLoop.Frame();
+		Assert.Equal("Crime has been rising on every street. Take cases, train your staff and make the district safe again.", NarrativeText);
+	}
+
+	[Fact]
 	public void J63_TriggerShowsItsObjectStepsTheTutorialOnTapAndUnblocksButtons()
 	{
 		Boot();
