@@ -55,8 +55,8 @@ public class PartialConclusionWindowHandler : Singleton<PartialConclusionWindowH
                 break;
             }
         }
-        // A listener is added on every open and never removed, so reopening runs earlier closures
-        // too.
+        // Listeners from earlier opens are cleared before the current one is added.
+        _continueButton.onClick.RemoveAllListeners();
         _continueButton.onClick.AddListener(()=> {
             //case board
             if (_onClose != null)

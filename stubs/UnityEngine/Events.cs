@@ -15,6 +15,7 @@ namespace UnityEngine.Events
 
         internal void Add(Delegate call) { if (call != null) _listeners.Add(call); }
         internal void Remove(Delegate call) { int i = _listeners.LastIndexOf(call); if (i >= 0) _listeners.RemoveAt(i); }
+        public void RemoveAllListeners() { _listeners.Clear(); }
         /// <summary>Listeners as they were when Invoke began; ones added during the call run next time.</summary>
         internal Delegate[] Snapshot() { return _listeners.ToArray(); }
     }
