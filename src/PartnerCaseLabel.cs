@@ -33,6 +33,7 @@ public class PartnerCaseLabel : GameCaseLabel {
         }
         else
         {
+            DistrictSceneController.OnSceneLoaded -= PlayAnimations;
             DistrictSceneController.OnSceneLoaded += PlayAnimations;
         }
         _caseIndex.text = unlockedOrSeen ? (_caseInfo.CaseIndex + 1).ToString() : ApplangaSDK.Unity.Applanga.GetString(Constants.KEY_C_Locked, Constants.KEY_C_Locked);
@@ -73,6 +74,11 @@ public class PartnerCaseLabel : GameCaseLabel {
         // Marked seen only after the load is requested. From then on the label skips its lock and
         // unlock animations.
         AssignmentCaseManager.Instance.MarkCaseAsSeen(_caseInfo.ID);
+    }
+
+    private void OnDestroy()
+    {
+        DistrictSceneController.OnSceneLoaded -= PlayAnimations;
     }
 
     private void PlayAnimations()
