@@ -73,6 +73,8 @@ public class PlayerIdentificationSceneController : SceneController
 
     PlayerIdentificationSceneModel _playerIdentificationModel;
 
+    bool _submitted = false;
+
     void Awake()
     {
         _identificationContainer.SetActive(false);
@@ -176,7 +178,7 @@ public class PlayerIdentificationSceneController : SceneController
         base.Update();
 
         // Re-evaluated every frame, so OK enables as soon as the input becomes valid.
-        _okButton.interactable = canPressButton();
+        _okButton.interactable = !_submitted && canPressButton();
     }
 
     bool canPressButton()
@@ -212,7 +214,9 @@ public class PlayerIdentificationSceneController : SceneController
 
     public void OnButtonClick()
     {
+        if (_submitted) return;
         if (_nameLabel.text.Length < 3) return;
+        _submitted = true;
 
         int gender = genderValue();
         int age = ageValue();

@@ -555,6 +555,32 @@ public class StartTests : GameTest
 		Assert.Equal(Constants.FTUE_EndPlayerIdentification + 1, Singleton<FTUEManager>.Instance.FtueStep);
 	}
 
+	[Fact]
+	public void J9_ASecondTapOnOkDuringTheConfirmationIsIgnored()
+	{
+		Boot();
+		Singleton<FTUEManager>.Instance.FtueStep = Constants.FTUE_EndPlayerIdentification - 1;
+		PlayerIdentificationSceneController form = null;
+		WhenSceneLoads(SceneIndexEnum.PlayerIdentification, root => form = IdentificationForm(root));
+		SceneTransitionManager.Instance.AddScene(SceneIndexEnum.PlayerIdentification, new PlayerIdentificationSceneModel(), false, false, true);
+		RunUntil(() => form != null && FirstScene.Get<GameObject>(form, "_identificationContainer").activeSelf, 30);
+		Button ok = FirstScene.Get<Button>(form, "_okButton");
+		ok.onClick.AddListener(form.OnButtonClick);
+		FirstScene.Get<InputField>(form, "_nameLabel").text = "Alex";
+		Choose(form, "_genders", "1");
+		Choose(form, "_ageRanges", "2");
+		EngineLoop.Frame();
+
+		ok.OnPointerClick(null);
+		ok.OnPointerClick(null);
+		EngineLoop.Frame();
+		Assert.False(ok.interactable);
+		ok.OnPointerClick(null);
+		EngineLoop.Frames(151);
+		Assert.Equal(Constants.FTUE_EndPlayerIdentification + 1, Singleton<FTUEManager>.Instance.FtueStep);
+		Assert.Equal(Singleton<FTUEManager>.Instance.mainStoryNarrative, Singleton<NarrativesManager>.Instance.CurrentNarrativeID);
+	}
+
 	/// <summary>Turns on the toggle with the id in one of the form's toggle groups, as a tap does.</summary>
 	static void Choose(PlayerIdentificationSceneController form, string group, string id)
 	{
