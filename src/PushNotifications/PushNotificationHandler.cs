@@ -321,7 +321,7 @@ namespace PushNotifications
                 // deferred.
                 if (_schedule > 0)
                 {
-                    _content["send_after"] = ExpectedDeliveryTime.ToString("U");
+                    _content["send_after"] = ExpectedDeliveryTime.ToString("yyyy-MM-dd HH:mm:ss 'GMT+0000'", System.Globalization.CultureInfo.InvariantCulture);
                 }
 
                 TimePushed = System.DateTime.Now.ToUniversalTime();
