@@ -12,8 +12,12 @@ namespace PushNotifications
     private const string AdditionalData_Key_Type = "Type";
     private const string AdditionalData_Key_Amount = "Amount";
 
+    private static readonly HashSet<string> processedNotificationIds = new HashSet<string>();
+
     void Awake()
     {
+      PushNotificationHandler.OnNotificationOpened -= HandleNotificationOpened;
+      PushNotificationHandler.OnNotificationReceived -= HandleNotificationReceived;
       PushNotificationHandler.OnNotificationOpened += HandleNotificationOpened;
       PushNotificationHandler.OnNotificationReceived += HandleNotificationReceived;
     }
@@ -25,7 +29,7 @@ namespace PushNotifications
       string message = payload.body;
       string buttonId = result.action.actionID;
       string debugMessage = "Notification opened with text: " + message;
-      if (rewardedMsgData != null && rewardedMsgData.ContainsKey(AdditionalData_Key_Reward))
+      if (rewardedMsgData != null && rewardedMsgData.ContainsKey(AdditionalData_Key_Reward) && MarkProcessed(payload.notificationID))
         CoroutineUtils.Start(ProcessRewardedNotification(rewardedMsgData));
 
       if (buttonId != null)
@@ -41,8 +45,15 @@ namespace PushNotifications
       string message = payload.body;
       string debugMessage = "Notification received with text: " + message;
 
-      if (rewardedMsgData != null && rewardedMsgData.ContainsKey(AdditionalData_Key_Reward))
+      if (rewardedMsgData != null && rewardedMsgData.ContainsKey(AdditionalData_Key_Reward) && MarkProcessed(payload.notificationID))
         CoroutineUtils.Start(ProcessRewardedNotification(rewardedMsgData));
+    }
+
+    private static bool MarkProcessed(string notificationId)
+    {
+      if (string.IsNullOrEmpty(notificationId))
+        return true;
+      return processedNotificationIds.Add(notificationId);
     }
 
     private static IEnumerator ProcessRewardedNotification(Dictionary<string, object> rewardedMsgData)

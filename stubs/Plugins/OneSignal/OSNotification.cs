@@ -8,6 +8,7 @@ public class OSNotification
 
 public class OSNotificationPayload
 {
+    public string notificationID;
     public string body;
     public Dictionary<string, object> additionalData;
 }
