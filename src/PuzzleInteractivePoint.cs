@@ -143,7 +143,8 @@ public class PuzzleInteractivePoint : MonoBehaviour
     {
         // Any collider between the point and the camera hides the shine; the ray starts at the
         // point, so its own collider placement matters.
-        if (Physics.Raycast(transform.position, _camera.transform.position - transform.position))
+        var toCamera = _camera.transform.position - transform.position;
+        if (Physics.Raycast(transform.position, toCamera, toCamera.magnitude))
         {
             return false;
         }

@@ -43,6 +43,12 @@ namespace UnityEngine
             return Raycast(new Ray(origin, direction), out hit);
         }
 
+        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance)
+        {
+            RaycastHit hit;
+            return Raycast(new Ray(origin, direction), out hit, maxDistance, -1);
+        }
+
         public static bool Raycast(Ray ray, out RaycastHit hitInfo)
         {
             return Raycast(ray, out hitInfo, float.PositiveInfinity, -1);
