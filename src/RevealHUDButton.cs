@@ -85,6 +85,8 @@ public class RevealHUDButton : MonoBehaviour
             DisplayLockedTooltip();
             return;
         }
+
+        OnButtonInmediateClick();
     }
 
     private void DisplayLockedTooltip()

@@ -455,6 +455,19 @@ public class MinigameTests : GameTest
 		Assert.Equal(100 + 100 + 200 + 300, _hud.CurrentScore);
 	}
 
+	[Fact]
+	public void J56_APressOnThePhotoButtonOnceUnlockedTakesUpTheCamera()
+	{
+		StartMinigame(BuildReveal);
+		MGReveal reveal = _mg.GetComponentInChildren<MGReveal>();
+		RunUntil(() => FirstScene.Get<bool>(reveal, "_isGameActive"), 30);
+		RevealHUDButton photo = Array.Find(reveal.GetComponentsInChildren<RevealHUDButton>(), b => b.buttonType == MGReveal.RevealTool.Photo);
+		Rub(8, 8);
+		Rub(44, 8);
+		photo.GetComponent<EventTrigger>().OnPointerDown(new PointerEventData(null));
+		Assert.Equal(MGReveal.RevealTool.Photo, FirstScene.Get<MGReveal.RevealTool>(reveal, "_currentRevealTool"));
+	}
+
 	/// <summary>Rubs the dust at a point of the 64 x 32 mask: a short drag ending there.</summary>
 	static void Rub(int x, int y)
 	{
