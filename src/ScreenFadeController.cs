@@ -68,7 +68,9 @@ public class ScreenFadeController : Singleton<ScreenFadeController>
     {
         // Killing the running tween first stops two colour tweens fighting over the same image.
         _fadeImage.DOKill();
-        _fadeImage.DOColor(new Color(1f, 1f, 1f, 0f), duration).ChangeStartValue(Color.white).SetEase(_flashOutEase);
+        _fadeImage.gameObject.SetActive(true);
+        _fadeImage.DOColor(new Color(1f, 1f, 1f, 0f), duration).ChangeStartValue(Color.white).SetEase(_flashOutEase)
+            .OnComplete(() => _fadeImage.gameObject.SetActive(_isFadedOut));
     }
 
     /// <summary>

@@ -378,6 +378,20 @@ public class StartTests : GameTest
 	}
 
 	[Fact]
+	public void J6_AFlashOverAClearScreenShowsWhiteAndClearsAgain()
+	{
+		Boot();
+		ScreenFadeController fade = ScreenFadeController.Instance;
+		Image image = FirstScene.Get<Image>(fade, "_fadeImage");
+		fade.ExecuteFlash(0.5f);
+		EngineLoop.Frame();
+		Assert.True(image.gameObject.activeInHierarchy);
+		Assert.True(image.color.a > 0.5f);
+		EngineLoop.Frames(16);
+		Assert.False(image.gameObject.activeSelf);
+	}
+
+	[Fact]
 	public void J7_SettingsShowTheSavedChoicesAndKeepWhatThePlayerToggles()
 	{
 		Boot();
