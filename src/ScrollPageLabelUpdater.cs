@@ -106,6 +106,9 @@ public class ScrollPageLabelUpdater : MonoBehaviour, IBeginDragHandler, IEndDrag
             (contentLayoutGruop.transform as RectTransform).anchoredPosition = contentAnchoredPosition;
         }
         LayoutRebuilder.ForceRebuildLayoutImmediate(contentLayoutGruop.transform as RectTransform);
+        _currentPage = 0;
+        _startingPosition = content.anchoredPosition;
+        _newY = _startingPosition.y;
 
         // Dictionary.Add throws on a duplicate key, so the old map must be cleared before
         // rebuilding.
