@@ -524,19 +524,35 @@ namespace SectorProtectionSystem
                             // callback arrives do not schedule a second notification. The callback
                             // later replaces it with the real id.
                             SSData.SectorMaxCashPushNotificationId = PushNotificationHandler.TemporalId;
-                            // The seconds to the cap are the number of cycles needed times 60,
-                            // which matches the cycle time only when MinutesToCycle is 1. For
-                            // example, a cap of 500 at 30 per cycle gives 17 cycles, which is 1020
-                            // seconds.
-                            int secondsToMaxCash = Mathf.CeilToInt(_staffCard.MaxCashGeneration/_staffCard.CashGenerationRate) * 60;
+                            // The seconds to the cap are the number of cycles needed times the
+                            // cycle length in seconds. For example, a cap of 500 at 30 per cycle
+                            // gives 17 cycles, which is 1020 seconds with one-minute cycles.
+                            int secondsToMaxCash = Mathf.CeilToInt(_staffCard.MaxCashGeneration/_staffCard.CashGenerationRate) * MinutesToCycle * 60;
+                            SectorStaffData data = SSData;
                             GameNotifications.Instance[pushNotifId].Push(secondsToMaxCash, (Dictionary<string, object> response) =>
                             {
-                                SSData.SectorMaxCashPushNotificationId = (string)response["id"];
+                                string id = (string)response["id"];
+                                if (SSData == data)
+                                {
+                                    SSData.SectorMaxCashPushNotificationId = id;
+                                }
+                                else
+                                {
+                                    // The handler stores the id only after this callback, so the
+                                    // cancel waits a frame to find it.
+                                    CoroutineUtils.Start(CancelNotificationNextFrame(id));
+                                }
                             });
                         }
                         break;
                     }
             }
+        }
+
+        private static System.Collections.IEnumerator CancelNotificationNextFrame(string id)
+        {
+            yield return null;
+            PushNotificationHandler.CancelNotification(id, null, null);
         }
 
         public void CancelPushNotification(PushNotificationIdentifier pushNotifId)

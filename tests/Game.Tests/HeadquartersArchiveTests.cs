@@ -574,6 +574,23 @@ public class HeadquartersArchiveTests : GameTest
 	}
 
 	[Fact]
+	public void J47_TheFullSlotPushIsDueWhenTheSlotReachesItsCap()
+	{
+		Boot();
+		TutorialDone();
+		CompleteTwoSectors();
+		DistrictMap();
+		SectorProtectionSystem.FigurineSlotController slot = _sectors[0].figurineSlot;
+		slot.GetComponent<SectorProtectionSystem.FigurineSlotUIHelper>().AddStaff();
+		StaffTrayWindowHandler.Instance.SelectStaff(Card("STAFF_100"));
+		PushNotifications.PushNotificationHandler.ScheduledNotification push = PushNotifications.PushNotificationHandler.RequestedNotifications.Last(n => n.FrequencyName == "ProtectionSlotMaxCash");
+
+		slot.SSData.LastCycleDate = slot.SSData.LastCycleDate.AddSeconds(-Math.Round((push.ExpectedDeliveryTime - push.TimePushed).TotalSeconds));
+		RunUntil(() => (TimeManagement.TimeManager.Instance.GetCurrentTime() - slot.SSData.LastCycleDate).TotalMinutes < slot.MinutesToCycle);
+		Assert.Equal(slot.MaxStaffCapacity, slot.SSData.CurrentCashGenerated, 3);
+	}
+
+	[Fact]
 	public void J48_ThePoliceStationIsUpgradedFromItsHeadquartersWindowAndRushedToTheNextLevel()
 	{
 		Boot();
