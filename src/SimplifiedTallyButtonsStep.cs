@@ -31,8 +31,9 @@ public class SimplifiedTallyButtonsStep : MonoBehaviour, ITallyStep
         if (Singleton<PlayerProfile>.Instance.Wallet.GachasAvailableAmount() > 0 && Singleton<FTUEManager>.Instance.FtueStep > Constants.FTUE_GrantedGacha)
         {
             _showGachaButton.interactable = true;
-            // The listener is added each time the step plays. Playing it more than once stacks up
+            // The listener is removed before it is added, so playing the step more than once does not stack up
             // OpenGacha handlers.
+            _showGachaButton.onClick.RemoveListener(OpenGacha);
             _showGachaButton.onClick.AddListener(OpenGacha);
             _showGachaButton.gameObject.SetActive(true);
             _continueButton.gameObject.SetActive(false);
