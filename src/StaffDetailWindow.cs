@@ -134,6 +134,8 @@ public class StaffDetailWindow : Singleton<StaffDetailWindow>, IWindowHandler
                 int prevLevel = Staff.RosterPointer.Level;
 
 				PlayerProfile.Instance.FinishLevelUp(Staff.RosterPointer);
+				// A free rush not used before the training ended is not kept for a later rush.
+				_freeRush = false;
 
                 var data = new LeveledUpPopUpModel
                 {
@@ -239,7 +241,7 @@ public class StaffDetailWindow : Singleton<StaffDetailWindow>, IWindowHandler
                     _rushCost.text = Applanga.GetString("Common.Free", "Free");
                     _rushTrigger.gameObject.SetActive(true);
 
-                    // Once the free rush is granted it stays granted for the life of this window,
+                    // Once the free rush is granted it stays granted until it is used,
                     // even if the trigger can no longer fire.
                     _freeRush = true;
                 }
@@ -387,6 +389,7 @@ public class StaffDetailWindow : Singleton<StaffDetailWindow>, IWindowHandler
             int prevLevel = Staff.RosterPointer.Level;
 
             PlayerProfile.Instance.StaffLevelUpRush(Staff, _freeRush);
+            _freeRush = false;
 
             var data = new LeveledUpPopUpModel
             {

@@ -153,6 +153,36 @@ public class GachaStaffTests : GameTest
 	}
 
 	[Fact]
+	public void J28_TheTutorialRushIsFreeOnceAndALaterRushCostsGold()
+	{
+		Boot();
+		UiKit();
+		FTUEManager.Instance.FtueStep = Constants.FTUE_CardLevelUpStep + 1;
+		Profile.AddStaffToRoster("STAFF_100", 3);
+		Profile.AddStaffToRoster("STAFF_101", 3);
+		int gold = Profile.HardC;
+		StaffDetailWindow detail = Screen<StaffDetailWindow>();
+		FTUETrigger rushTrigger = FirstScene.Get<FTUETrigger>(detail, "_rushTrigger");
+		rushTrigger.TriggerID = "Rush";
+		rushTrigger.emptyTrigger = true;
+		FirstScene.Get<FTUETrigger>(detail, "_leveledUpTrigger").TriggerID = "LeveledUp";
+
+		Profile.StaffLevelUp("STAFF_100");
+		detail.ShowWindow(Profile.GetStaff("STAFF_100"));
+		detail.RushUpgrade();
+		Assert.Equal(2, Profile.StaffRoster["STAFF_100"].Level);
+		Assert.Equal(gold, Profile.HardC);
+
+		Profile.StaffLevelUp("STAFF_101");
+		detail.ShowWindow(Profile.GetStaff("STAFF_101"));
+		detail.RushUpgrade();
+		Assert.IsType<HardCurrencyConfirmationPopupModel>(Added());
+		Press(Window<HardCurrencyConfirmationPopupWindowHandler>(), "_confirmButton");
+		Assert.Equal(2, Profile.StaffRoster["STAFF_101"].Level);
+		Assert.True(Profile.HardC < gold);
+	}
+
+	[Fact]
 	public void J28_TrainingEndsOnTheOpenScreenOnlyOnceItsTimeIsUp()
 	{
 		Boot();
