@@ -150,7 +150,7 @@ public class TallyManager : Singleton<TallyManager>
         {
             // Normalized time 1 jumps each animator to the end of its state; the last animator is
             // left alone.
-            tallyHandler.TallyAnimators[i].Play(tallyHandler.TallyAnimators[i].GetCurrentAnimatorStateInfo(0).tagHash, 0, 1);
+            tallyHandler.TallyAnimators[i].Play(tallyHandler.TallyAnimators[i].GetCurrentAnimatorStateInfo(0).fullPathHash, 0, 1);
         }
     }
 
