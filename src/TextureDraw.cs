@@ -991,8 +991,8 @@ public class TextureDraw
 			switch (pFilterMode) {
 			case ImageFilterMode.Nearest:
 				{
-					px.x = Mathf.Round (px.x);
-					px.y = Mathf.Round (px.y);
+					px.x = Mathf.Min (Mathf.Round (px.x), sourceSize.x - 1);
+					px.y = Mathf.Min (Mathf.Round (px.y), sourceSize.y - 1);
 					int sourcePointer = (int)((px.y * sourceSize.x) + px.x);
 					pDest [i] = src [sourcePointer];
 					break;
@@ -1004,9 +1004,9 @@ public class TextureDraw
 					float fx = px.x - Mathf.Floor (px.x);
 					float fy = px.y - Mathf.Floor (px.y);
 					int floorPointer = (int)(Mathf.Floor (px.y) * sourceSize.x + Mathf.Floor (px.x));
-					int floorCeilPointer = (int)(Mathf.Floor (px.y) * sourceSize.x + Mathf.Ceil (px.x));
-					int ceilFloorPointer = (int)(Mathf.Ceil (px.y) * sourceSize.x + Mathf.Floor (px.x));
-					int ceilPointer = (int)(Mathf.Ceil (px.y) * sourceSize.x + Mathf.Ceil (px.x));
+					int floorCeilPointer = (int)(Mathf.Floor (px.y) * sourceSize.x + Mathf.Min (Mathf.Ceil (px.x), sourceSize.x - 1));
+					int ceilFloorPointer = (int)(Mathf.Min (Mathf.Ceil (px.y), sourceSize.y - 1) * sourceSize.x + Mathf.Floor (px.x));
+					int ceilPointer = (int)(Mathf.Min (Mathf.Ceil (px.y), sourceSize.y - 1) * sourceSize.x + Mathf.Min (Mathf.Ceil (px.x), sourceSize.x - 1));
 					pDest [i] = Color.Lerp (Color.Lerp (src [floorPointer], src [floorCeilPointer], fx), Color.Lerp (src [ceilFloorPointer], src [ceilPointer], fx), fy);
 					break;
 				}
@@ -1034,6 +1034,7 @@ public class TextureDraw
 		}
 		result.SetPixels (pDest);
 		result.Apply ();
+		Object.DestroyImmediate (result);
 		return pDest;
 	}
 }
