@@ -249,9 +249,8 @@ public class TimedProcessWindowHandler : Singleton<TimedProcessWindowHandler>, I
     {
         StaffTrayWindowHandler.Instance.ShowWindow(this, _model.Requirements);
 
-        // This loop uses the field's fixed count of 2, not the model's requirement, to re-mark
-        // cards already sitting in slots.
-        for (int i = 0; i < _staffAmountRequirement; ++i)
+        // Cards already sitting in the required slots are marked again in the tray.
+        for (int i = 0; i < _model.Requirements.StaffAmountRequirement; ++i)
         {
             if (!_uIStaffSlots[i].IsEmpty)
             {
@@ -387,7 +386,7 @@ public class TimedProcessWindowHandler : Singleton<TimedProcessWindowHandler>, I
         // Only assign staff when resources are removed (in latest phase of the coroutine so we don't save incorrectly)
         List<string> staffAssigned = new List<string>();
 
-        for (int i = 0; i < _staffAmountRequirement; ++i)
+        for (int i = 0; i < _model.Requirements.StaffAmountRequirement; ++i)
         {
             if (!_uIStaffSlots[i].IsEmpty)
             {

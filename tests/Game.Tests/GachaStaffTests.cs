@@ -283,6 +283,23 @@ public class GachaStaffTests : GameTest
 	}
 
 	[Fact]
+	public void J30_ATimegateForThreeStaffMakesAllThreeBusy()
+	{
+		Boot();
+		UiKit();
+		Profile.AddStaffToRoster("STAFF_101");
+		Profile.AddStaffToRoster("STAFF_102");
+		CNAssignment node;
+		TimedProcessWindowHandler window = TimedProcess(out node, 3);
+		foreach (TrayMinimalStaffController card in TrayCards())
+			window.SelectStaffMember(card);
+		window.StartTask();
+		RunUntil(() => node.IsRunning);
+		Assert.Equal(3, node.GetTimedTask().AssignedStaffs.Count);
+		Assert.All(Profile.StaffRoster.Values, s => Assert.Equal(EStaffBusyLevel.Task, s.BusyLevel));
+	}
+
+	[Fact]
 	public void J29_ACardTappedOrDroppedInTheTrayReachesTheSlotOfTheWindowThatOpenedIt()
 	{
 		Boot();
@@ -554,7 +571,7 @@ public class GachaStaffTests : GameTest
 	}
 
 	/// <summary>A timegate node of a case board, clicked: its timed-process window, with the staff tray.</summary>
-	static TimedProcessWindowHandler TimedProcess(out CNAssignment node)
+	static TimedProcessWindowHandler TimedProcess(out CNAssignment node, int staff = 2)
 	{
 		Screen<CaseBoardNodesHandler>(h => h.caseCode = "CC001_", typeof(CaseBoardBranchesDrawer));
 		GameObject timer = new GameObject("Timer", typeof(Text));
@@ -562,7 +579,7 @@ public class GachaStaffTests : GameTest
 		{
 			n.nodeID = "A1";
 			n.AssignmentPrefab = Prefab<AssignmentTimegateHelper>().gameObject;
-			n.Requirements.StaffAmountRequirement = 2;
+			n.Requirements.StaffAmountRequirement = staff;
 			FirstScene.Set(n, "_timerObject", timer);
 			FirstScene.Get<TimeManagement.TimedTask>(n, "_assignmentTime").Minutes = 5;
 		});
