@@ -84,6 +84,10 @@ public class UpgradeAlternativeObjectLoader : MonoBehaviour
 
         if (_isloadingUpgradeHighlight)
         {
+            if (_upgradeHighlightObj != null)
+            {
+                Destroy(_upgradeHighlightObj);
+            }
             _upgradeHighlightObj = objectInstance;
             _isloadingUpgradeHighlight = false;
         }
