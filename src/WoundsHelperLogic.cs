@@ -206,7 +206,7 @@ public class WoundsHelperLogic : Singleton<WoundsHelperLogic>
                     _ftueCutHelperSequence = DOTween.Sequence();
                     // Moves the hand from the first to the last active marker in 1 second, waits
                     // 0.5 seconds, then snaps back to the start on every loop.
-                    _ftueCutHelperSequence.Append(ftueHelper.transform.DOMove(helperObj[helperPixels.Count - 1].position, 1));
+                    _ftueCutHelperSequence.Append(ftueHelper.transform.DOMove(helperObj[Mathf.Min(helperPixels.Count, helperObj.Length) - 1].position, 1));
                     _ftueCutHelperSequence.AppendInterval(.5f);
                     _ftueCutHelperSequence.SetLoops(-1).OnStepComplete(() =>
                     {
