@@ -61,7 +61,7 @@ public class MGHiddenObject : MonoBehaviour, MGInitializable
 
         if(minigameSceneController != null)
         {
-            if(minigameSceneController.MinigameModel != null && minigameSceneController.MinigameModel.MinigameConfig != null)
+            if(minigameSceneController.MinigameModel != null && minigameSceneController.MinigameModel.MinigameConfig is RCGHiddenObjectConfig)
             {
                 // Runs before selection so the config can mark objects as relevant clues.
                 InjectRCG(minigameSceneController.MinigameModel.MinigameConfig);

@@ -140,7 +140,7 @@ public class MGInteractivePuzzle : InputSystem.ZoomInputListener
         _currentRotationY = _horizontalAxis.localRotation.eulerAngles.y;
         
         var sceneController = SceneManagement.SceneTransitionManager.Instance.CurrentSceneController as MinigameSceneController;
-        if(sceneController != null && sceneController.MinigameModel != null && sceneController.MinigameModel.MinigameConfig != null)
+        if(sceneController != null && sceneController.MinigameModel != null && sceneController.MinigameModel.MinigameConfig is RCGInspectConfig)
         {
             InjectRCG(sceneController.MinigameModel.MinigameConfig);
         }

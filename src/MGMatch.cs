@@ -80,7 +80,7 @@ public class MGMatch : Singleton<MGMatch>
     // A config that names a scene keeps the scene's authored content; only a config without one
     // gets its content injected.
     bool hasSceneOverride = matchConfig != null && matchConfig.SceneIndex > SceneIndexEnum.None;
-    if (isRcg && !hasSceneOverride)
+    if (matchConfig != null && !hasSceneOverride)
     {
       Singleton<MGController>.Instance.GetCurrentMinigameBlock().StopBanner();
       Singleton<ScreenFadeController>.Instance.FadeOut(0.01f);
