@@ -104,17 +104,22 @@ public class ConsultantCaseLabel : GameCaseLabel
             }
             _isLocked = false;
 
-            // Before the district scene has loaded, the animations wait for its load event. Each
-            // refresh in that window adds one more handler, and nothing shown ever removes them.
+            // Before the district scene has loaded, the animations wait for its load event.
             if (DistrictSceneController.s_sceneLoaded)
             {
                 PlayAnimations();
             }
             else
             {
+                DistrictSceneController.OnSceneLoaded -= PlayAnimations;
                 DistrictSceneController.OnSceneLoaded += PlayAnimations;
             }
         }
+    }
+
+    private void OnDestroy()
+    {
+        DistrictSceneController.OnSceneLoaded -= PlayAnimations;
     }
 
     /// <summary>
