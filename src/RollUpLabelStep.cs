@@ -67,7 +67,7 @@ public class RollUpLabelStep : MonoBehaviour, ITallyStep
         EndValue,
         caseTally.Skipped ? 0 :
         _animDuration
-        );
+        ).SetTarget(this);
 
         // The finish callback waits for the tween to complete, so it does not fire if the tween is
         // killed.
@@ -81,7 +81,8 @@ public class RollUpLabelStep : MonoBehaviour, ITallyStep
 
     public void StopStep()
     {
-        // This kills only tweens whose target is this component, and this tween has no target set.
+        // This kills only tweens whose target is this component, and the roll-up tween uses this
+        // component as its target.
         this.DOKill();
 
         _valueLabel.text = EndValue.ToString();
