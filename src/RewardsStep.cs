@@ -256,7 +256,8 @@ public class RewardsStep : MonoBehaviour, ITallyStep
         double topLimit = BalanceFunctionDefinitions.ReputationFunction(currentLevel + 1);
 
         // The total is 3 s, split across levels by each level's share of the gain.
-        float realTime = (float)((System.Math.Min(toValue, topLimit) - fromValue) / (toValue - fromValue + deltaReputation)) * 3f;
+        double repRange = toValue - fromValue + deltaReputation;
+        float realTime = repRange != 0 ? (float)((System.Math.Min(toValue, topLimit) - fromValue) / repRange) * 3f : 0f;
 
         float from      = BalanceFunctionDefinitions.NormalizedReputation(currentLevel, fromValue);
         float toNoClamp = BalanceFunctionDefinitions.NormalizedReputation(currentLevel, toValue);
