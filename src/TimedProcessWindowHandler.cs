@@ -222,6 +222,10 @@ public class TimedProcessWindowHandler : Singleton<TimedProcessWindowHandler>, I
                 }
             }
 
+            // If no slot fits, selectedSlot stays null and the selection is ignored.
+            if (selectedSlot == null)
+                return;
+
             // Remove selected from earlier slot
             if (!selectedSlot.IsEmpty)
                 StaffTrayWindowHandler.Instance.SetStaffAsSelected(selectedSlot.CurrentCard, false);
