@@ -182,9 +182,9 @@ public class MapManagementWindowHandler : Singleton<MapManagementWindowHandler>,
 
                     UpgradeAlternativeHUDHandler upgradeAlt = null;
 
-                    // New options are created only while fewer are registered than thumbnails
-                    // exist; after that the existing ones are re-initialised by index.
-                    if (_registeredUpgradeOptions.Count < totalAlternatives)
+                    // New options are created only for indices not yet registered; existing
+                    // ones are re-initialised by index.
+                    if (upgradeAltIdx >= _registeredUpgradeOptions.Count)
                     {
                         upgradeAlt = Instantiate(ContentAlternativePrefab).GetComponent<UpgradeAlternativeHUDHandler>();
                         upgradeAlt.transform.SetParent(ContentAlternativesAnchor, false);
@@ -198,9 +198,9 @@ public class MapManagementWindowHandler : Singleton<MapManagementWindowHandler>,
                     ECurrencyTypes costCurrencyType = _upgradeBalanceConfiguration.UpgradeAlternativePriceType[upgradeAltIdx];
 
                     upgradeAlt.Init(upgradeAltIdx, costForAlt, costCurrencyType, _upgradeAssetsConfiguration.UpgradeAlternativesThumbnail[upgradeAltIdx], OnUpgradeOptionSelected, OnUpgradeSelectionConfirmed);
-                    // Every pass adds to the list, including reused entries, so indices past the
-                    // first set can point at duplicates.
-                    _registeredUpgradeOptions.Add(upgradeAlt);
+                    // Only newly created options are added to the list.
+                    if (upgradeAltIdx >= _registeredUpgradeOptions.Count)
+                        _registeredUpgradeOptions.Add(upgradeAlt);
                 }
             }
         }
