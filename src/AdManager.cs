@@ -232,7 +232,6 @@ public class AdManager : Singleton<AdManager>
     public void ManageLockScreen(bool manage)
     {
         // Execute actions in the main Unity Thread (cannot call Unity API from different threads in mobile devices)
-        _actionInQueue = true;
         // Only the waiting screen change is deferred to the main thread; the mute below runs on
         // the calling thread.
         EnqueueOnMainThread(() => { InternalManageScreen(manage); });
@@ -309,7 +308,6 @@ public class AdManager : Singleton<AdManager>
         // Admob failed to load means as well that the ad didn't complete or that the provider couldn't load an impression
         // In that case the video didn't succeed and give the player a GUI telling about a failure
         // Execute actions in the main Unity Thread (cannot call Unity API from different threads in mobile devices)
-        _actionInQueue = true;
         EnqueueOnMainThread(() =>
         {
             videoAdNotCompleted();
@@ -324,7 +322,6 @@ public class AdManager : Singleton<AdManager>
     public void HandleRewardBasedVideoRewarded(object sender, Reward args)
     {
         // Execute actions in the main Unity Thread (cannot call Unity API from different threads in mobile devices)
-        _actionInQueue = true;
         // The reward is deferred to the main thread because the currency change and any error
         // popup touch Unity objects.
         EnqueueOnMainThread(() => { GiveReward(args); });
@@ -400,7 +397,6 @@ public class AdManager : Singleton<AdManager>
     public void ManageDisplayVideoAdSafety(bool manage)
     {
         // Execute the Fade Out/In action's on the Unity Main Thread
-        _actionInQueue = true;
         EnqueueOnMainThread(() =>
         {
             // Lock Level manager will only allow a certain amount of time for an ad to be played over the Safety
