@@ -128,7 +128,6 @@ public class AutopsyPhoto : AutopsyActionBase, IAutopsyInfo
         Texture2D texture = new Texture2D(_mainCamera.targetTexture.width, _mainCamera.targetTexture.height);
         texture.ReadPixels(new Rect(0f, 0f, _mainCamera.targetTexture.width, _mainCamera.targetTexture.height), 0, 0);
         texture.Apply();
-        RenderTexture finalTexture = RenderTexture.active;
         Texture2D photo = PhotoMinigameLogic.TakePicture(texture, fingerPos, _photoDimensions, 1f);
         // Runs before the RemoveAt, so with 3 spots the first photo reads 1/3.
         int photoNumber = _maxPhotoAmount - _photoPositions.Count + 1;

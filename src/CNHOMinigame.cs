@@ -74,9 +74,7 @@ public class CNHOMinigame : CNMinigame
     /// </summary>
     public override int GetCurrentStepIndex()
     {
-        int currentStep = 0;
-
-        currentStep = CurrentStep;
+        int currentStep = CurrentStep;
 
         foreach (HOReturnStep step in _steps)
         {

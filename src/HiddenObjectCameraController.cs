@@ -151,7 +151,6 @@ public class HiddenObjectCameraController : ZoomInputListener
             // Finger delta is in screen pixels; dividing by _moveMultiplier scales it down as zoom
             // increases.
             Vector3 delta = _lastFingerPosition - new Vector3(fingerPos.x, fingerPos.y);
-            Vector3 dir = delta.normalized;
             transform.position =
                 new Vector3(
                     Mathf.Clamp(transform.position.x + delta.x / _moveMultiplier, _zoomBoundaries.x, _zoomBoundaries.width),

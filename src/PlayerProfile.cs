@@ -431,12 +431,6 @@ public class PlayerProfile : Singleton<PlayerProfile>
     {
         // Logic for cleaning the progress of players that have progressed too far in the current tutorial, since the tutorial was change from reload the whole case 0 after finishing it
         // to progress quest by quest through the new tutorial flow.
-        Dictionary<int, int> targetMGQuestForEachTutorialCase = new Dictionary<int, int>()
-        {
-            { 0, 0 },
-            { 1, 3 },
-            { 2, 4 }
-        };
         #region Handle asignation of partner cases
         string rccArchiveID = "F00_00_";
         // Players far enough along get the first RCG archive granted if it is missing.

@@ -100,8 +100,6 @@ public class ScanMinigameLogic
             out anchoredPosition
         );
 
-        Vector3 worldPosition = _coreMgScan.GameCanvas.transform.TransformPoint(anchoredPosition);
-
         RectTransform canvasRectTransform = _coreMgScan.GameCanvas.transform as RectTransform;
 
         Vector3 tempWorldToLocalPos = canvasRectTransform.InverseTransformPoint(_coreMgScan.LensPointer.transform.position);
