@@ -326,15 +326,16 @@ namespace PushNotifications
 
                 TimePushed = System.DateTime.Now.ToUniversalTime();
 
-                // += appends this after the caller's handler, so that handler runs before Id and
-                // recipients are stored. If the caller passed null, this becomes the only handler.
-                onPostNotificationSuccess += delegate (Dictionary<string,object> response)
+                // This runs before the caller's handler, so Id and recipients are stored when
+                // that handler runs and it can already cancel the notification by its id.
+                OneSignal.OnPostNotificationSuccess storeId = delegate (Dictionary<string,object> response)
                     {
                         Id = (string)response["id"];
                         // A boxed value unboxes only to its exact type, so the count is read as
                         // long and then narrowed to int.
                         _recipients = (int)(long)response["recipients"];
                     };
+                onPostNotificationSuccess = storeId + onPostNotificationSuccess;
 
                 // The notification is marked scheduled before the post result arrives.
                 IsScheduled = true;

@@ -538,21 +538,13 @@ namespace SectorProtectionSystem
                                 }
                                 else
                                 {
-                                    // The handler stores the id only after this callback, so the
-                                    // cancel waits a frame to find it.
-                                    CoroutineUtils.Start(CancelNotificationNextFrame(id));
+                                    PushNotificationHandler.CancelNotification(id, null, null);
                                 }
                             });
                         }
                         break;
                     }
             }
-        }
-
-        private static System.Collections.IEnumerator CancelNotificationNextFrame(string id)
-        {
-            yield return null;
-            PushNotificationHandler.CancelNotification(id, null, null);
         }
 
         public void CancelPushNotification(PushNotificationIdentifier pushNotifId)
