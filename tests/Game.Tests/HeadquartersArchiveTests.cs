@@ -696,20 +696,9 @@ public class HeadquartersArchiveTests : GameTest
 	[Fact]
 	public void J49_ARoomUpgradeWhoseTimeRanOutWhileOnTheMapCountsAsFinished()
 	{
-		Boot();
-		TutorialDone();
-		HeadquartersSystem.HeadquartersManager hq = HeadquartersSystem.HeadquartersManager.Instance;
-		for (int i = 0; i < 3; i++)
-			hq.OnNewCrimeSolved(false);
-		OnHeadquarters("ROOM_100");
-		hq.LoadHeadquartersScene();
-		RunUntil(() => _rooms.Count == 1);
+		HeadquartersSystem.HeadquartersManager hq = HeadquartersAfter(3, "ROOM_100");
 		_rooms[0].OnRoomSelected();
-		HeadquartersSystem.RoomManagementWindowHandler.Instance.OnRepairSelected();
-		UpgradeAlternativeHUDHandler option = FirstScene.Get<Transform>(HeadquartersSystem.RoomManagementWindowHandler.Instance, "ContentAlternativesAnchor").GetComponentInChildren<UpgradeAlternativeHUDHandler>();
-		SetCash(600);
-		option.OnSelected();
-		option.OnConfirmSelection();
+		BuyFirstRepair(600);
 		RunUntil(() => _rooms[0].GetRoomState() == HeadquartersSystem.ERoomState.Upgrading);
 		Assert.False(hq.HasAnyRoomUpgradeFinished());
 
@@ -722,25 +711,38 @@ public class HeadquartersArchiveTests : GameTest
 	[Fact]
 	public void J49_ARoomChosenWhileAnotherRoomsWindowIsOpenIsTheOnlyOneUpgraded()
 	{
-		Boot();
-		TutorialDone();
-		HeadquartersSystem.HeadquartersManager hq = HeadquartersSystem.HeadquartersManager.Instance;
-		for (int i = 0; i < 5; i++)
-			hq.OnNewCrimeSolved(false);
-		OnHeadquarters("ROOM_100", "ROOM_101");
-		hq.LoadHeadquartersScene();
-		RunUntil(() => _rooms.Count == 2);
-		HeadquartersSystem.RoomManagementWindowHandler window = HeadquartersSystem.RoomManagementWindowHandler.Instance;
+		HeadquartersAfter(5, "ROOM_100", "ROOM_101");
 		_rooms[0].OnRoomSelected();
 		_rooms[1].OnRoomSelected();
-		window.OnRepairSelected();
-		UpgradeAlternativeHUDHandler option = FirstScene.Get<Transform>(window, "ContentAlternativesAnchor").GetComponentInChildren<UpgradeAlternativeHUDHandler>();
-		SetCash(1000);
-		option.OnSelected();
-		option.OnConfirmSelection();
+		BuyFirstRepair(1000);
 		RunUntil(() => _rooms[1].GetRoomState() == HeadquartersSystem.ERoomState.Upgrading);
 		Assert.Equal(HeadquartersSystem.ERoomState.Idle, _rooms[0].GetRoomState());
 		Assert.Equal(0, PlayerProfile.Instance.SoftC);
+	}
+
+	/// <summary>J49: the headquarters scene with these rooms, loaded after this many solved cases.</summary>
+	HeadquartersSystem.HeadquartersManager HeadquartersAfter(int solvedCases, params string[] roomIDs)
+	{
+		Boot();
+		TutorialDone();
+		HeadquartersSystem.HeadquartersManager hq = HeadquartersSystem.HeadquartersManager.Instance;
+		for (int i = 0; i < solvedCases; i++)
+			hq.OnNewCrimeSolved(false);
+		OnHeadquarters(roomIDs);
+		hq.LoadHeadquartersScene();
+		RunUntil(() => _rooms.Count == roomIDs.Length);
+		return hq;
+	}
+
+	/// <summary>J49: picks the open room window's repair and buys its first option with this much cash.</summary>
+	void BuyFirstRepair(int cash)
+	{
+		HeadquartersSystem.RoomManagementWindowHandler window = HeadquartersSystem.RoomManagementWindowHandler.Instance;
+		window.OnRepairSelected();
+		UpgradeAlternativeHUDHandler option = FirstScene.Get<Transform>(window, "ContentAlternativesAnchor").GetComponentInChildren<UpgradeAlternativeHUDHandler>();
+		SetCash(cash);
+		option.OnSelected();
+		option.OnConfirmSelection();
 	}
 
 	// J50: the archive screen's handler with its thumbnail prefab, entries and two FTUE triggers.

@@ -162,13 +162,7 @@ public class NarrativeTutorialTests : GameTest, System.IDisposable
 		NarrativeScreens();
 		Boot();
 
-		ReadStep("Detective, glad you made it. A body was found by the river an hour ago.");
-		_narrative.OnButtonClick();
-		ReadStep("The scene is still fresh. Search it carefully and bring me anything that looks out of place.");
-		_narrative.OnButtonClick();
-		ReadStep("Every clue you find brings us closer to whoever did this. Let's get to work.");
-		_narrative.OnButtonClick();
-		RunUntil(() => !Singleton<NarrativesManager>.Instance.IsShowingNarrative(), 300);
+		PlayPrologue();
 		RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "PR_HiddenObject", 100);
 
 		IDRCGData data = Generator().GenerateRandomCaseData("C1");
@@ -201,6 +195,18 @@ public class NarrativeTutorialTests : GameTest, System.IDisposable
 		Assert.Equal("The scene is still fresh. Search it carefully and bring me anything that looks out of place.", NarrativeText);
 	}
 
+	/// <summary>Reads the prologue's three lines, clicking on after each, until the narrative ends.</summary>
+	void PlayPrologue()
+	{
+		ReadStep("Detective, glad you made it. A body was found by the river an hour ago.");
+		_narrative.OnButtonClick();
+		ReadStep("The scene is still fresh. Search it carefully and bring me anything that looks out of place.");
+		_narrative.OnButtonClick();
+		ReadStep("Every clue you find brings us closer to whoever did this. Let's get to work.");
+		_narrative.OnButtonClick();
+		RunUntil(() => !Singleton<NarrativesManager>.Instance.IsShowingNarrative(), 300);
+	}
+
 	static FTUETrigger Trigger(string id, string pre, int min, int max, GameObject ftueObject)
 	{
 		GameObject go = new GameObject("Trigger " + id);
@@ -222,13 +228,7 @@ public class NarrativeTutorialTests : GameTest, System.IDisposable
 	{
 		NarrativeScreens();
 		Boot();
-		ReadStep("Detective, glad you made it. A body was found by the river an hour ago.");
-		_narrative.OnButtonClick();
-		ReadStep("The scene is still fresh. Search it carefully and bring me anything that looks out of place.");
-		_narrative.OnButtonClick();
-		ReadStep("Every clue you find brings us closer to whoever did this. Let's get to work.");
-		_narrative.OnButtonClick();
-		RunUntil(() => !Singleton<NarrativesManager>.Instance.IsShowingNarrative(), 300);
+		PlayPrologue();
 
 		// Each step of a narrative with a 5 s timer moves on by itself after 5 s; at 2.5 s the player ends the typing and clicks on.
 		Singleton<NarrativesManager>.Instance.StartNarrative(Singleton<NarrativesManager>.Instance.GetNarrativeConfig("MainStory_Intro"), 5f);

@@ -538,11 +538,7 @@ public class StartTests : GameTest
 	public void J9_ANameOfThreeLettersWithGenderAndAgeIsSavedAndTheMainStoryFollows()
 	{
 		Boot();
-		Singleton<FTUEManager>.Instance.FtueStep = Constants.FTUE_EndPlayerIdentification - 1;
-		PlayerIdentificationSceneController form = null;
-		WhenSceneLoads(SceneIndexEnum.PlayerIdentification, root => form = IdentificationForm(root));
-		SceneTransitionManager.Instance.AddScene(SceneIndexEnum.PlayerIdentification, new PlayerIdentificationSceneModel(), false, false, true);
-		RunUntil(() => form != null && FirstScene.Get<GameObject>(form, "_identificationContainer").activeSelf, 30);
+		PlayerIdentificationSceneController form = OpenIdentificationForm();
 
 		InputField name = FirstScene.Get<InputField>(form, "_nameLabel");
 		Button ok = FirstScene.Get<Button>(form, "_okButton");
@@ -573,11 +569,7 @@ public class StartTests : GameTest
 	public void J9_ASecondTapOnOkDuringTheConfirmationIsIgnored()
 	{
 		Boot();
-		Singleton<FTUEManager>.Instance.FtueStep = Constants.FTUE_EndPlayerIdentification - 1;
-		PlayerIdentificationSceneController form = null;
-		WhenSceneLoads(SceneIndexEnum.PlayerIdentification, root => form = IdentificationForm(root));
-		SceneTransitionManager.Instance.AddScene(SceneIndexEnum.PlayerIdentification, new PlayerIdentificationSceneModel(), false, false, true);
-		RunUntil(() => form != null && FirstScene.Get<GameObject>(form, "_identificationContainer").activeSelf, 30);
+		PlayerIdentificationSceneController form = OpenIdentificationForm();
 		Button ok = FirstScene.Get<Button>(form, "_okButton");
 		ok.onClick.AddListener(form.OnButtonClick);
 		FirstScene.Get<InputField>(form, "_nameLabel").text = "Alex";
@@ -593,6 +585,17 @@ public class StartTests : GameTest
 		EngineLoop.Frames(151);
 		Assert.Equal(Constants.FTUE_EndPlayerIdentification + 1, Singleton<FTUEManager>.Instance.FtueStep);
 		Assert.Equal(Singleton<FTUEManager>.Instance.mainStoryNarrative, Singleton<NarrativesManager>.Instance.CurrentNarrativeID);
+	}
+
+	/// <summary>Opens the identification form at the step before its end and waits until its fields show.</summary>
+	PlayerIdentificationSceneController OpenIdentificationForm()
+	{
+		Singleton<FTUEManager>.Instance.FtueStep = Constants.FTUE_EndPlayerIdentification - 1;
+		PlayerIdentificationSceneController form = null;
+		WhenSceneLoads(SceneIndexEnum.PlayerIdentification, root => form = IdentificationForm(root));
+		SceneTransitionManager.Instance.AddScene(SceneIndexEnum.PlayerIdentification, new PlayerIdentificationSceneModel(), false, false, true);
+		RunUntil(() => form != null && FirstScene.Get<GameObject>(form, "_identificationContainer").activeSelf, 30);
+		return form;
 	}
 
 	/// <summary>Turns on the toggle with the id in one of the form's toggle groups, as a tap does.</summary>
