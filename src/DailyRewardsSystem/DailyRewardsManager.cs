@@ -229,8 +229,8 @@ namespace DailyRewardsSystem
                 {
                     if (onError != null)
                     {
-                        // The flag is set only when an error callback is given and is never
-                        // cleared here, so claiming stays blocked.
+                        // The flag is set only when an error callback is given; it blocks claiming
+                        // until the screen is opened again.
                         _isErrorActive = true;
                         onError.Invoke();
                     }
@@ -301,7 +301,9 @@ namespace DailyRewardsSystem
         public bool CanOpenDailyRewardScreen()
         {
             // Blocked while any additive scene shows, before the first partner step, or until all
-            // three init steps are done.
+            // three init steps are done. Asking to open the screen clears a claim error, so the
+            // player can claim again.
+            _isErrorActive = false;
             return !SceneTransitionManager.Instance.IsAnyAdditiveSceneActive() && Singleton<FTUEManager>.Instance.FtueStep >= Constants.FTUE_FirstEntryToPartner && IsInitialized;
         }
 

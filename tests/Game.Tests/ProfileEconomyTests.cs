@@ -367,6 +367,13 @@ public class ProfileEconomyTests : GameTest
 		RunUntil(() => FirstScene.ErrorPopup.gameObject.activeSelf, 100);
 		Assert.False(Daily.CanClaimDailyReward());
 		Assert.Equal(2000f, Profile.SoftC);
+
+		// Once the server takes claims again, opening the screen from its button lets the claim through.
+		ServerStreak(0, 1);
+		FTUEManager.Instance.FtueStep = Constants.FTUE_FirstEntryToPartner;
+		new GameObject("DailyRewardsButton").AddComponent<LoadDailyRewardSceneOnClick>().LoadScene();
+		window.Claim();
+		RunUntil(() => Wallet().Item1 == 2200, 100);
 	}
 
 	[Fact]
