@@ -746,8 +746,8 @@ public class GameSparksManager : Singleton<GameSparksManager>
                 }
                 else
                 {
-                    // Response will have updated values!
-                    GSData currencies = response.ScriptData.GetGSData("currencies");
+                    // Response will have updated values, unless the request never reached the server
+                    GSData currencies = response.ScriptData != null ? response.ScriptData.GetGSData("currencies") : new GSData();
 
                     foreach (KeyValuePair<string, object> listData in currencies.BaseData)
                     {
@@ -936,6 +936,9 @@ public class GameSparksManager : Singleton<GameSparksManager>
                 // Update the inventory amounts!
                 GSData data = response.ScriptData.GetGSData("goods");
                 Singleton<PlayerProfile>.Instance.UpdateGachaInventory(data);
+
+                if (OnSuccess != null)
+                    OnSuccess();
             }
             else
             {

@@ -83,10 +83,7 @@ public static class GameSparksRequestsHelpers
                         GameSparksManager.GrantGacha(Convert.ToString(request.Args[0]), Convert.ToInt32(request.Args[1]), onAnswer, onAnswer);
                         break;
                     case GameSparksConnectionError.GachaConsume:
-                        // ConsumeGacha only reports failures, so the next request is not held back
-                        // for its answer.
-                        GameSparksManager.ConsumeGacha(Convert.ToString(request.Args[0]), null, onAnswer);
-                        answered = true;
+                        GameSparksManager.ConsumeGacha(Convert.ToString(request.Args[0]), onAnswer, onAnswer);
                         break;
                 }
 

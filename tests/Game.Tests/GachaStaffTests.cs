@@ -76,6 +76,27 @@ public class GachaStaffTests : GameTest
 	}
 
 	[Fact]
+	public void J26_APackOpenedOfflineIsConsumedBeforeTheReplayOfTheQueueEnds()
+	{
+		Boot();
+		GrantPacks(1);
+		GameSparks.Core.GameSparksServer.Offline = true;
+		Profile.OpenGacha(GameSparksManager.s_commonGacha);
+		EngineLoop.Frames(5);
+		GameSparks.Core.GameSparksServer.Offline = false;
+
+		bool replayed = false;
+		IEnumerator Replay()
+		{
+			yield return Singleton<GameSparksManager>.Instance.ProcessPendingRequestsInternal();
+			replayed = true;
+		}
+		Singleton<GameSparksManager>.Instance.StartCoroutine(Replay());
+		RunUntil(() => replayed, 100);
+		Assert.Equal(1, Profile.Wallet.CommonGachaOpened);
+	}
+
+	[Fact]
 	public void J26_PackInfoShowsTheOddsOfEachPackAndNothingForOtherGoods()
 	{
 		Boot();

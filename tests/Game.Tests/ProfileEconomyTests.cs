@@ -106,6 +106,14 @@ public class ProfileEconomyTests : GameTest
 		Assert.Equal(100, Profile.HardC);
 		Singleton<GameSparksManager>.Instance.ProcessPendingRequests();
 		RunUntil(() => Wallet().Item2 == 20, 100);
+
+		// A change the server never answered is queued too, and replayed once it is back.
+		GameSparksServer.Offline = true;
+		Profile.ModifyCurrency(ECurrencyTypes.eHardCurrency, 5);
+		EngineLoop.Frames(5);
+		GameSparksServer.Offline = false;
+		Singleton<GameSparksManager>.Instance.ProcessPendingRequests();
+		RunUntil(() => Wallet().Item2 == 25, 100);
 	}
 	#endregion
 
