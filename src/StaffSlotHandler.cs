@@ -110,16 +110,16 @@ public class StaffSlotHandler : MonoBehaviour, IDropHandler, IPointerClickHandle
         if (changedCard == null)
             return;
 
-        // The current clone is destroyed before the type check, so a rejected drop still removes
-        // the shown card.
-        if (_staffSelectedClone != null)
-            Destroy(_staffSelectedClone);
-
         // A requirement of EStaffType.None accepts any type.
         if (changedCard.Staff.Type != SlotRequirement.TypeRequirement && SlotRequirement.TypeRequirement != EStaffType.None)
         {
             return;
         }
+
+        // The current clone is destroyed after the type check, so a rejected drop keeps the shown
+        // card.
+        if (_staffSelectedClone != null)
+            Destroy(_staffSelectedClone);
 
         // The tray must know the target slot before SelectStaff runs.
         Singleton<StaffTrayWindowHandler>.Instance.SelectedSlot = this;

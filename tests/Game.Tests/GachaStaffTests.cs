@@ -362,6 +362,13 @@ public class GachaStaffTests : GameTest
 		Assert.Same(patrol, slots[1].CurrentCard);
 		Assert.True(window.AreAllSlotsSelected());
 		Assert.False(tray.IsOpen);
+
+		// A card of another type dropped on a slot that asks for a detective leaves its card shown.
+		node.Requirements.SlotsRequirements[0].TypeRequirement = detective.Staff.Type;
+		slots[0].OnDrop(new UnityEngine.EventSystems.PointerEventData(null) { pointerDrag = training.gameObject });
+		EngineLoop.Frame();
+		Assert.Same(detective, slots[0].CurrentCard);
+		Assert.True(FirstScene.Get<GameObject>(slots[0], "_staffSelectedClone") != null);
 	}
 
 	static void Tap(TrayMinimalStaffController card)
