@@ -60,6 +60,12 @@ namespace SaveSystem
 
             Dictionary<string, object> dict = new Dictionary<string, object>();
 
+            // Before the first save there is no file, and every entry keeps its current value.
+            if (!File.Exists(_filePathAndName))
+            {
+                return;
+            }
+
             using (var sr = new StreamReader(_filePathAndName))
             {
                 while (!sr.EndOfStream)
@@ -77,17 +83,14 @@ namespace SaveSystem
                 }
             }
 
-            List<ReflectionEntry> entriesToRemove = new List<ReflectionEntry>();
-
             foreach (ReflectionEntry entry in dataToUpdate)
             {
                 string key = entry.DictionaryKey;
 
-                // An entry with no stored line keeps its current value and is removed from the
-                // caller's set.
+                // An entry with no stored line keeps its current value and stays in the caller's
+                // set, so later full saves still write it.
                 if (!dict.ContainsKey(key))
                 {
-                    entriesToRemove.Add(entry);
                     continue;
                 }
 
@@ -106,11 +109,6 @@ namespace SaveSystem
                     entry.SetFieldValue(JsonConvert.DeserializeObject(value.ToString(), entry.GetValueType()));
                 }
 
-            }
-
-            foreach (ReflectionEntry entry in entriesToRemove)
-            {
-                dataToUpdate.Remove(entry);
             }
         }
     }

@@ -171,8 +171,7 @@ namespace SaveSystem
         [ContextMenu("Load")]
         public void Load()
         {
-            // The writer may remove entries that have no stored value, and those entries then stop
-            // being saved.
+            // Entries that have no stored value keep their current value and are still saved.
             _persistanceWriter.ReadFromPersistance(ref _taggedFields);
         }
 
@@ -223,10 +222,10 @@ namespace SaveSystem
         public void SetFieldValue(object v)
         {
             // Nullable<T> is converted to T, since Convert.ChangeType cannot target Nullable. A
-            // value of the exact type passes unchanged, and e.g. a long 5 becomes an int 5. Null
-            // only passes for reference types.
+            // value of the exact type passes unchanged, and e.g. a long 5 becomes an int 5, or the
+            // enum member 5. Null passes as it is, for reference and nullable types.
             System.Type type = IsNullableType() ? System.Nullable.GetUnderlyingType(field.FieldType) : field.FieldType;
-            v = System.Convert.ChangeType(v, type);
+            v = v == null ? null : type.IsEnum ? System.Enum.ToObject(type, v) : System.Convert.ChangeType(v, type);
 
             field.SetValue(owner, v);
         }

@@ -185,6 +185,7 @@ public class StartTests : GameTest
 		SettingsManager settings;
 		SaveDataManager save = SaveScene(out sample, out settings);
 		save.SetPersistanceWriter(new LocalFileWriter(file));
+		save.Load();
 		settings.SkipAutopsies = true;
 		EngineLoop.Frame();
 		FirstScene.Set(sample, "integer", 7);
@@ -197,6 +198,39 @@ public class StartTests : GameTest
 		save.Load();
 		Assert.True(settings.SkipAutopsies);
 		Assert.Equal(7, FirstScene.Get<int>(sample, "integer"));
+
+		// A field that had no line yet is written by the next full save.
+		FirstScene.Set(sample, "word", "clue");
+		save.Save();
+		EngineLoop.Reset();
+		save = SaveScene(out sample, out settings);
+		save.SetPersistanceWriter(new LocalFileWriter(file));
+		save.Load();
+		Assert.Equal("clue", FirstScene.Get<string>(sample, "word"));
+	}
+
+	[Fact]
+	public void J3_EnumAndNullableFieldsAreSavedAndLoaded()
+	{
+		SavingTest sample;
+		SettingsManager settings;
+		SaveDataManager save = SaveScene(out sample, out settings);
+		SavedKinds saved = new GameObject("Saved").AddComponent<SavedKinds>();
+		save.PartialLoad(saved);
+		saved.Currency = ECurrencyTypes.eSoftCurrency;
+		saved.Count = 3;
+		save.PartialSave(saved);
+		EngineLoop.Frame();
+
+		SavedKinds loaded = new GameObject("Loaded").AddComponent<SavedKinds>();
+		save.PartialLoad(loaded);
+		Assert.Equal((ECurrencyTypes.eSoftCurrency, (int?)3), (loaded.Currency, loaded.Count));
+	}
+
+	class SavedKinds : MonoBehaviour
+	{
+		[SaveData] public ECurrencyTypes Currency = ECurrencyTypes.eHardCurrency;
+		[SaveData] public int? Count;
 	}
 
 	/// <summary>A first scene with the save manager, the sample saved component and the settings, started.</summary>
