@@ -11,7 +11,7 @@ public class MGModifiers
     public int   EnergyModFlat;
     public float ReputationMultiplier = 1;
     public int   ScoreMultiplier      = 1;
-    public int   HintsGranted         = 100;
+    public int   HintsGranted         = 0;
 
     public void Clear()
     {
@@ -19,7 +19,6 @@ public class MGModifiers
         EnergyModPercent      = 0;
         ReputationMultiplier = 1;
         ScoreMultiplier      = 1;
-        // Clear sets hints to 0 although a fresh instance starts at 100.
         HintsGranted         = 0;
     }
 }
