@@ -41,7 +41,7 @@ public class TaskTallyHandler : MonoBehaviour, ITallyWindowHandler
     [SerializeField]
     private Animator[] _tallySteps;
 
-    [HideInInspector] public bool Skipped { get; set; }
+    [field: HideInInspector] public bool Skipped { get; set; }
 
     public Animator[] TallyAnimators
     {
