@@ -212,9 +212,7 @@ public class StartTests : GameTest
 	[Fact]
 	public void J3_EnumAndNullableFieldsAreSavedAndLoaded()
 	{
-		SavingTest sample;
-		SettingsManager settings;
-		SaveDataManager save = SaveScene(out sample, out settings);
+		SaveDataManager save = SaveScene(out _, out _);
 		SavedKinds saved = new GameObject("Saved").AddComponent<SavedKinds>();
 		save.PartialLoad(saved);
 		saved.Currency = ECurrencyTypes.eSoftCurrency;
